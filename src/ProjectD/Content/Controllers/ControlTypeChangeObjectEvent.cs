@@ -1,0 +1,21 @@
+using Telreto.ProjectD.Content.Types;
+using Telreto.ProjectD.Content.Domain;
+
+namespace Telreto.ProjectD.Content.Controllers
+{
+    /// <summary> 
+    /// Event which is raised when the control type is switched between buttons and gestures.
+    /// </summary>
+    public class ControlTypeChangeObjectEvent : ObjectEvent
+    {
+        /// <summary>
+        /// Carries the newly selected mode: true for buttons, false for gestures.
+        /// </summary>
+        public ControlTypeChangeObjectEvent(bool useButton)
+        {
+            CurrentUseButton = useButton;
+        }
+
+        public bool CurrentUseButton { get; private set; }
+    }
+}

@@ -1,0 +1,22 @@
+namespace Telreto.ProjectD.Framework.Events
+{
+    using Telreto.ProjectD.Framework.States;
+
+    /// <summary>
+    /// Reports a change of wave state, with the current and the highest wave index, for the user
+    /// interface.
+    /// </summary>
+    public class WaveStateChangedWindowEvent : WindowEvent
+    {
+        public WaveStateChangedWindowEvent(WaveState waveState, int curWaveIndex, int maxWaveIndex)
+        {
+            WaveState = waveState;
+            CurrentWaveIndex = curWaveIndex;
+            MaxWaveIndex = maxWaveIndex;
+        }
+
+        public WaveState WaveState { get; private set; }
+        public int CurrentWaveIndex { get; private set; }
+        public int MaxWaveIndex { get; private set; }
+    }
+}

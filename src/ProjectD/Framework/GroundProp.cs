@@ -1,0 +1,6 @@
+using UnityEngine;
+namespace Telreto.ProjectD.Framework {
+    [ExecuteInEditMode]
+    public class GroundProp : MonoBehaviour {
+    }
+}

@@ -1,0 +1,9 @@
+namespace Telreto.Tools {
+	using UnityEngine;
+
+	/// <summary>
+	/// Carries no fields or methods of its own.
+	/// </summary>
+	public class DynamicTimeScaleController : MonoBehaviour {
+	}
+}
