@@ -3,7 +3,6 @@ using Telreto;
 using Telreto.ObjectMapper;
 using Telreto.ProjectD;
 using Telreto.ProjectD.Framework.Api;
-using Telreto.ProjectD.Framework.GameData;
 using System.Collections.Generic;
 
 /// <summary>

@@ -2,7 +2,6 @@ using Telreto.ProjectD.Content.Helpers;
 using Telreto.ProjectD.Content.Managers;
 using Telreto.ProjectD.Content.Views;
 using UnityEngine;
-using StringHelper = Telreto.ProjectD.Content.Helpers.StringHelper;
 
 /// <summary>
 /// Debug scene: loads a test map, centers the camera on row 1, and offers a button to stop enemy

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using CodeStage.AntiCheat.Storage;
 using UnityEngine;
 
 public delegate void PurchaseSucceed(IMarketProduct productID);

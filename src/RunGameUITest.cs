@@ -8,7 +8,6 @@ using Telreto.ProjectD.Content.Managers;
 using Telreto.ProjectD.Content.Tables;
 using Telreto.ProjectD.Content.Controllers;
 using Telreto.ProjectD.Content.Types;
-using Telreto.ProjectD.Content.Types.Roulette;
 using Telreto.ProjectD.Content.Models;
 using Telreto.ProjectD.Content.Singletons;
 using Telreto.ProjectD.Content.Infos;

@@ -1,7 +1,6 @@
 using UnityEngine;
 using Telreto;
 using Telreto.ProjectD.Framework;
-using Telreto.ProjectD.Framework.Utils;
 using Telreto.ProjectD.Framework.Managers;
 using Telreto.ProjectD.Content.Types;
 using Telreto.ProjectD.Content.Managers;

@@ -5,7 +5,6 @@ using UnityEngine;
 using Telreto.MRInspector;
 
 using Telreto.ProjectD.Framework.Configs;
-using Telreto.ProjectD.UI;
 
 namespace Telreto.ProjectD.Functors
 {

@@ -3,11 +3,8 @@ using UnityEngine;
 using Telreto.ProjectD.Content.Protos;
 using Telreto.ProjectD.Content.Types;
 using Telreto.ProjectD.Framework;
-using Telreto.ProjectD.Content.Commands.Runners;
 
 using Spine.Unity;
-using UniRx;
-using AccelerationFX.PortableUI;
 
 namespace Telreto.ProjectD.Content.Binders
 {

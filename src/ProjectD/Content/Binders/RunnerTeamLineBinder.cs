@@ -1,16 +1,12 @@
 using UnityEngine;
 using System.Collections.Generic;
 
-using Telreto.ProjectD.Content.Commands.Runners;
 using Telreto.ProjectD.Content.Protos;
 using Telreto.ProjectD.Content.Types;
 using Telreto.ProjectD.Content.Helpers;
 using Telreto.ProjectD.Framework;
-using Telreto.ProjectD.Framework.Commands;
 
-using UniRx;
 using Spine.Unity;
-using AccelerationFX.PortableUI;
 
 namespace Telreto.ProjectD.Content.Binders
 {

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections.Generic;
-using Protocols;
 
 using Telreto.ProjectD;
 using Telreto.ProjectD.Framework;

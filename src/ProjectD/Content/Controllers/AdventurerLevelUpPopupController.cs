@@ -6,7 +6,6 @@ using Telreto.ProjectD.Framework.Controllers;
 using Telreto.ProjectD.Framework.Protos;
 using Telreto.ProjectD.Framework.Configs;
 
-using Protocols;
 using Telreto.ProjectD.Content.Managers;
 
 

@@ -5,7 +5,6 @@ using System;
 using Telreto.ProjectD.Content.Managers;
 using Telreto.ProjectD.Framework;
 using Telreto.ProjectD.Framework.Controllers;
-using Telreto.ProjectD.Framework.Constants;
 using Telreto.ProjectD.Framework.Api;
 using Telreto.ProjectD.Framework.Types;
 using Telreto.ProjectD.Framework.Models;

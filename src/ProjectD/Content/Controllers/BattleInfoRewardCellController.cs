@@ -1,4 +1,3 @@
-using Document			= Telreto.ProjectD.Framework.Models.Document;
 using ItemModel			= Telreto.ProjectD.Framework.Models.ItemModel;
 using Telreto.ProjectD.Content.Managers;
 using Telreto.ProjectD.Framework.Controllers;

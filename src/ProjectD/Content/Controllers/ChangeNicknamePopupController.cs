@@ -3,7 +3,6 @@ using Telreto.ProjectD.Framework.Controllers;
 using Telreto.ProjectD.Framework.Managers;
 using Telreto.ProjectD.Framework.Tables;
 using Telreto.ProjectD.Framework.Types;
-using Telreto.ProjectD.Framework.Utility;
 using System.Text.RegularExpressions;
 using UnityEngine;
 

@@ -1,5 +1,4 @@
 using Telreto;
-using Telreto.Framework;
 using Telreto.ProjectD.Framework.Api;
 using Telreto.ProjectD.Framework.Configs;
 using Telreto.ProjectD.Framework.Controllers;
@@ -7,8 +6,6 @@ using Telreto.ProjectD.Framework.Interfaces;
 using Telreto.ProjectD.Framework.Models;
 using Telreto.ProjectD.Framework.Tables;
 using Telreto.ProjectD.Content.Managers;
-using Telreto.ProjectD.Content.Model;
-using Telreto.ProjectD.UI.Binding;
 using Telreto.ProjectD.Framework.Managers;
 using Telreto.ProjectD.Content.Models;
 using Telreto.UI;

@@ -1,5 +1,4 @@
 using Telreto.ProjectD.Content.Types;
-using Telreto.ProjectD.Content.Domain;
 
 namespace Telreto.ProjectD.Content.Controllers
 {

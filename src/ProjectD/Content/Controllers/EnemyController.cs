@@ -11,7 +11,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using StringHelper = Telreto.ProjectD.Content.Helpers.StringHelper;
 
 namespace Telreto.ProjectD.Content.Controllers
 {

@@ -1,8 +1,6 @@
-using Telreto.ProjectD.Framework.Binders;
 using Telreto.ProjectD.Framework.Controllers;
 using Telreto.ProjectD.Content.Managers;
 using Telreto.ProjectD.Content.Singletons;
-using Telreto.ProjectD.Content.Documents;
 using UnityEngine;
 
 namespace Telreto.ProjectD.Content.Controllers

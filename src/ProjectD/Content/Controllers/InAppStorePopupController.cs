@@ -1,10 +1,8 @@
 using System;
 using System.Collections.Generic;
-using Telreto.ProjectD.Content.Data.Balance;
 using Telreto.ProjectD.Content.Events;
 using Telreto.ProjectD.Content.Infos;
 using Telreto.ProjectD.Content.Managers;
-using Telreto.ProjectD.Content.Scene;
 using Telreto.ProjectD.Content.Supervisor;
 using Telreto.ProjectD.Content.Types;
 using Telreto.ProjectD.Framework.Controllers;

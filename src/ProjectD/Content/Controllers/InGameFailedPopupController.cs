@@ -4,13 +4,10 @@ using Telreto.ProjectD.Framework.Managers;
 using Telreto.UI;
 using Telreto.ProjectD.Content.Events;
 using Telreto.ProjectD.Framework.Models;
-using Telreto.ProjectD.Framework.Constants;
 using Telreto.ProjectD.Framework.Types;
-using Telreto.ProjectD.Framework.Animation;
 using Telreto.ProjectD.Content.Models;
 using Telreto.ProjectD.Content.Managers;
 using Telreto.ProjectD.Framework.Configs;
-using Telreto.ProjectD.Framework.Objects;
 
 namespace Telreto.ProjectD.Content.Controllers
 {

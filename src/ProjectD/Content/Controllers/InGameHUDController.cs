@@ -1,12 +1,10 @@
 using UnityEngine;
 using System;
 using System.Collections.Generic;
-using Telreto.ProjectD.Framework.Constants;
 using Telreto.ProjectD.Framework.Controllers;
 using Telreto.ProjectD.Framework.Events;
 using Telreto.ProjectD.Framework.Managers;
 using Telreto.ProjectD.Framework.Models;
-using Telreto.ProjectD.Framework.Objects;
 using Telreto.ProjectD.Content.Events;
 using Telreto.UI;
 using Telreto.ProjectD.Framework.Configs;

@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
 using Telreto.UI;
-using Telreto.SmartEngine;
 using Telreto.ProjectD.Framework.Configs;
 using Telreto.ProjectD.Content.Managers;
 using Telreto.ProjectD.Framework.Controllers;

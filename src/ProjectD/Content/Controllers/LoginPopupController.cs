@@ -1,4 +1,3 @@
-using Telreto.ProjectD.Framework.Protos.Firebase;
 using Telreto.ProjectD.Framework.Protos;
 
 namespace Telreto.ProjectD.Content.Controllers

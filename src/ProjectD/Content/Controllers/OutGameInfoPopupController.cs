@@ -1,7 +1,6 @@
 using Telreto.ProjectD.Content.Managers;
 using Telreto.ProjectD.Content.Models;
 using Telreto.ProjectD.Framework.Api;
-using Telreto.ProjectD.Framework.Api.Resources;
 using Telreto.ProjectD.Framework.Configs;
 using Telreto.ProjectD.Framework.Controllers;
 using Telreto.ProjectD.Framework.Events;

@@ -7,7 +7,6 @@ using Telreto.ProjectD.Framework.Managers;
 using Telreto.ProjectD.Content.Managers;
 using Telreto.ProjectD.Framework.Tables;
 using Telreto.ProjectD.Framework.Protos;
-using Telreto.Json;
 using Telreto.ProjectD.Framework.Api;
 using Telreto.UI;
 using Telreto.ProjectD.Framework.Models;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Telreto.Json;
 using UnityEngine;
 using Telreto.ProjectD.Framework.Controllers;
 using Telreto.ProjectD.Content.Controllers;

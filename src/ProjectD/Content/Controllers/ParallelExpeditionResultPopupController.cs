@@ -1,5 +1,4 @@
 using System;
-using Telreto.Json;
 using UnityEngine;
 
 using Telreto.UI;

@@ -1,6 +1,5 @@
 using UnityEngine;
 
-using Telreto.Game.Widget;
 using Telreto.ProjectD.Framework.Controllers;
 
 namespace Telreto.ProjectD.Content.Controllers

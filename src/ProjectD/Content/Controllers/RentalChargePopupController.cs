@@ -1,8 +1,6 @@
 using UnityEngine;
 using Telreto.ProjectD.Framework.Types;
 using Telreto.ProjectD.Framework.Models;
-using Telreto.ProjectD.Framework.Components;
-using Telreto.ProjectD.Framework.Serialize;
 using Telreto.ProjectD.Framework.Controllers;
 using Telreto.ProjectD.Content.Types;
 using Telreto.ProjectD.Content.Infos;

@@ -15,7 +15,6 @@ using Telreto.ProjectD.Content.Types;
 using Telreto.ProjectD.Content.Singletons;
 using Telreto.ProjectD.Content.Supervisor;
 using Telreto.ProjectD.Content.Managers;
-using Telreto.ProjectD.Content.Extensions;
 using Telreto.ProjectD.Content.Configs;
 
 namespace Telreto.ProjectD.Content.Controllers

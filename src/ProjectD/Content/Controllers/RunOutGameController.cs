@@ -1,5 +1,4 @@
 using Telreto.ProjectD.Content.Controllers;
-using Telreto.ProjectD.Content.Display.Base;
 using Telreto.ProjectD.Content.Infos;
 using Telreto.ProjectD.Content.Managers;
 using Telreto.ProjectD.Content.Models;

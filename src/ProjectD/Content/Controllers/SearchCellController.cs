@@ -1,6 +1,5 @@
 using System.Collections;
 using System.Collections.Generic;
-using Telreto.Json;
 using UnityEngine;
 using Telreto.ProjectD.Framework.Controllers;
 using Telreto.ProjectD.Content.Controllers;

@@ -1,4 +1,3 @@
-using Telreto.Json;
 using UnityEngine;
 using Telreto.ProjectD.Framework.Controllers;
 using Telreto.ProjectD.Framework.Tables;

@@ -2,13 +2,11 @@ using Telreto.ProjectD.Content.Managers;
 using Telreto.ProjectD.Content.Models;
 using Telreto.ProjectD.Framework.Configs;
 using Telreto.ProjectD.Framework.Controllers;
-using Telreto.ProjectD.Framework.Effects;
 using Telreto.ProjectD.Framework.Managers;
 using Telreto.ProjectD.Framework.Models;
 using Telreto.ProjectD.Framework.Protos;
 using Telreto.ProjectD.Framework.Tables;
 using Telreto.ProjectD.Framework.Types;
-using TweenHelper = Telreto.ProjectD.Framework.Helpers.TweenHelper;
 using Telreto.UI;
 using UnityEngine;
 

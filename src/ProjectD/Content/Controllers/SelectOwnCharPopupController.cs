@@ -1,11 +1,8 @@
 using System.Collections.Generic;
 using Telreto.ProjectD.Content.Managers;
-using Telreto.ProjectD.Framework.Actions;
 using Telreto.ProjectD.Framework.Api;
 using Telreto.ProjectD.Framework.Configs;
 using Telreto.ProjectD.Framework.Controllers;
-using Telreto.ProjectD.Framework.Helpers;
-using Telreto.ProjectD.Framework.Legacy;
 using Telreto.ProjectD.Framework.Managers;
 using Telreto.ProjectD.Framework.Models;
 using Telreto.ProjectD.Framework.Protos;

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Telreto.ProjectD.Content.Definations;
 using Telreto.ProjectD.Content.Events;
 using Telreto.ProjectD.Content.Managers;
 using Telreto.ProjectD.Content.Models;

@@ -1,7 +1,5 @@
-using Telreto.ProjectD.Content.Definations;
 using Telreto.ProjectD.Content.Events;
 using Telreto.ProjectD.Content.Managers;
-using Telreto.ProjectD.Content.Validators;
 using Telreto.ProjectD.Framework.Controllers;
 using Telreto.ProjectD.Framework.Events;
 using Telreto.ProjectD.Framework.Managers;

@@ -12,7 +12,6 @@ namespace Telreto.ProjectD.Content.Controllers
 	using UnityEngine;
 	using Random = UnityEngine.Random;
 	using Telreto.ProjectD.Framework.Models;
-	using ZKWCryptoPlayerPrefs;
 
 	/// <summary>
 	/// Party selection window for one battle: lists owned characters as inventory cells, shows up

@@ -2,7 +2,6 @@ using UnityEngine;
 using System.Collections;
 
 using Telreto.UI;
-using Telreto.ProjectD.Content.Constants;
 using Telreto.ProjectD.Content.Helpers;
 using Telreto.ProjectD.Content.Managers;
 using Telreto.ProjectD.Content.Events;

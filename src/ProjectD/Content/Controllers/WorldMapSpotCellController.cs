@@ -1,6 +1,5 @@
 using UnityEngine;
 using Telreto.ProjectD.Framework.Managers;
-using Telreto.ProjectD.Framework.Abstracts;
 using Telreto.ProjectD.Framework.Models;
 using Telreto.ProjectD.Framework.Controllers;
 using Telreto.ProjectD.Framework.Tables;

@@ -1,5 +1,4 @@
 using Telreto.ProjectD.Content.Types;
-using Telreto.ProjectD.Content.Models.Components;
 
 namespace Telreto.ProjectD.Content.Events
 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using Telreto.ProjectD.Common.Tables;
 using Telreto.ProjectD.Content.Controllers;
 using Telreto.ProjectD.Content.Helpers;
 using Telreto.ProjectD.Content.Infos;

@@ -3,7 +3,6 @@ using System.Collections;
 using UnityEngine;
 
 using Telreto.ProjectD.Framework.Managers;
-using Telreto.ProjectD.Framework.Utility;
 using Telreto.ProjectD.Framework.Pools;
 using Telreto.ProjectD.Content.Controllers;
 using Telreto.ProjectD.Content.Helpers;

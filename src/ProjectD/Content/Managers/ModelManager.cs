@@ -4,7 +4,6 @@ using Telreto.ObjectMapper;
 using Telreto.ProjectD.Framework;
 using Telreto.ProjectD.Framework.Managers;
 using Telreto.ProjectD.Framework.Protos;
-using TableSettings = Telreto.ProjectD.Framework.Configs.TableSettings;
 using Telreto.ProjectD.Framework.Models;
 using Telreto.ProjectD.Content;
 using Telreto.ProjectD.Content.Models;

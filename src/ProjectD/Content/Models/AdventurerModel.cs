@@ -10,7 +10,6 @@ using Telreto.ProjectD.Content;
 using Telreto.ProjectD.Content.Types;
 using Telreto.ProjectD.Content.Managers;
 using Telreto.UI;
-using MReachSDKBinder;
 
 namespace Telreto.ProjectD.Content.Models
 {

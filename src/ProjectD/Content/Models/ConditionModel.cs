@@ -6,14 +6,12 @@ namespace Telreto.ProjectD.Content.Models
     using Telreto.ProjectD.Framework.Models;
     using Telreto.UI;
     using Telreto.ProjectD.Content.Managers;
-    using Telreto.Tasks;
     using Telreto.ProjectD.Content.Protos;
     using Telreto.ProjectD.Content.Types;
     using Telreto.ProjectD.Content.Interfaces;
     using Telreto.ProjectD.Framework.Types;
     using Telreto.ProjectD.Framework.Tables;
     using Telreto.ProjectD.Framework.Configs;
-    using Telreto.ProjectD.Content.Tasks;
     using ModelManager = Telreto.ProjectD.Content.Managers.ModelManager;
 
     /// <summary>

@@ -2,7 +2,6 @@ using System;
 using UnityEngine;
 using Telreto.ProjectD.Content.Protos;
 using Telreto.ProjectD.Content.Types;
-using Telreto.ProjectD.Content.Proxies;
 using Telreto.ProjectD.Content.Infos;
 using Telreto.ProjectD.Functors;
 

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Telreto.ProjectD.Content.Enums;
 using Telreto.ProjectD.Content.Protos;
 
 namespace Telreto.ProjectD.Content.Models

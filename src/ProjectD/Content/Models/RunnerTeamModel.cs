@@ -1,5 +1,4 @@
 using Telreto.ProjectD.Content.Interfaces;
-using Telreto.ProjectD.Content.Units;
 using UnityEngine;
 
 namespace Telreto.ProjectD.Content.Models

@@ -1,6 +1,5 @@
 using UnityEngine;
 using Telreto.ObjectMapper;
-using Telreto.ProjectD.Content.Enums;
 
 namespace Telreto.ProjectD.Content.Protos
 {

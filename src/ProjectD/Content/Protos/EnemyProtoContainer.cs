@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 using Telreto.ObjectMapper;
-using Telreto.ProjectD.Content.Enums;
 
 namespace Telreto.ProjectD.Content.Protos
 {

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 
 using Telreto.ObjectMapper;
-using Telreto.ProjectD.Content.Providers;
 using Telreto.ProjectD.Content.Protos;
 
 namespace Telreto.ProjectD.Content.Tables

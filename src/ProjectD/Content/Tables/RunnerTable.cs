@@ -1,5 +1,4 @@
 using Telreto;
-using Telreto.GameEngine.CsvTables;
 using Telreto.ObjectMapper;
 using Telreto.ProjectD;
 using Telreto.ProjectD.Content.Protos;

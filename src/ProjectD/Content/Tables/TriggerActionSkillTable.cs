@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
 using Telreto.ProjectD.Framework;
-using Telreto.ProjectD.Framework.Lua;
 using Telreto.ProjectD.Framework.Configs;
 using Telreto.ProjectD.Framework.Protos;
 using Telreto.ObjectMapper;

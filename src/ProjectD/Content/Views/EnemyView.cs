@@ -6,13 +6,11 @@ using System.Collections.Generic;
 using Spine.Unity;
 using Telreto;
 using Telreto.ProjectD.Content.Managers;
-using Telreto.ProjectD.Content.Specs;
 using Telreto.ProjectD.Content.Types;
 using Telreto.ProjectD.Functors;
 using Telreto.ProjectD.Content.Tables;
 using Telreto.ProjectD.Framework.Configs;
 using Telreto.Tools;
-using Telreto.ProjectD.Framework.Utils;
 
 namespace Telreto.ProjectD.Content.Views
 {

@@ -1,4 +1,3 @@
-using ZKWCryptoPlayerPrefs;
 using Telreto.ProjectD.Framework.Types;
 using Telreto.ProjectD.Framework.Events;
 using Telreto.ProjectD.Content.Types;

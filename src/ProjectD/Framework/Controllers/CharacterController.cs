@@ -4,7 +4,6 @@ namespace Telreto.ProjectD.Framework.Controllers
     using System.Collections.Generic;
     using Events;
     using Models;
-    using Telreto.ProjectD.Framework.Enums;
     using Pools;
     using States;
     using Types;

@@ -1,9 +1,7 @@
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using Telreto.ProjectD.Framework.Enums;
 using Telreto.ProjectD.Framework.Events;
-using Telreto.ProjectD.Framework.Extensions;
 using Telreto.ProjectD.Framework.Interfaces;
 using Telreto.ProjectD.Framework.Managers;
 using Telreto.ProjectD.Framework.Models;

@@ -2,7 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 using Telreto.ProjectD.Framework.Configs;
 using Telreto.ProjectD.Framework.Managers;
-using Telreto.ProjectD.Framework.Misc;
 using Telreto.ProjectD.Framework.Types;
 using UnityEngine;
 

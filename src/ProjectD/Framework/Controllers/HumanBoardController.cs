@@ -7,7 +7,6 @@ using Telreto.ProjectD.Content.Models;
 using Telreto.ProjectD.Framework;
 using Telreto.ProjectD.Framework.Configs;
 using Telreto.ProjectD.Framework.Events;
-using Telreto.ProjectD.Framework.Extensions;
 using Telreto.ProjectD.Framework.Models;
 using Telreto.Tools;
 

@@ -7,7 +7,6 @@ using Telreto.ProjectD.Framework.Views;
 
 using Telreto.ProjectD.Content.Tables;
 
-using Telreto.ProjectD.Framework.Consts;
 using Telreto.ProjectD.Framework.Protos;
 using Telreto.ProjectD.Content.Models;
 

@@ -1,11 +1,9 @@
 using UnityEngine;
 
-using Telreto.ProjectD.Framework.Common;
 using Telreto.ProjectD.Framework.Configs;
 using Telreto.ProjectD.Framework.Interfaces;
 using Telreto.ProjectD.Framework.Models;
 using Telreto.ProjectD.Framework.Managers;
-using Telreto.ProjectD.Framework.Helpers;
 using Telreto.ProjectD.Framework.States;
 using Telreto.ProjectD.Framework.Events;
 using Telreto.ProjectD.Framework.Tables;

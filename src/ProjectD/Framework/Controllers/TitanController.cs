@@ -2,10 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 
-using Telreto.ProjectD.Common;
-using Telreto.ProjectD.Framework.Common;
-using Telreto.ProjectD.Framework.Constants;
-using Telreto.ProjectD.Framework.Helpers;
 using Telreto.ProjectD.Framework.Interfaces;
 using Telreto.ProjectD.Framework.Managers;
 using Telreto.ProjectD.Framework.Models;
@@ -14,7 +10,6 @@ using Telreto.ProjectD.Framework.Protos;
 using Telreto.ProjectD.Framework.States;
 using Telreto.ProjectD.Framework.Tables;
 using Telreto.ProjectD.Framework.Types;
-using Telreto.ProjectD.Framework.Utilities;
 using Telreto.ProjectD.Framework.Views;
 
 namespace Telreto.ProjectD.Framework.Controllers

@@ -4,11 +4,9 @@ using System.Linq;
 
 using UnityEngine;
 
-using Telreto.ProjectD.Framework.Constants;
 using Telreto.ProjectD.Framework.Configs;
 using Telreto.ProjectD.Framework.Tables;
 using Telreto.ProjectD.Framework.Events;
-using Telreto.ProjectD.Framework.Helpers;
 using Telreto.ProjectD.Framework.Managers;
 using Telreto.ProjectD.Framework.Models;
 using Telreto.ProjectD.Framework.Protos;

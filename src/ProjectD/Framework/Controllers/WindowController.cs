@@ -3,7 +3,6 @@ using System.Text;
 
 using UnityEngine;
 
-using Telreto.Common.Types;
 using Telreto.UI;
 using Telreto.ProjectD.Content.Managers;
 using Telreto.ProjectD.Framework.Configs;

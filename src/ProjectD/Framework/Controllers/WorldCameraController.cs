@@ -3,18 +3,12 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using Telreto.ProjectD.Framework.Configs;
-using Telreto.ProjectD.Framework.Environments;
-using Telreto.ProjectD.Framework.Datas;
-using Telreto.ProjectD.Framework.Containers;
 using Telreto.ProjectD.Framework.Models;
 using Telreto.ProjectD.Framework.Managers;
 using Telreto.ProjectD.Framework.Views;
 using Telreto.ProjectD.Framework.Events;
-using Telreto.ProjectD.Framework.Enumerators;
-using Telreto.ProjectD.Framework.Containers.Arguments;
 using Telreto.ProjectD.Framework.Interfaces;
 using Telreto.ProjectD.Content.Events;
-using Telreto.ProjectD.Content.Actions;
 using UnityStandardAssets.ImageEffects;
 
 namespace Telreto.ProjectD.Framework.Controllers {

@@ -8,8 +8,6 @@ using Telreto.ProjectD.Framework.Events;
 using Telreto.ProjectD.Framework.Models;
 using Telreto.ProjectD.Framework.Configs;
 using Telreto.ProjectD.Framework.States;
-using Telreto.ProjectD.Universal.Managers;
-using Telreto.ProjectD.Universal.Systems;
 
 namespace Telreto.ProjectD.Framework.Controllers
 {

@@ -1,9 +1,7 @@
 using UnityEngine;
 
-using Telreto.ProjectD.Universal.Systems;
 using Telreto.ProjectD.Framework.Configs;
 using Telreto.ProjectD.Framework.Interfaces;
-using UnityEngine.EventSystems;
 
 namespace Telreto.ProjectD.Framework.Controllers 
 {

@@ -1,4 +1,3 @@
-using Telreto.ProjectD.Framework.Behaviours;
 using Telreto.ProjectD.Framework.Configs;
 using Telreto.ProjectD.Framework.Controllers;
 using Telreto.ProjectD.Framework.Pools;

@@ -1,35 +1,17 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using Telreto.ProjectD.Framework.Ai.States;
-using Telreto.ProjectD.Framework.Cameras;
-using Telreto.ProjectD.Framework.Commands;
 using Telreto.ProjectD.Framework.Configs;
 using Telreto.ProjectD.Framework.Controllers;
 using Telreto.ProjectD.Framework.Events;
-using Telreto.ProjectD.Framework.Helpers;
-using Telreto.ProjectD.Framework.Infos;
 using Telreto.ProjectD.Framework.Interfaces;
 using Telreto.ProjectD.Framework.Managers;
-using Telreto.ProjectD.Framework.Mediators.MagicalGirlPanels;
 using Telreto.ProjectD.Framework.Models;
-using Telreto.ProjectD.Framework.NGUIPlugin.Controllers.Icons;
-using Telreto.ProjectD.Framework.NGUIPlugin.Controllers.Widgets;
-using Telreto.ProjectD.Framework.NGUIPlugin.Controllers.Windows.BalloonPopups;
-using Telreto.ProjectD.Framework.NGUIPlugin.Controllers.Windows.GridPopups;
-using Telreto.ProjectD.Framework.NGUIPlugin.Controllers.Windows.Popups;
-using Telreto.ProjectD.Framework.NGUIPlugin.Managers;
-using Telreto.ProjectD.Framework.NGUIPlugin.Views.Alerts;
 using Telreto.ProjectD.Framework.Pools;
 using Telreto.ProjectD.Framework.Protos;
-using Telreto.ProjectD.Framework.Scenes;
-using Telreto.ProjectD.Framework.Scenes.Battles;
-using Telreto.ProjectD.Framework.Scenes.Kitchens;
-using Telreto.ProjectD.Framework.Scenes.Stages;
 using Telreto.ProjectD.Framework.Tables;
 using Telreto.ProjectD.Framework.Types;
 using UnityEngine;
-using EventManager = Telreto.ProjectD.Framework.Managers.EventManager;
 using Random = UnityEngine.Random;
 
 namespace Telreto.ProjectD.Framework.Managers

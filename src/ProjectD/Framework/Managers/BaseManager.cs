@@ -1,10 +1,5 @@
 using Telreto.ProjectD.Framework.Configs;
 using Telreto.ProjectD.Framework.Events;
-using Telreto.ProjectD.Framework.Helpers;
-using Telreto.ProjectD.Framework.NGUIPlugin.Controllers.Widgets;
-using Telreto.ProjectD.Framework.NGUIPlugin.Managers;
-using Telreto.ProjectD.Framework.Pools;
-using Telreto.ProjectD.Framework.Scenes.Stages;
 using UnityEngine;
 
 namespace Telreto.ProjectD.Framework.Managers

@@ -15,7 +15,6 @@ using Telreto.ProjectD.Framework.Protos;
 using Telreto.ProjectD.Framework.States;
 using Telreto.ProjectD.Framework.Tables;
 using Telreto.ProjectD.Framework.Views;
-using Telreto.ProjectD.Framework.Utilities;
 using Telreto.ProjectD.Content.Events;
 using Telreto.ProjectD.Content.Types;
 

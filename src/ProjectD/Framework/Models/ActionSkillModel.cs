@@ -9,7 +9,6 @@ namespace Telreto.ProjectD.Framework.Models
     using Telreto.ProjectD.Framework.Protos;
     using Telreto.ProjectD.Framework.Tables;
     using Telreto.ProjectD.Framework.Types;
-    using Telreto.ProjectD.Framework.Utils;
     using Telreto.ProjectD.Framework.Views;
     using System;
     using System.Collections;

@@ -1,6 +1,5 @@
 using Telreto.ObjectMapper;
 using Telreto.ProjectD.Framework.Events;
-using Telreto.ProjectD.Framework.Helper;
 using Telreto.ProjectD.Framework.Managers;
 using Telreto.ProjectD.Framework.Protos;
 using Telreto.ProjectD.Framework.Tables;

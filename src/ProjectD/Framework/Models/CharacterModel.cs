@@ -14,7 +14,6 @@ using Telreto.ProjectD.Content.Managers;
 using Telreto.ProjectD.Content.Models;
 using Telreto.ProjectD.Content.Protos;
 using Telreto.ProjectD.Content.Types;
-using Telreto.ProjectD.Content.Extensions;
 using Telreto.ProjectD.Content.Events;
 using Telreto.ObjectMapper;
 

@@ -1,9 +1,6 @@
 using UnityEngine;
 using System;
 using Telreto.ObjectMapper;
-using Telreto.ProjectD.Framework.DataManager;
-using Telreto.ProjectD.Framework.Handlers;
-using Telreto.ProjectD.Framework.Constants;
 using Telreto.ProjectD.Framework.Types;
 using Telreto.ProjectD.Framework.Interfaces;
 using Telreto.ProjectD.Framework.Managers;

@@ -2,10 +2,7 @@ using UnityEngine;
 
 using Telreto.ProjectD.Framework.Controllers;
 using Telreto.ProjectD.Framework.Events;
-using Telreto.ProjectD.Framework.Logs;
-using Telreto.ProjectD.Framework.Scenes.Stages;
 using Telreto.ProjectD.Framework.Types;
-using Telreto.ProjectD.Framework.Exceptions;
 
 namespace Telreto.ProjectD.Framework.Models
 {

@@ -2,7 +2,6 @@ using Telreto.ProjectD.Content.Protos;
 using Telreto.ProjectD.Content.Tables;
 using Telreto.ProjectD.Framework.Events;
 using Telreto.ProjectD.Framework.Interfaces;
-using Telreto.ProjectD.Framework.Logs;
 using Telreto.ProjectD.Framework.Managers;
 using Telreto.ProjectD.Framework.Models;
 using Telreto.ProjectD.Framework.Protos;

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Telreto.ProjectD.Framework.Exceptions;
 using Telreto.ProjectD.Framework.Managers;
 using Telreto.ProjectD.Framework.Protos;
 using Telreto.ProjectD.Framework.Tables;

@@ -5,7 +5,6 @@ using Telreto.ProjectD.Framework;
 using Telreto.ProjectD.Framework.Events;
 using Telreto.ProjectD.Framework.Controllers;
 using Telreto.ProjectD.Framework.Managers;
-using Telreto.ProjectD.Framework.Providers;
 using Telreto.ProjectD.Framework.Types;
 using Telreto.ProjectD.Framework.Views;
 

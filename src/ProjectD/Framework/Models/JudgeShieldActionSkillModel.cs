@@ -9,8 +9,6 @@ using Telreto.ProjectD.Framework.Protos;
 using Telreto.ProjectD.Framework.Types;
 using Telreto.ProjectD.Framework.Views;
 using UnityEngine;
-using Telreto.ProjectD.Framework.ScriptableObjects;
-using Telreto.ProjectD.Framework.Providers;
 
 namespace Telreto.ProjectD.Framework.Models {
     [Mappable]

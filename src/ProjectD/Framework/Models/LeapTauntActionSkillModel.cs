@@ -1,11 +1,9 @@
 namespace Telreto.ProjectD.Framework.Models {
-    using TelretoMuseum.Helper.CategoryHelper;
     using Telreto.ObjectMapper;
     using Telreto.ProjectD.Framework.Controllers;
     using Telreto.ProjectD.Framework.Events;
     using Telreto.ProjectD.Framework.Managers;
     using Telreto.ProjectD.Framework.Protos;
-    using Telreto.ProjectD.Framework.ScriptableObjects;
     using Telreto.ProjectD.Framework.Views;
     using Telreto.ProjectD.Framework.Types;
     using Telreto.ProjectD.Framework;

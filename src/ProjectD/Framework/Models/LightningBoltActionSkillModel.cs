@@ -7,11 +7,8 @@ using Telreto.ProjectD.Framework.Controllers;
 using Telreto.ProjectD.Framework.Events;
 using Telreto.ProjectD.Framework.Managers;
 using Telreto.ProjectD.Framework.Protos;
-using Telreto.ProjectD.Framework.Providers;
-using Telreto.ProjectD.Framework.ScriptableObjects;
 using Telreto.ProjectD.Framework.Types;
 using Telreto.ProjectD.Framework.Views;
-using TelretoMuseum.Helper.CategoryHelper;
 using Telreto.ProjectD.Framework.Interfaces;
 
 namespace Telreto.ProjectD.Framework.Models {

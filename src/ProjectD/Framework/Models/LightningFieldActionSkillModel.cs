@@ -6,7 +6,6 @@ using UnityEngine;
 using Telreto.ObjectMapper;
 using Telreto.ProjectD.Framework.Controllers;
 using Telreto.ProjectD.Framework.Events;
-using Telreto.ProjectD.Framework.Extensions;
 using Telreto.ProjectD.Framework.Managers;
 using Telreto.ProjectD.Framework.Models;
 using Telreto.ProjectD.Framework.Protos;

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using Telreto.ObjectMapper;
 
 using System.Linq;
-using Telreto.ProjectD.Framework.Commons;
 using Telreto.ProjectD.Framework.Managers;
 using Telreto.ProjectD.Framework.Tables;
 using Telreto.ProjectD.Framework.Types;

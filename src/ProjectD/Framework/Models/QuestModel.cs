@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Telreto.ProjectD.Application;
 using Telreto.ProjectD.Framework.Managers;
 using Telreto.ProjectD.Framework.Tables;
 using Telreto.ProjectD.Framework.Protos;

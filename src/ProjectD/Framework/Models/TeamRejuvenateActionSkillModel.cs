@@ -6,7 +6,6 @@ using Telreto.ObjectMapper;
 using Telreto.ProjectD.Framework.Controllers;
 using Telreto.ProjectD.Framework.Events;
 using Telreto.ProjectD.Framework.Managers;
-using Telreto.ProjectD.Framework.Utils;
 using Telreto.ProjectD.Framework.Views;
 
 namespace Telreto.ProjectD.Framework.Models

@@ -2,10 +2,7 @@ using UnityEngine;
 
 using Telreto.ObjectMapper;
 using Telreto.ProjectD.Framework;
-using Telreto.ProjectD.Framework.World;
 using Telreto.ProjectD.Framework.Configs;
-using Telreto.ProjectD.Framework.Components;
-using Telreto.ProjectD.Framework.State.GameObjects;
 
 namespace Telreto.ProjectD.Framework.Protos
 {

@@ -5,7 +5,6 @@ using Telreto.ProjectD.Framework.Types;
 using Telreto.ProjectD.Framework.Models;
 using Telreto.ProjectD.Framework.Managers;
 using Telreto.ProjectD.Framework.Configs;
-using Telreto.ProjectD.Framework.Actors;
 using Telreto.ProjectD.Framework.Tables;
 using Telreto.ProjectD.Framework.Controllers;
 using Telreto.ObjectMapper;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Telreto.ObjectMapper;
 using Telreto.ProjectD.Framework.Configs;
 using Telreto.ProjectD.Framework.Types;
-using Telreto.ProjectD.Framework.Utils;
 
 namespace Telreto.ProjectD.Framework.Tables
 {

@@ -5,7 +5,6 @@ using Telreto.ObjectMapper;
 using Telreto.ProjectD.Framework.Types;
 using Telreto.ProjectD.Framework.Protos;
 using Telreto.ProjectD.Framework.Models;
-using Telreto.ProjectD.Content.GameEvents;
 
 namespace Telreto.ProjectD.Framework.Tables
 {

@@ -1,5 +1,4 @@
 using Telreto.ProjectD.Framework.Configs;
-using Telreto.ProjectD.Framework.GameData;
 using Telreto.ProjectD.Framework.Models;
 using Telreto.ProjectD.Framework.Protos;
 using Telreto.Util;

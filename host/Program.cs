@@ -1,0 +1,7 @@
+static class Program
+{
+	static int Main(string[] args)
+	{
+		return 0;
+	}
+}
