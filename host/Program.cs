@@ -1,7 +1,184 @@
-static class Program
+// The start: a console program that plays the engine's part.
+//   dotnet run --project host -- SCENE [--data DIR]
+// It builds the named scene's objects in code (the scene builders below), runs frames until the game
+// is idle, then reads commands from standard input, one a line, each followed by frames until idle:
+//   click NAME       taps the active object of that name (the one opened last if several), as NGUI's
+//                    UICamera does: OnPress(true), OnPress(false), OnClick()
+//   type NAME TEXT   fills the input NAME with TEXT
+//   show             prints the open windows, top first, and the text of their active labels
+//   key KEYCODE      presses a key (a UnityEngine.KeyCode name) for one frame
+//   wait SECONDS     runs frames for that many seconds of game time (unscaled while paused)
+//   quit             (or the end of input) sends OnApplicationQuit and ends
+// --data DIR is Application.persistentDataPath (PlayerPrefs, saves); without it, a folder under the
+// temp folder. Log lines go to the console as they come.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using UnityEngine;
+using UnityEngine.StandIn;
+
+namespace ProjectD.Host
 {
-	static int Main(string[] args)
+	public static class Program
 	{
-		return 0;
+		/// <summary>
+		/// Scene name -> the method that builds that scene's objects, as the scene file would hold them.
+		/// The scene builders are added here.
+		/// </summary>
+		private static readonly Dictionary<string, Action> Scenes = new Dictionary<string, Action>
+		{
+		};
+
+		/// <summary>Idle: at least this many frames after a command, then no scene load or HTTP request in flight...</summary>
+		private const int MinFramesPerCommand = 3;
+
+		/// <summary>...or this many frames (30 s of game time at 30 frames a second) at most.</summary>
+		private const int MaxFramesPerCommand = 900;
+
+		private static bool s_UnknownSceneLoaded;
+
+		public static int Main(string[] args)
+		{
+			string scene = null;
+			string dataFolder = null;
+			for (int i = 0; i < args.Length; i++)
+			{
+				if (args[i] == "--data" && i + 1 < args.Length)
+					dataFolder = args[++i];
+				else if (scene == null && !args[i].StartsWith("--", StringComparison.Ordinal))
+					scene = args[i];
+				else
+					return Usage("unexpected argument '" + args[i] + "'");
+			}
+			if (scene == null)
+				return Usage("no scene named");
+			if (!Scenes.ContainsKey(scene))
+			{
+				Console.Error.WriteLine("error: unknown scene '" + scene + "'; known scenes: " + (Scenes.Count > 0 ? string.Join(", ", Scenes.Keys) : "none yet"));
+				return 1;
+			}
+
+			Engine.Reset();
+			Engine.PersistentDataPath = dataFolder ?? Path.Combine(Path.GetTempPath(), "ProjectD", "data", "files");
+			Engine.SceneBuilder = BuildScene;
+			Engine.LoadSceneNow(scene);
+			RunUntilIdle();
+
+			string line;
+			while (!Engine.QuitRequested && !s_UnknownSceneLoaded && (line = Console.In.ReadLine()) != null)
+			{
+				if (Execute(line.Trim()))
+					break;
+				RunUntilIdle();
+			}
+			Engine.SendApplicationQuit();
+			return s_UnknownSceneLoaded ? 1 : 0;
+		}
+
+		private static int Usage(string problem)
+		{
+			Console.Error.WriteLine("error: " + problem);
+			Console.Error.WriteLine("usage: dotnet run --project host -- SCENE [--data DIR]");
+			return 2;
+		}
+
+		/// <summary>Engine.SceneBuilder: every scene load, the host's first and the game's own, comes here.</summary>
+		private static void BuildScene(string name)
+		{
+			Action build;
+			if (Scenes.TryGetValue(name, out build))
+			{
+				build();
+				return;
+			}
+			Console.Out.WriteLine("error: unknown scene '" + name + "'; ending.");
+			s_UnknownSceneLoaded = true;
+		}
+
+		private static void RunUntilIdle()
+		{
+			if (!Engine.RunUntilIdle(MinFramesPerCommand, MaxFramesPerCommand))
+				Console.Out.WriteLine("note: the game is still busy (a scene load or a request in flight) after " + MaxFramesPerCommand + " frames.");
+		}
+
+		/// <summary>Runs one command; true when the host should end.</summary>
+		private static bool Execute(string line)
+		{
+			if (line.Length == 0)
+				return false;
+			string[] parts = line.Split(new[] { ' ', '\t' }, 2, StringSplitOptions.RemoveEmptyEntries);
+			string command = parts[0];
+			string rest = parts.Length > 1 ? parts[1].Trim() : "";
+			switch (command)
+			{
+				case "click":
+					Click(rest);
+					return false;
+				case "type":
+				{
+					string[] nameAndText = rest.Split(new[] { ' ', '\t' }, 2, StringSplitOptions.RemoveEmptyEntries);
+					if (nameAndText.Length == 0)
+						Console.Out.WriteLine("error: type NAME TEXT");
+					else
+						Type(nameAndText[0], nameAndText.Length > 1 ? nameAndText[1] : "");
+					return false;
+				}
+				case "show":
+					Show();
+					return false;
+				case "key":
+				{
+					KeyCode key;
+					if (rest.Length > 0 && !char.IsDigit(rest[0]) && Enum.TryParse(rest, true, out key))
+						Engine.PressKey(key);
+					else
+						Console.Out.WriteLine("error: '" + rest + "' is not a KeyCode name");
+					return false;
+				}
+				case "wait":
+				{
+					float seconds;
+					if (float.TryParse(rest, NumberStyles.Float, CultureInfo.InvariantCulture, out seconds) && seconds >= 0f)
+						Engine.Run(seconds);
+					else
+						Console.Out.WriteLine("error: wait SECONDS");
+					return false;
+				}
+				case "quit":
+					return true;
+				default:
+					Console.Out.WriteLine("error: unknown command '" + command + "' (click, type, show, key, wait, quit)");
+					return false;
+			}
+		}
+
+		/// <summary>A tap as NGUI's UICamera delivers it to the object under the finger.</summary>
+		private static void Click(string name)
+		{
+			GameObject target = Engine.FindActiveForInput(name);
+			if (target == null)
+			{
+				Console.Out.WriteLine("error: no active object named '" + name + "'");
+				return;
+			}
+			target.SendMessage("OnPress", true, SendMessageOptions.DontRequireReceiver);
+			if (target.activeInHierarchy)
+				target.SendMessage("OnPress", false, SendMessageOptions.DontRequireReceiver);
+			if (target.activeInHierarchy)
+				target.SendMessage("OnClick", SendMessageOptions.DontRequireReceiver);
+		}
+
+		/// <summary>Fills the UIInput named NAME. To be written with the NGUI stand-in.</summary>
+		private static void Type(string name, string text)
+		{
+			Console.Out.WriteLine("type: not available yet");
+		}
+
+		/// <summary>Prints the open windows, top first, and the text of their active labels. To be written with the NGUI stand-in.</summary>
+		private static void Show()
+		{
+			Console.Out.WriteLine("show: not available yet");
+		}
 	}
 }

@@ -1,0 +1,215 @@
+// Stand-in for Unity's UnityEngine (5.x), part: UnityEngine.Object (identity, "destroyed == null",
+// Instantiate, Destroy, DontDestroyOnLoad, FindObject(s)OfType).
+using System;
+using System.Collections.Generic;
+using UnityEngine.StandIn;
+
+namespace UnityEngine
+{
+	public class Object
+	{
+		private static int s_NextInstanceId;
+
+		internal int m_InstanceId;
+		internal string m_Name = "";
+		internal bool m_IsDestroyed;
+
+		public Object()
+		{
+			m_InstanceId = ++s_NextInstanceId;
+		}
+
+		public string name
+		{
+			get { return Internal_GetName(); }
+			set { Internal_SetName(value); }
+		}
+
+		internal virtual string Internal_GetName()
+		{
+			return m_Name;
+		}
+
+		internal virtual void Internal_SetName(string value)
+		{
+			m_Name = value ?? "";
+		}
+
+		public int GetInstanceID()
+		{
+			return m_InstanceId;
+		}
+
+		public override string ToString()
+		{
+			return name + " (" + GetType().FullName + ")";
+		}
+
+		public override bool Equals(object other)
+		{
+			Object otherObject = other as Object;
+			if (otherObject == null && other != null && !(other is Object))
+				return false;
+			return CompareBaseObjects(this, otherObject);
+		}
+
+		public override int GetHashCode()
+		{
+			return m_InstanceId;
+		}
+
+		private static bool CompareBaseObjects(Object a, Object b)
+		{
+			bool aIsNull = (object)a == null || a.m_IsDestroyed;
+			bool bIsNull = (object)b == null || b.m_IsDestroyed;
+			if (aIsNull || bIsNull)
+				return aIsNull && bIsNull;
+			return ReferenceEquals(a, b);
+		}
+
+		public static bool operator ==(Object x, Object y)
+		{
+			return CompareBaseObjects(x, y);
+		}
+
+		public static bool operator !=(Object x, Object y)
+		{
+			return !CompareBaseObjects(x, y);
+		}
+
+		public static implicit operator bool(Object exists)
+		{
+			return !CompareBaseObjects(exists, null);
+		}
+
+		#region Instantiate
+		public static Object Instantiate(Object original)
+		{
+			return Cloner.Instantiate(original, null, false, null, null);
+		}
+
+		public static Object Instantiate(Object original, Transform parent)
+		{
+			return Cloner.Instantiate(original, parent, false, null, null);
+		}
+
+		public static Object Instantiate(Object original, Transform parent, bool instantiateInWorldSpace)
+		{
+			return Cloner.Instantiate(original, parent, instantiateInWorldSpace, null, null);
+		}
+
+		public static Object Instantiate(Object original, Vector3 position, Quaternion rotation)
+		{
+			return Cloner.Instantiate(original, null, false, position, rotation);
+		}
+
+		public static Object Instantiate(Object original, Vector3 position, Quaternion rotation, Transform parent)
+		{
+			return Cloner.Instantiate(original, parent, false, position, rotation);
+		}
+
+		public static T Instantiate<T>(T original) where T : Object
+		{
+			return (T)Cloner.Instantiate(original, null, false, null, null);
+		}
+
+		public static T Instantiate<T>(T original, Transform parent) where T : Object
+		{
+			return (T)Cloner.Instantiate(original, parent, false, null, null);
+		}
+
+		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
+		{
+			return (T)Cloner.Instantiate(original, null, false, position, rotation);
+		}
+
+		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object
+		{
+			return (T)Cloner.Instantiate(original, parent, false, position, rotation);
+		}
+		#endregion
+
+		#region Destroy
+		/// <summary>Destroys the object at the end of the current frame (the next Step's end when called between frames).</summary>
+		public static void Destroy(Object obj)
+		{
+			Destroy(obj, 0f);
+		}
+
+		/// <summary>Destroys the object once t seconds of game time have passed, at the end of a frame.</summary>
+		public static void Destroy(Object obj, float t)
+		{
+			if ((object)obj == null)
+				return;
+			Engine.Internal_ScheduleDestroy(obj, t);
+		}
+
+		public static void DestroyImmediate(Object obj)
+		{
+			if ((object)obj == null)
+				return;
+			Engine.Internal_DestroyNow(obj);
+		}
+
+		public static void DestroyImmediate(Object obj, bool allowDestroyingAssets)
+		{
+			DestroyImmediate(obj);
+		}
+
+		/// <summary>Keeps the object's root GameObject alive through single scene loads.</summary>
+		public static void DontDestroyOnLoad(Object target)
+		{
+			GameObject go = target as GameObject;
+			if ((object)go == null && target is Component)
+				go = ((Component)target).gameObject;
+			if ((object)go == null)
+				return;
+			go.transform.root.gameObject.m_DontDestroyOnLoad = true;
+		}
+		#endregion
+
+		#region Find
+		/// <summary>Live objects of the type on active GameObjects (components and GameObjects), in creation order.</summary>
+		public static Object[] FindObjectsOfType(Type type)
+		{
+			List<Object> found = new List<Object>();
+			foreach (GameObject go in Engine.Internal_LiveObjects())
+			{
+				if (!go.activeInHierarchy)
+					continue;
+				if (type.IsInstanceOfType(go))
+				{
+					found.Add(go);
+					continue;
+				}
+				foreach (Component c in go.m_Components)
+				{
+					if (!c.m_IsDestroyed && type.IsInstanceOfType(c))
+						found.Add(c);
+				}
+			}
+			return found.ToArray();
+		}
+
+		public static T[] FindObjectsOfType<T>() where T : Object
+		{
+			Object[] found = FindObjectsOfType(typeof(T));
+			T[] result = new T[found.Length];
+			for (int i = 0; i < found.Length; i++)
+				result[i] = (T)found[i];
+			return result;
+		}
+
+		public static Object FindObjectOfType(Type type)
+		{
+			Object[] found = FindObjectsOfType(type);
+			return found.Length > 0 ? found[0] : null;
+		}
+
+		public static T FindObjectOfType<T>() where T : Object
+		{
+			return (T)FindObjectOfType(typeof(T));
+		}
+		#endregion
+	}
+}
