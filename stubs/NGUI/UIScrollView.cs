@@ -1,0 +1,116 @@
+// Stands in for NGUI (the project's modified copy): UIScrollView, on a clipped panel. Scrolling moves
+// the panel's object and shifts the panel's clip offset the other way, so the content stays put and
+// the clipped view slides over it. ResetPosition moves back to where the scroll view started and
+// Scroll(delta) moves by delta along the scroll axis. Dragging is not among the host's inputs, so
+// onDragStarted and onStoppedMoving are kept for the project but never raised. Centering on a child
+// (UICenterOnChild, UICenter) springs the view there over the next frames.
+using UnityEngine;
+
+public class UIScrollView : MonoBehaviour
+{
+	public enum Movement
+	{
+		Horizontal,
+		Vertical,
+		Unrestricted,
+		Custom,
+	}
+
+	public delegate void OnDragNotification();
+
+	public Movement movement = Movement.Horizontal;
+
+	public OnDragNotification onDragStarted;
+	public OnDragNotification onStoppedMoving;
+
+	private UIPanel _panel;
+	private bool _initDone;
+	private Vector3 _startPosition;
+	private Vector2 _startClipOffset;
+
+	private bool _springing;
+	private Vector3 _springTarget;
+	private float _springStrength;
+
+	private void Awake()
+	{
+		_Init();
+	}
+
+	private void _Init()
+	{
+		if (_initDone)
+			return;
+		_initDone = true;
+		_panel = GetComponent<UIPanel>();
+		_startPosition = transform.localPosition;
+		_startClipOffset = _panel != null ? _panel.clipOffset : Vector2.zero;
+	}
+
+	public void ResetPosition()
+	{
+		_Init();
+		_springing = false;
+		_MoveTo(_startPosition);
+	}
+
+	public void Scroll(float delta)
+	{
+		_Init();
+		_springing = false;
+		Vector3 pos = transform.localPosition;
+		if (movement == Movement.Horizontal)
+			pos.x += delta;
+		else if (movement == Movement.Vertical)
+			pos.y += delta;
+		_MoveTo(pos);
+	}
+
+	// Puts the panel's object at the local position, with the clip offset following, so the
+	// content does not move.
+	private void _MoveTo(Vector3 localPosition)
+	{
+		transform.localPosition = localPosition;
+		if (_panel != null)
+		{
+			Vector3 moved = localPosition - _startPosition;
+			_panel.clipOffset = new Vector2(_startClipOffset.x - moved.x, _startClipOffset.y - moved.y);
+		}
+	}
+
+	// Starts moving the view so the target's position comes to the centre of the clip region,
+	// along the scroll axis; the spring closes 1 - e^(-strength * dt) of the distance each frame.
+	internal void CenterOn(Transform target, float springStrength)
+	{
+		_Init();
+		if (target == null || _panel == null)
+			return;
+
+		Vector3 p = transform.InverseTransformPoint(target.position);
+		Vector2 center = _panel.clipCenter;
+		Vector3 offset = new Vector3(p.x - center.x, p.y - center.y, 0f);
+		if (movement == Movement.Horizontal)
+			offset.y = 0f;
+		else if (movement == Movement.Vertical)
+			offset.x = 0f;
+
+		_springTarget = transform.localPosition - offset;
+		_springStrength = springStrength;
+		_springing = true;
+	}
+
+	private void Update()
+	{
+		if (!_springing)
+			return;
+
+		float step = 1f - Mathf.Exp(-_springStrength * Time.unscaledDeltaTime);
+		Vector3 pos = Vector3.Lerp(transform.localPosition, _springTarget, step);
+		if ((pos - _springTarget).sqrMagnitude < 0.0001f)
+		{
+			pos = _springTarget;
+			_springing = false;
+		}
+		_MoveTo(pos);
+	}
+}

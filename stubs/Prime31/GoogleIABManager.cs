@@ -1,0 +1,73 @@
+// Stands in for Prime31's GoogleIABManager, the Android in-app billing plug-in's event hub. The
+// stand-in GoogleIAB raises these events; each fires inside the GoogleIAB call that causes it.
+using System;
+using System.Collections.Generic;
+
+namespace Prime31
+{
+	public class GoogleIABManager
+	{
+		public static event Action billingSupportedEvent;
+		public static event Action<List<GooglePurchase>, List<GoogleSkuInfo>> queryInventorySucceededEvent;
+		public static event Action<GooglePurchase> purchaseSucceededEvent;
+		public static event Action<string, int> purchaseFailedEvent;
+		public static event Action<GooglePurchase> consumePurchaseSucceededEvent;
+		public static event Action<string> consumePurchaseFailedEvent;
+
+		// The stand-in never raises these: billing is always supported, the product query never
+		// fails, and no purchase waits for the game to check its signature.
+#pragma warning disable 0067
+		public static event Action<string> billingNotSupportedEvent;
+		public static event Action<string> queryInventoryFailedEvent;
+		public static event Action<string, string> purchaseCompleteAwaitingVerificationEvent;
+#pragma warning restore 0067
+
+		internal static void RaiseBillingSupported()
+		{
+			if (billingSupportedEvent != null)
+			{
+				billingSupportedEvent();
+			}
+		}
+
+		internal static void RaiseQueryInventorySucceeded(List<GooglePurchase> purchases, List<GoogleSkuInfo> skus)
+		{
+			if (queryInventorySucceededEvent != null)
+			{
+				queryInventorySucceededEvent(purchases, skus);
+			}
+		}
+
+		internal static void RaisePurchaseSucceeded(GooglePurchase purchase)
+		{
+			if (purchaseSucceededEvent != null)
+			{
+				purchaseSucceededEvent(purchase);
+			}
+		}
+
+		internal static void RaisePurchaseFailed(string error, int response)
+		{
+			if (purchaseFailedEvent != null)
+			{
+				purchaseFailedEvent(error, response);
+			}
+		}
+
+		internal static void RaiseConsumePurchaseSucceeded(GooglePurchase purchase)
+		{
+			if (consumePurchaseSucceededEvent != null)
+			{
+				consumePurchaseSucceededEvent(purchase);
+			}
+		}
+
+		internal static void RaiseConsumePurchaseFailed(string error)
+		{
+			if (consumePurchaseFailedEvent != null)
+			{
+				consumePurchaseFailedEvent(error);
+			}
+		}
+	}
+}
