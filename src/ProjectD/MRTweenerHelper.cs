@@ -2,14 +2,14 @@ using UnityEngine;
 
 namespace Telreto.ProjectD
 {
-    public class MRTweenerHelper
+    public static class MRTweenerHelper
     {
 
         /// <summary>
         /// Looks on the view's own object first, then its children; returns null when neither has
         /// one.
         /// </summary>
-        public static Telreto.UI.MRTweener FindTweener(UIView view)
+        public static Telreto.UI.MRTweener FindTweener(this UIView view)
         {
             Telreto.UI.MRTweener tweener = null;
             tweener = view.gameObject.GetComponent<Telreto.UI.MRTweener>();
@@ -24,7 +24,7 @@ namespace Telreto.ProjectD
         /// Arguments fill the delegate's parameter slots in order and must not be null, since each
         /// one's runtime type is read.
         /// </summary>
-        public static void BindOnFinishedEvent(Telreto.UI.MRTweener tweener, MonoBehaviour receiver, string methodName, params object[] vargs)
+        public static void BindOnFinishedEvent(this Telreto.UI.MRTweener tweener, MonoBehaviour receiver, string methodName, params object[] vargs)
         {
             EventDelegate del = new EventDelegate(receiver, methodName);
             for (int i = 0; i != vargs.Length; ++i)

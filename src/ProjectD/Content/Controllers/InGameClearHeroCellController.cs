@@ -40,13 +40,13 @@ namespace Telreto.ProjectD.Content.Controllers
         {
             if (TryFindFirstUIView<Telreto.UI.MRDoubleProgressBar>("_CharModel", "ExpGauge", out _expGauge))
             {
-                _expGaugeTweener = Telreto.UI.MRTweenerHelper.FindTweener(_expGauge);
-                _expSpriteTweener = Telreto.UI.MRTweenerHelper.FindTweener(_expGauge.extensiongroundWidget);
+                _expGaugeTweener = Telreto.ProjectD.MRTweenerHelper.FindTweener(_expGauge);
+                _expSpriteTweener = Telreto.ProjectD.MRTweenerHelper.FindTweener(_expGauge.extensiongroundWidget);
             }
 
             if(TryFindFirstUIView<UILabel>("_CharModel", "Level", out _level))
             {
-                _levelTweener = Telreto.UI.MRTweenerHelper.FindTweener(_level);
+                _levelTweener = Telreto.ProjectD.MRTweenerHelper.FindTweener(_level);
 
                 if(_levelTweener == null)
                 {
@@ -56,7 +56,7 @@ namespace Telreto.ProjectD.Content.Controllers
 
             if (TryFindFirstUIView<UILabel>("_CharModel", "ExpPercent", out _expPercent))
             {
-                _expPercentTweener = Telreto.UI.MRTweenerHelper.FindTweener(_expPercent);
+                _expPercentTweener = Telreto.ProjectD.MRTweenerHelper.FindTweener(_expPercent);
             }
 
             if (TryFindFirstUIView<UILabel>("_HeroRewardExp", out _heroRewardExp))
@@ -115,7 +115,7 @@ namespace Telreto.ProjectD.Content.Controllers
 
             _heroRewardExp.text = StringHelper.GetText("Format.RewardExp", 0);
 
-            Telreto.UI.MRTweener heroExpTweener = Telreto.UI.MRTweenerHelper.FindTweener(_heroRewardExp);
+            Telreto.UI.MRTweener heroExpTweener = Telreto.ProjectD.MRTweenerHelper.FindTweener(_heroRewardExp);
             if(heroExpTweener != null)
             {
                 heroExpTweener.duration = AppConfig.Instance.ExpPTTime;

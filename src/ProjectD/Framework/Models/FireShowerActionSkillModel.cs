@@ -52,7 +52,7 @@ namespace Telreto.ProjectD.Framework.Models
                 var proto = new ProjectileProto();
                 proto.ProjectileID = projectileID;
                 proto.MovingSpeed = 45f;
-                proto.EasingType = Telreto.ProjectD.Framework.Types.EasingType.QuadEaseIn;
+                proto.EasingType = Telreto.ProjectD.EasingType.QuadEaseIn;
                 proto.IsOnGuide = true;
                 _projectileProtos.Add(proto);
             }
