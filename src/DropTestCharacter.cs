@@ -36,7 +36,7 @@ public class DropTestCharacter : MonoBehaviour {
 	void Start () {
 		RunnerView.TryPrepare("bone_hero_024_oliver_01", Vector3.one, "human_onehanded_", null);
 		RunnerView.SyncLoad();
-		RunnerView.ChangeDirection(isRight: true);
+		RunnerView.ChangeDirection(right: true);
 		RunnerView.StartMoving();
 		_nextMovePos = GridHelper.ConvertCoordToVecor3(-2, 1);
 		_newPos = _nextMovePos;

@@ -32,7 +32,7 @@ public class LevelUpTest : MonoBehaviour {
 
         InGameStatistics.Instance.BindInGameModels(_model, _runnerManager.RunnerTeamModel);
         // Reset comes after binding so the HUD and statistics observe the starting experience.
-        _model.ResetExp();
+        _model.ResetExp(null);
     }
 
     /// <summary>

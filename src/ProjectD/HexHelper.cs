@@ -107,6 +107,19 @@ namespace Telreto.ProjectD
             return aroundCoord;
         }
 
+        /// <summary>
+        /// The neighbour of the cell in the direction; on an unknown direction it is (0, 0) and
+        /// the result false, as in the int form.
+        /// </summary>
+        public static bool TryGetAdjacencyCoordForDirectionType(HexCoord2 sourceCoord, DirectionType dirType, out HexCoord2 outAroundCoord)
+        {
+            int aroundX, aroundY;
+            bool result = TryGetAdjacencyCoordForDirectionType(sourceCoord.X, sourceCoord.Y, dirType, out aroundX, out aroundY);
+            outAroundCoord = new HexCoord2(aroundX, aroundY);
+
+            return result;
+        }
+
         public static bool TryGetAdjacencyCoordForDirectionType(
             int x,
             int y,

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System;
 
 using Telreto.ProjectD.Content.Managers;
+using Telreto.ProjectD.Content.Models;
 using Telreto.ProjectD.Framework;
 using Telreto.ProjectD.Framework.Controllers;
 using Telreto.ProjectD.Framework.Api;
@@ -293,7 +294,7 @@ namespace Telreto.ProjectD.Content.Controllers
 			ClearGridCell("_Enemies");
 			_enemyCellDict.Clear();
 
-			foreach( Protos.BattleProto.EnemyInfo enemyInfo in _battleProto.Enemies )
+			foreach( BattleProto.EnemyInfo enemyInfo in _battleProto.Enemies )
 			{
 				// The boss goes to the boss model view and gets no grid cell.
 				if( enemyInfo.IsBoss == true )
@@ -332,7 +333,7 @@ namespace Telreto.ProjectD.Content.Controllers
 				cellController.gameObject.SetActive( false );
 			}
 			
-            Protos.BattleProto.RewardInfo rewardInfo			= _battleProto.BattleReward;
+            BattleProto.RewardInfo rewardInfo			= _battleProto.BattleReward;
 			// Reward cells are shown only when BattleReward exists, even though the IDs come from
 			// RewardItems.
 			if( rewardInfo != null )

@@ -4,6 +4,7 @@ using Telreto.ProjectD.Framework.Api;
 using Telreto.ProjectD.Framework.Configs;
 using Telreto.ProjectD.Framework.Controllers;
 using Telreto.ProjectD.Framework.Events;
+using Telreto.ProjectD.Framework.Interfaces;
 using Telreto.ProjectD.Framework.Managers;
 using Telreto.ProjectD.Framework.Models;
 using Telreto.ProjectD.Framework.Protos;
@@ -76,7 +77,7 @@ namespace Telreto.ProjectD.Content.Controllers
 
 		protected override void _OnEnable()
 		{
-			ApiManager.RegisterToSession(SessionType.REAL_GET_INFO, _OnCampaignModelChanged, "normal_campaign", "hard_campaign");
+			ApiManager.RegisterToSession(SessionType.OutGame, _OnCampaignModelChanged, "normal_campaign", "hard_campaign");
 		}
 
 		protected override void _OnDisable()

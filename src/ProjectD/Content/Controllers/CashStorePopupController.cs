@@ -41,7 +41,7 @@ namespace Telreto.ProjectD.Content.Controllers
             // Nothing is updated on return; any change in displayed cash has to come from
             // elsewhere.
             BehaviourSingleton<ApiManager>.Instance.CallApi("dummy.add_cash", data,
-                (result) => { });
+                (result) => { }, null);
         }
 
         private void _OnClickedBuyButton2()
@@ -49,7 +49,7 @@ namespace Telreto.ProjectD.Content.Controllers
             var data = new Dictionary<string, object>();
             data.Add("cash", 400);
             BehaviourSingleton<ApiManager>.Instance.CallApi("dummy.add_cash", data,
-                (result) => { });
+                (result) => { }, null);
         }
     }
 }

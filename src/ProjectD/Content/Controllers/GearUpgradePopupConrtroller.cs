@@ -210,16 +210,16 @@ namespace Telreto.ProjectD.Content.Controllers
             string reqText = StringHelper.GetText(requiredTextKey, gearRank);
             var config = AppConfig.Instance;
             // When the upgrade is blocked by the level limit or by the upgraded state, the colors
-            // get isMaterial false; otherwise they get isMaterial true.
+            // get beAble false; otherwise they get beAble true.
             if (_gearSlotModel.IsLevelLimit == true || _gearSlotModel.IsUpgraded == true)
             {
-                _requiredBack.color = config.GetGearUpgradeBGColor(isMaterial: false);
-                reqText = config.GetGearUpgradeColor(isMaterial: false) + reqText;
+                _requiredBack.color = config.GetGearUpgradeBGColor(beAble: false);
+                reqText = config.GetGearUpgradeColor(beAble: false) + reqText;
             }
             else
             {
-                _requiredBack.color = config.GetGearUpgradeBGColor(isMaterial: true);
-                reqText = config.GetGearUpgradeColor(isMaterial: true) + reqText;
+                _requiredBack.color = config.GetGearUpgradeBGColor(beAble: true);
+                reqText = config.GetGearUpgradeColor(beAble: true) + reqText;
             }
             SetLabel("_RequiredText", reqText);
 

@@ -311,7 +311,7 @@ namespace Telreto.ProjectD.Content.Controllers
                         var worldMapTable = TableManager.Instance.WorldMapTable;
                         if (worldMapTable.TryGetSpotInfo(battleProto.WorldMapIndex, battleProto.SpotIndex, out var spotInfo) == true)
                         {
-                            if (spotInfo.SpotType == WorldSpotType.STASH)
+                            if (spotInfo.SpotType == SpotType.STASH)
                             {
                                 // A STASH spot always shows rank 3, whatever clear_rank the server
                                 // returned.

@@ -5,6 +5,7 @@ using Telreto.ProjectD.Framework.Controllers;
 using Telreto.ProjectD.Framework.Events;
 using Telreto.ProjectD.Framework.Managers;
 using Telreto.ProjectD.Framework.Models;
+using Telreto.ProjectD.Framework.Types;
 using Telreto.ProjectD.Content.Events;
 using Telreto.UI;
 using Telreto.ProjectD.Framework.Configs;

@@ -117,7 +117,7 @@ namespace Telreto.ProjectD.Content.Controllers
             _overlayType4.SetColor(Color.black);
             _overlayType4.gameObject.SetActive(true);
             _overlayType4.Reset();
-            _overlayType4.Play();
+            _overlayType4.Play(null);
         }
 
         private void _OnPlayingActionSkillOverlay(Framework.Events.ActionSkillOverlayWindowEvent ev)

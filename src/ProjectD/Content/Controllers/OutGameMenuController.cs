@@ -189,7 +189,7 @@ namespace Telreto.ProjectD.Content.Controllers
         public void OnClickedMenuButton()
         {
             // Returns before the pressing effect is cleared and before the leader moves.
-            if (_menuContentType == ContentsType.NONE)
+            if (_menuContentType == ContentsType.None)
             {
                 // 컨텐츠가 등록안된 경우, 임시 공개 컨텐츠
                 return;

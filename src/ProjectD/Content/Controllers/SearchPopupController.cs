@@ -19,6 +19,9 @@ namespace Telreto.ProjectD.Content.Controllers
 {
     public partial class SearchPopupController : WindowController
     {
+        private const string SEARCH_SINGLE_RESULT_POPUP_PATH = "UI/Popups/SearchSingleResultPopup";
+        private const string SEARCH_MULTI_RESULT_POPUP_PATH = "UI/Popups/SearchMultiResultPopup";
+
         /// <summary>
         /// These fields are cached in _OnAwake. _OnDisable and the result sequence use them without
         /// a null check, so the "_Char", "_Mon1" and "_Mon2" views must exist.
@@ -95,7 +98,7 @@ namespace Telreto.ProjectD.Content.Controllers
         {
             // Registered on enable and unregistered on disable, so search data changes refresh the
             // cells only while the window is shown.
-            ApiManager.RegisterToSession(ApiSessionType.OUT_GAME, _OnChangedSearch, "search");
+            ApiManager.RegisterToSession(SessionType.OutGame, _OnChangedSearch, "search");
             _Refresh();
         }
 
@@ -365,6 +368,84 @@ namespace Telreto.ProjectD.Content.Controllers
                 return false;
 
             return true;
+        }
+
+        /// <summary>
+        /// One reward opens the single result popup, any other count the multi result popup, with
+        /// the bonus item set and the reveal played. Returns false when the data does not parse or
+        /// the popup cannot be opened. The popup's close button closes it and puts this window back
+        /// to idle; its buy button does the same and buys the same search again.
+        /// </summary>
+        private bool _TryShowResult(string searchID, object searchRewardObject)
+        {
+            List<object> rewards;
+            string bonusItemID;
+            int bonusItemAmount;
+            if (!_TryParseRewardDataToDict(searchRewardObject, out rewards, out bonusItemID, out bonusItemAmount))
+                return false;
+
+            string charID;
+            string itemID;
+            int amount;
+            if (rewards.Count == 1)
+            {
+                SearchSingleResultPopupContoller singlePopup;
+                if (!WindowManager.TryOpenWindow(SEARCH_SINGLE_RESULT_POPUP_PATH, out singlePopup))
+                    return false;
+
+                singlePopup.BindSearchID(searchID);
+                _ParseReward(rewards[0], out charID, out itemID, out amount);
+                singlePopup.SetReward(charID, itemID, amount);
+                singlePopup.SetBonusItem(bonusItemID, bonusItemAmount);
+                singlePopup.BindButtonsEvent(
+                    () => { singlePopup.CloseWindow(); _ResetResultPlay(); _RequestSearchBuy(searchID); },
+                    () => { singlePopup.CloseWindow(); _ResetResultPlay(); });
+                singlePopup.PlayReward();
+                return true;
+            }
+
+            SearchMultiResultPopupController multiPopup;
+            if (!WindowManager.TryOpenWindow(SEARCH_MULTI_RESULT_POPUP_PATH, out multiPopup))
+                return false;
+
+            multiPopup.BindSearchID(searchID);
+            multiPopup.ClearRewardItems();
+            foreach (object rewardObject in rewards)
+            {
+                _ParseReward(rewardObject, out charID, out itemID, out amount);
+                multiPopup.AddReward(charID, itemID, amount);
+            }
+            multiPopup.RefreshRewardItems();
+            multiPopup.SetBonusItem(bonusItemID, bonusItemAmount);
+            multiPopup.BindButtonsEvent(
+                () => { multiPopup.CloseWindow(); _ResetResultPlay(); _RequestSearchBuy(searchID); },
+                () => { multiPopup.CloseWindow(); _ResetResultPlay(); });
+            multiPopup.PlayReward();
+            return true;
+        }
+
+        /// <summary>
+        /// A reward entry is {"char_id", "item_id", "amount"}: a character alone, an item alone, or
+        /// an item that belongs to a character (its memory). Absent keys give an empty ID and 1.
+        /// </summary>
+        private void _ParseReward(object rewardObject, out string charID, out string itemID, out int amount)
+        {
+            charID = string.Empty;
+            itemID = string.Empty;
+            amount = 1;
+
+            var dictReward = rewardObject as Dictionary<string, object>;
+            if (dictReward == null)
+                return;
+
+            if (dictReward.ContainsKey("char_id"))
+                charID = dictReward["char_id"] as string;
+
+            if (dictReward.ContainsKey("item_id"))
+                itemID = dictReward["item_id"] as string;
+
+            if (dictReward.ContainsKey("amount"))
+                amount = System.Convert.ToInt32(dictReward["amount"]);
         }
 
         #endregion

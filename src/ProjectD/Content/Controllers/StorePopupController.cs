@@ -37,7 +37,7 @@ namespace Telreto.ProjectD.Content.Controllers
 		/// </summary>
 		protected override void _OnEnable()
 		{
-			ApiManager.RegisterToSession(ApiManager.DataSessionType.STORE, _OnChangeStoreData, new string[]{"store"});
+			ApiManager.RegisterToSession(SessionType.OutGame, _OnChangeStoreData, new string[]{"store"});
 		}
 
 		protected override void _OnDisable()

@@ -98,6 +98,38 @@ namespace Telreto.ProjectD.Content.Controllers
 			WindowEventManager.RaiseEvent(new TeamMemberReleaseWindowEvent(_curCharModel));
 		}
 
+		/// <summary>
+		/// For parallel expedition the HP and SP gauges show the character's stats; if the stats
+		/// are unavailable the gauges keep their previous values. Other battle types hide them.
+		/// </summary>
+		private void _SetBattleTypeUI(BattleType battleType)
+		{
+			_CachingViews();
+
+			switch (battleType)
+			{
+				case BattleType.PARALLEL_EXPEDITION:
+					_remainHPprogress.gameObject.SetActive(true);
+					_spGauge1Progress.gameObject.SetActive(true);
+					_spGauge2Progress.gameObject.SetActive(true);
+
+					float remainHpValue, spGauge1Value, spGauge2Value;
+					bool canExpedition;
+					if (!_curCharModel.TryGetParallelExpeditionStat(out remainHpValue, out spGauge1Value, out spGauge2Value, out canExpedition))
+						return;
+
+					_remainHPprogress.value = remainHpValue;
+					_spGauge1Progress.value = spGauge1Value;
+					_spGauge2Progress.value = spGauge2Value;
+					break;
+				default:
+					_remainHPprogress.gameObject.SetActive(false);
+					_spGauge1Progress.gameObject.SetActive(false);
+					_spGauge2Progress.gameObject.SetActive(false);
+					break;
+			}
+		}
+
 		private void _CachingViews()
 		{
 			UIView uiView;

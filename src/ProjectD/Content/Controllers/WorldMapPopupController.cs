@@ -143,7 +143,7 @@ namespace Telreto.ProjectD.Content.Controllers
 
             // Rebinds when either campaign key changes; the handler must be unregistered in
             // _OnDisable or a disabled popup keeps receiving updates.
-            Telreto.ProjectD.Framework.Api.ApiManager.RegisterToSession(MemoryKeyValueCache.CacheType.USER, new MemoryKeyValueCache.DataChanged(_OnChangeCampaigns), new string[] { "normal_campaign", "hard_campaign" });
+            Telreto.ProjectD.Framework.Api.ApiManager.RegisterToSession(SessionType.OutGame, new MemoryKeyValueCache.DataChanged(_OnChangeCampaigns), new string[] { "normal_campaign", "hard_campaign" });
         }
 
         protected override void _OnDisable()

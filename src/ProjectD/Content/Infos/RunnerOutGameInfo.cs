@@ -385,7 +385,7 @@ namespace Telreto.ProjectD.Content.Infos
                 _onChangedPossession();
         }
 
-        public void AddCash(int cash, bool isPurchased)
+        public void AddCash(int cash, bool isPurchased = false)
         {
             if (!_gameData.IsInit) return;
 

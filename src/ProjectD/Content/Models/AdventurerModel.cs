@@ -6,6 +6,7 @@ using Telreto.ProjectD.Framework.Managers;
 using Telreto.ProjectD.Framework.Configs;
 using Telreto.ProjectD.Framework.Tables;
 using Telreto.ProjectD.Framework.Protos;
+using Telreto.ProjectD.Framework.Types;
 using Telreto.ProjectD.Content;
 using Telreto.ProjectD.Content.Types;
 using Telreto.ProjectD.Content.Managers;

@@ -743,6 +743,14 @@ namespace Telreto.ProjectD.Content.Protos
             MaxValue = max;
         }
 
+        /// <summary>
+        /// Runners have no growth level yet, so the current value is the start value (ratio 0).
+        /// </summary>
+        public float GetCurValue()
+        {
+            return GetCurValue(0f);
+        }
+
         public float GetCurValue(float ratio)
         {
             // Any ratio at or below zero returns the start value.

@@ -257,6 +257,7 @@ namespace Telreto.ProjectD.Content.Types
     {
         DEFAULT,
         MULTILINE,
+        NONE,
     }
 
     /// <summary>

@@ -299,6 +299,11 @@ namespace Telreto.ProjectD.Framework.Api
             ApiManager.Instance._RegisterToSession(order, dataChanged, subscriptionItems);
         }
 
+        public static void RegisterToSession(Types.SessionType sessionType, MemoryKeyValueCache.DataChanged dataChanged, params string[] subscriptionItems)
+        {
+            ApiManager.Instance._RegisterToSession((int)sessionType, dataChanged, subscriptionItems);
+        }
+
         public static void UnregisterFromSession(MemoryKeyValueCache.DataChanged dataChanged)
         {
             if (ApiManager.IsInstanceQuitting() == false)

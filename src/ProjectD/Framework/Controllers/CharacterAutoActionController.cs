@@ -78,7 +78,7 @@ namespace Telreto.ProjectD.Framework.Controllers
             // 설정 변경에 대한 대응
             if (ev.SettingKey == UserSetting.INGAME_AUTO_SKILL)
             {
-                _autoActionEnabled = UserConfig.Get<bool>(ev.SettingKey, false);
+                _autoActionEnabled = UserConfig.Get(ev.SettingKey, false);
             }
         }
 

@@ -261,7 +261,7 @@ namespace Telreto.ProjectD.Framework.Controllers
                 }
 
                 this.CharacterModel.SyncAllUIViews();
-                this.WindowEventManager.RaiseEvent(new Telreto.ProjectD.Content.Events.CharActionSkillEnableChangedWindowEvent(this.CharacterModel.ObjectID));
+                WindowEventManager.RaiseEvent(new Telreto.ProjectD.Content.Events.CharActionSkillEnableChangedWindowEvent(this.CharacterModel.ObjectID));
             }
         }
 
@@ -329,7 +329,7 @@ namespace Telreto.ProjectD.Framework.Controllers
             
             this.StartThinking();
 
-            this.ObjectEventManager.RaiseEvent(new CharacterResurrectedObjectEvent(
+            ObjectEventManager.RaiseEvent(new CharacterResurrectedObjectEvent(
                 this.CharacterModel,
                 this.CachedTransform,
                 this.TopTransform,
@@ -687,7 +687,7 @@ namespace Telreto.ProjectD.Framework.Controllers
             if (!this._isFirstBeShown && this.CharacterView.BodyRenderer.isVisible)
             {
                 this._isFirstBeShown = true;
-                this.ObjectEventManager.RaiseEvent(new CharacterFirstBeShownObjectEvent(this.CharacterModel.ObjectID, this.CharacterModel.TeamModel.TeamID));
+                ObjectEventManager.RaiseEvent(new CharacterFirstBeShownObjectEvent(this.CharacterModel.ObjectID, this.CharacterModel.TeamModel.TeamID));
             } 
         }
 
@@ -768,7 +768,7 @@ namespace Telreto.ProjectD.Framework.Controllers
                     if (this._isFirstTarget)
                     {
                         this._isFirstTarget = false;
-                        this.ObjectEventManager.RaiseEvent(new FirstTargetingObjectEvent(this.CharacterModel));
+                        ObjectEventManager.RaiseEvent(new FirstTargetingObjectEvent(this.CharacterModel));
                     }
 
                     var defaultAttackModel = this.CharacterModel.DefaultAttackModel;

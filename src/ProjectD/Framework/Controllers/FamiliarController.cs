@@ -109,8 +109,8 @@ namespace Telreto.ProjectD.Framework.Controllers
             ObjectEventManager.UnregisterEvent<ActorWoundedObjectEvent>(_OnDefaultAttackHit);
         }
         /// <summary>
-        /// Only physical damage dealt by the master counts as a default attack hit. Other damage
-        /// types and other givers are ignored.
+        /// Only default attack damage (DamageType.Default) dealt by the master counts as a default
+        /// attack hit. Other damage types and other givers are ignored.
         /// </summary>
         private void _OnDefaultAttackHit(ActorWoundedObjectEvent ev) 
         {
@@ -118,7 +118,7 @@ namespace Telreto.ProjectD.Framework.Controllers
             {
                 return;
             }
-            if (ev.DamageType == DamageAggregation.Types.DamageType.Physical) 
+            if (ev.DamageType == DamageType.Default) 
             {
                 _DoAction(FamiliarActionTriggerType.PER_DEFAULT_ATTACK_HIT);
             }

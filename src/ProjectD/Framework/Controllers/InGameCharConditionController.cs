@@ -126,7 +126,7 @@ public class InGameCharConditionController : WorldObjectController, IConditionTr
   /// <param name="affectValue"></param>
   /// <param name="isTimeLimited"></param>
   /// <param name="conditionProb"></param>
-  public void AddCondition(ActorModel conditionSourceModel, string sourceSkillID, string conditionID, float duration, float affectValue, bool isTimeLimited, float conditionProb = 1f)
+  public void AddCondition(ActorModel conditionSourceModel, string sourceSkillID, string conditionID, float duration, float affectValue = 0f, bool isTimeLimited = true, float conditionProb = 1f)
   {
     // Checks run in a fixed order: dead target, unknown condition ID, failed probability roll,
     // immunity, then a playing action skill. Only the last two show a balloon.

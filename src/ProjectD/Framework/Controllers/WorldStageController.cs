@@ -11,6 +11,7 @@ using Telreto.ProjectD.Framework.Protos;
 using Telreto.ProjectD.Framework.Configs;
 using Telreto.ProjectD.Framework.Models;
 using Telreto.ProjectD.Framework.Interfaces;
+using DropManager = Telreto.ProjectD.Framework.Managers.DropManager;
 
 namespace Telreto.ProjectD.Framework.Controllers
 {

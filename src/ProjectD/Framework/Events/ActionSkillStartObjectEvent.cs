@@ -3,7 +3,7 @@ namespace Telreto.ProjectD.Framework.Events
     using System.Collections.Generic;
     using UnityEngine;
 
-    using Models.ActionSkillModel;
+    using static Models.ActionSkillModel;
     using Interfaces;
 
     /// <summary>

@@ -53,7 +53,7 @@ namespace Telreto.ProjectD.Framework.Events
         /// Same as the constructor above, but the projectile aims at a ground position instead of a
         /// character.
         /// </summary>
-        public CreateProjectileObjectEvent(ProjectileProto projectileProto, IPositionRangeMatchable rangeMatch, CharacterModel sourceCharModel, Vector3 targetPos, DamageModel damageModel)
+        public CreateProjectileObjectEvent(ProjectileProto projectileProto, IPositionRangeMatchable rangeMatch, CharacterModel sourceCharModel, Vector3 targetPos, DamageModel damageModel = null)
         {
             ProjectileModel newProjectileModel = new ProjectileModel();
 

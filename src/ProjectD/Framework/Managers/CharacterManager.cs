@@ -73,15 +73,15 @@ namespace Telreto.ProjectD.Framework.Managers
 				}
 				if (isAppearInCamera){
 					// Enemy appear in camera
-					this.ObjectEventManager.RaiseEvent(
+					ObjectEventManager.RaiseEvent(
 						new InGameTutorialObjectEvent(
 							Telreto.ProjectD.Content.Types.InGameTutorialType.AP_TUTORIAL)
 						);
-					this.ObjectEventManager.RaiseEvent(
+					ObjectEventManager.RaiseEvent(
 						new InGameTutorialObjectEvent(
 							Telreto.ProjectD.Content.Types.InGameTutorialType.MANUAL_SWITCHING_TUTORIAL)
 						);
-					this.ObjectEventManager.RaiseEvent(
+					ObjectEventManager.RaiseEvent(
 						new InGameTutorialObjectEvent(
 							Telreto.ProjectD.Content.Types.InGameTutorialType.SKILL_CANCLE_TUTORIAL)
 						);
@@ -98,49 +98,49 @@ namespace Telreto.ProjectD.Framework.Managers
 		sealed
 		protected override void _RegisterEvents()
 		{
-			this.ObjectEventManager.RegisterEvent<ActorConditionObjectEvent>(this._OnCharacterConditionChanged);
-			this.ObjectEventManager.RegisterEvent<CharacterTargetBoundObjectEvent>(this._OnCharacterTargetBound);
-			this.ObjectEventManager.RegisterEvent<ActorWoundedObjectEvent>(this._OnActorWounded);
-			this.ObjectEventManager.RegisterEvent<CharacterKnockBackObjectEvent>(this._OnCharacterKnockBack);
-			this.ObjectEventManager.RegisterEvent<TeamDefeatedObjectEvent>(this._OnTeamDefeated);
-			this.ObjectEventManager.RegisterEvent<CharacterResurrectObjectEvent>(this._OnCharacterResurrect);
-			this.ObjectEventManager.RegisterEvent<CharacterTargetBindObjectEvent>(this._OnCharacterTargetBind);
-			this.ObjectEventManager.RegisterEvent<SkillTriggerObjectEvent>(this._OnSkillTrigger);
-			this.ObjectEventManager.RegisterEvent<LoadingProgressChangedObjectEvent>(this._OnLoadingProgressChanged);
-			this.ObjectEventManager.RegisterEvent<ActionSkillStartObjectEvent>(this._OnActionSkillStart);
-			this.ObjectEventManager.RegisterEvent<ActionSkillEndObjectEvent>(this._OnActionSkillEnd);
-			this.ObjectEventManager.RegisterEvent<ActionSkillSelectedObjectEvent>(this._OnActionSkillSelected);
-			this.ObjectEventManager.RegisterEvent<ActionSkillCancelObjectEvent>(this._OnActionSkillCancel);
-			this.ObjectEventManager.RegisterEvent<GroundClickedObjectEvent>(this._OnGroundClicked);
-			this.ObjectEventManager.RegisterEvent<FocusCharacteChangedObjectEvent>(this._OnFocusCharacterChanged);
-			this.ObjectEventManager.RegisterEvent<WaveStateChangedObjectEvent>(this._OnWaveStateChanged);
-			this.ObjectEventManager.RegisterEvent<ActorHighlightEvent>(this._OnActorHighlightEvent);
-			this.ObjectEventManager.RegisterEvent<ActorUnhighlightEvent>(this._OnActorUnhighlightEvent);
-			this.ObjectEventManager.RegisterEvent<ActorTriggerDetectObjectEvent>(this._OnActorTriggerDetected);
+			ObjectEventManager.RegisterEvent<ActorConditionObjectEvent>(this._OnCharacterConditionChanged);
+			ObjectEventManager.RegisterEvent<CharacterTargetBoundObjectEvent>(this._OnCharacterTargetBound);
+			ObjectEventManager.RegisterEvent<ActorWoundedObjectEvent>(this._OnActorWounded);
+			ObjectEventManager.RegisterEvent<CharacterKnockBackObjectEvent>(this._OnCharacterKnockBack);
+			ObjectEventManager.RegisterEvent<TeamDefeatedObjectEvent>(this._OnTeamDefeated);
+			ObjectEventManager.RegisterEvent<CharacterResurrectObjectEvent>(this._OnCharacterResurrect);
+			ObjectEventManager.RegisterEvent<CharacterTargetBindObjectEvent>(this._OnCharacterTargetBind);
+			ObjectEventManager.RegisterEvent<SkillTriggerObjectEvent>(this._OnSkillTrigger);
+			ObjectEventManager.RegisterEvent<LoadingProgressChangedObjectEvent>(this._OnLoadingProgressChanged);
+			ObjectEventManager.RegisterEvent<ActionSkillStartObjectEvent>(this._OnActionSkillStart);
+			ObjectEventManager.RegisterEvent<ActionSkillEndObjectEvent>(this._OnActionSkillEnd);
+			ObjectEventManager.RegisterEvent<ActionSkillSelectedObjectEvent>(this._OnActionSkillSelected);
+			ObjectEventManager.RegisterEvent<ActionSkillCancelObjectEvent>(this._OnActionSkillCancel);
+			ObjectEventManager.RegisterEvent<GroundClickedObjectEvent>(this._OnGroundClicked);
+			ObjectEventManager.RegisterEvent<FocusCharacteChangedObjectEvent>(this._OnFocusCharacterChanged);
+			ObjectEventManager.RegisterEvent<WaveStateChangedObjectEvent>(this._OnWaveStateChanged);
+			ObjectEventManager.RegisterEvent<ActorHighlightEvent>(this._OnActorHighlightEvent);
+			ObjectEventManager.RegisterEvent<ActorUnhighlightEvent>(this._OnActorUnhighlightEvent);
+			ObjectEventManager.RegisterEvent<ActorTriggerDetectObjectEvent>(this._OnActorTriggerDetected);
 		}
 
 		sealed
 		protected override void _UnregisterEvents()
 		{
-			this.ObjectEventManager.UnregisterEvent<ActorWoundedObjectEvent>(this._OnActorWounded);
-			this.ObjectEventManager.UnregisterEvent<CharacterTargetBoundObjectEvent>(this._OnCharacterTargetBound);
-			this.ObjectEventManager.UnregisterEvent<ActorConditionObjectEvent>(this._OnCharacterConditionChanged);
-			this.ObjectEventManager.UnregisterEvent<CharacterKnockBackObjectEvent>(this._OnCharacterKnockBack);
-			this.ObjectEventManager.UnregisterEvent<TeamDefeatedObjectEvent>(this._OnTeamDefeated);
-			this.ObjectEventManager.UnregisterEvent<CharacterResurrectObjectEvent>(this._OnCharacterResurrect);
-			this.ObjectEventManager.UnregisterEvent<CharacterTargetBindObjectEvent>(this._OnCharacterTargetBind);
-			this.ObjectEventManager.UnregisterEvent<SkillTriggerObjectEvent>(this._OnSkillTrigger);
-			this.ObjectEventManager.UnregisterEvent<LoadingProgressChangedObjectEvent>(this._OnLoadingProgressChanged);
-			this.ObjectEventManager.UnregisterEvent<ActionSkillStartObjectEvent>(this._OnActionSkillStart);
-			this.ObjectEventManager.UnregisterEvent<ActionSkillEndObjectEvent>(this._OnActionSkillEnd);
-			this.ObjectEventManager.UnregisterEvent<ActionSkillSelectedObjectEvent>(this._OnActionSkillSelected);
-			this.ObjectEventManager.UnregisterEvent<ActionSkillCancelObjectEvent>(this._OnActionSkillCancel);
-			this.ObjectEventManager.UnregisterEvent<GroundClickedObjectEvent>(this._OnGroundClicked);
-			this.ObjectEventManager.UnregisterEvent<FocusCharacteChangedObjectEvent>(this._OnFocusCharacterChanged);
-			this.ObjectEventManager.UnregisterEvent<WaveStateChangedObjectEvent>(this._OnWaveStateChanged);
-			this.ObjectEventManager.UnregisterEvent<ActorHighlightEvent>(this._OnActorHighlightEvent);
-			this.ObjectEventManager.UnregisterEvent<ActorUnhighlightEvent>(this._OnActorUnhighlightEvent);
-			this.ObjectEventManager.UnregisterEvent<ActorTriggerDetectObjectEvent>(this._OnActorTriggerDetected);
+			ObjectEventManager.UnregisterEvent<ActorWoundedObjectEvent>(this._OnActorWounded);
+			ObjectEventManager.UnregisterEvent<CharacterTargetBoundObjectEvent>(this._OnCharacterTargetBound);
+			ObjectEventManager.UnregisterEvent<ActorConditionObjectEvent>(this._OnCharacterConditionChanged);
+			ObjectEventManager.UnregisterEvent<CharacterKnockBackObjectEvent>(this._OnCharacterKnockBack);
+			ObjectEventManager.UnregisterEvent<TeamDefeatedObjectEvent>(this._OnTeamDefeated);
+			ObjectEventManager.UnregisterEvent<CharacterResurrectObjectEvent>(this._OnCharacterResurrect);
+			ObjectEventManager.UnregisterEvent<CharacterTargetBindObjectEvent>(this._OnCharacterTargetBind);
+			ObjectEventManager.UnregisterEvent<SkillTriggerObjectEvent>(this._OnSkillTrigger);
+			ObjectEventManager.UnregisterEvent<LoadingProgressChangedObjectEvent>(this._OnLoadingProgressChanged);
+			ObjectEventManager.UnregisterEvent<ActionSkillStartObjectEvent>(this._OnActionSkillStart);
+			ObjectEventManager.UnregisterEvent<ActionSkillEndObjectEvent>(this._OnActionSkillEnd);
+			ObjectEventManager.UnregisterEvent<ActionSkillSelectedObjectEvent>(this._OnActionSkillSelected);
+			ObjectEventManager.UnregisterEvent<ActionSkillCancelObjectEvent>(this._OnActionSkillCancel);
+			ObjectEventManager.UnregisterEvent<GroundClickedObjectEvent>(this._OnGroundClicked);
+			ObjectEventManager.UnregisterEvent<FocusCharacteChangedObjectEvent>(this._OnFocusCharacterChanged);
+			ObjectEventManager.UnregisterEvent<WaveStateChangedObjectEvent>(this._OnWaveStateChanged);
+			ObjectEventManager.UnregisterEvent<ActorHighlightEvent>(this._OnActorHighlightEvent);
+			ObjectEventManager.UnregisterEvent<ActorUnhighlightEvent>(this._OnActorUnhighlightEvent);
+			ObjectEventManager.UnregisterEvent<ActorTriggerDetectObjectEvent>(this._OnActorTriggerDetected);
 		}
 
 		/// <summary>
@@ -631,13 +631,13 @@ namespace Telreto.ProjectD.Framework.Managers
 			CharacterTable charTable = tableMgr.CharacterTable;
 			
 			CharacterProto foundCharProto;
-			if (false == charTable.TryGetCharacterProto(protoID: charID, proto: out foundCharProto))
+			if (false == charTable.TryGetCharacterProto(charID: charID, outCharacterProto: out foundCharProto))
 			{
 				yield break;
 			}
 
 			GameObject newCharPrefab;
-			if ( false == this._TryCreateProtoObject(protoID: foundCharProto.CharacterID, protoPrefab: out newCharPrefab) )
+			if ( false == this._TryCreateProtoObject(name: foundCharProto.CharacterID, outProtoObject: out newCharPrefab) )
 			{
 				yield break;
 			}
@@ -648,7 +648,7 @@ namespace Telreto.ProjectD.Framework.Managers
 			// attached to the prefab that every pooled copy is made from.
 			yield return StartCoroutine(newCharView.AsyncLoad());
 
-			CharacterController newCharController = BehaviourSingleton<CharacterFactory>.Instance.AddCharacterController(charViewPrefab: newCharPrefab, charProto: foundCharProto);
+			CharacterController newCharController = BehaviourSingleton<CharacterFactory>.Instance.AddCharacterController(targetObject: newCharPrefab, charProto: foundCharProto);
 			newCharPrefab.AddComponent<HexMover>();
 			var newCharHexMoverController = newCharPrefab.AddComponent<HexMoverController>();
 			newCharHexMoverController.BindHexMapManager(WorldStageControllable.MapManager);

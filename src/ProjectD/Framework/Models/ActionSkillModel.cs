@@ -986,10 +986,10 @@ namespace Telreto.ProjectD.Framework.Models
             float casterSectorAngle = AppConfig.Instance.ApproachableSectorAngle;
             List<string> reachableSectorObj1 = new List<string>();
             List<string> reachableSectorObj2 = new List<string>();
-            mapManager.TryGetSectorOccupyObjectList(targetCoord, isSameRow: true, searchRange: searchRange, checkRange: this._castableGridRange, checkAngle: casterSectorAngle, outOccupierObjIDs: out reachableSectorObj1);
-            mapManager.TryGetSectorOccupyObjectList(targetCoord, isSameRow: false, searchRange: searchRange, checkRange: this._castableGridRange, checkAngle: casterSectorAngle, outOccupierObjIDs: out reachableSectorObj2);
+            mapManager.TryGetSectorOccupyObjectList(targetCoord, rightSector: true, minGridRange: searchRange, maxGridRange: this._castableGridRange, angle: casterSectorAngle, objectIDsInSector: out reachableSectorObj1);
+            mapManager.TryGetSectorOccupyObjectList(targetCoord, rightSector: false, minGridRange: searchRange, maxGridRange: this._castableGridRange, angle: casterSectorAngle, objectIDsInSector: out reachableSectorObj2);
             
-            // Both row searches are merged into a single candidate set.
+            // Both sector searches, right and left, are merged into a single candidate set.
             reachableSectorObj2.AddRange(reachableSectorObj1);
 
             int minCoordDist = int.MaxValue;
@@ -1275,7 +1275,7 @@ namespace Telreto.ProjectD.Framework.Models
                 get { return this.SubTargetType == ActionSkillTargetType.MULTI; }
             }
 
-            public Telreto.ProjectD.Framework.Models.EllipseAreaChecker GetEllipseMainArea(Vector3 orgPos, Vector3 casterPos)
+            public Telreto.ProjectD.Framework.EllipseAreaChecker GetEllipseMainArea(Vector3 orgPos, Vector3 casterPos)
             {
                 var dir = Vector3.zero;
                 // Only directional areas are oriented, along caster → origin. A zero vector means
@@ -1285,9 +1285,9 @@ namespace Telreto.ProjectD.Framework.Models
                     dir = orgPos - casterPos;
                     dir.Normalize();
                 }
-                return new Telreto.ProjectD.Framework.Models.EllipseAreaChecker(this.MainAreaSize, orgPos.x, orgPos.y, dir);
+                return new Telreto.ProjectD.Framework.EllipseAreaChecker(this.MainAreaSize, orgPos.x, orgPos.y, dir);
             }
-            public Telreto.ProjectD.Framework.Models.EllipseAreaChecker GetEllipseSubArea(Vector3 orgPos, Vector3 casterPos)
+            public Telreto.ProjectD.Framework.EllipseAreaChecker GetEllipseSubArea(Vector3 orgPos, Vector3 casterPos)
             {
                 var dir = Vector3.zero;
                 if (this.SubAreaType == ActionSkillAreaType.DIRECTIVITY)
@@ -1295,7 +1295,7 @@ namespace Telreto.ProjectD.Framework.Models
                     dir = orgPos - casterPos;
                     dir.Normalize();
                 }
-                return new Telreto.ProjectD.Framework.Models.EllipseAreaChecker(this.SubAreaSize, orgPos.x, orgPos.y, dir);
+                return new Telreto.ProjectD.Framework.EllipseAreaChecker(this.SubAreaSize, orgPos.x, orgPos.y, dir);
             }
 
 

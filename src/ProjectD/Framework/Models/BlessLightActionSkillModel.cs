@@ -105,7 +105,7 @@ namespace Telreto.ProjectD.Framework.Models
 			
 			
 			yield return _StartSkillEmphasis(playInfo, "face_angry");
-            yield return _EndSkillEmphasis(playInfo);
+            yield return _EndSkillEmphasis(playInfo, 0.25f);
 
             // This fixed pause is separate from the data-driven affect delay used below.
             yield return new WaitForSeconds(0.5f);

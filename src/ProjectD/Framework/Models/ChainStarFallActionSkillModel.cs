@@ -119,7 +119,7 @@ namespace Telreto.ProjectD.Framework.Models
             casterCharView.PlayConditionAnimation(_skillRepeatAnimation, true);
 
             yield return _StartSkillEmphasis(playInfo, "face_angry");
-            yield return _EndSkillEmphasis(playInfo);
+            yield return _EndSkillEmphasis(playInfo, 0.25f);
 
             // Runs on the character manager so the strikes continue even if the caster stops.
             yield return charMgr.StartCoroutine(_AsyncApplyStarFall(playInfo));

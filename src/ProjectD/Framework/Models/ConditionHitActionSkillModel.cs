@@ -155,7 +155,7 @@ namespace Telreto.ProjectD.Framework.Models
                         // The cancel event is sent only on a hit that landed, never on a dodge.
                         if (this._skillStat.IsSkillCancelable)
                         {
-                            ObjectEventManager.RaiseEvent(new ActionSkillCancelObjectEvent(targetModel.ObjectID));
+                            ObjectEventManager.RaiseEvent(new ActionSkillCancelObjectEvent(targetModel.ObjectID, string.Empty));
                         }
                     }
                     else

@@ -232,7 +232,7 @@ namespace Telreto.ProjectD.Framework.Models
             float speed;
             // Speed is trace length divided by duration, so any distance is covered in the given
             // time; a zero trace gives speed 0.
-            int totalTrace = HexHelper.Trace(mover.CurrentFrameCoord, targetCoord);
+            int totalTrace = HexHelper.Trace(mover.CurrentFrameCoord, targetCoord, int.MaxValue);
             speed = (float)totalTrace / (float)duration;
             if (mover.TryStartMoving(targetCoord, speed, easingType))
             {

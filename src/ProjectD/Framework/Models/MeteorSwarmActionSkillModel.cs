@@ -185,7 +185,7 @@ namespace Telreto.ProjectD.Framework.Models
             // The area ellipse is built from the landing position's x and y.
             EllipseAreaChecker           areaChecker = new EllipseAreaChecker(this._skillStat.AreaSize, 
                                                                               finalPosition.x, 
-                                                                              finalPosition.y);
+                                                                              finalPosition.y, Vector3.zero);
 
             if (false == charMgr.TryFindSkillAreaControllers(this._casterCharModel.TeamID, 
                                                              false,     // 적을 포함해서 찾아 주세요

@@ -12,7 +12,6 @@ using Telreto.ProjectD.Framework.Configs;
 using Telreto.ProjectD.Framework.Managers;
 using Telreto.ProjectD.Framework.Models;
 using Telreto.ProjectD.Framework.Protos;
-using Telreto.ProjectD.Framework.Protos.BattleProto;
 using Telreto.ProjectD.Framework.Tables;
 using Telreto.ProjectD.Framework.Types;
 using Telreto.UI;
@@ -253,7 +252,7 @@ namespace Telreto.ProjectD.Framework.Models
         /// Builds a model from enemy data without binding protos, so members that read _charProto
         /// or _exteriorProto without a null check will throw until TryPrepare is called.
         /// </summary>
-        public OutGameCharModel(EnemyInfo info)
+        public OutGameCharModel(BattleProto.EnemyInfo info)
         {
             this._charID = info.CharID;
             this._curLevel = info.Level;

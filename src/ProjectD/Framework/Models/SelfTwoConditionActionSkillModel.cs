@@ -2,6 +2,7 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using Telreto.ProjectD.Framework.Configs;
+using Telreto.ProjectD.Framework.Controllers;
 using Telreto.ProjectD.Framework.Events;
 using Telreto.ProjectD.Framework.Factories;
 using Telreto.ProjectD.Framework.Managers;

@@ -102,7 +102,7 @@ namespace Telreto.ProjectD.Framework.Models
 			}
 
 			// The caster always dies at the end, even when no target was hit.
-			charModel.ForcedDie();
+			charModel.ForcedDie( null );
 		}
 	}
 }

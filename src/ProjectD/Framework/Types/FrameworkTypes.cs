@@ -165,6 +165,7 @@ namespace Telreto.ProjectD.Framework.Types
         RUINS,
         COLONY,
         PARALLEL_EXPEDITION,
+        CHALLENGE,
     }
 
     public enum CharacterClassType
@@ -209,6 +210,7 @@ namespace Telreto.ProjectD.Framework.Types
         SkillDamage,
         ConditionDamage,
         AOEDamage,
+        ItemDamage,
     }
 
     /// <summary>
@@ -348,6 +350,17 @@ namespace Telreto.ProjectD.Framework.Types
         SkillRecovery,
         AOERecovery,
         WaveRecover,
+        None,
+    }
+
+    /// <summary>
+    /// The order in which session data listeners run after an api response changes the cached
+    /// data: the user model registers at 0 and rebuilds its models first, then the out-game
+    /// windows, which read those models.
+    /// </summary>
+    public enum SessionType
+    {
+        OutGame = 1,
     }
 
     public enum SkillTriggerType
@@ -386,6 +399,8 @@ namespace Telreto.ProjectD.Framework.Types
     {
         FIELD,
         DUNGEON,
+        NONE,
+        STASH,
     }
 
     /// <summary>
@@ -494,5 +509,6 @@ namespace Telreto.ProjectD.Framework.Types
         NONE,
         OUTGAME_HUD,
         INGAME_HUD,
+        POPUP_ALWAYS_FRONT,
     }
 }
