@@ -17,6 +17,7 @@ using System.Globalization;
 using System.IO;
 using UnityEngine;
 using UnityEngine.StandIn;
+using Telreto.ProjectD.Framework.Controllers;
 
 namespace ProjectD.Host
 {
@@ -157,28 +158,39 @@ namespace ProjectD.Host
 		private static void Click(string name)
 		{
 			GameObject target = Engine.FindActiveForInput(name);
-			if (target == null)
-			{
-				Console.Out.WriteLine("error: no active object named '" + name + "'");
-				return;
-			}
-			target.SendMessage("OnPress", true, SendMessageOptions.DontRequireReceiver);
-			if (target.activeInHierarchy)
-				target.SendMessage("OnPress", false, SendMessageOptions.DontRequireReceiver);
-			if (target.activeInHierarchy)
-				target.SendMessage("OnClick", SendMessageOptions.DontRequireReceiver);
+			if (target == null || !NGUIHostInput.Tap(target))
+				Console.Out.WriteLine("error: no active object named '" + name + "' takes a tap");
 		}
 
-		/// <summary>Fills the UIInput named NAME. To be written with the NGUI stand-in.</summary>
+		/// <summary>Fills the UIInput named NAME and submits it, as NGUI does on Enter.</summary>
 		private static void Type(string name, string text)
 		{
-			Console.Out.WriteLine("type: not available yet");
+			GameObject target = Engine.FindActiveForInput(name);
+			if (target == null || !NGUIHostInput.Type(target, text))
+				Console.Out.WriteLine("error: no active input named '" + name + "'");
 		}
 
-		/// <summary>Prints the open windows, top first, and the text of their active labels. To be written with the NGUI stand-in.</summary>
+		/// <summary>Prints the open windows, top (highest panel depth) first, and the text of their active labels.</summary>
 		private static void Show()
 		{
-			Console.Out.WriteLine("show: not available yet");
+			var windows = new List<WindowController>();
+			foreach (var window in UnityEngine.Object.FindObjectsOfType<WindowController>())
+			{
+				if (window.gameObject.activeInHierarchy)
+					windows.Add(window);
+			}
+			windows.Sort((a, b) => b.CalcMaxPanelDepth().CompareTo(a.CalcMaxPanelDepth()));
+			if (windows.Count == 0)
+				Console.Out.WriteLine("(no open window)");
+			foreach (var window in windows)
+			{
+				Console.Out.WriteLine("[" + window.name + "]");
+				foreach (var label in window.GetComponentsInChildren<UILabel>())
+				{
+					if (label.enabled && !string.IsNullOrEmpty(label.text))
+						Console.Out.WriteLine("  " + label.name + ": " + label.text.Replace("\n", " / "));
+				}
+			}
 		}
 	}
 }
