@@ -32,7 +32,7 @@ namespace Telreto.ProjectD.Framework.Models
         protected bool _isIgnoreSkillOverlay;
         protected bool _isPlayLandscapeOverlay = true;
         private Telreto.ProjectD.Framework.Protos.SkillTextProto _skillTextProto;
-        private Telreto.ProjectD.Framework.Protos.SkillElementalProto _skillElementalProto;
+        protected Telreto.ProjectD.Framework.Protos.SkillElementalProto _skillElementalProto;
         private bool _isCanceled;
 
         private bool _isTargetActor;

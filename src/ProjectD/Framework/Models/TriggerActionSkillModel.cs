@@ -57,6 +57,7 @@ namespace Telreto.ProjectD.Framework.Models
         /// </summary>
         public override bool TryPrepare()
         {
+            _skillElementalProto = Managers.TableManager.Instance.SkillElementalTable.GetSkillElementalProto(ElementalType);
             return _triggerActionSkillProto != null;
         }
 
