@@ -14,7 +14,6 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
-using System.IO;
 using UnityEngine;
 using UnityEngine.StandIn;
 using Telreto.ProjectD.Framework.Controllers;
@@ -61,7 +60,8 @@ namespace ProjectD.Host
 			}
 
 			Engine.Reset();
-			Engine.PersistentDataPath = dataFolder ?? Path.Combine(Path.GetTempPath(), "ProjectD", "data", "files");
+			if (dataFolder != null)
+				Engine.PersistentDataPath = dataFolder;
 			Engine.SceneBuilder = BuildScene;
 			Engine.LoadSceneNow(scene);
 			RunUntilIdle();
@@ -173,12 +173,8 @@ namespace ProjectD.Host
 		/// <summary>Prints the open windows, top (highest panel depth) first, and the text of their active labels.</summary>
 		private static void Show()
 		{
-			var windows = new List<WindowController>();
-			foreach (var window in UnityEngine.Object.FindObjectsOfType<WindowController>())
-			{
-				if (window.gameObject.activeInHierarchy)
-					windows.Add(window);
-			}
+			// FindObjectsOfType finds only those on active objects: the open windows.
+			var windows = new List<WindowController>(UnityEngine.Object.FindObjectsOfType<WindowController>());
 			windows.Sort((a, b) => b.CalcMaxPanelDepth().CompareTo(a.CalcMaxPanelDepth()));
 			if (windows.Count == 0)
 				Console.Out.WriteLine("(no open window)");

@@ -87,23 +87,18 @@ namespace Telreto.ObjectMapper
 			return null;
 		}
 
+		/// <summary>
+		/// The registered IList function fills a List of the element type, which is copied into the array.
+		/// </summary>
 		object _UnmarshallArray(Type type, object data)
 		{
-			IList srcList = data as IList;
-			if (srcList == null)
-			{
-				LogUnmarshallError(string.Format("Data format is not valid for {0}.", type.Name), null);
-				return null;
-			}
-
 			Type elementType = type.GetElementType();
-			Array realArray = Array.CreateInstance(elementType, srcList.Count);
-			for (int i = 0; i < srcList.Count; ++i)
-			{
-				PushIndexToKeyStack(i);
-				realArray.SetValue(Unmarshall(elementType, srcList[i]), i);
-				PopFromKeyStack();
-			}
+			IList list = (IList)Unmarshall(typeof(List<>).MakeGenericType(elementType), data);
+			if (list == null)
+				return null;
+
+			Array realArray = Array.CreateInstance(elementType, list.Count);
+			list.CopyTo(realArray, 0);
 			return realArray;
 		}
 

@@ -1,13 +1,13 @@
 namespace Telreto.ObjectMapper
 {
 	/// <summary>
-	/// JSON text to mapped objects and back, through MiniJson and CollectionObjectMapper.
+	/// JSON text to mapped objects and back, through MiniJson and ObjectMapperHelper.
 	/// </summary>
 	public static class JsonObjectMapper
 	{
 		public static string Serialize(object obj)
 		{
-			return MiniJson.Serialize(new CollectionObjectMapper().Marshall(obj));
+			return MiniJson.Serialize(ObjectMapperHelper.Marshall(obj));
 		}
 
 		/// <summary>
@@ -15,15 +15,7 @@ namespace Telreto.ObjectMapper
 		/// </summary>
 		public static T Deserialize<T>(string json)
 		{
-			object data = MiniJson.Deserialize(json);
-			if (data == null)
-				return default(T);
-
-			object result = new CollectionObjectMapper().Unmarshall(typeof(T), data);
-			if (result == null)
-				return default(T);
-
-			return (T)result;
+			return ObjectMapperHelper.Unmarshall<T>(MiniJson.Deserialize(json));
 		}
 	}
 }

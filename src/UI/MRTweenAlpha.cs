@@ -21,11 +21,6 @@ namespace Telreto.UI
 
         private UIRect mRect = null;
 
-        public UIRect cachedRect
-        {
-            get { return mRect; }
-        }
-
         public override void BindGameObject(GameObject go)
         {
             mRect = go.GetComponent<UIRect>();
@@ -36,24 +31,12 @@ namespace Telreto.UI
             }
         }
 
-        public float value
-        {
-            get
-            {
-                return mRect.alpha;
-            }
-            set
-            {
-                // Writes do nothing while no widget or panel is bound.
-                if (mRect == null) return;
-                mRect.alpha = value;
-            }
-        }
-
         public override void ApplyFactor(float factor, bool isFinished)
         {
+            // Does nothing while no widget or panel is bound.
+            if (mRect == null) return;
             // Unclamped linear blend, e.g. from 0, to 1, factor 0.25 gives an alpha of 0.25.
-            value = from * (1f - factor) + to * factor;
+            mRect.alpha = from * (1f - factor) + to * factor;
         }
     }
 }

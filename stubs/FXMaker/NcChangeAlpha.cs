@@ -1,6 +1,5 @@
 // Stand-in for FXMaker's NcChangeAlpha: fades an effect's alpha from one value to another after a
-// delay. It keeps the fade's settings and when it was last restarted; nothing is drawn.
-using UnityEngine;
+// delay. It keeps the fade's settings; nothing is drawn.
 
 public class NcChangeAlpha : NcEffectBehaviour
 {
@@ -8,8 +7,6 @@ public class NcChangeAlpha : NcEffectBehaviour
 	public float m_fChangeTime;
 	public float m_fFromAlpha = 1f;
 	public float m_fToAlpha;
-
-	private float _restartTime;
 
 	public void SetChangeTime(float fDelayTime, float fChangeTime, float fFromAlpha, float fToAlpha)
 	{
@@ -20,11 +17,10 @@ public class NcChangeAlpha : NcEffectBehaviour
 	}
 
 	/// <summary>
-	/// Starts the fade over from now: m_fDelayTime later the alpha starts going from m_fFromAlpha to
-	/// m_fToAlpha over m_fChangeTime.
+	/// FXMaker starts the fade over here (m_fDelayTime later the alpha goes from m_fFromAlpha to
+	/// m_fToAlpha over m_fChangeTime); nothing is drawn, so the stand-in has no fade to start.
 	/// </summary>
 	public void Restart()
 	{
-		_restartTime = Time.time;
 	}
 }

@@ -121,14 +121,6 @@ public static class MiniJson
 		{
 			writer.WriteNumberValue((double)obj);
 		}
-		else if (obj is decimal)
-		{
-			writer.WriteNumberValue((decimal)obj);
-		}
-		else if (obj is ulong)
-		{
-			writer.WriteNumberValue((ulong)obj);
-		}
 		else if (obj is int || obj is long || obj is short || obj is byte || obj is sbyte || obj is ushort || obj is uint)
 		{
 			writer.WriteNumberValue(Convert.ToInt64(obj, CultureInfo.InvariantCulture));

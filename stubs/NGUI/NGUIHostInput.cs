@@ -2,7 +2,7 @@
 // screen, given by the console host instead. Entry points for the host:
 //   NGUIHostInput.Tap(GameObject go): a tap on go, as UICamera delivers one: OnPress(true),
 //     OnPress(false), then OnClick() sent to go's components (each only while go is still active),
-//     with UICamera.currentTouch (current and pressed = go), hoveredObject and selectedObject set.
+//     with UICamera.currentTouch (current and pressed = go) and hoveredObject set.
 //     An object that is inactive, or whose colliders are all disabled, cannot be touched: false.
 //   NGUIHostInput.Type(GameObject go, string text): types text into the UIInput on go, as typing and
 //     then Enter do: the value becomes text (cut to its characterLimit; onChange runs), then Submit
@@ -24,7 +24,6 @@ public static class NGUIHostInput
 		UICamera.lastHit.point = go.transform.position;
 		UICamera.currentTouch = touch;
 		UICamera.hoveredObject = go;
-		UICamera.selectedObject = go;
 		try
 		{
 			_Notify(go, "OnPress", true);
@@ -48,7 +47,6 @@ public static class NGUIHostInput
 		if (input == null || !NGUITools.GetActive(input))
 			return false;
 
-		UICamera.selectedObject = go;
 		input.value = text;
 		input.Submit();
 		return true;

@@ -1,7 +1,7 @@
 // Stands in for NGUI (the project's modified copy): UIButtonColor. A button keeps its state (normal,
 // hover, pressed, disabled) and gives its target widget the colour of that state: the widget's own
-// colour when normal. A press turns it pressed and the release turns it back to normal. Nothing is
-// drawn or animated.
+// colour when normal (or hovered, which a touch never is). A press turns it pressed and the release
+// turns it back to normal. Nothing is drawn or animated.
 using UnityEngine;
 
 public class UIButtonColor : UIWidgetContainer
@@ -16,7 +16,6 @@ public class UIButtonColor : UIWidgetContainer
 
 	// The object whose widget takes the state colours; this object when not set.
 	public GameObject tweenTarget;
-	public Color hover = new Color(225f / 255f, 200f / 255f, 150f / 255f, 1f);
 	public Color pressed = new Color(183f / 255f, 163f / 255f, 123f / 255f, 1f);
 	public Color disabledColor = Color.grey;
 
@@ -60,7 +59,6 @@ public class UIButtonColor : UIWidgetContainer
 
 		switch (state)
 		{
-			case State.Hover: mWidget.color = hover; break;
 			case State.Pressed: mWidget.color = pressed; break;
 			case State.Disabled: mWidget.color = disabledColor; break;
 			default: mWidget.color = _defaultColor; break;

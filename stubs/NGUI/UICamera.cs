@@ -1,7 +1,7 @@
 // Stands in for NGUI (the project's modified copy): UICamera, NGUI's input dispatcher. There is no
 // screen to raycast: input comes from the host through NGUIHostInput, which sets the state kept here
-// (the touch being handled, the hovered and selected objects, the last hit) around the messages it
-// sends. Every host input is a touch.
+// (the touch being handled, the hovered object, the last hit) around the messages it sends. Every
+// host input is a touch.
 using UnityEngine;
 
 public class UICamera : MonoBehaviour
@@ -28,9 +28,6 @@ public class UICamera : MonoBehaviour
 
 	// The object under the touch while it is down; null otherwise, as a touch has no hover.
 	public static GameObject hoveredObject;
-
-	// The object last pressed.
-	public static GameObject selectedObject;
 
 	public static ControlScheme currentScheme
 	{

@@ -45,24 +45,27 @@ public class UIGrid : UIWidgetContainer
 
 	public List<Transform> GetChildList()
 	{
-		Transform myTrans = transform;
+		return GetChildList(transform, hideInactive, arrangement == Arrangement.CellSnap ? Sorting.None : sorting);
+	}
+
+	// The children of parent (only the active ones with hideInactive), sorted by name or by
+	// position; UITable lays out the same list.
+	internal static List<Transform> GetChildList(Transform parent, bool hideInactive, Sorting sorting)
+	{
 		List<Transform> list = new List<Transform>();
-		for (int i = 0; i < myTrans.childCount; ++i)
+		for (int i = 0; i < parent.childCount; ++i)
 		{
-			Transform t = myTrans.GetChild(i);
+			Transform t = parent.GetChild(i);
 			if (!hideInactive || t.gameObject.activeInHierarchy)
 				list.Add(t);
 		}
 
-		if (arrangement != Arrangement.CellSnap)
-		{
-			if (sorting == Sorting.Alphabetic)
-				list.Sort((a, b) => string.Compare(a.name, b.name));
-			else if (sorting == Sorting.Horizontal)
-				list.Sort((a, b) => a.localPosition.x.CompareTo(b.localPosition.x));
-			else if (sorting == Sorting.Vertical)
-				list.Sort((a, b) => b.localPosition.y.CompareTo(a.localPosition.y));
-		}
+		if (sorting == Sorting.Alphabetic)
+			list.Sort((a, b) => string.Compare(a.name, b.name));
+		else if (sorting == Sorting.Horizontal)
+			list.Sort((a, b) => a.localPosition.x.CompareTo(b.localPosition.x));
+		else if (sorting == Sorting.Vertical)
+			list.Sort((a, b) => b.localPosition.y.CompareTo(a.localPosition.y));
 		return list;
 	}
 

@@ -129,18 +129,15 @@ public class UIProgressBar : UIWidgetContainer
 	{
 		Upgrade();
 
-		if (Application.isPlaying)
-		{
-			if (mBG != null)
-				mBG.autoResizeBoxCollider = true;
-			OnStart();
+		if (mBG != null)
+			mBG.autoResizeBoxCollider = true;
+		OnStart();
 
-			if (current == null && onChange != null)
-			{
-				current = this;
-				EventDelegate.Execute(onChange);
-				current = null;
-			}
+		if (current == null)
+		{
+			current = this;
+			EventDelegate.Execute(onChange);
+			current = null;
 		}
 
 		ForceUpdate();
@@ -162,22 +159,9 @@ public class UIProgressBar : UIWidgetContainer
 			ForceUpdate();
 	}
 
+	// Unity sends it from the editor only, so it never runs here; the double progress bar overrides it.
 	protected virtual void OnValidate()
 	{
-		if (NGUITools.GetActive(this))
-		{
-			Upgrade();
-			mIsDirty = true;
-		}
-
-		mValue = Mathf.Clamp01(mValue);
-		if (numberOfSteps < 0)
-			numberOfSteps = 0;
-		else if (numberOfSteps > 100)
-			numberOfSteps = 100;
-
-		if (NGUITools.GetActive(this))
-			ForceUpdate();
 	}
 
 	public virtual void ForceUpdate()

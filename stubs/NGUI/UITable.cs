@@ -58,30 +58,11 @@ public class UITable : UIWidgetContainer
 		enabled = false;
 	}
 
-	private List<Transform> _GetChildList()
-	{
-		Transform myTrans = transform;
-		List<Transform> list = new List<Transform>();
-		for (int i = 0; i < myTrans.childCount; ++i)
-		{
-			Transform t = myTrans.GetChild(i);
-			if (!hideInactive || t.gameObject.activeInHierarchy)
-				list.Add(t);
-		}
-
-		if (sorting == Sorting.Alphabetic)
-			list.Sort((a, b) => string.Compare(a.name, b.name));
-		else if (sorting == Sorting.Horizontal)
-			list.Sort((a, b) => a.localPosition.x.CompareTo(b.localPosition.x));
-		else if (sorting == Sorting.Vertical)
-			list.Sort((a, b) => b.localPosition.y.CompareTo(a.localPosition.y));
-		return list;
-	}
-
 	public virtual void Reposition()
 	{
 		_reposition = false;
-		List<Transform> children = _GetChildList();
+		// The two Sorting enums list the same orders.
+		List<Transform> children = UIGrid.GetChildList(transform, hideInactive, (UIGrid.Sorting)sorting);
 		if (children.Count == 0)
 			return;
 

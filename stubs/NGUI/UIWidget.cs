@@ -103,11 +103,7 @@ public class UIWidget : UIRect
 
 	public virtual Vector2 localSize
 	{
-		get
-		{
-			Vector3[] corners = localCorners;
-			return new Vector2(corners[2].x - corners[0].x, corners[2].y - corners[0].y);
-		}
+		get { return new Vector2(mWidth, mHeight); }
 	}
 
 	// Nothing is drawn, so there is no geometry to rebuild.

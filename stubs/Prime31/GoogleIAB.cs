@@ -1,7 +1,7 @@
 // Stands in for Prime31's GoogleIAB, the Android in-app billing plug-in. No store is reached and
 // nothing is paid: billing is supported, the product list loads, and every purchase fails as not
 // paid, unless a test's own call (GoogleIAB.TestGrantNextPurchase) lets the next one succeed. The
-// licence key passed to init is only recorded; no signature is made or checked. Events fire through
+// licence key passed to init is not used; no signature is made or checked. Events fire through
 // GoogleIABManager inside the call that causes them.
 using System.Collections.Generic;
 using UnityEngine;
@@ -14,8 +14,6 @@ namespace Prime31
 		private const int BILLING_RESPONSE_RESULT_USER_CANCELED = 1;
 		private const int BILLING_RESPONSE_RESULT_ITEM_ALREADY_OWNED = 7;
 
-		private static string _publicKey;
-		private static bool _autoVerifySignatures;
 		private static bool _grantNextPurchase;
 		private static Dictionary<string, GooglePurchase> _ownedPurchases = new Dictionary<string, GooglePurchase>();
 
@@ -29,14 +27,15 @@ namespace Prime31
 
 		public static void init(string publicKey)
 		{
-			_publicKey = publicKey;
 			Debug.Log("GoogleIAB init");
 			GoogleIABManager.RaiseBillingSupported();
 		}
 
+		/// <summary>
+		/// No signature is made, so there is none to verify.
+		/// </summary>
 		public static void setAutoVerifySignatures(bool shouldVerify)
 		{
-			_autoVerifySignatures = shouldVerify;
 		}
 
 		/// <summary>

@@ -14,10 +14,5 @@ namespace Prime31
 		public string productId { get; private set; }
 		public string title { get; private set; }
 		public string price { get; private set; }
-
-		public override string ToString()
-		{
-			return string.Format("<GoogleSkuInfo> productId: {0}, title: {1}, price: {2}", productId, title, price);
-		}
 	}
 }

@@ -12,10 +12,5 @@ namespace Spine
 		}
 
 		public string Name { get { return _name; } }
-
-		public override string ToString()
-		{
-			return _name;
-		}
 	}
 }

@@ -4,25 +4,11 @@ namespace Spine
 {
 	public class Bone
 	{
-		private readonly string _name;
-
-		internal Bone(string name)
-		{
-			_name = name;
-		}
-
-		internal string Name { get { return _name; } }
-
 		/// <summary>
 		/// Position in skeleton space; always the origin, as no animation moves a placeholder bone.
 		/// </summary>
-		public float WorldX { get; private set; }
+		public float WorldX { get { return 0f; } }
 
-		public float WorldY { get; private set; }
-
-		public override string ToString()
-		{
-			return _name;
-		}
+		public float WorldY { get { return 0f; } }
 	}
 }

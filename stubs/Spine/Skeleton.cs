@@ -1,6 +1,7 @@
 // Stand-in for spine-csharp's Spine.Skeleton (Spine runtime 2.x-3.0): one skeleton instance made
 // from placeholder SkeletonData. Like the data, it has every bone, slot and attachment asked for by
-// a non-empty name; bones stay at the origin and slots start with no attachment.
+// a non-empty name; bones stay at the origin and slots start with no attachment. Only the slots are
+// kept, as only they hold state (the attachment shown).
 using System;
 using System.Collections.Generic;
 
@@ -9,9 +10,7 @@ namespace Spine
 	public class Skeleton
 	{
 		private readonly SkeletonData _data;
-		private readonly List<Bone> _bones = new List<Bone>();
 		private readonly List<Slot> _slots = new List<Slot>();
-		private readonly Dictionary<KeyValuePair<string, string>, Attachment> _attachments = new Dictionary<KeyValuePair<string, string>, Attachment>();
 
 		public Skeleton(SkeletonData data)
 		{
@@ -39,17 +38,7 @@ namespace Spine
 				return null;
 			}
 
-			foreach (Bone bone in _bones)
-			{
-				if (bone.Name == boneName)
-				{
-					return bone;
-				}
-			}
-
-			var placeholder = new Bone(boneName);
-			_bones.Add(placeholder);
-			return placeholder;
+			return new Bone();
 		}
 
 		public Slot FindSlot(string slotName)
@@ -79,14 +68,7 @@ namespace Spine
 				return null;
 			}
 
-			var key = new KeyValuePair<string, string>(slotName, attachmentName);
-			Attachment attachment;
-			if (!_attachments.TryGetValue(key, out attachment))
-			{
-				attachment = new Attachment(attachmentName);
-				_attachments.Add(key, attachment);
-			}
-			return attachment;
+			return new Attachment(attachmentName);
 		}
 
 		/// <summary>

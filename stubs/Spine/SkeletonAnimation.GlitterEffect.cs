@@ -33,11 +33,6 @@ public partial class SkeletonAnimation
 	/// </summary>
 	public void DisableEffectShader()
 	{
-		if (_effectShader == null)
-		{
-			return;
-		}
-
 		_effectShader = null;
 		_effectColors.Clear();
 		_effectFloats.Clear();

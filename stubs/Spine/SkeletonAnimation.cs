@@ -3,7 +3,7 @@
 using UnityEngine;
 using Spine;
 
-public partial class SkeletonAnimation : SkeletonRenderer, ISkeletonAnimation
+public partial class SkeletonAnimation : SkeletonRenderer
 {
 	public float timeScale = 1f;
 
@@ -20,12 +20,6 @@ public partial class SkeletonAnimation : SkeletonRenderer, ISkeletonAnimation
 
 	[SerializeField]
 	private string _animationName;
-
-	public event UpdateBonesDelegate UpdateLocal;
-
-	public event UpdateBonesDelegate UpdateWorld;
-
-	public event UpdateBonesDelegate UpdateComplete;
 
 	/// <summary>
 	/// The name of the animation on track 0, or null when none plays. Setting a name plays it on
@@ -91,18 +85,5 @@ public partial class SkeletonAnimation : SkeletonRenderer, ISkeletonAnimation
 		float deltaTime = Time.deltaTime * timeScale;
 		skeleton.Update(deltaTime);
 		state.Update(deltaTime);
-
-		if (UpdateLocal != null)
-		{
-			UpdateLocal(this);
-		}
-		if (UpdateWorld != null)
-		{
-			UpdateWorld(this);
-		}
-		if (UpdateComplete != null)
-		{
-			UpdateComplete(this);
-		}
 	}
 }

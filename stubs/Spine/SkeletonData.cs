@@ -9,6 +9,12 @@ namespace Spine
 		private const float PLACEHOLDER_ANIMATION_DURATION = 1f;
 
 		private readonly ExposedList<Animation> _animations = new ExposedList<Animation>();
+		private readonly List<SkeletonDataAsset.EventKey> _eventKeys;
+
+		public SkeletonData(List<SkeletonDataAsset.EventKey> eventKeys)
+		{
+			_eventKeys = eventKeys;
+		}
 
 		/// <summary>
 		/// The animations asked for so far (see FindAnimation); empty for fresh data.
@@ -17,8 +23,8 @@ namespace Spine
 
 		/// <summary>
 		/// The placeholder has an animation for every non-empty name it is asked for: the first ask
-		/// makes it, one second long and with no events, and later asks get the same one. A null or
-		/// empty name finds nothing.
+		/// makes it, one second long, with the events its asset keys on that name, and later asks
+		/// get the same one. A null or empty name finds nothing.
 		/// </summary>
 		public Animation FindAnimation(string animationName)
 		{
@@ -35,7 +41,16 @@ namespace Spine
 				}
 			}
 
-			var placeholder = new Animation(animationName, new List<Event>(), PLACEHOLDER_ANIMATION_DURATION);
+			var events = new List<Event>();
+			foreach (var key in _eventKeys)
+			{
+				if (key.animation == animationName)
+				{
+					events.Add(new Event(key.time, new EventData(key.name)));
+				}
+			}
+
+			var placeholder = new Animation(animationName, events, PLACEHOLDER_ANIMATION_DURATION);
 			_animations.Add(placeholder);
 			return placeholder;
 		}

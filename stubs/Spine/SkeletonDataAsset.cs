@@ -1,12 +1,28 @@
 // Stand-in for spine-unity's SkeletonDataAsset (global namespace, spine-unity 2.x-3.0): the asset a
 // SkeletonRenderer gets its skeleton data from. The skeleton art is missing, so the data is a
-// placeholder (see Spine.SkeletonData) rather than read from skeletonJSON.
+// placeholder (see Spine.SkeletonData) rather than read from skeletonJSON; the custom events that
+// the skeleton JSON would key on its animations can be listed in the asset file instead.
+using System;
+using System.Collections.Generic;
 using UnityEngine;
 using Spine;
 
 public class SkeletonDataAsset : ScriptableObject
 {
 	public TextAsset skeletonJSON;
+
+	/// <summary>
+	/// A custom event keyed on a placeholder animation: its name and its time in seconds.
+	/// </summary>
+	[Serializable]
+	public class EventKey
+	{
+		public string animation;
+		public string name;
+		public float time;
+	}
+
+	public List<EventKey> events = new List<EventKey>();
 
 	[System.NonSerialized]
 	private SkeletonData _skeletonData;
@@ -19,7 +35,7 @@ public class SkeletonDataAsset : ScriptableObject
 	{
 		if (_skeletonData == null)
 		{
-			_skeletonData = new SkeletonData();
+			_skeletonData = new SkeletonData(events);
 		}
 		return _skeletonData;
 	}

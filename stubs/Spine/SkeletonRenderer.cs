@@ -26,18 +26,6 @@ public class SkeletonRenderer : MonoBehaviour
 			return;
 		}
 
-		SkeletonData skeletonData = skeletonDataAsset.GetSkeletonData(false);
-		if (skeletonData == null)
-		{
-			return;
-		}
-		skeleton = new Skeleton(skeletonData);
-	}
-
-	/// <summary>
-	/// spine-unity builds the skeleton's mesh here; the stand-in draws nothing.
-	/// </summary>
-	public virtual void LateUpdate()
-	{
+		skeleton = new Skeleton(skeletonDataAsset.GetSkeletonData(false));
 	}
 }

@@ -16,10 +16,5 @@ namespace Spine
 		}
 
 		internal string Name { get { return _name; } }
-
-		public override string ToString()
-		{
-			return _name;
-		}
 	}
 }

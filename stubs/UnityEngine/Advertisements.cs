@@ -9,7 +9,6 @@ namespace UnityEngine.Advertisements
 	public enum ShowResult
 	{
 		Failed = 0,
-		Skipped = 1,
 		Finished = 2
 	}
 

@@ -1,6 +1,5 @@
 // Stand-in for Unity's UnityEngine (5.x), part: Time, Input, Screen, Application, SystemInfo and Debug.
 using System;
-using System.Collections.Generic;
 using System.Runtime.InteropServices;
 using System.Security.Cryptography;
 using System.Text;
@@ -13,24 +12,15 @@ namespace UnityEngine
 	{
 		public static float deltaTime { get { return (float)Engine.s_DeltaTime; } }
 		public static float unscaledDeltaTime { get { return (float)Engine.s_UnscaledDeltaTime; } }
-		public static float smoothDeltaTime { get { return (float)Engine.s_DeltaTime; } }
 		public static float time { get { return (float)Engine.s_Time; } }
-		public static float unscaledTime { get { return (float)Engine.s_UnscaledTime; } }
 		/// <summary>The sum of the unscaled frame steps (not the wall clock), so runs repeat.</summary>
 		public static float realtimeSinceStartup { get { return (float)Engine.s_UnscaledTime; } }
 		public static float timeSinceLevelLoad { get { return (float)(Engine.s_Time - Engine.s_LevelLoadTime); } }
-		public static int frameCount { get { return Engine.s_FrameCount; } }
 
 		public static float timeScale
 		{
 			get { return Engine.s_TimeScale; }
 			set { Engine.s_TimeScale = Math.Max(0f, value); }
-		}
-
-		public static float fixedDeltaTime
-		{
-			get { return Engine.s_FixedDeltaTime; }
-			set { Engine.s_FixedDeltaTime = value; }
 		}
 	}
 
@@ -39,7 +29,6 @@ namespace UnityEngine
 		Began = 0,
 		Moved = 1,
 		Stationary = 2,
-		Ended = 3,
 		Canceled = 4
 	}
 
@@ -47,97 +36,55 @@ namespace UnityEngine
 	{
 		public int fingerId { get; set; }
 		public Vector2 position { get; set; }
-		public Vector2 deltaPosition { get; set; }
-		public float deltaTime { get; set; }
-		public int tapCount { get; set; }
 		public TouchPhase phase { get; set; }
 	}
 
 	public class Gyroscope
 	{
 		public Quaternion attitude { get { return Quaternion.identity; } }
-		public bool enabled { get; set; }
 	}
 
-	/// <summary>Reports what the host gives (Engine.PressKey, Tap, SetTouches, SetMouse); nothing otherwise.</summary>
+	/// <summary>Reports what the host gives (Engine.PressKey, SetTouches, SetMouse); nothing otherwise.</summary>
 	public static class Input
 	{
 		private static readonly Gyroscope s_Gyro = new Gyroscope();
 
 		public static bool GetKey(KeyCode key) { return Engine.s_KeysHeld.Contains(key); }
 		public static bool GetKeyDown(KeyCode key) { return Engine.s_KeysHeld.Contains(key) && !Engine.s_KeysHeldBefore.Contains(key); }
-		public static bool GetKeyUp(KeyCode key) { return !Engine.s_KeysHeld.Contains(key) && Engine.s_KeysHeldBefore.Contains(key); }
-		public static bool GetKey(string name) { return GetKey(KeyName(name)); }
-		public static bool GetKeyDown(string name) { return GetKeyDown(KeyName(name)); }
-		public static bool GetKeyUp(string name) { return GetKeyUp(KeyName(name)); }
 
-		/// <summary>Unity's key names: "a", "1", "space", "up", "left shift", "escape"...</summary>
-		private static KeyCode KeyName(string name)
+		/// <summary>A number key by its name ("1"), as the code asks for it.</summary>
+		public static bool GetKey(string name)
 		{
-			string n = (name ?? "").Trim().ToLowerInvariant();
-			if (n.Length == 1 && n[0] >= '0' && n[0] <= '9')
-				return KeyCode.Alpha0 + (n[0] - '0');
-			switch (n)
-			{
-				case "up": return KeyCode.UpArrow;
-				case "down": return KeyCode.DownArrow;
-				case "left": return KeyCode.LeftArrow;
-				case "right": return KeyCode.RightArrow;
-				case "enter": return KeyCode.Return;
-				case "`": return KeyCode.BackQuote;
-				case "[": return KeyCode.LeftBracket;
-				case "]": return KeyCode.RightBracket;
-			}
-			KeyCode key;
-			if (Enum.TryParse(n.Replace(" ", ""), true, out key))
-				return key;
-			throw new ArgumentException("Input Key named: " + name + " is unknown");
+			if (name == null || name.Length != 1 || name[0] < '0' || name[0] > '9')
+				throw new ArgumentException("Input Key named: " + name + " is unknown");
+			return GetKey(KeyCode.Alpha0 + (name[0] - '0'));
 		}
 
-		public static bool GetMouseButton(int button) { return button >= 0 && button < 3 && Engine.s_MouseHeld[button]; }
-		public static bool GetMouseButtonDown(int button) { return GetMouseButton(button) && !Engine.s_MouseHeldBefore[button]; }
-		public static bool GetMouseButtonUp(int button) { return button >= 0 && button < 3 && !Engine.s_MouseHeld[button] && Engine.s_MouseHeldBefore[button]; }
+		/// <summary>Only the left button (0) is ever held: the host sets no other.</summary>
+		public static bool GetMouseButton(int button) { return button == 0 && Engine.s_MouseHeld; }
+		public static bool GetMouseButtonDown(int button) { return button == 0 && Engine.s_MouseHeld && !Engine.s_MouseHeldBefore; }
+		public static bool GetMouseButtonUp(int button) { return button == 0 && !Engine.s_MouseHeld && Engine.s_MouseHeldBefore; }
 		public static Vector3 mousePosition { get { return Engine.s_MousePosition; } }
 
 		public static int touchCount { get { return Engine.s_Touches.Length; } }
 		public static Touch[] touches { get { return (Touch[])Engine.s_Touches.Clone(); } }
-		public static Touch GetTouch(int index) { return Engine.s_Touches[index]; }
 		public static Gyroscope gyro { get { return s_Gyro; } }
 	}
 
 	public enum KeyCode
 	{
-		None = 0,
-		Backspace = 8,
-		Tab = 9,
-		Return = 13,
-		Pause = 19,
 		Escape = 27,
 		Space = 32,
 		Alpha0 = 48, Alpha1 = 49, Alpha2 = 50, Alpha3 = 51, Alpha4 = 52,
-		Alpha5 = 53, Alpha6 = 54, Alpha7 = 55, Alpha8 = 56, Alpha9 = 57,
 		LeftBracket = 91,
-		Backslash = 92,
 		RightBracket = 93,
 		BackQuote = 96,
-		A = 97, B = 98, C = 99, D = 100, E = 101, F = 102, G = 103, H = 104, I = 105, J = 106, K = 107, L = 108, M = 109,
-		N = 110, O = 111, P = 112, Q = 113, R = 114, S = 115, T = 116, U = 117, V = 118, W = 119, X = 120, Y = 121, Z = 122,
-		Delete = 127,
+		A = 97, D = 100, S = 115, W = 119, Z = 122,
 		UpArrow = 273,
 		DownArrow = 274,
 		RightArrow = 275,
 		LeftArrow = 276,
-		F1 = 282, F2 = 283, F3 = 284, F4 = 285, F5 = 286, F6 = 287, F7 = 288, F8 = 289, F9 = 290, F10 = 291, F11 = 292, F12 = 293,
-		RightShift = 303,
-		LeftShift = 304,
-		RightControl = 305,
-		LeftControl = 306,
-		RightAlt = 307,
-		LeftAlt = 308,
-		Menu = 319,
-		Mouse0 = 323,
-		Mouse1 = 324,
-		Mouse2 = 325
+		F11 = 292, F12 = 293
 	}
 
 	public static class SleepTimeout
@@ -155,29 +102,19 @@ namespace UnityEngine
 
 	public enum RuntimePlatform
 	{
-		OSXEditor = 0,
-		OSXPlayer = 1,
-		WindowsPlayer = 2,
-		WindowsEditor = 7,
 		IPhonePlayer = 8,
-		Android = 11,
-		LinuxPlayer = 13
+		Android = 11
 	}
 
 	public enum SystemLanguage
 	{
-		Afrikaans, Arabic, Basque, Belarusian, Bulgarian, Catalan, Chinese, Czech, Danish, Dutch, English, Estonian,
-		Faroese, Finnish, French, German, Greek, Hebrew, Hungarian, Icelandic, Indonesian, Italian, Japanese, Korean,
-		Latvian, Lithuanian, Norwegian, Polish, Portuguese, Romanian, Russian, SerboCroatian, Slovak, Slovenian,
-		Spanish, Swedish, Thai, Turkish, Ukrainian, Vietnamese, ChineseSimplified, ChineseTraditional, Unknown
+		English = 10,
+		Korean = 23
 	}
 
 	public enum DeviceType
 	{
-		Unknown = 0,
-		Handheld = 1,
-		Console = 2,
-		Desktop = 3
+		Handheld = 1
 	}
 
 	public static class Application
@@ -187,13 +124,13 @@ namespace UnityEngine
 		/// <summary>The game's platform: the build defines UNITY_ANDROID, so it runs as an Android player.</summary>
 		public static RuntimePlatform platform { get { return RuntimePlatform.Android; } }
 		public static bool isPlaying { get { return true; } }
-		public static bool isEditor { get { return false; } }
 		public static string persistentDataPath { get { return Engine.PersistentDataPath; } }
 		/// <summary>The folder of the running program.</summary>
 		public static string dataPath { get { return AppContext.BaseDirectory.TrimEnd('/', '\\'); } }
 		public static string productName { get { return "ProjectD"; } }
 		public static string bundleIdentifier { get { return "com.example.projectd"; } }
-		public static SystemLanguage systemLanguage { get { return Engine.SystemLanguage; } }
+		/// <summary>The host runs as an English-language device.</summary>
+		public static SystemLanguage systemLanguage { get { return SystemLanguage.English; } }
 		public static string loadedLevelName { get { return Engine.s_LoadedLevelName; } }
 
 		public static int targetFrameRate
@@ -210,11 +147,6 @@ namespace UnityEngine
 		public static void LoadLevelAdditive(string name)
 		{
 			Engine.Internal_RequestLoad(name, true, false);
-		}
-
-		public static AsyncOperation LoadLevelAsync(string levelName)
-		{
-			return Engine.Internal_RequestLoad(levelName, false, true);
 		}
 
 		public static AsyncOperation LoadLevelAdditiveAsync(string levelName)
@@ -269,29 +201,9 @@ namespace UnityEngine
 			Console.Out.WriteLine(Text(message));
 		}
 
-		public static void Log(object message, Object context)
-		{
-			Log(message);
-		}
-
-		public static void LogFormat(string format, params object[] args)
-		{
-			Log(string.Format(format, args));
-		}
-
 		public static void LogWarning(object message)
 		{
 			Console.Out.WriteLine("Warning: " + Text(message));
-		}
-
-		public static void LogWarning(object message, Object context)
-		{
-			LogWarning(message);
-		}
-
-		public static void LogWarningFormat(string format, params object[] args)
-		{
-			LogWarning(string.Format(format, args));
 		}
 
 		public static void LogError(object message)
@@ -299,11 +211,6 @@ namespace UnityEngine
 			string text = Text(message);
 			Console.Out.WriteLine("Error: " + text);
 			Engine.Internal_RecordError(text, null);
-		}
-
-		public static void LogError(object message, Object context)
-		{
-			LogError(message);
 		}
 
 		public static void LogErrorFormat(string format, params object[] args)
@@ -316,11 +223,6 @@ namespace UnityEngine
 			string text = exception.ToString();
 			Console.Out.WriteLine("Exception: " + text);
 			Engine.Internal_RecordError(text, exception);
-		}
-
-		public static void LogException(Exception exception, Object context)
-		{
-			LogException(exception);
 		}
 
 		/// <summary>Pauses the editor in Unity; nothing here.</summary>

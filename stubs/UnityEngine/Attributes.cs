@@ -25,10 +25,7 @@ namespace UnityEngine
 	{
 		public ContextMenu(string itemName)
 		{
-			menuItem = itemName;
 		}
-
-		public readonly string menuItem;
 	}
 
 	[AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
@@ -36,7 +33,6 @@ namespace UnityEngine
 	{
 		internal readonly Type m_Type0;
 		internal readonly Type m_Type1;
-		internal readonly Type m_Type2;
 
 		public RequireComponent(Type requiredComponent)
 		{
@@ -47,13 +43,6 @@ namespace UnityEngine
 		{
 			m_Type0 = requiredComponent;
 			m_Type1 = requiredComponent2;
-		}
-
-		public RequireComponent(Type requiredComponent, Type requiredComponent2, Type requiredComponent3)
-		{
-			m_Type0 = requiredComponent;
-			m_Type1 = requiredComponent2;
-			m_Type2 = requiredComponent3;
 		}
 	}
 }

@@ -12,7 +12,8 @@ namespace UnityEngine.StandIn
 	{
 		private const int MaxDepth = 10;
 
-		public static Object Instantiate(Object original, Transform parent, bool instantiateInWorldSpace, Vector3? position, Quaternion? rotation)
+		/// <summary>A root copy at the original's world position and rotation, with its local scale.</summary>
+		public static Object Instantiate(Object original)
 		{
 			if ((object)original == null || original.m_IsDestroyed)
 				throw new ArgumentException("The Object you want to instantiate is null.");
@@ -30,26 +31,8 @@ namespace UnityEngine.StandIn
 			{
 				copyRoot = CopyObject(sourceRoot, map, components);
 				copyRoot.m_Name = sourceRoot.m_Name + "(Clone)";
-				Transform source = sourceRoot.m_Transform;
-				Transform copy = copyRoot.m_Transform;
-				if (parent != null)
-				{
-					copy.SetParent(parent, instantiateInWorldSpace);
-					if (instantiateInWorldSpace)
-					{
-						copy.position = source.position;
-						copy.rotation = source.rotation;
-					}
-				}
-				else
-				{
-					copy.m_LocalPosition = source.position;
-					copy.m_LocalRotation = source.rotation;
-				}
-				if (position.HasValue)
-					copy.position = position.Value;
-				if (rotation.HasValue)
-					copy.rotation = rotation.Value;
+				copyRoot.m_Transform.m_LocalPosition = sourceRoot.m_Transform.position;
+				copyRoot.m_Transform.m_LocalRotation = sourceRoot.m_Transform.rotation;
 				foreach (KeyValuePair<Component, Component> pair in components)
 					CopySerializedFields(pair.Key, pair.Value, pair.Key.GetType(), typeof(Component), map, 0);
 			}
@@ -126,7 +109,7 @@ namespace UnityEngine.StandIn
 		}
 
 		/// <summary>Unity's rule: public or [SerializeField], not static/readonly/[NonSerialized], of a type Unity serializes.</summary>
-		internal static bool IsSerialized(FieldInfo field)
+		private static bool IsSerialized(FieldInfo field)
 		{
 			if (field.IsStatic || field.IsInitOnly || field.IsLiteral || field.IsDefined(typeof(NonSerializedAttribute), false))
 				return false;
@@ -135,7 +118,7 @@ namespace UnityEngine.StandIn
 			return IsSerializableType(field.FieldType);
 		}
 
-		internal static bool IsSerializableType(Type type)
+		private static bool IsSerializableType(Type type)
 		{
 			if (type.IsPrimitive || type.IsEnum || type == typeof(string) || typeof(Object).IsAssignableFrom(type))
 				return true;

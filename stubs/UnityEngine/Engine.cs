@@ -10,12 +10,11 @@
 //   Step()                                one frame of FrameTime (1/30 s) x Time.timeScale: posted work, Start,
 //                                         triggers, Update, Invoke, coroutines, LateUpdate, then destroys and loads
 //   RunFrames(n), Run(seconds of game time), RunUntil(condition, maxFrames), RunUntilIdle(minFrames, maxFrames)
-//   IsBusy, IsLoadingScene, RequestsInFlight, WaitForRequests(timeout)
-//   PressKey(KeyCode), Tap(Vector2), SetTouches(params Touch[]), SetMouse(Vector3, bool)
+//   PressKey(KeyCode), SetTouches(params Touch[]), SetMouse(Vector3, bool)
 //   SendApplicationPause(bool), SendApplicationQuit(), QuitRequested (set by Application.Quit)
 //   Post(Action), TrackRequest(Task, Action)   for stand-ins that do work off the frame loop (HTTP)
-//   PersistentDataPath, ResourcesPath, SystemLanguage   settings that Reset keeps
-//   RootObjects(), FindActiveForInput(name), Errors, Exceptions
+//   PersistentDataPath, ResourcesPath   settings that Reset keeps
+//   FindActiveForInput(name), Errors, Exceptions
 // A run repeats exactly: time only moves by Step, and HTTP results are applied at the start of a frame.
 using System;
 using System.Collections;
@@ -33,6 +32,9 @@ namespace UnityEngine.StandIn
 	{
 		/// <summary>The unscaled length of one frame.</summary>
 		public const float FrameTime = 1f / 30f;
+
+		/// <summary>How long RunUntilIdle waits for the requests in flight.</summary>
+		private static readonly TimeSpan RequestTimeout = TimeSpan.FromSeconds(30);
 
 		internal enum WaitKind
 		{
@@ -86,14 +88,12 @@ namespace UnityEngine.StandIn
 		internal static double s_Time, s_UnscaledTime, s_DeltaTime, s_UnscaledDeltaTime, s_LevelLoadTime;
 		internal static int s_FrameCount;
 		internal static float s_TimeScale = 1f;
-		internal static float s_FixedDeltaTime = 0.02f;
 		internal static string s_LoadedLevelName = "";
 
 		// Input.
 		internal static HashSet<KeyCode> s_KeysHeld = new HashSet<KeyCode>();
 		internal static HashSet<KeyCode> s_KeysHeldBefore = new HashSet<KeyCode>();
-		internal static bool[] s_MouseHeld = new bool[3];
-		internal static bool[] s_MouseHeldBefore = new bool[3];
+		internal static bool s_MouseHeld, s_MouseHeldBefore;
 		internal static Vector3 s_MousePosition;
 		internal static Touch[] s_Touches = new Touch[0];
 		private static readonly List<List<Action>> s_InputScript = new List<List<Action>>();
@@ -134,9 +134,6 @@ namespace UnityEngine.StandIn
 			}
 		}
 
-		/// <summary>Application.systemLanguage.</summary>
-		public static SystemLanguage SystemLanguage { get; set; } = SystemLanguage.English;
-
 		/// <summary>Set by Application.Quit; the host then sends OnApplicationQuit and ends.</summary>
 		public static bool QuitRequested { get; internal set; }
 
@@ -157,7 +154,7 @@ namespace UnityEngine.StandIn
 		/// <summary>
 		/// Starts clean: every object is dropped as destroyed (no OnDisable/OnDestroy, as when a process ends),
 		/// scheduled work, time, frame count, input, caches and the scene builder are forgotten.
-		/// PersistentDataPath, ResourcesPath and SystemLanguage are kept.
+		/// PersistentDataPath and ResourcesPath are kept.
 		/// </summary>
 		public static void Reset()
 		{
@@ -198,13 +195,11 @@ namespace UnityEngine.StandIn
 			s_Time = s_UnscaledTime = s_DeltaTime = s_UnscaledDeltaTime = s_LevelLoadTime = 0;
 			s_FrameCount = 0;
 			s_TimeScale = 1f;
-			s_FixedDeltaTime = 0.02f;
 			s_LoadedLevelName = "";
 
 			s_KeysHeld.Clear();
 			s_KeysHeldBefore.Clear();
-			s_MouseHeld = new bool[3];
-			s_MouseHeldBefore = new bool[3];
+			s_MouseHeld = s_MouseHeldBefore = false;
 			s_MousePosition = Vector3.zero;
 			s_Touches = new Touch[0];
 			s_InputScript.Clear();
@@ -250,19 +245,10 @@ namespace UnityEngine.StandIn
 
 				RunStarts();
 				CheckTriggers();
-				CompactBehaviours();
-				foreach (MonoBehaviour behaviour in s_Behaviours.ToArray())
-				{
-					if (behaviour.m_EnableSent && behaviour.m_StartCalled && !behaviour.m_IsDestroyed && behaviour.Internal_Messages.Update != null)
-						Messages.Invoke(behaviour, behaviour.Internal_Messages.Update);
-				}
+				RunUpdates(set => set.Update);
 				RunInvokes();
 				RunCoroutines();
-				foreach (MonoBehaviour behaviour in s_Behaviours.ToArray())
-				{
-					if (behaviour.m_EnableSent && behaviour.m_StartCalled && !behaviour.m_IsDestroyed && behaviour.Internal_Messages.LateUpdate != null)
-						Messages.Invoke(behaviour, behaviour.Internal_Messages.LateUpdate);
-				}
+				RunUpdates(set => set.LateUpdate);
 				EndOfFrame();
 			}
 			finally
@@ -319,7 +305,7 @@ namespace UnityEngine.StandIn
 				Step();
 			while (frames < maxFrames)
 			{
-				if (Volatile.Read(ref s_RequestsRunning) > 0 && !WaitForRequests(RequestTimeout))
+				if (Volatile.Read(ref s_RequestsRunning) > 0 && !WaitForRequests())
 					return false;
 				if (!IsBusy)
 					return true;
@@ -329,30 +315,19 @@ namespace UnityEngine.StandIn
 			return !IsBusy;
 		}
 
-		/// <summary>How long RunUntilIdle waits for the requests in flight.</summary>
-		public static TimeSpan RequestTimeout { get; set; } = TimeSpan.FromSeconds(30);
-
-		/// <summary>A scene load waiting for the end of a frame, or an async load not yet done.</summary>
-		public static bool IsLoadingScene
+		/// <summary>
+		/// A scene load waiting for the end of a frame or an async load not yet done, or an HTTP request (WWW,
+		/// or any tracked by TrackRequest) whose result hasn't been applied yet.
+		/// </summary>
+		private static bool IsBusy
 		{
-			get { return s_Loads.Count > 0 || s_OperationsToFinish.Count > 0; }
+			get { return s_Loads.Count > 0 || s_OperationsToFinish.Count > 0 || Volatile.Read(ref s_RequestsRunning) > 0 || s_Posted.Count > 0; }
 		}
 
-		/// <summary>HTTP requests (WWW, or any tracked by TrackRequest) whose results haven't been applied yet.</summary>
-		public static int RequestsInFlight
+		/// <summary>Blocks (without running frames) until no tracked request is still running; false after RequestTimeout.</summary>
+		private static bool WaitForRequests()
 		{
-			get { return Volatile.Read(ref s_RequestsRunning) + s_Posted.Count; }
-		}
-
-		public static bool IsBusy
-		{
-			get { return IsLoadingScene || RequestsInFlight > 0; }
-		}
-
-		/// <summary>Blocks (without running frames) until no tracked request is still running; false on timeout.</summary>
-		public static bool WaitForRequests(TimeSpan timeout)
-		{
-			DateTime end = DateTime.UtcNow + timeout;
+			DateTime end = DateTime.UtcNow + RequestTimeout;
 			while (Volatile.Read(ref s_RequestsRunning) > 0)
 			{
 				if (DateTime.UtcNow > end)
@@ -360,6 +335,17 @@ namespace UnityEngine.StandIn
 				Thread.Sleep(1);
 			}
 			return true;
+		}
+
+		/// <summary>Update or LateUpdate: to every enabled behaviour that has had its Start.</summary>
+		private static void RunUpdates(Func<Messages.MessageSet, MethodInfo> pick)
+		{
+			foreach (MonoBehaviour behaviour in s_Behaviours.ToArray())
+			{
+				MethodInfo method = pick(behaviour.Internal_Messages);
+				if (method != null && behaviour.m_EnableSent && behaviour.m_StartCalled && !behaviour.m_IsDestroyed)
+					Messages.Invoke(behaviour, method);
+			}
 		}
 
 		private static void RunStarts()
@@ -426,18 +412,19 @@ namespace UnityEngine.StandIn
 				}
 			}
 			s_Coroutines.RemoveAll(c => c.m_Finished || c.m_Stopped);
-			if (s_ObjectsDirty)
-			{
-				s_Objects.RemoveAll(go => go.m_IsDestroyed);
-				s_Colliders.RemoveAll(c => c.m_IsDestroyed);
-				s_Cameras.RemoveAll(c => c.m_IsDestroyed);
-				s_ObjectsDirty = false;
-			}
+			RemoveDestroyed();
 		}
 
-		private static void CompactBehaviours()
+		/// <summary>Drops destroyed objects and components from the registry's lists (after a destroy marked them).</summary>
+		private static void RemoveDestroyed()
 		{
+			if (!s_ObjectsDirty)
+				return;
+			s_Objects.RemoveAll(go => go.m_IsDestroyed);
 			s_Behaviours.RemoveAll(b => b.m_IsDestroyed);
+			s_Colliders.RemoveAll(c => c.m_IsDestroyed);
+			s_Cameras.RemoveAll(c => c.m_IsDestroyed);
+			s_ObjectsDirty = false;
 		}
 		#endregion
 
@@ -456,30 +443,12 @@ namespace UnityEngine.StandIn
 		/// <summary>The live scene objects in creation order (don't change the list while walking it).</summary>
 		internal static List<GameObject> Internal_LiveObjects()
 		{
-			if (s_ObjectsDirty)
-			{
-				s_Objects.RemoveAll(go => go.m_IsDestroyed);
-				s_ObjectsDirty = false;
-			}
+			RemoveDestroyed();
 			return s_Objects;
 		}
 
-		internal static int Internal_RootIndex(Transform t)
-		{
-			int index = 0;
-			foreach (GameObject go in Internal_LiveObjects())
-			{
-				if (go.m_Transform.m_Parent != null)
-					continue;
-				if (go.m_Transform == t)
-					return index;
-				index++;
-			}
-			return 0;
-		}
-
 		/// <summary>The live root objects in creation order.</summary>
-		public static GameObject[] RootObjects()
+		private static GameObject[] RootObjects()
 		{
 			List<GameObject> roots = new List<GameObject>();
 			foreach (GameObject go in Internal_LiveObjects())
@@ -1060,7 +1029,7 @@ namespace UnityEngine.StandIn
 		private static void ApplyInput()
 		{
 			s_KeysHeldBefore = new HashSet<KeyCode>(s_KeysHeld);
-			s_MouseHeldBefore = (bool[])s_MouseHeld.Clone();
+			s_MouseHeldBefore = s_MouseHeld;
 			if (s_InputScript.Count == 0)
 				return;
 			List<Action> frame = s_InputScript[0];
@@ -1069,31 +1038,11 @@ namespace UnityEngine.StandIn
 				action();
 		}
 
-		/// <summary>The key is down (GetKeyDown, GetKey) in the next frame and up (GetKeyUp) in the one after.</summary>
+		/// <summary>The key is held (GetKeyDown, GetKey) in the next frame and let go in the one after.</summary>
 		public static void PressKey(KeyCode key)
 		{
 			InputFrame(0).Add(() => s_KeysHeld.Add(key));
 			InputFrame(1).Add(() => s_KeysHeld.Remove(key));
-		}
-
-		/// <summary>
-		/// A one-finger tap at a screen position: next frame the mouse button 0 goes down and a touch begins
-		/// there; the frame after, the button goes up and the touch ends; then no touch.
-		/// </summary>
-		public static void Tap(Vector2 screenPosition)
-		{
-			InputFrame(0).Add(() =>
-			{
-				s_MousePosition = screenPosition;
-				s_MouseHeld[0] = true;
-				s_Touches = new Touch[] { new Touch { fingerId = 0, position = screenPosition, phase = TouchPhase.Began, tapCount = 1 } };
-			});
-			InputFrame(1).Add(() =>
-			{
-				s_MouseHeld[0] = false;
-				s_Touches = new Touch[] { new Touch { fingerId = 0, position = screenPosition, phase = TouchPhase.Ended, tapCount = 1 } };
-			});
-			InputFrame(2).Add(() => s_Touches = new Touch[0]);
 		}
 
 		/// <summary>The touches Input reports from the next frame on, until changed.</summary>
@@ -1109,7 +1058,7 @@ namespace UnityEngine.StandIn
 			InputFrame(0).Add(() =>
 			{
 				s_MousePosition = position;
-				s_MouseHeld[0] = buttonHeld;
+				s_MouseHeld = buttonHeld;
 			});
 		}
 		#endregion
@@ -1129,7 +1078,6 @@ namespace UnityEngine.StandIn
 
 		private static void SendToAll(Func<Messages.MessageSet, MethodInfo> pick, object[] args)
 		{
-			CompactBehaviours();
 			foreach (MonoBehaviour behaviour in s_Behaviours.ToArray())
 			{
 				if (behaviour.m_IsDestroyed || !behaviour.m_AwakeCalled || !behaviour.m_GameObject.activeInHierarchy)

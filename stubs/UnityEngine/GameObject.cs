@@ -37,12 +37,6 @@ namespace UnityEngine
 			Engine.Internal_RegisterGameObject(this);
 		}
 
-		public GameObject(string name, params Type[] components) : this(name)
-		{
-			foreach (Type type in components)
-				AddComponent(type);
-		}
-
 		public Transform transform
 		{
 			get { return m_Transform; }
@@ -125,7 +119,7 @@ namespace UnityEngine
 			{
 				foreach (RequireComponent require in componentType.GetCustomAttributes(typeof(RequireComponent), true))
 				{
-					foreach (Type required in new Type[] { require.m_Type0, require.m_Type1, require.m_Type2 })
+					foreach (Type required in new Type[] { require.m_Type0, require.m_Type1 })
 					{
 						if (required != null && !required.IsAbstract && GetComponent(required) == null)
 							Internal_AddComponent(required, true);
@@ -188,23 +182,8 @@ namespace UnityEngine
 
 		public T GetComponentInChildren<T>()
 		{
-			return (T)(object)GetComponentInChildren(typeof(T), false);
-		}
-
-		public T GetComponentInChildren<T>(bool includeInactive)
-		{
-			return (T)(object)GetComponentInChildren(typeof(T), includeInactive);
-		}
-
-		public Component GetComponentInChildren(Type type)
-		{
-			return GetComponentInChildren(type, false);
-		}
-
-		public Component GetComponentInChildren(Type type, bool includeInactive)
-		{
-			Component[] found = GetComponentsInChildren(type, includeInactive);
-			return found.Length > 0 ? found[0] : null;
+			Component[] found = GetComponentsInChildren(typeof(T), false);
+			return found.Length > 0 ? (T)(object)found[0] : default(T);
 		}
 
 		public T[] GetComponentsInChildren<T>()
@@ -215,11 +194,6 @@ namespace UnityEngine
 		public T[] GetComponentsInChildren<T>(bool includeInactive)
 		{
 			return ToArray<T>(GetComponentsInChildren(typeof(T), includeInactive));
-		}
-
-		public Component[] GetComponentsInChildren(Type type)
-		{
-			return GetComponentsInChildren(type, false);
 		}
 
 		/// <summary>This object first, then its children depth first; inactive objects only with includeInactive.</summary>
@@ -264,23 +238,7 @@ namespace UnityEngine
 			return null;
 		}
 
-		public T[] GetComponentsInParent<T>()
-		{
-			return GetComponentsInParent<T>(false);
-		}
-
-		public T[] GetComponentsInParent<T>(bool includeInactive)
-		{
-			List<Component> found = new List<Component>();
-			for (Transform t = m_Transform; t != null; t = t.m_Parent)
-			{
-				if (includeInactive || t.m_GameObject.activeInHierarchy)
-					found.AddRange(t.m_GameObject.GetComponents(typeof(T)));
-			}
-			return ToArray<T>(found.ToArray());
-		}
-
-		internal static T[] ToArray<T>(Component[] components)
+		private static T[] ToArray<T>(Component[] components)
 		{
 			T[] result = new T[components.Length];
 			for (int i = 0; i < components.Length; i++)
@@ -376,12 +334,6 @@ namespace UnityEngine
 				m_Name = value;
 		}
 
-		public string tag
-		{
-			get { return m_GameObject.tag; }
-			set { m_GameObject.tag = value; }
-		}
-
 		public bool CompareTag(string tag)
 		{
 			return m_GameObject.CompareTag(tag);
@@ -392,39 +344,14 @@ namespace UnityEngine
 			return m_GameObject.GetComponent<T>();
 		}
 
-		public Component GetComponent(Type type)
-		{
-			return m_GameObject.GetComponent(type);
-		}
-
-		public Component GetComponent(string type)
-		{
-			return m_GameObject.GetComponent(type);
-		}
-
 		public T[] GetComponents<T>()
 		{
 			return m_GameObject.GetComponents<T>();
 		}
 
-		public Component[] GetComponents(Type type)
-		{
-			return m_GameObject.GetComponents(type);
-		}
-
 		public T GetComponentInChildren<T>()
 		{
 			return m_GameObject.GetComponentInChildren<T>();
-		}
-
-		public T GetComponentInChildren<T>(bool includeInactive)
-		{
-			return m_GameObject.GetComponentInChildren<T>(includeInactive);
-		}
-
-		public Component GetComponentInChildren(Type type)
-		{
-			return m_GameObject.GetComponentInChildren(type);
 		}
 
 		public T[] GetComponentsInChildren<T>()
@@ -437,11 +364,6 @@ namespace UnityEngine
 			return m_GameObject.GetComponentsInChildren<T>(includeInactive);
 		}
 
-		public Component[] GetComponentsInChildren(Type t)
-		{
-			return m_GameObject.GetComponentsInChildren(t);
-		}
-
 		public Component[] GetComponentsInChildren(Type t, bool includeInactive)
 		{
 			return m_GameObject.GetComponentsInChildren(t, includeInactive);
@@ -452,21 +374,6 @@ namespace UnityEngine
 			return m_GameObject.GetComponentInParent<T>();
 		}
 
-		public Component GetComponentInParent(Type type)
-		{
-			return m_GameObject.GetComponentInParent(type);
-		}
-
-		public T[] GetComponentsInParent<T>()
-		{
-			return m_GameObject.GetComponentsInParent<T>();
-		}
-
-		public T[] GetComponentsInParent<T>(bool includeInactive)
-		{
-			return m_GameObject.GetComponentsInParent<T>(includeInactive);
-		}
-
 		public void SendMessage(string methodName)
 		{
 			m_GameObject.SendMessage(methodName);
@@ -475,16 +382,6 @@ namespace UnityEngine
 		public void SendMessage(string methodName, object value)
 		{
 			m_GameObject.SendMessage(methodName, value);
-		}
-
-		public void SendMessage(string methodName, SendMessageOptions options)
-		{
-			m_GameObject.SendMessage(methodName, options);
-		}
-
-		public void SendMessage(string methodName, object value, SendMessageOptions options)
-		{
-			m_GameObject.SendMessage(methodName, value, options);
 		}
 	}
 }

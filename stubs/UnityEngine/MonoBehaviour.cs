@@ -65,20 +65,14 @@ namespace UnityEngine
 
 		public Coroutine StartCoroutine(string methodName)
 		{
-			return StartCoroutine(methodName, null);
-		}
-
-		public Coroutine StartCoroutine(string methodName, object value)
-		{
-			MethodInfo method = Messages.Find(GetType(), methodName, value, value != null);
+			MethodInfo method = Messages.Find(GetType(), methodName, null, false);
 			if (method == null || !typeof(IEnumerator).IsAssignableFrom(method.ReturnType))
 			{
 				Debug.LogError("Coroutine '" + methodName + "' couldn't be started!");
 				return null;
 			}
-			object[] args = method.GetParameters().Length == 1 ? new object[] { value } : null;
 			object routine;
-			if (!Messages.TryInvoke(this, method, args, out routine) || routine == null)
+			if (!Messages.TryInvoke(this, method, null, out routine) || routine == null)
 				return null;
 			return Engine.Internal_StartCoroutine(this, (IEnumerator)routine, methodName);
 		}
@@ -86,11 +80,6 @@ namespace UnityEngine
 		public void StopCoroutine(IEnumerator routine)
 		{
 			Engine.Internal_StopCoroutines(this, c => c.m_Routine == routine);
-		}
-
-		public void StopCoroutine(Coroutine routine)
-		{
-			Engine.Internal_StopCoroutines(this, c => c == routine);
 		}
 
 		/// <summary>Stops the coroutines of this behaviour that StartCoroutine(string) started with that name.</summary>

@@ -1,5 +1,5 @@
 // Stand-in for Unity's UnityEngine (5.x), part: UnityEngine.Object (identity, "destroyed == null",
-// Instantiate, Destroy, DontDestroyOnLoad, FindObject(s)OfType).
+// Instantiate, Destroy, DontDestroyOnLoad, FindObjectsOfType).
 using System;
 using System.Collections.Generic;
 using UnityEngine.StandIn;
@@ -33,11 +33,6 @@ namespace UnityEngine
 		internal virtual void Internal_SetName(string value)
 		{
 			m_Name = value ?? "";
-		}
-
-		public int GetInstanceID()
-		{
-			return m_InstanceId;
 		}
 
 		public override string ToString()
@@ -77,55 +72,10 @@ namespace UnityEngine
 			return !CompareBaseObjects(x, y);
 		}
 
-		public static implicit operator bool(Object exists)
-		{
-			return !CompareBaseObjects(exists, null);
-		}
-
 		#region Instantiate
-		public static Object Instantiate(Object original)
-		{
-			return Cloner.Instantiate(original, null, false, null, null);
-		}
-
-		public static Object Instantiate(Object original, Transform parent)
-		{
-			return Cloner.Instantiate(original, parent, false, null, null);
-		}
-
-		public static Object Instantiate(Object original, Transform parent, bool instantiateInWorldSpace)
-		{
-			return Cloner.Instantiate(original, parent, instantiateInWorldSpace, null, null);
-		}
-
-		public static Object Instantiate(Object original, Vector3 position, Quaternion rotation)
-		{
-			return Cloner.Instantiate(original, null, false, position, rotation);
-		}
-
-		public static Object Instantiate(Object original, Vector3 position, Quaternion rotation, Transform parent)
-		{
-			return Cloner.Instantiate(original, parent, false, position, rotation);
-		}
-
 		public static T Instantiate<T>(T original) where T : Object
 		{
-			return (T)Cloner.Instantiate(original, null, false, null, null);
-		}
-
-		public static T Instantiate<T>(T original, Transform parent) where T : Object
-		{
-			return (T)Cloner.Instantiate(original, parent, false, null, null);
-		}
-
-		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
-		{
-			return (T)Cloner.Instantiate(original, null, false, position, rotation);
-		}
-
-		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object
-		{
-			return (T)Cloner.Instantiate(original, parent, false, position, rotation);
+			return (T)Cloner.Instantiate(original);
 		}
 		#endregion
 
@@ -149,11 +99,6 @@ namespace UnityEngine
 			if ((object)obj == null)
 				return;
 			Engine.Internal_DestroyNow(obj);
-		}
-
-		public static void DestroyImmediate(Object obj, bool allowDestroyingAssets)
-		{
-			DestroyImmediate(obj);
 		}
 
 		/// <summary>Keeps the object's root GameObject alive through single scene loads.</summary>
@@ -198,17 +143,6 @@ namespace UnityEngine
 			for (int i = 0; i < found.Length; i++)
 				result[i] = (T)found[i];
 			return result;
-		}
-
-		public static Object FindObjectOfType(Type type)
-		{
-			Object[] found = FindObjectsOfType(type);
-			return found.Length > 0 ? found[0] : null;
-		}
-
-		public static T FindObjectOfType<T>() where T : Object
-		{
-			return (T)FindObjectOfType(typeof(T));
 		}
 		#endregion
 	}

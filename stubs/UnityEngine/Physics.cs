@@ -38,11 +38,6 @@ namespace UnityEngine
 		public Vector3 size { get { return m_Size; } set { m_Size = value; } }
 
 		/// <summary>The axis-aligned box around the collider's eight corners in world space.</summary>
-		public Bounds bounds
-		{
-			get { return Internal_WorldBounds(); }
-		}
-
 		internal Bounds Internal_WorldBounds()
 		{
 			Transform t = transform;
@@ -60,21 +55,12 @@ namespace UnityEngine
 	public class Rigidbody : Component
 	{
 		[SerializeField] private bool m_IsKinematic;
-		[SerializeField] private bool m_UseGravity = true;
-		[SerializeField] private Vector3 m_Velocity;
 
 		public bool isKinematic { get { return m_IsKinematic; } set { m_IsKinematic = value; } }
-		public bool useGravity { get { return m_UseGravity; } set { m_UseGravity = value; } }
-		public Vector3 velocity { get { return m_Velocity; } set { m_Velocity = value; } }
 	}
 
 	public class Collider2D : Behaviour
 	{
-		[SerializeField] private bool m_IsTrigger;
-		[SerializeField] private Vector2 m_Offset;
-
-		public bool isTrigger { get { return m_IsTrigger; } set { m_IsTrigger = value; } }
-		public Vector2 offset { get { return m_Offset; } set { m_Offset = value; } }
 	}
 
 	public class BoxCollider2D : Collider2D
@@ -88,37 +74,25 @@ namespace UnityEngine
 	{
 		internal Collider m_Collider;
 		internal Vector3 m_Point;
-		internal float m_Distance;
 
-		public Collider collider { get { return m_Collider; } }
 		public Transform transform { get { return m_Collider != null ? m_Collider.transform : null; } }
 		public Vector3 point { get { return m_Point; } set { m_Point = value; } }
-		public float distance { get { return m_Distance; } set { m_Distance = value; } }
 	}
 
 	public static class Physics
 	{
-		public const int DefaultRaycastLayers = -5;
-
-		public static bool Raycast(Ray ray, out RaycastHit hitInfo)
-		{
-			return Raycast(ray, out hitInfo, float.PositiveInfinity, DefaultRaycastLayers);
-		}
-
-		public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance)
-		{
-			return Raycast(ray, out hitInfo, maxDistance, DefaultRaycastLayers);
-		}
+		/// <summary>Every layer but "Ignore Raycast" (2).</summary>
+		private const int DefaultRaycastLayers = -5;
 
 		/// <summary>The nearest enabled box collider on an active object that the ray enters (their world-space boxes).</summary>
-		public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance, int layerMask)
+		public static bool Raycast(Ray ray, out RaycastHit hitInfo)
 		{
 			hitInfo = new RaycastHit();
-			float best = maxDistance;
+			float best = float.PositiveInfinity;
 			bool hit = false;
 			foreach (BoxCollider collider in Engine.Internal_ActiveColliders())
 			{
-				if ((layerMask & (1 << collider.m_GameObject.layer)) == 0)
+				if ((DefaultRaycastLayers & (1 << collider.m_GameObject.layer)) == 0)
 					continue;
 				float distance;
 				if (!Enter(ray, collider.Internal_WorldBounds(), out distance) || distance > best)
@@ -126,7 +100,6 @@ namespace UnityEngine
 				best = distance;
 				hit = true;
 				hitInfo.m_Collider = collider;
-				hitInfo.m_Distance = distance;
 				hitInfo.m_Point = ray.GetPoint(distance);
 			}
 			return hit;

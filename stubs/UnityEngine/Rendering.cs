@@ -10,10 +10,7 @@ namespace UnityEngine
 	public enum CameraClearFlags
 	{
 		Skybox = 1,
-		Color = 2,
-		SolidColor = 2,
-		Depth = 3,
-		Nothing = 4
+		Depth = 3
 	}
 
 	/// <summary>A camera on a 1280 x 720 screen; orthographic or perspective, looking along its transform's forward.</summary>
@@ -23,7 +20,6 @@ namespace UnityEngine
 		[SerializeField] private float m_OrthographicSize = 5f;
 		[SerializeField] private float m_FieldOfView = 60f;
 		[SerializeField] private float m_NearClipPlane = 0.3f;
-		[SerializeField] private float m_FarClipPlane = 1000f;
 		[SerializeField] private float m_Depth;
 		[SerializeField] private int m_CullingMask = -1;
 		[SerializeField] private CameraClearFlags m_ClearFlags = CameraClearFlags.Skybox;
@@ -32,8 +28,6 @@ namespace UnityEngine
 		public bool orthographic { get { return m_Orthographic; } set { m_Orthographic = value; } }
 		public float orthographicSize { get { return m_OrthographicSize; } set { m_OrthographicSize = value; } }
 		public float fieldOfView { get { return m_FieldOfView; } set { m_FieldOfView = value; } }
-		public float nearClipPlane { get { return m_NearClipPlane; } set { m_NearClipPlane = value; } }
-		public float farClipPlane { get { return m_FarClipPlane; } set { m_FarClipPlane = value; } }
 		public float depth { get { return m_Depth; } set { m_Depth = value; } }
 		public int cullingMask { get { return m_CullingMask; } set { m_CullingMask = value; } }
 		public CameraClearFlags clearFlags { get { return m_ClearFlags; } set { m_ClearFlags = value; } }
@@ -74,11 +68,6 @@ namespace UnityEngine
 				}
 				return cameras.ToArray();
 			}
-		}
-
-		public static int allCamerasCount
-		{
-			get { return allCameras.Length; }
 		}
 
 		/// <summary>A point in the camera's own frame (its transform's position and rotation; scale doesn't count, as in Unity).</summary>
@@ -131,11 +120,6 @@ namespace UnityEngine
 			return new Vector3(position.x / pixelWidth, position.y / pixelHeight, position.z);
 		}
 
-		public Vector3 ViewportToScreenPoint(Vector3 position)
-		{
-			return new Vector3(position.x * pixelWidth, position.y * pixelHeight, position.z);
-		}
-
 		/// <summary>From the near plane through the screen point (along forward for an orthographic camera).</summary>
 		public Ray ScreenPointToRay(Vector3 position)
 		{
@@ -162,12 +146,6 @@ namespace UnityEngine
 
 		/// <summary>There is no mesh: a box of the object's scale around its position.</summary>
 		public Bounds bounds { get { return new Bounds(transform.position, transform.lossyScale); } }
-
-		public Material sharedMaterial
-		{
-			get { return m_SharedMaterial; }
-			set { m_SharedMaterial = value; }
-		}
 
 		/// <summary>This renderer's own copy of the shared material, made on first use (as Unity does).</summary>
 		public Material material
@@ -248,7 +226,6 @@ namespace UnityEngine
 		public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
 		public Texture mainTexture { get { return GetTexture("_MainTex"); } set { SetTexture("_MainTex", value); } }
 		public Vector2 mainTextureScale { get { return Get("_MainTex_Scale", Vector2.one); } set { m_Properties["_MainTex_Scale"] = value; } }
-		public Vector2 mainTextureOffset { get { return Get("_MainTex_Offset", Vector2.zero); } set { m_Properties["_MainTex_Offset"] = value; } }
 
 		private T Get<T>(string name, T fallback)
 		{
@@ -256,15 +233,10 @@ namespace UnityEngine
 			return m_Properties.TryGetValue(name, out value) && value is T ? (T)value : fallback;
 		}
 
-		public bool HasProperty(string propertyName) { return m_Properties.ContainsKey(propertyName); }
 		public void SetColor(string propertyName, Color color) { m_Properties[propertyName] = color; }
 		public Color GetColor(string propertyName) { return Get(propertyName, Color.white); }
 		public void SetFloat(string propertyName, float value) { m_Properties[propertyName] = value; }
-		public float GetFloat(string propertyName) { return Get(propertyName, 0f); }
-		public void SetInt(string propertyName, int value) { m_Properties[propertyName] = (float)value; }
-		public int GetInt(string propertyName) { return (int)GetFloat(propertyName); }
 		public void SetVector(string propertyName, Vector4 vector) { m_Properties[propertyName] = vector; }
-		public Vector4 GetVector(string propertyName) { return Get(propertyName, Vector4.zero); }
 		public void SetTexture(string propertyName, Texture texture) { m_Properties[propertyName] = texture; }
 		public Texture GetTexture(string propertyName) { return Get<Texture>(propertyName, null); }
 	}
@@ -315,9 +287,6 @@ namespace UnityEngine
 		[SerializeField] private float m_PixelsPerUnit = 100f;
 
 		public Texture2D texture { get { return m_Texture; } }
-		public Rect rect { get { return m_Rect; } }
-		public Vector2 pivot { get { return m_Pivot; } }
-		public float pixelsPerUnit { get { return m_PixelsPerUnit; } }
 
 		/// <summary>The sprite's rectangle in world units around its pivot.</summary>
 		public Bounds bounds
@@ -337,10 +306,6 @@ namespace UnityEngine
 		public void RequestCharactersInTexture(string characters, int size)
 		{
 		}
-
-		public void RequestCharactersInTexture(string characters)
-		{
-		}
 	}
 
 	public class TextMesh : Component
@@ -353,10 +318,8 @@ namespace UnityEngine
 	public class Light : Behaviour
 	{
 		[SerializeField] private Color m_Color = Color.white;
-		[SerializeField] private float m_Intensity = 1f;
 
 		public Color color { get { return m_Color; } set { m_Color = value; } }
-		public float intensity { get { return m_Intensity; } set { m_Intensity = value; } }
 	}
 
 	public class AudioClip : Object
@@ -395,24 +358,11 @@ namespace UnityEngine
 		}
 	}
 
-	/// <summary>Simulates nothing: keeps the time it was asked to reach.</summary>
 	public class ParticleSystem : Component
 	{
-		private float m_Time;
-
-		public float time { get { return m_Time; } set { m_Time = value; } }
-
+		/// <summary>There are no particles here, so there is nothing to advance.</summary>
 		public void Simulate(float t, bool withChildren, bool restart)
 		{
-			m_Time = restart ? t : m_Time + t;
-			if (withChildren)
-			{
-				foreach (ParticleSystem child in GetComponentsInChildren<ParticleSystem>(true))
-				{
-					if (child != this)
-						child.Simulate(t, false, restart);
-				}
-			}
 		}
 	}
 

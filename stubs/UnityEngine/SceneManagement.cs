@@ -7,7 +7,6 @@ namespace UnityEngine.SceneManagement
 {
 	public enum LoadSceneMode
 	{
-		Single = 0,
 		Additive = 1
 	}
 
@@ -15,17 +14,7 @@ namespace UnityEngine.SceneManagement
 	{
 		public static void LoadScene(string sceneName)
 		{
-			LoadScene(sceneName, LoadSceneMode.Single);
-		}
-
-		public static void LoadScene(string sceneName, LoadSceneMode mode)
-		{
-			Engine.Internal_RequestLoad(sceneName, mode == LoadSceneMode.Additive, false);
-		}
-
-		public static AsyncOperation LoadSceneAsync(string sceneName)
-		{
-			return LoadSceneAsync(sceneName, LoadSceneMode.Single);
+			Engine.Internal_RequestLoad(sceneName, false, false);
 		}
 
 		/// <summary>The operation's isDone turns true on the frame after the load ran.</summary>

@@ -10,26 +10,18 @@ using UnityEngine.StandIn;
 
 namespace UnityEngine
 {
-	public class WWW : IDisposable
+	public class WWW
 	{
 		private static readonly HttpClient s_Client = new HttpClient(new HttpClientHandler { UseCookies = false });
 
-		private readonly string m_Url;
 		private bool m_IsDone;
 		private byte[] m_Bytes = new byte[0];
 		private string m_Text;
 		private string m_Error;
-		private Dictionary<string, string> m_ResponseHeaders = new Dictionary<string, string>();
-
-		/// <summary>A GET request.</summary>
-		public WWW(string url) : this(url, null, null)
-		{
-		}
 
 		/// <summary>A POST of postData (a GET when it is null) with the given request headers.</summary>
 		public WWW(string url, byte[] postData, Dictionary<string, string> headers)
 		{
-			m_Url = url;
 			HttpRequestMessage request;
 			try
 			{
@@ -71,21 +63,15 @@ namespace UnityEngine
 				using (HttpResponseMessage response = await s_Client.SendAsync(request).ConfigureAwait(false))
 				{
 					byte[] body = await response.Content.ReadAsByteArrayAsync().ConfigureAwait(false);
-					Dictionary<string, string> headers = new Dictionary<string, string>();
-					headers["STATUS"] = "HTTP/" + response.Version + " " + (int)response.StatusCode + " " + response.ReasonPhrase;
-					foreach (KeyValuePair<string, IEnumerable<string>> header in response.Headers)
-						headers[header.Key.ToUpperInvariant()] = string.Join(", ", header.Value);
-					foreach (KeyValuePair<string, IEnumerable<string>> header in response.Content.Headers)
-						headers[header.Key.ToUpperInvariant()] = string.Join(", ", header.Value);
 					string error = response.IsSuccessStatusCode ? null : (int)response.StatusCode + " " + response.ReasonPhrase;
-					return () => Finish(body, headers, error);
+					return () => Finish(body, error);
 				}
 			}
 			catch (Exception e)
 			{
 				// Unity's WWW never throws: a failed request only sets error.
 				string message = e.InnerException != null ? e.InnerException.Message : e.Message;
-				return () => Finish(new byte[0], new Dictionary<string, string>(), message);
+				return () => Finish(new byte[0], message);
 			}
 			finally
 			{
@@ -93,22 +79,17 @@ namespace UnityEngine
 			}
 		}
 
-		private void Finish(byte[] body, Dictionary<string, string> headers, string error)
+		private void Finish(byte[] body, string error)
 		{
 			m_Bytes = body;
-			m_ResponseHeaders = headers;
 			m_Error = error;
 			m_IsDone = true;
 		}
 
-		public string url { get { return m_Url; } }
 		public bool isDone { get { return m_IsDone; } }
-		public float progress { get { return m_IsDone ? 1f : 0f; } }
 
 		/// <summary>Null, or what went wrong (an HTTP status other than 2xx, or a failed connection).</summary>
 		public string error { get { return m_Error; } }
-
-		public byte[] bytes { get { return m_Bytes; } }
 
 		/// <summary>The body decoded as UTF-8.</summary>
 		public string text
@@ -121,13 +102,6 @@ namespace UnityEngine
 					m_Text = new UTF8Encoding(false).GetString(m_Bytes).TrimStart('\uFEFF');
 				return m_Text;
 			}
-		}
-
-		/// <summary>Header names upper-cased, plus "STATUS" (the status line), as Unity's WWW gives them.</summary>
-		public Dictionary<string, string> responseHeaders { get { return m_ResponseHeaders; } }
-
-		public void Dispose()
-		{
 		}
 	}
 }

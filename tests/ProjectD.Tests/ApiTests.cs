@@ -21,16 +21,14 @@ namespace ProjectD.Tests
 	/// </summary>
 	public class ApiTests : IDisposable
 	{
+		private readonly TestEngine _engine = new TestEngine();
 		private readonly HttpListener _listener = new HttpListener();
 		private readonly Dictionary<string, KeyValuePair<int, string>> _answers = new Dictionary<string, KeyValuePair<int, string>>();
 		private readonly List<string> _received = new List<string>();
 		private readonly string _baseUrl;
-		private readonly string _savedApiUrl;
 
 		public ApiTests()
 		{
-			Engine.Reset();
-
 			var probe = new TcpListener(IPAddress.Loopback, 0);
 			probe.Start();
 			int port = ((IPEndPoint)probe.LocalEndpoint).Port;
@@ -43,15 +41,14 @@ namespace ProjectD.Tests
 			// The api url setting points at the loopback server; the client takes it over as
 			// OutGameAppController._SelectServer does.
 			AppConfig appConfig = StaticSingleton<AppConfig>.CreateInstance();
-			_savedApiUrl = appConfig.ApiServerUrl;
 			appConfig.ApiServerUrl = _baseUrl + "rpc";
 			BehaviourSingleton<ApiManager>.Instance.DefaultServerUrl = appConfig.ApiServerUrl;
 		}
 
 		public void Dispose()
 		{
-			StaticSingleton<AppConfig>.Instance.ApiServerUrl = _savedApiUrl;
 			_listener.Close();
+			_engine.Dispose();
 		}
 
 		private async Task _Serve()

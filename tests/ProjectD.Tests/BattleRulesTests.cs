@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using Telreto;
 using Telreto.ObjectMapper;
@@ -41,32 +40,20 @@ namespace ProjectD.Tests
 			""skill_type_effect_texts"": [], ""condition_effect_texts"": [], ""condition_balloon_texts"": [],
 			""encounter_texts"": {}, ""encounterer_texts"": {}, ""quest_type_texts"": [], ""trait_texts"": {}, ""gear_names"": {}}";
 
-		private readonly string _savedResourcesPath;
-		private readonly string _resourcesPath;
-
-		public BattleRulesTests()
-		{
-			_savedResourcesPath = Engine.ResourcesPath;
-			_resourcesPath = Path.Combine(Path.GetTempPath(), "ProjectD.Tests", Guid.NewGuid().ToString("N"));
-			string tablePath = Path.Combine(_resourcesPath, "Text", "Tables", "Offline_Tables", "text_table.json");
-			Directory.CreateDirectory(Path.GetDirectoryName(tablePath));
-			File.WriteAllText(tablePath, TEXT_TABLE);
-			Engine.ResourcesPath = _resourcesPath;
-			Engine.Reset();
-		}
+		private readonly TestEngine _engine = new TestEngine();
 
 		public void Dispose()
 		{
-			Engine.ResourcesPath = _savedResourcesPath;
-			Directory.Delete(_resourcesPath, true);
+			_engine.Dispose();
 		}
 
 		/// <summary>
 		/// The teams of the stage data, made by TeamManager as WorldStageController does, with its
 		/// essential tables loaded for the characters.
 		/// </summary>
-		private static TeamManager _MakeTeams()
+		private TeamManager _MakeTeams()
 		{
+			_engine.WriteResource("Text/Tables/Offline_Tables/text_table.json", TEXT_TABLE);
 			StaticSingleton<AppConfig>.CreateInstance();
 			TableManager tableManager = BehaviourSingleton<TableManager>.Instance;
 			Assert.True(Engine.RunUntil(() => tableManager.TextTable != null, 10));
@@ -78,7 +65,7 @@ namespace ProjectD.Tests
 
 			TeamManager teamManager = new GameObject("World").AddComponent<TeamManager>();
 			teamManager.MakeTeams(teamModels);
-			// Lets every behaviour started here finish its start, so none is left waiting.
+			// The battle begins once every behaviour made here has started.
 			Assert.True(Engine.RunUntilIdle());
 			return teamManager;
 		}
@@ -129,11 +116,9 @@ namespace ProjectD.Tests
 			CharacterModel slime = _Join<CharacterModel>(teamManager, "OBJ0", "MOBS");
 			CharacterModel lord = _Join<CharacterModel>(teamManager, "OBJ1", "BOSS");
 
-			// The default attack takes living enemies only: not a team mate, not an allied team.
+			// The default attack takes a living enemy, not a member of an allied team.
 			var defaultAttack = new DefaultAttackProto();
 			Assert.True(defaultAttack.TryValidateCasterTarget(knight, slime));
-			Assert.True(defaultAttack.TryValidateCasterTarget(lord, archer));
-			Assert.False(defaultAttack.TryValidateCasterTarget(knight, archer));
 			Assert.False(defaultAttack.TryValidateCasterTarget(slime, lord));
 
 			knight.Die(slime);

@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Linq;
 using System.Text;
 using Telreto;
@@ -16,8 +15,10 @@ using Xunit;
 
 namespace ProjectD.Tests
 {
-	public class ObjectMapperTests
+	public class ObjectMapperTests : IDisposable
 	{
+		private readonly TestEngine _engine = new TestEngine();
+
 		const string GrowthStats = """
 			"attack_overheat_cool": {"start_level_value": 2, "max_level_value": 1},
 			"attack_overheat_count": {"start_level_value": 3, "max_level_value": 6},
@@ -49,46 +50,31 @@ namespace ProjectD.Tests
 					 {{{GrowthStats}}}}
 				]}
 				""";
-			string resources = _MakeResources("RunGameText/runner_table.json", runners);
-			string oldResources = Engine.ResourcesPath;
-			try
-			{
-				Engine.Reset();
-				Engine.ResourcesPath = resources;
-				var tableManager = StaticSingleton<RunGameTableManager>.CreateInstance();
-				tableManager.LoadTables();
-				// The ResourceManager made here must finish its start: a prerequisite left starting
-				// would hold back the behaviours of later tests.
-				Engine.RunUntilIdle();
+			_engine.WriteResource("RunGameText/runner_table.json", runners);
+			var tableManager = StaticSingleton<RunGameTableManager>.CreateInstance();
+			tableManager.LoadTables();
 
-				Assert.Empty(Engine.Errors);
-				Assert.Null(tableManager.MissionTable);
-				Assert.True(tableManager.RunnerTable.TryGetRunnerProto("runner_a", out RunnerProto runner));
-				Assert.Equal(new Vector3(1.5f, 2f, 1f), runner.BodyScale);
-				Assert.Equal(250, runner.RentalPrice);
-				Assert.Equal(1000, runner.RentalOpenPrice);
-				Assert.Equal(12.5f, runner.AttackDamage);
-				Assert.Equal(4.5f, runner.AttackDict[AttackType.DEFAULT].Reach);
-				Assert.False(runner.AttackDict[AttackType.UP].IsPenetrating);
-				Assert.Equal(new[] { "fx_s1", "fx_s2" }, runner.SubAttackDict[AttackType.SKILL].Select(a => a.FxName));
-				Assert.Equal(SkillActiveType.MULTILINE, runner.SkillProto.SkillActiveType);
-				Assert.Equal(SkillHitType.TIME_BOMB, runner.SkillProto.SkillType);
-				Assert.Equal(2.5f, runner.SkillProto.GetAffectValue("radius", 0f));
-				Assert.Equal(0.5f, runner.LineOverheatCool.MaxValue);
+			Assert.Empty(Engine.Errors);
+			Assert.Null(tableManager.MissionTable);
+			Assert.True(tableManager.RunnerTable.TryGetRunnerProto("runner_a", out RunnerProto runner));
+			Assert.Equal(new Vector3(1.5f, 2f, 1f), runner.BodyScale);
+			Assert.Equal(250, runner.RentalPrice);
+			Assert.Equal(1000, runner.RentalOpenPrice);
+			Assert.Equal(12.5f, runner.AttackDamage);
+			Assert.Equal(4.5f, runner.AttackDict[AttackType.DEFAULT].Reach);
+			Assert.False(runner.AttackDict[AttackType.UP].IsPenetrating);
+			Assert.Equal(new[] { "fx_s1", "fx_s2" }, runner.SubAttackDict[AttackType.SKILL].Select(a => a.FxName));
+			Assert.Equal(SkillActiveType.MULTILINE, runner.SkillProto.SkillActiveType);
+			Assert.Equal(SkillHitType.TIME_BOMB, runner.SkillProto.SkillType);
+			Assert.Equal(2.5f, runner.SkillProto.GetAffectValue("radius", 0f));
+			Assert.Equal(0.5f, runner.LineOverheatCool.MaxValue);
 
-				// runner_b gives its scale as an object and leaves the optional fields to the proto.
-				Assert.True(tableManager.RunnerTable.TryGetRunnerProto("runner_b", out RunnerProto other));
-				Assert.Equal(new Vector3(1f, 1f, 0.5f), other.BodyScale);
-				Assert.Empty(other.AttackDict);
-				Assert.Equal(SkillActiveType.NONE, other.SkillProto.SkillActiveType);
-				Assert.False(tableManager.RunnerTable.TryGetRunnerProto("runner_c", out _));
-			}
-			finally
-			{
-				Engine.ResourcesPath = oldResources;
-				StaticSingleton<RunGameTableManager>.DestroyInstance();
-				Directory.Delete(Path.GetDirectoryName(resources), true);
-			}
+			// runner_b gives its scale as an object and leaves the optional fields to the proto.
+			Assert.True(tableManager.RunnerTable.TryGetRunnerProto("runner_b", out RunnerProto other));
+			Assert.Equal(new Vector3(1f, 1f, 0.5f), other.BodyScale);
+			Assert.Empty(other.AttackDict);
+			Assert.Equal(SkillActiveType.NONE, other.SkillProto.SkillActiveType);
+			Assert.False(tableManager.RunnerTable.TryGetRunnerProto("runner_c", out _));
 		}
 
 		[Fact]
@@ -97,38 +83,23 @@ namespace ProjectD.Tests
 			// "characters" is missing, and so is "defence_point" of the nested stat: each is logged with
 			// its key path, the table comes back null and the load reports Failed.
 			string table = """{"starup_tables": {"hero_001": [{"health_point": 1, "attack_point": 2}]}}""";
-			string resources = _MakeResources("Text/Tables/Offline_Tables/character_table.json", table);
-			string oldResources = Engine.ResourcesPath;
-			string oldData = Engine.PersistentDataPath;
-			try
-			{
-				Engine.Reset();
-				Engine.ResourcesPath = resources;
-				Engine.PersistentDataPath = Path.Combine(resources, "..", "files");
-				StaticSingleton<AppConfig>.CreateInstance();
-				LoadingStatus? status = null;
-				TableManager tableManager = BehaviourSingleton<TableManager>.Instance;
-				tableManager.StartCoroutine(tableManager.AsyncLoadAllTables(result => status = result));
-				Engine.RunUntilIdle();
+			_engine.WriteResource("Text/Tables/Offline_Tables/character_table.json", table);
+			StaticSingleton<AppConfig>.CreateInstance();
+			LoadingStatus? status = null;
+			TableManager tableManager = BehaviourSingleton<TableManager>.Instance;
+			tableManager.StartCoroutine(tableManager.AsyncLoadAllTables(result => status = result));
+			Engine.RunUntilIdle();
 
-				Assert.Equal(LoadingStatus.Failed, status);
-				Assert.Null(tableManager.CharacterTable);
-				Assert.Contains(Engine.Errors, e => e.Contains("CharacterTable") && e.Contains("key: characters "));
-				Assert.Contains(Engine.Errors, e => e.Contains("CharStarUpStats") && e.Contains("key: starup_tables.hero_001[0].defence_point "));
-				Assert.Empty(Engine.Exceptions);
-			}
-			finally
-			{
-				Engine.ResourcesPath = oldResources;
-				Engine.PersistentDataPath = oldData;
-				Directory.Delete(Path.GetDirectoryName(resources), true);
-			}
+			Assert.Equal(LoadingStatus.Failed, status);
+			Assert.Null(tableManager.CharacterTable);
+			Assert.Contains(Engine.Errors, e => e.Contains("CharacterTable") && e.Contains("key: characters "));
+			Assert.Contains(Engine.Errors, e => e.Contains("CharStarUpStats") && e.Contains("key: starup_tables.hero_001[0].defence_point "));
+			Assert.Empty(Engine.Exceptions);
 		}
 
 		[Fact]
 		public void SaveGameMarshallsAndUnmarshallsToTheSameProto()
 		{
-			Engine.Reset();
 			var data = new GPGSMutableData();
 			data.AddMoney(1500);
 			data.AddCash(20, 7);
@@ -168,53 +139,31 @@ namespace ProjectD.Tests
 				 "default_camera_target_range": {"min": 2, "max": 6.5},
 				 "face_to_attachment": {"Angry": "face_angry"}}
 				""";
-			string resources = _MakeResources("Text/Configs/config.json", config);
-			string oldResources = Engine.ResourcesPath;
-			string oldData = Engine.PersistentDataPath;
-			try
-			{
-				Engine.Reset();
-				Engine.ResourcesPath = resources;
-				Engine.PersistentDataPath = Path.Combine(resources, "..", "files");
-				StaticSingleton<AppConfig>.DestroyInstance();
-				AppConfig appConfig = StaticSingleton<AppConfig>.CreateInstance();
-				FrameworkManager frameworkManager = BehaviourSingleton<FrameworkManager>.Instance;
-				Engine.RunUntilIdle();
+			_engine.WriteResource("Text/Configs/config.json", config);
+			AppConfig appConfig = StaticSingleton<AppConfig>.CreateInstance();
+			FrameworkManager frameworkManager = BehaviourSingleton<FrameworkManager>.Instance;
+			Engine.RunUntilIdle();
 
-				Assert.Equal(BaseBehaviour.StartState.SUCCEEDED, frameworkManager.CurState);
-				Assert.Equal(3, appConfig.VerboseLevel);
-				Assert.Equal(3, DebugHelper.VerboseLevel);
-				Assert.Equal(new[] { "en_US", "ja_JP" }, appConfig.Locales);
-				Assert.Equal(2f, appConfig.DefaultCameraTargetRange.MinValue);
-				Assert.Equal(6.5f, appConfig.DefaultCameraTargetRange.MaxValue);
-				Assert.Equal("face_angry", appConfig.FaceToAttachement[CharacterFaceType.Angry]);
+			Assert.Equal(BaseBehaviour.StartState.SUCCEEDED, frameworkManager.CurState);
+			Assert.Equal(3, appConfig.VerboseLevel);
+			Assert.Equal(3, DebugHelper.VerboseLevel);
+			Assert.Equal(new[] { "en_US", "ja_JP" }, appConfig.Locales);
+			Assert.Equal(2f, appConfig.DefaultCameraTargetRange.MinValue);
+			Assert.Equal(6.5f, appConfig.DefaultCameraTargetRange.MaxValue);
+			Assert.Equal("face_angry", appConfig.FaceToAttachement[CharacterFaceType.Angry]);
 
-				// Fields the file leaves out keep their values, Required or not.
-				Assert.Equal(30, appConfig.OutGameFPS);
-				Assert.Equal(1280, appConfig.FixedScreenWidth);
-				Assert.Equal("ko_KR", appConfig.LocaleCode);
-				Assert.Equal("World/Templates/DropTemplate", appConfig.DropTemplatePath);
-				Assert.Equal(7, appConfig.ApiResponseSound.Count);
-				Assert.Empty(Engine.Errors);
-			}
-			finally
-			{
-				Engine.ResourcesPath = oldResources;
-				Engine.PersistentDataPath = oldData;
-				StaticSingleton<AppConfig>.DestroyInstance();
-				StaticSingleton<AppConfig>.CreateInstance();
-				Directory.Delete(Path.GetDirectoryName(resources), true);
-			}
+			// Fields the file leaves out keep their values, Required or not.
+			Assert.Equal(30, appConfig.OutGameFPS);
+			Assert.Equal(1280, appConfig.FixedScreenWidth);
+			Assert.Equal("ko_KR", appConfig.LocaleCode);
+			Assert.Equal("World/Templates/DropTemplate", appConfig.DropTemplatePath);
+			Assert.Equal(7, appConfig.ApiResponseSound.Count);
+			Assert.Empty(Engine.Errors);
 		}
 
-		/// <summary>A fresh Resources folder holding the one file a test loads.</summary>
-		static string _MakeResources(string path, string text)
+		public void Dispose()
 		{
-			string root = Path.Combine(Path.GetTempPath(), "ProjectD.Tests", Guid.NewGuid().ToString("N"), "Resources");
-			string file = Path.Combine(root, path);
-			Directory.CreateDirectory(Path.GetDirectoryName(file));
-			File.WriteAllText(file, text);
-			return root;
+			_engine.Dispose();
 		}
 	}
 }

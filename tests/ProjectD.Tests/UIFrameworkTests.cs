@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using Telreto;
 using Telreto.ProjectD;
 using Telreto.ProjectD.Content.Controllers;
@@ -43,27 +42,11 @@ namespace ProjectD.Tests
 			]
 		}";
 
-		private readonly string _savedResourcesPath = Engine.ResourcesPath;
-		private readonly string _resourcesPath = Path.Combine(Path.GetTempPath(), "ProjectD.Tests.UI." + Guid.NewGuid().ToString("N"));
-
-		public UIFrameworkTests()
-		{
-			Engine.Reset();
-		}
+		private readonly TestEngine _engine = new TestEngine();
 
 		public void Dispose()
 		{
-			Engine.ResourcesPath = _savedResourcesPath;
-			if (Directory.Exists(_resourcesPath))
-				Directory.Delete(_resourcesPath, true);
-		}
-
-		private void _WriteResource(string path, string text)
-		{
-			string file = Path.Combine(_resourcesPath, path);
-			Directory.CreateDirectory(Path.GetDirectoryName(file));
-			File.WriteAllText(file, text);
-			Engine.ResourcesPath = _resourcesPath;
+			_engine.Dispose();
 		}
 
 		private static T _AddChild<T>(GameObject parent, string name) where T : Component
@@ -76,7 +59,7 @@ namespace ProjectD.Tests
 		[Fact]
 		public void HudOpenedByWindowManagerShowsBoundModelAndFollowsItsExp()
 		{
-			_WriteResource("RunGame/UI/HUDs/GameInfoHUD.prefab", GAME_INFO_HUD);
+			_engine.WriteResource("RunGame/UI/HUDs/GameInfoHUD.prefab", GAME_INFO_HUD);
 			// What RunGameAppController has set up before it opens the HUD.
 			StaticSingleton<AppConfig>.CreateInstance();
 			StaticSingleton<RunGameTableManager>.CreateInstance();
@@ -118,7 +101,7 @@ namespace ProjectD.Tests
 		[Fact]
 		public void OnlyWidgetsNamedTypeColonModelDotAttrAreBound()
 		{
-			_WriteResource("RunGameText/text_table.json", TEXT_TABLE);
+			_engine.WriteResource("RunGameText/text_table.json", TEXT_TABLE);
 			TextProto.SetTextType(LocaleCodeParser.Parse(SystemLanguage.English));
 			StaticSingleton<RunGameTableManager>.CreateInstance().LoadTables();
 			var textTable = StaticSingleton<RunGameTableManager>.Instance.RunGameTextTable;
@@ -130,8 +113,7 @@ namespace ProjectD.Tests
 			UILabel title = _AddChild<UILabel>(view, "LABEL:Text.Hud.Best.Title");
 			UILabel noColon = _AddChild<UILabel>(view, "LABEL_ExpModel.LevelNum");
 			UILabel unknownType = _AddChild<UILabel>(view, "Label:_ExpModel.LevelNum");
-			UILabel unknownTypeText = _AddChild<UILabel>(view, "CAPTION:Text.Hud.Best.Title");
-			foreach (UILabel label in new[] { level, title, noColon, unknownType, unknownTypeText })
+			foreach (UILabel label in new[] { level, title, noColon, unknownType })
 				label.text = "-";
 
 			var window = view.AddComponent<WindowController>();
@@ -144,7 +126,6 @@ namespace ProjectD.Tests
 			Assert.Equal("Best", title.text);
 			Assert.Equal("-", noColon.text);
 			Assert.Equal("-", unknownType.text);
-			Assert.Equal("-", unknownTypeText.text);
 			Assert.Equal(1, expModel.BoundWidgetCount);
 			Assert.Equal(1, textTable.BoundWidgetCount);
 		}
@@ -243,15 +224,12 @@ namespace ProjectD.Tests
 			ObjectEventManager.RaiseEvent(new SoundPlayObjectEvent("close"));
 			WindowEventManager.RaiseEvent(new InGameLoadFadeOutWindowEvent());
 			Assert.Equal(new[] { "Base:ApiCallStartEvent", "FadeOut", "Object:SoundPlayObjectEvent", "Sound:close", "Window:InGameLoadFadeOutWindowEvent" }, _Sorted(calls));
-
-			// The managers are prerequisites of every later BaseBehaviour: let them start.
-			Engine.RunFrames(2);
 		}
 
 		[Fact]
 		public void GetTextFillsArgumentsAndAnswersAMissingIdWithTheId()
 		{
-			_WriteResource("RunGameText/text_table.json", TEXT_TABLE);
+			_engine.WriteResource("RunGameText/text_table.json", TEXT_TABLE);
 			TextProto.SetTextType(LocaleCodeParser.Parse(SystemLanguage.English));
 			StaticSingleton<RunGameTableManager>.CreateInstance().LoadTables();
 

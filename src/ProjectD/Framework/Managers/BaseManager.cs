@@ -1,5 +1,6 @@
 using Telreto.ProjectD.Framework.Configs;
 using Telreto.ProjectD.Framework.Events;
+using Telreto.ProjectD.Framework.Pools;
 using UnityEngine;
 
 namespace Telreto.ProjectD.Framework.Managers

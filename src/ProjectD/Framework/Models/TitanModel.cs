@@ -13,12 +13,12 @@ namespace Telreto.ProjectD.Framework.Models
         [ObjectMapper.MappingField("titan_id", ObjectMapper.MappingFieldOption.Required)]
         private string _titanID = string.Empty;
 
+        private TitanProto _titanProto;
+
         public void BindTitanProto(TitanProto titanProto)
         {
-            TitanProto = titanProto;
+            _titanProto = titanProto;
         }
-
-        public TitanProto TitanProto { get; private set; }
 
         public string TitanID
         {
@@ -30,7 +30,7 @@ namespace Telreto.ProjectD.Framework.Models
         /// </summary>
         public List<string> AniTypeNames
         {
-            get { return TitanProto.AniNames; }
+            get { return _titanProto.AniNames; }
         }
 
         public float WorldPositionX

@@ -1,0 +1,57 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using Telreto;
+using Telreto.ProjectD;
+using Telreto.ProjectD.Content.Managers;
+using Telreto.ProjectD.Framework.Configs;
+using UnityEngine.StandIn;
+
+namespace ProjectD.Tests
+{
+	/// <summary>
+	/// A test's fresh start: Engine.Reset, and the static state that outlives it. BaseBehaviour's
+	/// prerequisite list would keep the destroyed prerequisites of earlier tests, and one of them
+	/// left starting holds back every later behaviour; AppConfig and RunGameTableManager would keep
+	/// what earlier tests loaded into them. Persistent data and written Resources go to a temp folder
+	/// of the test's own; Dispose puts the engine's paths back and deletes the folder.
+	/// </summary>
+	internal sealed class TestEngine : IDisposable
+	{
+		private readonly string _savedResourcesPath = Engine.ResourcesPath;
+		private readonly string _savedPersistentDataPath = Engine.PersistentDataPath;
+		private readonly string _root = Path.Combine(Path.GetTempPath(), "ProjectD.Tests", Guid.NewGuid().ToString("N"));
+
+		public TestEngine()
+		{
+			Engine.Reset();
+			const BindingFlags flags = BindingFlags.Static | BindingFlags.NonPublic;
+			((List<BaseBehaviour>)typeof(BaseBehaviour).GetField("_prerequisiteBehaviours", flags).GetValue(null)).Clear();
+			typeof(BaseBehaviour).GetField("_startedPrerequisiteCount", flags).SetValue(null, 0);
+			StaticSingleton<AppConfig>.DestroyInstance();
+			StaticSingleton<RunGameTableManager>.DestroyInstance();
+			Engine.PersistentDataPath = Path.Combine(_root, "files");
+		}
+
+		/// <summary>
+		/// Writes the file at the path under the test's Resources folder, which Resources.Load
+		/// then reads instead of the main one.
+		/// </summary>
+		public void WriteResource(string path, string text)
+		{
+			string resources = Path.Combine(_root, "Resources");
+			string file = Path.Combine(resources, path);
+			Directory.CreateDirectory(Path.GetDirectoryName(file));
+			File.WriteAllText(file, text);
+			Engine.ResourcesPath = resources;
+		}
+
+		public void Dispose()
+		{
+			Engine.ResourcesPath = _savedResourcesPath;
+			Engine.PersistentDataPath = _savedPersistentDataPath;
+			Directory.Delete(_root, true);
+		}
+	}
+}
