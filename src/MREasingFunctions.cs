@@ -1,9 +1,10 @@
-using UnityEngine;
+using Telreto.ProjectD;
 
 namespace Telreto
 {
 	/// <summary>
-	/// Curves for MREasingType, as f(start, end, value) with value running from 0 to 1.
+	/// Curves for MREasingType, as f(start, end, value) with value running from 0 to 1: the same
+	/// curves as EasingHelper's.
 	/// </summary>
 	public static class MREasingFunctions
 	{
@@ -17,22 +18,12 @@ namespace Telreto
 			switch (type)
 			{
 				case MREasingType.Linear:
-					return Linear;
+					return EasingHelper.Linear;
 				case MREasingType.SineEaseInOut:
-					return SineEaseInOut;
+					return EasingHelper.SineEaseInOut;
 			}
 
 			return null;
-		}
-
-		public static float Linear(float start, float end, float value)
-		{
-			return start + (end - start) * value;
-		}
-
-		public static float SineEaseInOut(float start, float end, float value)
-		{
-			return start - (end - start) * 0.5f * (Mathf.Cos(Mathf.PI * value) - 1f);
 		}
 	}
 }
