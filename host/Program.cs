@@ -23,10 +23,10 @@ namespace ProjectD.Host
 	public static class Program
 	{
 		/// <summary>
-		/// Scene name -> the method that builds that scene's objects, as the scene file would hold them.
-		/// The scene builders are added here.
+		/// Scene name -> the method that builds that scene's objects, as the scene file would hold them
+		/// (host/Scenes/, one file a scene). The tests build their scenes from here too.
 		/// </summary>
-		private static readonly Dictionary<string, Action> Scenes = new Dictionary<string, Action>
+		public static readonly Dictionary<string, Action> Scenes = new Dictionary<string, Action>
 		{
 		};
 

@@ -6,7 +6,9 @@ using Telreto;
 using Telreto.ProjectD;
 using Telreto.ProjectD.Content.Managers;
 using Telreto.ProjectD.Framework.Configs;
+using UnityEngine;
 using UnityEngine.StandIn;
+using Xunit;
 
 namespace ProjectD.Tests
 {
@@ -45,6 +47,22 @@ namespace ProjectD.Tests
 			Directory.CreateDirectory(Path.GetDirectoryName(file));
 			File.WriteAllText(file, text);
 			Engine.ResourcesPath = resources;
+		}
+
+		/// <summary>Starts the scene as the host does (its builders in host/Scenes) and runs frames until idle.</summary>
+		public void StartScene(string scene)
+		{
+			Engine.SceneBuilder = name => ProjectD.Host.Program.Scenes[name]();
+			Engine.LoadSceneNow(scene);
+			Engine.RunUntilIdle();
+		}
+
+		/// <summary>The host's `click NAME`: taps the active object of that name, then runs frames until idle.</summary>
+		public void Click(string name)
+		{
+			GameObject target = Engine.FindActiveForInput(name);
+			Assert.True(target != null && NGUIHostInput.Tap(target), "no active object named '" + name + "' takes a tap");
+			Engine.RunUntilIdle();
 		}
 
 		public void Dispose()
