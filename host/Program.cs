@@ -8,6 +8,7 @@
 //   show             prints the open windows, top first, and the text of their active labels
 //   key KEYCODE      presses a key (a UnityEngine.KeyCode name) for one frame
 //   wait SECONDS     runs frames for that many seconds of game time (unscaled while paused)
+//   pause, resume    send OnApplicationPause(true), OnApplicationPause(false)
 //   quit             (or the end of input) sends OnApplicationQuit and ends
 // --data DIR is Application.persistentDataPath (PlayerPrefs, saves); without it, a folder under the
 // temp folder. Log lines go to the console as they come.
@@ -28,6 +29,11 @@ namespace ProjectD.Host
 		/// </summary>
 		public static readonly Dictionary<string, Action> Scenes = new Dictionary<string, Action>
 		{
+			{ "RunGameLoading", ProjectD.Host.Scenes.RunGameLoading.Build },
+			{ "Tutorial", ProjectD.Host.Scenes.Tutorial.Build },
+			{ "RunGame", ProjectD.Host.Scenes.RunGame.Build },
+			{ "RunGameInfinite", ProjectD.Host.Scenes.RunGameInfinite.Build },
+			{ "SkillTest", ProjectD.Host.Scenes.SkillTest.Build },
 		};
 
 		/// <summary>Idle: at least this many frames after a command, then no scene load or HTTP request in flight...</summary>
@@ -146,10 +152,14 @@ namespace ProjectD.Host
 						Console.Out.WriteLine("error: wait SECONDS");
 					return false;
 				}
+				case "pause":
+				case "resume":
+					Engine.SendApplicationPause(command == "pause");
+					return false;
 				case "quit":
 					return true;
 				default:
-					Console.Out.WriteLine("error: unknown command '" + command + "' (click, type, show, key, wait, quit)");
+					Console.Out.WriteLine("error: unknown command '" + command + "' (click, type, show, key, wait, pause, resume, quit)");
 					return false;
 			}
 		}
