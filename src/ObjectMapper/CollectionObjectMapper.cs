@@ -233,8 +233,9 @@ namespace Telreto.ObjectMapper
 			{
 				foreach (var field in aType.GetFields(FIELD_FLAGS))
 				{
+					// A derived class's field hides a base field mapped under the same key (RandomPickTextProto's lists over TextProto's strings).
 					var attr = field.GetCustomAttribute<MappingFieldAttribute>();
-					if (attr != null)
+					if (attr != null && !mappingFields.Exists(pair => pair.Value.Key == attr.Key))
 						mappingFields.Add(new KeyValuePair<FieldInfo, MappingFieldAttribute>(field, attr));
 				}
 			}
