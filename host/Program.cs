@@ -6,6 +6,7 @@
 //                    UICamera does: OnPress(true), OnPress(false), OnClick()
 //   type NAME TEXT   fills the input NAME with TEXT
 //   show             prints the open windows, top first, and the text of their active labels
+//                    and the values of their number sprites
 //   key KEYCODE      presses a key (a UnityEngine.KeyCode name) for one frame
 //   wait SECONDS     runs frames for that many seconds of game time (unscaled while paused)
 //   pause, resume    send OnApplicationPause(true), OnApplicationPause(false)
@@ -195,6 +196,12 @@ namespace ProjectD.Host
 				{
 					if (label.enabled && !string.IsNullOrEmpty(label.text))
 						Console.Out.WriteLine("  " + label.name + ": " + label.text.Replace("\n", " / "));
+				}
+				// Number sprites (score, coins, distance) show their value while a digit is shown.
+				foreach (var number in window.GetComponentsInChildren<SpriteNumLabel>())
+				{
+					if (number.GetComponentsInChildren<UISprite>().Length > 0)
+						Console.Out.WriteLine("  " + number.name + ": " + number.Value);
 				}
 			}
 		}

@@ -160,6 +160,8 @@ namespace Telreto.ProjectD.Content.Controllers
             // Stopping every coroutine ends the running tutorial chain before _TutorialEnd starts,
             // so no later sequence can pause time or spawn enemies after a skip.
             StopAllCoroutines();
+            // A step may have paused time; the end waits in scaled time.
+            TimeManager.Resume();
             StartCoroutine(_TutorialEnd(false));
         }
 
@@ -207,7 +209,7 @@ namespace Telreto.ProjectD.Content.Controllers
             {
                 // The clone is removed when the map has no Camera child, leaving the map space
                 // empty so _MakeScene sees failure.
-                DestroyImmediate(mapTransform);
+                DestroyImmediate(mapTransform.gameObject);
                 yield break;
             }
 
@@ -869,8 +871,7 @@ namespace Telreto.ProjectD.Content.Controllers
 
             CryptoPlayerPrefs.SetInt("tutorial_played_count", clearCount);
 
-            // The two-second waits use scaled time, so they lengthen or stall if the time scale is
-            // low or paused.
+            // The two-second waits use scaled time, so time must be running (a skip resumes it).
             yield return new WaitForSeconds(2f);
 
             // Without a fade tweener the scene loads right after the first wait, with no second
