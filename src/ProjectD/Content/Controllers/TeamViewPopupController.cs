@@ -678,9 +678,7 @@ namespace Telreto.ProjectD.Content.Controllers
 				controller.SetLabel("_Title", StringHelper.GetText(title));
 				controller.AddOnPurchaseSucceed(() => {
 					var outGameInfo = RunnerOutGameInfo.Instance;
-					// This sets the money label from GameCash, while the other updates use
-					// GameMoney.
-					SetLabel("_MoneyLabel", outGameInfo.GameCash.ToString());
+					SetLabel("_MoneyLabel", outGameInfo.GameMoney.ToString());
 					controller.CloseWindow();
 				});
 			}
