@@ -28,6 +28,7 @@ namespace ProjectD.Host
 		/// </summary>
 		public static readonly Dictionary<string, Action> Scenes = new Dictionary<string, Action>
 		{
+			{ "RunOutGame", ProjectD.Host.Scenes.RunOutGame.Build },
 		};
 
 		/// <summary>Idle: at least this many frames after a command, then no scene load or HTTP request in flight...</summary>
