@@ -30,6 +30,7 @@ namespace ProjectD.Host
 		/// </summary>
 		public static readonly Dictionary<string, Action> Scenes = new Dictionary<string, Action>
 		{
+			{ "RunOutGame", ProjectD.Host.Scenes.RunOutGame.Build },
 			{ "RunGameLoading", ProjectD.Host.Scenes.RunGameLoading.Build },
 			{ "Tutorial", ProjectD.Host.Scenes.Tutorial.Build },
 			{ "RunGame", ProjectD.Host.Scenes.RunGame.Build },
