@@ -1,0 +1,265 @@
+using System;
+using System.Linq;
+using Telreto;
+using Telreto.ProjectD;
+using Telreto.ProjectD.Content.Controllers;
+using Telreto.ProjectD.Content.Infos;
+using Telreto.ProjectD.Content.Managers;
+using Telreto.ProjectD.Content.Singletons;
+using Telreto.ProjectD.Content.Types;
+using UnityEngine;
+using UnityEngine.StandIn;
+using Xunit;
+
+namespace ProjectD.Tests
+{
+	/// <summary>
+	/// The runner's run scenes as the lobby reaches them (RunGameLoading, Tutorial, RunGame,
+	/// RunGameInfinite) and the developer scene SkillTest, played through the pad and the popups.
+	/// </summary>
+	public class RunGameTests : IDisposable
+	{
+		private readonly TestEngine _engine = new TestEngine();
+
+		public void Dispose()
+		{
+			_engine.Dispose();
+		}
+
+		private static bool _Paused
+		{
+			get { return BehaviourSingleton<TimeManager>.Instance.IsPaused; }
+		}
+
+		private static bool _Exists<T>() where T : UnityEngine.Object
+		{
+			return UnityEngine.Object.FindObjectsOfType<T>().Length > 0;
+		}
+
+		/// <summary>The tutorial's prompt: the button shown and enabled (its collider on).</summary>
+		private static bool _Prompted(string button)
+		{
+			GameObject go = Engine.FindActiveForInput(button);
+			return go != null && go.GetComponent<BoxCollider2D>().enabled;
+		}
+
+		private static void _RunUntil(Func<bool> condition, float seconds)
+		{
+			Assert.True(Engine.RunUntil(condition, (int)(seconds * 30)), "condition not met in " + seconds + " s");
+		}
+
+		/// <summary>A first sign-in goes to the tutorial; skipped there, the lobby comes back.</summary>
+		private void _ToLobby()
+		{
+			_engine.StartScene("RunOutGame");
+			_engine.Click("BUTTON:_SigninButton");
+			_RunUntil(() => _Exists<TutorialAppController>() && _Prompted("BUTTON:_AttackButton"), 20f);
+			_engine.Click("BUTTON:_SkipButton");
+			_RunUntil(() => _Exists<RunOutGameController>(), 10f);
+		}
+
+		/// <summary>From the lobby: the team view of the mode, then its start, until the team runs.</summary>
+		private RunnerManager _StartRun(string modeButton)
+		{
+			_engine.Click(modeButton);
+			_engine.Click("BUTTON:_StartButton");
+			_RunUntil(() => _Exists<RunGamePad>() && !_Exists<RunInGameLoadingAppController>(), 20f);
+			return UnityEngine.Object.FindObjectsOfType<RunnerManager>().First();
+		}
+
+		private static void _Attack()
+		{
+			GameObject button = Engine.FindActiveForInput("BUTTON:_AttackButton");
+			if (button != null)
+				NGUIHostInput.Tap(button);
+		}
+
+		[Fact]
+		public void TutorialStepsAdvanceOnThePadAndASkipWhilePausedReturnsToTheLobby()
+		{
+			_engine.StartScene("RunOutGame");
+			_engine.Click("BUTTON:_SigninButton");
+			_RunUntil(() => _Exists<TutorialAppController>() && _Prompted("BUTTON:_AttackButton"), 20f);
+			Assert.True(_Paused);
+			Assert.Null(Engine.FindActiveForInput("BUTTON:_InvisibleUpButton"));
+
+			// The attack step waits for the attack; the next step prompts the move up.
+			_engine.Click("BUTTON:_AttackButton");
+			Assert.False(_Prompted("BUTTON:_AttackButton"));
+			_RunUntil(() => _Prompted("BUTTON:_InvisibleUpButton"), 20f);
+			Assert.True(_Paused);
+
+			_engine.Click("BUTTON:_SkipButton");
+			_RunUntil(() => _Exists<RunOutGameController>(), 10f);
+			Assert.Equal(1, CryptoPlayerPrefs.GetInt("tutorial_played_count"));
+			Assert.False(_Exists<TutorialAppController>());
+		}
+
+		[Fact]
+		public void TeamViewSwapsTheTeamAndItsStartSpendsOneApAndLoadsTheRunThroughTheLoadingScene()
+		{
+			_ToLobby();
+			var info = RunnerOutGameInfo.Instance;
+			var team = info.GetRunnerIDs();
+			_engine.Click("BUTTON:_NormalModeStart");
+			_engine.Click("BUTTON:_SwapFrontMid");
+			Assert.Equal(new[] { team[1], team[0], team[2] }, info.GetRunnerIDs());
+
+			int ap = info.GetGameAP(RunGameMode.NORMAL, false);
+			_engine.Click("BUTTON:_StartButton");
+			Assert.Equal(ap - 1, info.GetGameAP(RunGameMode.NORMAL, false));
+			_RunUntil(() => _Exists<RunGameAppController>() && !_Exists<RunInGameLoadingAppController>(), 10f);
+			Assert.Equal(3, UnityEngine.Object.FindObjectsOfType<RunnerController>().Length);
+		}
+
+		[Fact]
+		public void WithNoApLeftTheStartOpensTheApStore()
+		{
+			_ToLobby();
+			var info = RunnerOutGameInfo.Instance;
+			while (info.TryUseNormalAP())
+			{
+			}
+			_engine.Click("BUTTON:_NormalModeStart");
+			_engine.Click("BUTTON:_StartButton");
+			Assert.True(_Exists<ApStorePopupController>());
+			Assert.False(_Exists<RunInGameLoadingAppController>());
+		}
+
+		[Fact]
+		public void NormalRunEndsWithTheResultAddingItsCoinsAndReportingTheBestScore()
+		{
+			_ToLobby();
+			int money = RunnerOutGameInfo.Instance.GameMoney;
+			var mission = _StartRun("BUTTON:_NormalModeStart").transform.parent.GetComponentInChildren<MissionManager>();
+			var statistics = InGameStatistics.Instance;
+			_RunUntil(() => { _Attack(); return _Exists<RunGameResultPopupController>(); }, 180f);
+			Assert.True(statistics.Money > 0 && statistics.Score > 0);
+			var result = UnityEngine.Object.FindObjectsOfType<RunGameResultPopupController>().First();
+			_RunUntil(() => result.IsWidgetActive("_CloseButton"), 10f);
+
+			var endScore = UnityEngine.Object.FindObjectsOfType<UILabel>().First(l => l.name == "LABEL:_EndModel.Score");
+			Assert.Equal(statistics.CalculateFinalScore().ToString(), endScore.text);
+			var reward = mission.MissionModel.IsCompelte ? mission.MissionModel.RewardGameMoney : 0;
+			Assert.Equal(money + statistics.Money + reward, RunnerOutGameInfo.Instance.GameMoney);
+			Assert.True(_Exists<SpecificResultPopupController>());
+
+			_engine.Click("BUTTON:_CloseButton");
+			_RunUntil(() => _Exists<RunOutGameController>(), 10f);
+		}
+
+		[Fact]
+		public void InfiniteModeSpendsItsOwnApAndSpeedsUpEveryLevelOnTheNextMap()
+		{
+			_ToLobby();
+			var info = RunnerOutGameInfo.Instance;
+			int normalAp = info.GetGameAP(RunGameMode.NORMAL, false);
+			int infiniteAp = info.GetGameAP(RunGameMode.INFINITE, false);
+			var runners = _StartRun("BUTTON:_InfiniteModeStart");
+			Assert.Equal(normalAp, info.GetGameAP(RunGameMode.NORMAL, false));
+			Assert.Equal(infiniteAp - 1, info.GetGameAP(RunGameMode.INFINITE, false));
+
+			foreach (var runner in UnityEngine.Object.FindObjectsOfType<RunnerController>())
+				runner.SetInvincible(float.MaxValue);
+			var statistics = InGameStatistics.Instance;
+			Assert.Equal(8f, statistics.RunnerTeamSpeed);
+			_RunUntil(() => statistics.RunnerTeamSpeed > 8f, 120f);
+			Assert.Equal(9.2f, statistics.RunnerTeamSpeed, 3);
+			Assert.True(statistics.RunDistance >= 300f);
+			Transform map = GameObject.Find("MapSpace").transform;
+			Assert.Equal(1, map.childCount);
+			Assert.StartsWith(Telreto.ProjectD.Content.Configs.RunConfig.MAP_NAME[1], map.GetChild(0).name);
+		}
+
+		[Fact]
+		public void PauseSwitchesControlsAndResumesAfterItsCountOrLeavesForTheLobby()
+		{
+			_ToLobby();
+			_StartRun("BUTTON:_NormalModeStart");
+			_engine.Click("BUTTON:_PauseButton");
+			Assert.Equal(0f, Time.timeScale);
+			Assert.True(PlayPrefsHelper.GetBool("control_type_option", true));
+			_engine.Click("BUTTON:_ChangeControlType");
+			Assert.False(PlayPrefsHelper.GetBool("control_type_option", true));
+			Assert.False(Engine.FindActiveForInput("GROUP:_StickTypeGroup") == null);
+
+			_engine.Click("BUTTON:_ResumeButton");
+			Engine.Run(2f);
+			Assert.Equal(0f, Time.timeScale);
+			Engine.Run(1.5f);
+			Assert.Equal(1f, Time.timeScale);
+
+			_engine.Click("BUTTON:_PauseButton");
+			_engine.Click("BUTTON:_LobbyButton");
+			_RunUntil(() => _Exists<RunOutGameController>(), 10f);
+		}
+
+		/// <summary>SkillTest, once the enemies of its stage start have met the invincible runner.</summary>
+		private static EnemyManager _StartSkillTest(TestEngine engine)
+		{
+			engine.StartScene("SkillTest");
+			var enemies = UnityEngine.Object.FindObjectsOfType<EnemyManager>().First();
+			Engine.Run(2f);
+			_RunUntil(() => enemies.EnemyCount == 0 && !_Exists<DropController>(), 30f);
+			return enemies;
+		}
+
+		private static EnemyController _AddOrc(KeyCode key)
+		{
+			var before = UnityEngine.Object.FindObjectsOfType<EnemyController>();
+			Engine.PressKey(key);
+			Engine.RunFrames(3);
+			return UnityEngine.Object.FindObjectsOfType<EnemyController>().Except(before).Single();
+		}
+
+		[Fact]
+		public void SkillTestRunsOneInvincibleRunnerAndItsKeysAddOrcs()
+		{
+			_StartSkillTest(_engine);
+			var runner = UnityEngine.Object.FindObjectsOfType<RunnerController>().Single();
+			Assert.True(runner.RunnerModel.IsInvincible);
+			var orc = _AddOrc(KeyCode.Alpha3);
+			Assert.Equal("orc", orc.EnemyCategory);
+			Assert.Equal(12.1f, orc.transform.localPosition.y, 3);
+		}
+
+		[Fact]
+		public void HitsWearAnOrcDownAndItsKillGivesTheComboScoreAndCoinsThatTheTeamCollects()
+		{
+			_StartSkillTest(_engine);
+			var statistics = InGameStatistics.Instance;
+			int score = statistics.Score, money = statistics.Money;
+			var orc = _AddOrc(KeyCode.Alpha2);
+			// Hits of one damage take the orc's three HP: no one-kill bonus; the kill adds its score.
+			int before = score;
+			_RunUntil(() =>
+			{
+				if (orc.EnemyModel.IsEmptyHp && statistics.Score > before)
+					return true;
+				before = statistics.Score;
+				_Attack();
+				return false;
+			}, 20f);
+			Assert.False(orc.EnemyModel.IsOneKill);
+			Assert.Equal(before + orc.Score, statistics.Score);
+			Assert.True(orc.Score >= orc.EnemyModel.DefaultScore);
+			Assert.Equal(money, statistics.Money);
+			_RunUntil(() => statistics.Money > money && !_Exists<DropController>(), 10f);
+			// One coin per unit of the orc's drop money, each worth 5.
+			Assert.Equal(money + orc.DropMoney * 5, statistics.Money);
+		}
+
+		[Fact]
+		public void AMeteorKillsTheFrontRunnerAndTheNextTakesTheLead()
+		{
+			_ToLobby();
+			var runners = _StartRun("BUTTON:_NormalModeStart");
+			Engine.Run(1f);
+			var front = runners._FindFirstRunnerController();
+			UnityEngine.Object.FindObjectsOfType<HurdleManager>().First().AddHurdle(1);
+			_RunUntil(() => !front.IsAlive, 10f);
+			Assert.Equal(2, runners.AliveRunnerCount());
+			Assert.NotNull(runners._FindFirstRunnerController());
+		}
+	}
+}
