@@ -155,15 +155,20 @@ namespace ProjectD.Tests
 			var info = RunnerOutGameInfo.Instance;
 			int normalAp = info.GetGameAP(RunGameMode.NORMAL, false);
 			int infiniteAp = info.GetGameAP(RunGameMode.INFINITE, false);
-			var runners = _StartRun("BUTTON:_InfiniteModeStart");
+			_StartRun("BUTTON:_InfiniteModeStart");
 			Assert.Equal(normalAp, info.GetGameAP(RunGameMode.NORMAL, false));
 			Assert.Equal(infiniteAp - 1, info.GetGameAP(RunGameMode.INFINITE, false));
 
-			foreach (var runner in UnityEngine.Object.FindObjectsOfType<RunnerController>())
-				runner.SetInvincible(float.MaxValue);
 			var statistics = InGameStatistics.Instance;
 			Assert.Equal(8f, statistics.RunnerTeamSpeed);
-			_RunUntil(() => statistics.RunnerTeamSpeed > 8f, 120f);
+			// The team kept alive (a death gives the others a shorter invincibility) to the level's end.
+			var team = UnityEngine.Object.FindObjectsOfType<RunnerController>();
+			_RunUntil(() =>
+			{
+				foreach (var runner in team)
+					runner.SetInvincible(1f);
+				return statistics.RunnerTeamSpeed > 8f;
+			}, 120f);
 			Assert.Equal(9.2f, statistics.RunnerTeamSpeed, 3);
 			Assert.True(statistics.RunDistance >= 300f);
 			Transform map = GameObject.Find("MapSpace").transform;
