@@ -6,6 +6,8 @@
 //                    UICamera does: OnPress(true), OnPress(false), OnClick()
 //   type NAME TEXT   fills the input NAME with TEXT
 //   show             prints the open windows, top first, and the text of their active labels
+//                    (a sprite-number label's value too)
+//   drag NAME DX     drags the scroll view NAME (or the one it is in) by DX as a finger would
 //   key KEYCODE      presses a key (a UnityEngine.KeyCode name) for one frame
 //   wait SECONDS     runs frames for that many seconds of game time (unscaled while paused)
 //   quit             (or the end of input) sends OnApplicationQuit and ends
@@ -129,6 +131,9 @@ namespace ProjectD.Host
 				case "show":
 					Show();
 					return false;
+				case "drag":
+					Drag(rest);
+					return false;
 				case "key":
 				{
 					KeyCode key;
@@ -150,7 +155,7 @@ namespace ProjectD.Host
 				case "quit":
 					return true;
 				default:
-					Console.Out.WriteLine("error: unknown command '" + command + "' (click, type, show, key, wait, quit)");
+					Console.Out.WriteLine("error: unknown command '" + command + "' (click, type, show, drag, key, wait, quit)");
 					return false;
 			}
 		}
@@ -161,6 +166,19 @@ namespace ProjectD.Host
 			GameObject target = Engine.FindActiveForInput(name);
 			if (target == null || !NGUIHostInput.Tap(target))
 				Console.Out.WriteLine("error: no active object named '" + name + "' takes a tap");
+		}
+
+		/// <summary>A finger dragging the scroll view NAME (or the one it is in) by DX, then the frames the move takes.</summary>
+		private static void Drag(string rest)
+		{
+			string[] nameAndDelta = rest.Split(new[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries);
+			float delta;
+			if (nameAndDelta.Length != 2 || !float.TryParse(nameAndDelta[1], NumberStyles.Float, CultureInfo.InvariantCulture, out delta))
+				Console.Out.WriteLine("error: drag NAME DX");
+			else if (!NGUIHostInput.Drag(Engine.FindActiveForInput(nameAndDelta[0]), delta))
+				Console.Out.WriteLine("error: no active object named '" + nameAndDelta[0] + "' in a scroll view");
+			else
+				Engine.Run(0.5f);
 		}
 
 		/// <summary>Fills the UIInput named NAME and submits it, as NGUI does on Enter.</summary>
@@ -181,11 +199,19 @@ namespace ProjectD.Host
 				Console.Out.WriteLine("(no open window)");
 			foreach (var window in windows)
 			{
+				// A cell of a grid or table is part of its window.
+				if (window.transform.parent != null && window.transform.parent.GetComponentInParent<WindowController>() != null)
+					continue;
 				Console.Out.WriteLine("[" + window.name + "]");
 				foreach (var label in window.GetComponentsInChildren<UILabel>())
 				{
 					if (label.enabled && !string.IsNullOrEmpty(label.text))
 						Console.Out.WriteLine("  " + label.name + ": " + label.text.Replace("\n", " / "));
+				}
+				foreach (var number in window.GetComponentsInChildren<SpriteNumLabel>())
+				{
+					if (number.enabled)
+						Console.Out.WriteLine("  " + number.name + ": " + number.Value);
 				}
 			}
 		}

@@ -30,7 +30,8 @@ namespace Telreto.ProjectD
 
         /// <summary>
         /// Binds the view to the attribute and shows the attribute's value in it at once. A view
-        /// already bound to the attribute is not bound twice and gives false.
+        /// already bound to the attribute is not bound twice: binding it again shows the value
+        /// again (windows rebind a document to refresh it) and gives false.
         /// </summary>
         public bool TryAddUIView(string attrName, UIView view)
         {
@@ -40,12 +41,12 @@ namespace Telreto.ProjectD
                 viewGroup = new List<UIView>();
                 _viewGroupDict.Add(attrName, viewGroup);
             }
-            else if (viewGroup.Contains(view))
-                return false;
 
-            viewGroup.Add(view);
+            bool isNew = !viewGroup.Contains(view);
+            if (isNew)
+                viewGroup.Add(view);
             _TrySyncUIView(attrName, view);
-            return true;
+            return isNew;
         }
 
         public bool TryRemoveUIView(string attrName, UIView view)

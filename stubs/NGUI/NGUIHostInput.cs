@@ -4,6 +4,9 @@
 //     OnPress(false), then OnClick() sent to go's components (each only while go is still active),
 //     with UICamera.currentTouch (current and pressed = go) and hoveredObject set.
 //     An object that is inactive, or whose colliders are all disabled, cannot be touched: false.
+//   NGUIHostInput.Drag(GameObject go, float delta): a finger dragging the UIScrollView on go or above it
+//     by delta along its axis, then lifted (UIScrollView's onDragStarted, the move over the next frames,
+//     onStoppedMoving). False when go is inactive or in no scroll view.
 //   NGUIHostInput.Type(GameObject go, string text): types text into the UIInput on go, as typing and
 //     then Enter do: the value becomes text (cut to its characterLimit; onChange runs), then Submit
 //     (onSubmit runs). False when go has no active UIInput.
@@ -35,6 +38,15 @@ public static class NGUIHostInput
 			UICamera.currentTouch = null;
 			UICamera.hoveredObject = null;
 		}
+		return true;
+	}
+
+	public static bool Drag(GameObject go, float delta)
+	{
+		UIScrollView scrollView = go != null && go.activeInHierarchy ? NGUITools.FindInParents<UIScrollView>(go) : null;
+		if (scrollView == null || !scrollView.enabled)
+			return false;
+		scrollView.HostDrag(delta);
 		return true;
 	}
 

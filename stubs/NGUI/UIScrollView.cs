@@ -1,9 +1,9 @@
 // Stands in for NGUI (the project's modified copy): UIScrollView, on a clipped panel. Scrolling moves
 // the panel's object and shifts the panel's clip offset the other way, so the content stays put and
 // the clipped view slides over it. ResetPosition moves back to where the scroll view started and
-// Scroll(delta) moves by delta along the scroll axis. Dragging is not among the host's inputs, so
-// onDragStarted and onStoppedMoving are kept for the project but never raised. Centering on a child
-// (UICenterOnChild, UICenter) springs the view there over the next frames.
+// Scroll(delta) moves by delta along the scroll axis. The host's drag (NGUIHostInput.Drag) raises
+// onDragStarted, moves the view with the finger over the next frames and raises onStoppedMoving when
+// it stops. Centering on a child (UICenterOnChild, UICenter) springs the view there over the next frames.
 using UnityEngine;
 
 public class UIScrollView : MonoBehaviour
@@ -27,6 +27,10 @@ public class UIScrollView : MonoBehaviour
 	private bool _initDone;
 	private Vector3 _startPosition;
 	private Vector2 _startClipOffset;
+
+	private const int DragFrames = 10;
+	private float _dragStep;
+	private int _dragFramesLeft;
 
 	private bool _springing;
 	private Vector3 _springTarget;
@@ -78,6 +82,17 @@ public class UIScrollView : MonoBehaviour
 		}
 	}
 
+	// A finger dragging the view by delta along its axis: it moves a tenth of delta a frame, then stops.
+	internal void HostDrag(float delta)
+	{
+		_Init();
+		_springing = false;
+		_dragStep = delta / DragFrames;
+		_dragFramesLeft = DragFrames + 1;
+		if (onDragStarted != null)
+			onDragStarted();
+	}
+
 	// Starts moving the view so the target's position comes to the centre of the clip region,
 	// along the scroll axis; the spring closes 1 - e^(-strength * dt) of the distance each frame.
 	internal void CenterOn(Transform target, float springStrength)
@@ -101,6 +116,23 @@ public class UIScrollView : MonoBehaviour
 
 	private void Update()
 	{
+		if (_dragFramesLeft > 0)
+		{
+			// The frame after the last move finds the view still: it has stopped moving.
+			if (--_dragFramesLeft == 0)
+			{
+				if (onStoppedMoving != null)
+					onStoppedMoving();
+				return;
+			}
+			Vector3 moved = transform.localPosition;
+			if (movement == Movement.Horizontal)
+				moved.x += _dragStep;
+			else if (movement == Movement.Vertical)
+				moved.y += _dragStep;
+			_MoveTo(moved);
+			return;
+		}
 		if (!_springing)
 			return;
 

@@ -87,9 +87,8 @@ namespace Telreto.ProjectD.Content.Controllers
             BindButtonClickEvent("_BuyApButton2", _OnClickedPurchaseProduct2);
             BindButtonClickEvent("_CloseButton", CloseWindow);
             SetLabel("_PricesFree", StringHelper.GetText("Format.Free"));
-            // Price labels are fixed text; the costs actually charged are the literals in the
-            // click handlers.
-            SetLabel("_PricesOne", "5");
+            // Price labels are fixed text, matching the literals charged in the click handlers.
+            SetLabel("_PricesOne", "1");
             SetLabel("_PricesFive", "5");
         }
         

@@ -91,12 +91,21 @@ namespace Telreto.ProjectD.Content.Controllers {
             this.BindButtonClickEvent("_BuyButton1", _OnClickedPurchaseProduct);
             this.BindButtonClickEvent("_BuyButton2", _OnClickedPurchaseProduct2);
             this.BindButtonClickEvent("_CloseButton", this.CloseWindow);
+            this.BindButtonClickEvent("_CoinCrystalButton", _OnClickedCoinCrystal);
+        }
+
+        private void _OnClickedCoinCrystal() {
+            int possibleCount;
+            if (_TryCheckMoneyExchangable(out possibleCount) && _TryExchangeCrystalToMoney()) {
+                _RefreshExchangeButtonView();
+            }
         }
 
         private void _OnClickedFreeProduct() {
             BehaviourSingleton<AdSupervisor>.Instance.ShowVideoAd(AdvertiseType.FREE_CRYSTAL, (result, rewardName, rewardAmount) => {
-                // The window closes before the reward is applied. Because CloseWindow nulls the
-                // callback, it is already null by the null-check below.
+                // The window closes before the reward is applied; CloseWindow nulls the
+                // callback, so it is kept first.
+                var onPurchaseSucceed = _onPurchaseSucceed;
                 CloseWindow();
                 BehaviourSingleton<GoogleAnalyticsSupervisor>.Instance.AdPurchase("free_crystal", rewardName);
                 if (rewardName.Equals("Crystal")) {
@@ -107,8 +116,8 @@ namespace Telreto.ProjectD.Content.Controllers {
                     } else {
                         outgameInfo.AddCash(rewardAmount);
                     }
-                    if (_onPurchaseSucceed != null) {
-                        _onPurchaseSucceed();
+                    if (onPurchaseSucceed != null) {
+                        onPurchaseSucceed();
                     }
                 }
             });

@@ -95,6 +95,9 @@ namespace Telreto.ProjectD.Content.Controllers
 		{
 			BehaviourSingleton<RunnerOutGameInfo> .CreateInstance();
 			BehaviourSingleton<RunnerOutGameInfo>.Instance.LoadUserPossession ();
+			// Read before LoadWaitingChargedAP writes the current time over it.
+			bool hasAccessTime = CryptoPlayerPrefs.HasKey("latest_access_time");
+			long latestAccessTime = CryptoPlayerPrefs.GetLong("latest_access_time", 0);
 			BehaviourSingleton<RunnerOutGameInfo>.Instance.LoadWaitingChargedAP ();
 			BehaviourSingleton<RunnerOutGameInfo>.Instance.MakeOutGameRunnerModels ();
 			// Empty block, nothing happens when authenticated.
@@ -115,7 +118,7 @@ namespace Telreto.ProjectD.Content.Controllers
 				}, delegate() {
 				});
 
-			_CheckSigninRewards();
+			_CheckSigninRewards(hasAccessTime, latestAccessTime);
 		}
 
 		protected override bool _TryMakeScene ()
@@ -166,12 +169,11 @@ namespace Telreto.ProjectD.Content.Controllers
 			}
 		}
 
-		private void _CheckSigninRewards()
+		private void _CheckSigninRewards(bool hasAccessTime, long rawTime)
 		{
-			if (!CryptoPlayerPrefs.HasKey("latest_access_time"))
+			if (!hasAccessTime)
 				return;
 
-			var rawTime = CryptoPlayerPrefs.GetLong("latest_access_time");
 			var dormancyTime = DateTime.FromBinary(rawTime);
 			// Whole calendar days since last access; the dormancy reward is given only at exactly
 			// 3, e.g. last access Monday and now Thursday.

@@ -156,8 +156,8 @@ namespace Telreto.ProjectD.Content.Controllers
 
             string[] leaderboardIDs = new string[]
                 {
-                    "YOUR_LEADERBOARD_ID_DISTANCE"    //DistanceWorldR
-                    , "YOUR_LEADERBOARD_ID_SPEEDMODE"  //SpeedmodeWorldR
+                    RunConfig.GetLeaderboardID(RunGameMode.NORMAL)    //DistanceWorldR
+                    , RunConfig.GetLeaderboardID(RunGameMode.INFINITE)  //SpeedmodeWorldR
                     , "YOUR_LEADERBOARD_ID_COIN"  //CoinMount
                 };
             // Leaderboard caching is not awaited; success is reported right away.

@@ -333,11 +333,7 @@ namespace Telreto.ProjectD.Content.Controllers
 			_isStarted = true;
 			ChangeButtonEnable("_StartButton", false, false);
 
-			var leaderboardScore = "YOUR_NORMAL_MODE_LEADERBOARD_ID";
-			if( _curGameMode == RunGameMode.INFINITE )
-			{
-				leaderboardScore = "YOUR_INFINITE_MODE_LEADERBOARD_ID";
-			}
+			var leaderboardScore = RunConfig.GetLeaderboardID(_curGameMode);
 			GameServiceSupervisor.Instance.LoadUserScore(leaderboardScore, (loaded) => {
 				InGameStatistics.Instance.SetLeaderboardScore((int)loaded);
 			});

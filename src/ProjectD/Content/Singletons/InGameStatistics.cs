@@ -567,7 +567,7 @@ namespace Telreto.ProjectD.Content.Singletons
             {
             case RunGameMode.NORMAL:
             default:
-                gpgs.ReportScore("YOUR_LEADERBOARD_ID_NORMAL_SCORE", totalScore, delegate(UnityEngine.SocialPlatforms.IScore score) {
+                gpgs.ReportScore(RunConfig.GetLeaderboardID(RunGameMode.NORMAL), totalScore, delegate(UnityEngine.SocialPlatforms.IScore score) {
                     if (onReportSucceed != null) {
                         onReportSucceed(score);
                     }
@@ -580,7 +580,7 @@ namespace Telreto.ProjectD.Content.Singletons
 
             case RunGameMode.INFINITE:
                 gpgs.ReportScore("YOUR_LEADERBOARD_ID_INFINITE_DISTANCE", (long)RunDistance, delegate(UnityEngine.SocialPlatforms.IScore distScore) {                 
-                    gpgs.ReportScore("YOUR_LEADERBOARD_ID_INFINITE_SCORE", totalScore, delegate(UnityEngine.SocialPlatforms.IScore score) {
+                    gpgs.ReportScore(RunConfig.GetLeaderboardID(RunGameMode.INFINITE), totalScore, delegate(UnityEngine.SocialPlatforms.IScore score) {
                         if (onReportSucceed != null) {
                             onReportSucceed(score);
                         }
