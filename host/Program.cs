@@ -6,10 +6,11 @@
 //                    UICamera does: OnPress(true), OnPress(false), OnClick()
 //   type NAME TEXT   fills the input NAME with TEXT
 //   show             prints the open windows, top first, and the text of their active labels
-//                    (a sprite-number label's value too)
+//                    and the values of their number sprites
 //   drag NAME DX     drags the scroll view NAME (or the one it is in) by DX as a finger would
 //   key KEYCODE      presses a key (a UnityEngine.KeyCode name) for one frame
 //   wait SECONDS     runs frames for that many seconds of game time (unscaled while paused)
+//   pause, resume    send OnApplicationPause(true), OnApplicationPause(false)
 //   quit             (or the end of input) sends OnApplicationQuit and ends
 // --data DIR is Application.persistentDataPath (PlayerPrefs, saves); without it, a folder under the
 // temp folder. Log lines go to the console as they come.
@@ -31,6 +32,11 @@ namespace ProjectD.Host
 		public static readonly Dictionary<string, Action> Scenes = new Dictionary<string, Action>
 		{
 			{ "RunOutGame", ProjectD.Host.Scenes.RunOutGame.Build },
+			{ "RunGameLoading", ProjectD.Host.Scenes.RunGameLoading.Build },
+			{ "Tutorial", ProjectD.Host.Scenes.Tutorial.Build },
+			{ "RunGame", ProjectD.Host.Scenes.RunGame.Build },
+			{ "RunGameInfinite", ProjectD.Host.Scenes.RunGameInfinite.Build },
+			{ "SkillTest", ProjectD.Host.Scenes.SkillTest.Build },
 		};
 
 		/// <summary>Idle: at least this many frames after a command, then no scene load or HTTP request in flight...</summary>
@@ -152,10 +158,14 @@ namespace ProjectD.Host
 						Console.Out.WriteLine("error: wait SECONDS");
 					return false;
 				}
+				case "pause":
+				case "resume":
+					Engine.SendApplicationPause(command == "pause");
+					return false;
 				case "quit":
 					return true;
 				default:
-					Console.Out.WriteLine("error: unknown command '" + command + "' (click, type, show, drag, key, wait, quit)");
+					Console.Out.WriteLine("error: unknown command '" + command + "' (click, type, show, drag, key, wait, pause, resume, quit)");
 					return false;
 			}
 		}
@@ -208,9 +218,10 @@ namespace ProjectD.Host
 					if (label.enabled && !string.IsNullOrEmpty(label.text))
 						Console.Out.WriteLine("  " + label.name + ": " + label.text.Replace("\n", " / "));
 				}
+				// Number sprites (score, coins, distance) show their value while a digit is shown.
 				foreach (var number in window.GetComponentsInChildren<SpriteNumLabel>())
 				{
-					if (number.enabled)
+					if (number.GetComponentsInChildren<UISprite>().Length > 0)
 						Console.Out.WriteLine("  " + number.name + ": " + number.Value);
 				}
 			}
