@@ -33,6 +33,9 @@ namespace ProjectD.Tests
 			typeof(BaseBehaviour).GetField("_startedPrerequisiteCount", flags).SetValue(null, 0);
 			StaticSingleton<AppConfig>.DestroyInstance();
 			StaticSingleton<RunGameTableManager>.DestroyInstance();
+			// The game service's binding and the Play Games platform (signed in) are static too.
+			typeof(Telreto.ProjectD.Content.Supervisor.GameServiceSupervisor).GetField("_binding", flags).SetValue(null, null);
+			typeof(GooglePlayGames.PlayGamesPlatform).GetField("_instance", flags).SetValue(null, null);
 			Engine.PersistentDataPath = Path.Combine(_root, "files");
 		}
 
@@ -62,6 +65,14 @@ namespace ProjectD.Tests
 		{
 			GameObject target = Engine.FindActiveForInput(name);
 			Assert.True(target != null && NGUIHostInput.Tap(target), "no active object named '" + name + "' takes a tap");
+			Engine.RunUntilIdle();
+		}
+
+		/// <summary>The host's `drag NAME DX`: drags the scroll view the object is in, then runs the frames the move takes.</summary>
+		public void Drag(string name, float delta)
+		{
+			Assert.True(NGUIHostInput.Drag(Engine.FindActiveForInput(name), delta), "no active object named '" + name + "' in a scroll view");
+			Engine.Run(0.5f);
 			Engine.RunUntilIdle();
 		}
 
