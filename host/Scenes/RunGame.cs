@@ -37,7 +37,9 @@ namespace ProjectD.Host.Scenes
 
 			var controller = new GameObject(typeof(T).Name).AddComponent<T>();
 			controller.UIRootWindowManager = SceneParts.MakeUIRoot();
-			Set(enemies, "_hudRootTransform", MakeHudRoot());
+			Transform hudRoot = MakeHudRoot();
+			Set(runners, "_HUDRootTransform", hudRoot);
+			Set(enemies, "_hudRootTransform", hudRoot);
 			Set(controller, "_mapSpaceTransform", map.transform);
 			Set(controller, "_worldSpaceTransform", world.transform);
 			Set(controller, "_stageSpaceTransform", stage.transform);
