@@ -28,6 +28,7 @@ namespace ProjectD.Host
 		/// </summary>
 		public static readonly Dictionary<string, Action> Scenes = new Dictionary<string, Action>
 		{
+			{ "OutGame", ProjectD.Host.Scenes.OutGame.Build },
 		};
 
 		/// <summary>Idle: at least this many frames after a command, then no scene load or HTTP request in flight...</summary>
@@ -63,6 +64,8 @@ namespace ProjectD.Host
 			if (dataFolder != null)
 				Engine.PersistentDataPath = dataFolder;
 			Engine.SceneBuilder = BuildScene;
+			if (Array.IndexOf(ProjectD.Host.Scenes.OutGame.ServerScenes, scene) >= 0)
+				ProjectD.Host.Scenes.OutGame.StartServer();
 			Engine.LoadSceneNow(scene);
 			RunUntilIdle();
 

@@ -71,7 +71,7 @@ namespace ProjectD.GameServer
 			if (node == null)
 				return fallback;
 			if (node.GetValueKind() == JsonValueKind.Number)
-				return (long)node.GetValue<double>();
+				return (long)GameServer.Number(Params, name, fallback);
 			long value;
 			return long.TryParse(node.ToString(), out value) ? value : fallback;
 		}
@@ -91,6 +91,7 @@ namespace ProjectD.GameServer
 		public const int ErrorParse = -32700;
 		public const int ErrorMethodNotFound = -32601;
 		public const int ErrorInvalidParams = -32602;
+		public const int ErrorInternal = -32603;
 		/// <summary>No player for the token (sign-in or auth); the client restarts on it.</summary>
 		public const int ErrorRestart = -32099;
 		/// <summary>The client's proto_ver is not the archive served: the client downloads it.</summary>
@@ -115,6 +116,9 @@ namespace ProjectD.GameServer
 		private byte[] _archive;
 
 		public int Port { get; private set; }
+
+		/// <summary>Where each call and its outcome are logged (the host prints them); null logs nothing.</summary>
+		public Action<string> Log;
 
 		public string BaseUrl
 		{
@@ -238,7 +242,8 @@ namespace ProjectD.GameServer
 
 		private JsonObject HandleOne(JsonObject request)
 		{
-			JsonNode id = request == null || request["id"] == null ? null : request["id"].DeepClone();
+			// The client maps "id" into a string field.
+			JsonNode id = request == null || request["id"] == null ? null : JsonValue.Create(request["id"].ToString());
 			string method = request == null || request["method"] == null ? null : request["method"].ToString();
 			KeyValuePair<RpcAttribute, Handler> entry;
 			if (method == null || !Methods().TryGetValue(method, out entry))
@@ -253,13 +258,31 @@ namespace ProjectD.GameServer
 			{
 				if (entry.Key.NeedsAuth)
 					call.Player = PlayerByAuthToken(call.Str("auth_token"));
-				JsonNode data = entry.Value(call) ?? new JsonObject();
+				JsonNode data;
+				try
+				{
+					data = entry.Value(call) ?? new JsonObject();
+				}
+				catch (TargetInvocationException e) when (e.InnerException is RpcError)
+				{
+					throw e.InnerException;
+				}
+				if (Log != null)
+					Log("server: " + method + " ok");
 				var result = new JsonObject { ["rpc"] = new JsonArray(), ["data"] = data };
 				return new JsonObject { ["jsonrpc"] = "2.0", ["id"] = id, ["result"] = result };
 			}
 			catch (RpcError e)
 			{
+				if (Log != null)
+					Log("server: " + method + " error " + e.Code + " " + e.Message);
 				return ErrorAnswer(id, e.Code, e.Message);
+			}
+			catch (TargetInvocationException e) when (!(e.InnerException is RpcError))
+			{
+				if (Log != null)
+					Log("server: " + method + " failed: " + e.InnerException);
+				return ErrorAnswer(id, ErrorInternal, e.InnerException.Message);
 			}
 		}
 

@@ -150,7 +150,7 @@ namespace ProjectD.GameServer
 		public static double Number(JsonNode node, string name, double fallback)
 		{
 			JsonNode value = node == null ? null : node[name];
-			return value == null ? fallback : value.GetValue<double>();
+			return value == null || value.GetValueKind() != System.Text.Json.JsonValueKind.Number ? fallback : double.Parse(value.ToJsonString(), System.Globalization.CultureInfo.InvariantCulture);
 		}
 
 		private static JsonObject NewCampaign()

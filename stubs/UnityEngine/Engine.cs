@@ -273,6 +273,9 @@ namespace UnityEngine.StandIn
 			int frames = 0;
 			while (passed + 1e-6 < seconds)
 			{
+				// As in RunUntilIdle: a request's result arrives on a frame that doesn't depend on the network.
+				if (Volatile.Read(ref s_RequestsRunning) > 0)
+					WaitForRequests();
 				Step();
 				frames++;
 				passed += s_TimeScale > 0f ? s_DeltaTime : s_UnscaledDeltaTime;

@@ -48,6 +48,9 @@ namespace Telreto.ProjectD.Content.Controllers
 			BehaviourSingleton<TimeManager>.Instance.ClearInGameTimeScale();
 			BehaviourSingleton<TimeManager>.Instance.DebugTimeScale = StaticSingleton<AppConfig>.Instance.DefaultDebugTimeScale;
 
+			StaticSingleton<RunGameTableManager>.CreateInstance();
+			StaticSingleton<RunGameTableManager>.Instance.LoadTables();
+
 			Screen.sleepTimeout = SleepTimeout.NeverSleep;
 		}
 
@@ -195,7 +198,7 @@ namespace Telreto.ProjectD.Content.Controllers
 		}
 
 		/// <summary>
-		/// Only moves on when a token is already stored; otherwise the phase stays PENDING.
+		/// Moves on to SIGN_IN when a token is already stored; otherwise signs up for one.
 		/// </summary>
 		void _ShowLoginPopup()
 		{
@@ -205,6 +208,7 @@ namespace Telreto.ProjectD.Content.Controllers
 				_loginPhase = LoginPhase.SIGN_IN;
 				return;
 			}
+			_CallSignupAPI();
 		}
 
 		void _ShowServiceTermsPopup()

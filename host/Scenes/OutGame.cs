@@ -1,0 +1,50 @@
+// The tactics lobby scene: a camera, the NGUI root with an empty panel for the lobby's menu tiles, the
+// space the lobby map is cloned into, and the OutGameAppController that logs in and builds the lobby.
+// The tactics scenes call the game server, so the host starts its stand-in (stubs/GameServer) first, on
+// 127.0.0.1 at the port of config.json's api_url, keeping its state under the data folder.
+using System;
+using System.IO;
+using System.Text.Json.Nodes;
+using Telreto.ProjectD.Content.Controllers;
+using UnityEngine;
+using UnityEngine.StandIn;
+
+namespace ProjectD.Host.Scenes
+{
+	public static class OutGame
+	{
+		/// <summary>The scenes that call the game server.</summary>
+		public static readonly string[] ServerScenes = { "OutGame", "InGameLoading", "InGame", "OutGameBridge" };
+
+		public static void Build()
+		{
+			SceneParts.MakeCamera();
+			var appController = new GameObject("OutGameAppController").AddComponent<OutGameAppController>();
+			appController.UIRootWindowManager = SceneParts.MakeUIRoot();
+			var menuPanel = new GameObject("MenuTemplatePanel");
+			menuPanel.transform.parent = appController.UIRootWindowManager.transform;
+			menuPanel.AddComponent<UIPanel>();
+			var lobbyMapSpace = new GameObject("LobbyMapSpace");
+			Set(appController, "_MenuTemplatePanel", menuPanel.transform);
+			Set(appController, "_lobbyMapSpaceTransform", lobbyMapSpace.transform);
+		}
+
+		/// <summary>Starts the game server stand-in at the port of config.json's api_url.</summary>
+		public static ProjectD.GameServer.GameServer StartServer()
+		{
+			string config = File.ReadAllText(Path.Combine(Engine.ResourcesPath, "Text", "Configs", "config.json"));
+			var url = new Uri((string)JsonNode.Parse(config)["api_url"]);
+			var server = new ProjectD.GameServer.GameServer(Engine.PersistentDataPath, Engine.ResourcesPath);
+			server.Log = Console.Out.WriteLine;
+			server.Start(url.Port);
+			Console.Out.WriteLine("game server stand-in on " + server.BaseUrl);
+			return server;
+		}
+
+		/// <summary>A serialized field, as the scene file sets it.</summary>
+		private static void Set(object target, string field, object value)
+		{
+			target.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(target, value);
+		}
+	}
+}
