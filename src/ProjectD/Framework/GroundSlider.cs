@@ -19,9 +19,7 @@ namespace Telreto.ProjectD.Framework {
             _cachedTransform = base.transform;
         }
         public void BindCamera(Camera camera) {
-            // This overload reads _cameraTransform before it is assigned, so it only works after
-            // an earlier bind.
-            BindCamera(camera, _cameraTransform.localPosition);
+            BindCamera(camera, camera.transform.localPosition);
         }
         public void BindCamera(Camera camera, Vector3 initPos) {
             _cameraTransform = camera.transform;

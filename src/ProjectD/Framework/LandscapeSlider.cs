@@ -80,9 +80,7 @@ namespace Telreto.ProjectD.Framework
 
 		public void		BindCamera( Camera camera )
 		{
-			// Reuses the current camera's position as the previous one, so this overload needs an
-			// earlier bind; on the first call _cameraTransform is null and this throws.
-			BindCamera( camera, _cameraTransform.localPosition );
+			BindCamera( camera, camera.transform.localPosition );
 		}
 		
 		public void		BindCamera( Camera camera, Vector3 prevCameraPosition )

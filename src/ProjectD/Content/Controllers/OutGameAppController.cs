@@ -461,6 +461,9 @@ namespace Telreto.ProjectD.Content.Controllers
 				outGameMapCtrl.BindWindowManager(UIRootWindowManager);
 				outGameMapCtrl.BindOutGameMenu(_MenuTemplatePanel);
 				outGameMapCtrl.BindOutGameCharacter();
+
+				if (UIRootWindowManager.TryOpenWindow("UI/Popups/OutGameHUD", out OutGameHUDController hud))
+					hud.BindOutGameMapController(outGameMapCtrl);
 				
 				// Z-order is refreshed after the menu and characters are bound, so it includes
 				// them.

@@ -1217,8 +1217,10 @@ namespace Telreto.ProjectD.Framework.Controllers
 
         public virtual bool IsStackWindow()
         {
-            // Normal and always-front popups count as stacked windows. Every other window type is
-            // not stacked.
+            // Full-size, normal and always-front popups count as stacked windows. Every other
+            // window type is not stacked.
+            if (WindowType == WindowType.FULLSIZE)
+                return true;
             if (WindowType == WindowType.NORMAL)
                 return true;
             if (WindowType == WindowType.POPUP_ALWAYS_FRONT)

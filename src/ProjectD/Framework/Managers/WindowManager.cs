@@ -393,9 +393,9 @@ namespace Telreto.ProjectD.Framework.Managers {
         }
 
         private void _OnClickedBackButton() {
-            // The bottom window is never closed by the back key; with one or no stacked window,
-            // the exit popup opens instead.
-            if (_ctrlStack.Count > 1) {
+            // The bottom window is closed by the back key only when it is full-size (a lobby
+            // popup); with no such window to close, the exit popup opens instead.
+            if (_ctrlStack.Count > 1 || (_ctrlStack.Count == 1 && _ctrlStack[0].IsWindowType(WindowType.FULLSIZE))) {
                 _ctrlStack[_ctrlStack.Count - 1].CloseWindow();
                 RefreshStackWindowDepth();
                 if (_cachedHud != null) {
