@@ -243,9 +243,31 @@ namespace Telreto.ProjectD.Content.Controllers
 			{
 				return;
 			}
+			_CallStarUpApi();
 		}
 		private void _CallStarUpApi()
 		{
+			var prevModel = _cachedCharModel;
+			_CallCharacterApi("character.starup", prevModel.CharID, () =>
+			{
+				if(WindowManager.TryOpenWindow("UI/Popups/CharStarUpResultPopup", out CharStarUpResultPopupController resultPopup))
+				{
+					resultPopup.SetBeforeCharModel(prevModel);
+				}
+			});
+		}
+		private void _CallCharacterApi(string apiName, string charID, Action onSucceeded)
+		{
+			var parameters = new Dictionary<string, object> { { "character_id", charID } };
+			BehaviourSingleton<ApiManager>.Instance.CallApi(apiName, parameters,
+				(data) =>
+				{
+					onSucceeded();
+				},
+				(code, msg, param) =>
+				{
+					ApiErrorHelper.TryProcessError(WindowManager, code, msg, param);
+				});
 		}
 		private void _ShowSkillPointStorePopup()
 		{
@@ -271,9 +293,17 @@ namespace Telreto.ProjectD.Content.Controllers
 			{
 				return;
 			}
+			_RankUpCharacter(_cachedCharModel);
 		}		
 		private void _RankUpCharacter(OutGameCharModel prevModel)
 		{
+			_CallCharacterApi("character.rankup", prevModel.CharID, () =>
+			{
+				if(WindowManager.TryOpenWindow("UI/Popups/CharRankUpResultPopup", out CharRankUpResultPopupController resultPopup))
+				{
+					resultPopup.SetBeforeCharModel(prevModel);
+				}
+			});
 		}
 		private void _OnClickedGearButton(int slotNum, GearSlotModel gearModel)
 		{
@@ -284,6 +314,10 @@ namespace Telreto.ProjectD.Content.Controllers
 			if(gearModel.NextGearModel == null)
 			{
 				return;
+			}
+			if(WindowManager.TryOpenWindow("UI/Popups/GearUpgradePopup", out GearUpgradePopupConrtroller gearPopup))
+			{
+				gearPopup.BindGearSlotModel(_bindCharID, slotNum, gearModel);
 			}
 		}
 		private void _OnClickedAvartaButton()

@@ -89,6 +89,10 @@ namespace Telreto.ProjectD.Content.Controllers
 
         void _OnClickedCharList(string charID)
         {
+            if (WindowManager.TryOpenWindow("UI/Popups/CharacterInfoPopup", out CharacterInfoPopupController infoPopup))
+            {
+                infoPopup.BindInfoByCharID(charID);
+            }
         }
 
         void _RepositionTable()

@@ -311,8 +311,14 @@ namespace Telreto.ProjectD.Content.Controllers
             var req = new Dictionary<string, object>();
             req.Add("character_id", _charID);
             req.Add("slot_num", _slotNum);
+            var upgradedSlotModel = _gearSlotModel;
             ApiManager.Instance.CallApi("character.gear_upgrade", req, (Dictionary<string, object> data) =>
             {
+                if (WindowManager.TryOpenWindow("UI/Popups/GearUpgradeResultPopup", out GearUpgradeResultPopupController resultPopup))
+                {
+                    resultPopup.SetCharBattlePoint(_charID, beforeUpgradeBattlePoint);
+                    resultPopup.SetGearSlotModel(upgradedSlotModel);
+                }
             }, (int code, string msg, Dictionary<string, object> param) =>
             {
                 // 성공시 : true

@@ -219,14 +219,29 @@ namespace Telreto.ProjectD.Content.Controllers
 
             if (sender.Count <= 1)
             {
+                ItemSellPopupController sellPopup;
+                if (this.WindowManager.TryOpenWindow("UI/Popups/ItemSellPopup", out sellPopup))
+                {
+                    sellPopup.BindItemModel(sender);
+                }
             }
             else
             {
+                ItemMultiSellPopupController multiSellPopup;
+                if (this.WindowManager.TryOpenWindow("UI/Popups/ItemMultiSellPopup", out multiSellPopup))
+                {
+                    multiSellPopup.BindItemModel(sender);
+                }
             }
         }
 
         private void _OnClickedDetailButton(ItemModel sender)
         {
+            ItemDetailViewPopupController detailPopup;
+            if (this.WindowManager.TryOpenWindow("UI/Popups/ItemDetailViewPopup", out detailPopup))
+            {
+                detailPopup.ShowItemDetails(sender);
+            }
         }
 
         private void _OnClickedUseButton(ItemModel sender)
@@ -238,6 +253,11 @@ namespace Telreto.ProjectD.Content.Controllers
 
             if (sender.ItemType == ItemType.GUIDE)
             {
+                UseGuidebookPopupController guidebookPopup;
+                if (this.WindowManager.TryOpenWindow("UI/Popups/UseGuidebookPopup", out guidebookPopup))
+                {
+                    guidebookPopup.BindGuideItemModel(sender);
+                }
             }
             else if (sender.ItemType == ItemType.MEMORY)
             {

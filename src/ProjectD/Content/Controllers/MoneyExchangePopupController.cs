@@ -128,6 +128,8 @@ namespace Telreto.ProjectD.Content.Controllers
 
         private void _OnClickRapidExchangeButton()
         {
+            MoneyExchangeAlertPopupController alertPopup;
+            WindowManager.TryOpenWindow("UI/Popups/MoneyExchangeAlertPopup", out alertPopup);
         }
 
         #endregion

@@ -288,6 +288,8 @@ namespace Telreto.ProjectD.Content.Controllers
         /// </summary>
         private void _OnClickedMoneyButton()
         {
+            MoneyExchangePopupController moneyExchangePopup;
+            WindowManager.TryOpenWindow("UI/Popups/MoneyExchangePopup", out moneyExchangePopup);
         }
 
         /// <summary>

@@ -1,9 +1,11 @@
+using Telreto.ProjectD.Content.Managers;
 using Telreto.ProjectD.Content.Types;
 using Telreto.ProjectD.Framework.Api;
 using Telreto.ProjectD.Framework.Controllers;
 using Telreto.ProjectD.Framework.Managers;
 using Telreto.ProjectD.Framework.Models;
 using Telreto.ProjectD.Framework.Tables;
+using Telreto.ProjectD.Framework.Types;
 using UnityEngine;
 namespace Telreto.ProjectD.Content.Controllers
 {
@@ -40,9 +42,15 @@ namespace Telreto.ProjectD.Content.Controllers
             // open nothing.
             if (_questModel.LoadPopup == "world_map_normal")
             {
+                WindowManager.OpenWindowByContentType(ContentsType.Campaign);
             }
             else if (_questModel.LoadPopup == "world_map_hard")
             {
+                WorldMapPopupController worldMapPopup;
+                if (WindowManager.TryOpenWindow("UI/Popups/WorldMapPopup", out worldMapPopup))
+                {
+                    worldMapPopup.ShowWorldMap(ModelManager.Instance.UserModel.HardCampaignModel.WorldMapProgress, BattleType.HARD);
+                }
             }
             else if (_questModel.LoadPopup == "search")
             {
@@ -54,6 +62,8 @@ namespace Telreto.ProjectD.Content.Controllers
             }
             else if (_questModel.LoadPopup == "money_exchange")
             {
+                MoneyExchangePopupController moneyExchangePopup;
+                WindowManager.TryOpenWindow("UI/Popups/MoneyExchangePopup", out moneyExchangePopup);
             }
             else if (_questModel.LoadPopup == "store")
             {

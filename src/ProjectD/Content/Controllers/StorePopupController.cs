@@ -61,6 +61,9 @@ namespace Telreto.ProjectD.Content.Controllers
 
 		private void _OnClickedProductButton(StoreItemModel itemModel)
 		{
+			if(WindowManager.TryOpenWindow("UI/Popups/ItemInfoView", out ItemInfoViewController itemInfoView)){
+				itemInfoView.SetItemModel(itemModel);
+			}
 		}
 
 		private void _OnClickedRefreshButton()
@@ -69,6 +72,7 @@ namespace Telreto.ProjectD.Content.Controllers
 			if(!userModel.TryGetStoreModel(_storeType, out StoreModel storeModel)){
 				return;
 			}
+			_RefreshStoreItem();
 		}
 		
 		/// <summary>
@@ -92,10 +96,15 @@ namespace Telreto.ProjectD.Content.Controllers
 		
 		private void _OnClickedSellerButton()
 		{
+			_OpenAutoSellPopup();
 		}
 
 		private void _OpenAutoSellPopup()
 		{
+			UserModel userModel = BehaviourSingleton<ModelManager>.Instance.UserModel;
+			if(userModel.TryFindSouvenirItem(out EtcItemModel[] souvenirs)){
+				WindowManager.TryOpenWindow("UI/Popups/AutoSellPopup", out AutoSellPopupController autoSellPopup);
+			}
 		}
 
 		/// <summary>

@@ -4,6 +4,7 @@ using System.Linq;
 using UnityEngine;
 using Telreto.ProjectD.Content.Controllers;
 using Telreto.ProjectD.Content.Events;
+using Telreto.ProjectD.Content.Managers;
 using Telreto.ProjectD.Content.Types;
 using Telreto.ProjectD.Framework.Api;
 using Telreto.ProjectD.Framework.Controllers;
@@ -40,8 +41,47 @@ namespace Telreto.ProjectD.Framework.Managers {
         protected override void _UnregisterEvents() { }
 
 
+        /// <summary>
+        /// Opens the content's popup as its window meta describes it; content types with no popup
+        /// do nothing.
+        /// </summary>
         public void OpenWindowByContentType(ContentsType contentType) {
-            return;
+            switch (contentType) {
+                case ContentsType.Character:
+                    _OpenWindowByMetaModel(new WindowMetaModel { Type = typeof(CharactersPopupController) });
+                    break;
+                case ContentsType.Inventory:
+                    _OpenWindowByMetaModel(new WindowMetaModel { Type = typeof(ItemInvenPopupController) });
+                    break;
+                case ContentsType.Store:
+                    if (TryOpenWindow("UI/Popups/StorePopup", out StorePopupController store)) {
+                        store.SetStoreInfo(StoreType.normal);
+                    }
+                    break;
+                case ContentsType.Search:
+                    _OpenWindowByMetaModel(new WindowMetaModel { Type = typeof(SearchPopupController) });
+                    break;
+                case ContentsType.Quest:
+                    _OpenWindowByMetaModel(new WindowMetaModel { Type = typeof(OutGameQuestPopupController) });
+                    break;
+                case ContentsType.Campaign:
+                    _OpenWindowByMetaModel(new WorldWindowMetaModel {
+                        Type = typeof(WorldMapPopupController),
+                        BattleType = BattleType.NORMAL,
+                        WorldMapIndex = BehaviourSingleton<ModelManager>.Instance.UserModel.NormalCampaignModel.WorldMapProgress
+                    });
+                    break;
+                case ContentsType.RuinsAssault:
+                case ContentsType.ColonyAssault:
+                    _OpenWindowByMetaModel(new AssaultWindowMetaModel {
+                        Type = typeof(AssaultPopupController),
+                        BattleType = contentType == ContentsType.RuinsAssault ? BattleType.RUINS : BattleType.COLONY
+                    });
+                    break;
+                case ContentsType.ParallelExpedition:
+                    _OpenWindowByMetaModel(new WindowMetaModel { Type = typeof(ParallelExpeditionPopupController), ApiName = "parallel_expedition.load" });
+                    break;
+            }
         }
 
         public bool TryLoadWindow<T>(string windowPrefabPath, out T outWindowController)
