@@ -4,6 +4,7 @@
 // is idle, then reads commands from standard input, one a line, each followed by frames until idle:
 //   click NAME       taps the active object of that name (the one opened last if several), as NGUI's
 //                    UICamera does: OnPress(true), OnPress(false), OnClick()
+//   click NAME N     taps the Nth active object of that name, in the order they were made (a list's Nth cell)
 //   type NAME TEXT   fills the input NAME with TEXT
 //   show             prints the open windows, top first, and the text of their active labels
 //   key KEYCODE      presses a key (a UnityEngine.KeyCode name) for one frame
@@ -157,9 +158,24 @@ namespace ProjectD.Host
 		/// <summary>A tap as NGUI's UICamera delivers it to the object under the finger.</summary>
 		private static void Click(string name)
 		{
-			GameObject target = Engine.FindActiveForInput(name);
+			int nth;
+			int space = name.LastIndexOf(' ');
+			GameObject target = space > 0 && int.TryParse(name.Substring(space + 1), out nth)
+				? NthActive(name = name.Substring(0, space), nth) : Engine.FindActiveForInput(name);
 			if (target == null || !NGUIHostInput.Tap(target))
 				Console.Out.WriteLine("error: no active object named '" + name + "' takes a tap");
+		}
+
+		/// <summary>The Nth (from 1) active object of that name, in the order they were made; null if there are fewer.</summary>
+		public static GameObject NthActive(string name, int nth)
+		{
+			var found = new List<GameObject>();
+			foreach (Transform each in UnityEngine.Object.FindObjectsOfType<Transform>())
+			{
+				if (each.name == name)
+					found.Add(each.gameObject);
+			}
+			return nth >= 1 && nth <= found.Count ? found[nth - 1] : null;
 		}
 
 		/// <summary>Fills the UIInput named NAME and submits it, as NGUI does on Enter.</summary>
