@@ -416,6 +416,10 @@ namespace Telreto.ProjectD.Framework.Managers {
             if (OnChangeWindowDepth != null) {
                 OnChangeWindowDepth();
             }
+            // The HUD shows its close button while a full-size window is open.
+            if (_cachedHud != null) {
+                _cachedHud.RefreshHUD();
+            }
         }
 
         /// <summary>
