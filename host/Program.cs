@@ -2,8 +2,9 @@
 //   dotnet run --project host -- SCENE [--data DIR]
 // It builds the named scene's objects in code (the scene builders below), runs frames until the game
 // is idle, then reads commands from standard input, one a line, each followed by frames until idle:
-//   click NAME       taps the active object of that name (the one opened last if several), as NGUI's
-//                    UICamera does: OnPress(true), OnPress(false), OnClick()
+//   click NAME [X Y Z] taps the active object of that name (the one opened last if several), as NGUI's
+//                    UICamera does: OnPress(true), OnPress(false), OnClick(); X Y Z is the world point
+//                    the tap meets (on the battle ground), else the object's position
 //   type NAME TEXT   fills the input NAME with TEXT
 //   show             prints the open windows, top first, and the text of their active labels
 //   key KEYCODE      presses a key (a UnityEngine.KeyCode name) for one frame
@@ -17,6 +18,7 @@ using System.Globalization;
 using UnityEngine;
 using UnityEngine.StandIn;
 using Telreto.ProjectD.Framework.Controllers;
+using ProjectD.Host.Scenes;
 
 namespace ProjectD.Host
 {
@@ -28,6 +30,9 @@ namespace ProjectD.Host
 		/// </summary>
 		public static readonly Dictionary<string, Action> Scenes = new Dictionary<string, Action>
 		{
+			{ "InGameLoading", InGameLoading.Build },
+			{ "InGame", InGame.Build },
+			{ "OutGameBridge", OutGameBridge.Build },
 		};
 
 		/// <summary>Idle: at least this many frames after a command, then no scene load or HTTP request in flight...</summary>
@@ -154,11 +159,25 @@ namespace ProjectD.Host
 			}
 		}
 
-		/// <summary>A tap as NGUI's UICamera delivers it to the object under the finger.</summary>
-		private static void Click(string name)
+		/// <summary>
+		/// A tap as NGUI's UICamera delivers it to the object under the finger; `click NAME X Y Z` gives
+		/// the world point where the tap meets the object (a spot on the battle ground), else its position.
+		/// </summary>
+		private static void Click(string rest)
 		{
+			string name = rest;
+			Vector3? point = null;
+			string[] parts = rest.Split(new[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries);
+			float x, y, z;
+			if (parts.Length == 4 && float.TryParse(parts[1], NumberStyles.Float, CultureInfo.InvariantCulture, out x)
+				&& float.TryParse(parts[2], NumberStyles.Float, CultureInfo.InvariantCulture, out y)
+				&& float.TryParse(parts[3], NumberStyles.Float, CultureInfo.InvariantCulture, out z))
+			{
+				name = parts[0];
+				point = new Vector3(x, y, z);
+			}
 			GameObject target = Engine.FindActiveForInput(name);
-			if (target == null || !NGUIHostInput.Tap(target))
+			if (target == null || !NGUIHostInput.Tap(target, point))
 				Console.Out.WriteLine("error: no active object named '" + name + "' takes a tap");
 		}
 

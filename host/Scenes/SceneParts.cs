@@ -1,6 +1,7 @@
 // The objects every scene file of the game holds: a camera, and the NGUI root (UIRoot with the
 // WindowManager on the same object, the UI camera under it). The scene builders in this folder
 // make them in code, each scene in its own file, and Program.Scenes names them.
+using System.Reflection;
 using Telreto.ProjectD.Framework.Managers;
 using UnityEngine;
 
@@ -33,6 +34,19 @@ namespace ProjectD.Host.Scenes
 			uiCamera.AddComponent<Camera>();
 			uiCamera.AddComponent<UICamera>();
 			return root.AddComponent<WindowManager>();
+		}
+
+		/// <summary>Sets a serialized field by name, private ones too, as the scene file's values would.</summary>
+		public static void SetField(object target, string field, object value)
+		{
+			var type = target.GetType();
+			FieldInfo info = null;
+			while (info == null && type != null)
+			{
+				info = type.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+				type = type.BaseType;
+			}
+			info.SetValue(target, value);
 		}
 	}
 }

@@ -1,8 +1,10 @@
 // Stands in for NGUI (the project's modified copy): the input that UICamera would read from the
 // screen, given by the console host instead. Entry points for the host:
-//   NGUIHostInput.Tap(GameObject go): a tap on go, as UICamera delivers one: OnPress(true),
+//   NGUIHostInput.Tap(GameObject go, Vector3? point): a tap on go, as UICamera delivers one: OnPress(true),
 //     OnPress(false), then OnClick() sent to go's components (each only while go is still active),
-//     with UICamera.currentTouch (current and pressed = go) and hoveredObject set.
+//     with UICamera.currentTouch (current and pressed = go) and hoveredObject set; UICamera.lastHit.point
+//     is the world point given (where the ray met go's collider, e.g. a spot on the battle ground),
+//     else go's position.
 //     An object that is inactive, or whose colliders are all disabled, cannot be touched: false.
 //   NGUIHostInput.Type(GameObject go, string text): types text into the UIInput on go, as typing and
 //     then Enter do: the value becomes text (cut to its characterLimit; onChange runs), then Submit
@@ -11,7 +13,7 @@ using UnityEngine;
 
 public static class NGUIHostInput
 {
-	public static bool Tap(GameObject go)
+	public static bool Tap(GameObject go, Vector3? point = null)
 	{
 		if (go == null || !go.activeInHierarchy || !_CanBeHit(go))
 			return false;
@@ -21,7 +23,7 @@ public static class NGUIHostInput
 		touch.pressed = go;
 
 		UICamera.lastHit = new RaycastHit();
-		UICamera.lastHit.point = go.transform.position;
+		UICamera.lastHit.point = point ?? go.transform.position;
 		UICamera.currentTouch = touch;
 		UICamera.hoveredObject = go;
 		try

@@ -114,7 +114,10 @@ namespace UnityEngine
 		#endregion
 
 		#region Find
-		/// <summary>Live objects of the type on active GameObjects (components and GameObjects), in creation order.</summary>
+		/// <summary>
+		/// Live objects of the type on active GameObjects (components and GameObjects), in creation order,
+		/// in an array of that type as Unity gives it (so `as GameObject[]` works).
+		/// </summary>
 		public static Object[] FindObjectsOfType(Type type)
 		{
 			List<Object> found = new List<Object>();
@@ -133,16 +136,14 @@ namespace UnityEngine
 						found.Add(c);
 				}
 			}
-			return found.ToArray();
+			Object[] typed = (Object[])Array.CreateInstance(type, found.Count);
+			found.CopyTo(typed);
+			return typed;
 		}
 
 		public static T[] FindObjectsOfType<T>() where T : Object
 		{
-			Object[] found = FindObjectsOfType(typeof(T));
-			T[] result = new T[found.Length];
-			for (int i = 0; i < found.Length; i++)
-				result[i] = (T)found[i];
-			return result;
+			return (T[])FindObjectsOfType(typeof(T));
 		}
 		#endregion
 	}

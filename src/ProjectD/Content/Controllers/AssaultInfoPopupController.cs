@@ -117,6 +117,12 @@ namespace Telreto.ProjectD.Content.Controllers
 			{
 				return;
 			}
+
+			TeamSelectPopupController teamSelectPopup;
+			if( WindowManager.TryOpenWindow( "UI/Popups/TeamSelectPopup", out teamSelectPopup ) )
+			{
+				teamSelectPopup.BindBattleProto( _battleProto );
+			}
 		}
 		
 		

@@ -57,7 +57,13 @@ namespace Telreto.ProjectD.Content.Controllers
 			{
 				if( _cachedModel.RestCount > 0 )
 				{
-					
+					BattleProto assaultBattle;
+					AssaultInfoPopupController infoPopup;
+					if( BehaviourSingleton<TableManager>.Instance.BattleTable.TryGetAssaultProto( _cachedInfo.BattleID, out assaultBattle )
+						&& WindowManager.TryOpenWindow( "UI/Popups/AssaultInfoPopup", out infoPopup ) )
+					{
+						infoPopup.BindBattleProto( assaultBattle );
+					}
 				}
 				else
 				{

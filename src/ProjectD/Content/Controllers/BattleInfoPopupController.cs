@@ -116,6 +116,18 @@ namespace Telreto.ProjectD.Content.Controllers
 			{
 				CampaignModel			hardCampaign	= userModel.GetCampaignModel(type);
 				CampaignModel.ClearInfo	clearInfo		= hardCampaign.GetClearInfo(_battleProto.WorldMapIndex, _battleProto.SpotIndex);
+
+				// A hard spot is played only while it has clears left.
+				if (clearInfo != null && clearInfo.MaxClearCount - clearInfo.ClearCount <= 0)
+				{
+					return;
+				}
+			}
+
+			TeamSelectPopupController	teamSelectPopup;
+			if (WindowManager.TryOpenWindow("UI/Popups/TeamSelectPopup", out teamSelectPopup))
+			{
+				teamSelectPopup.BindBattleProto(_battleProto);
 			}
 		}
 

@@ -37,6 +37,10 @@ namespace Telreto.ProjectD.Content.Controllers
         private bool _onGameEnd = false;
 
         private InGameSkillUsePopupController _useSkillPopupController;
+        private InGameHUDController _inGameHUDController;
+        private InGameInfoHUDController _inGameInfoHUDController;
+        private InGameBossHUDController _inGameBossHUDController;
+        private InGameDialogueBoxController _dialogueBoxController;
         private float _remainStageTime;
         private bool _paused = false;
 
@@ -156,6 +160,17 @@ namespace Telreto.ProjectD.Content.Controllers
 
         private void _OnAlarmEvent(TimerAlarmEvent alarm)
         {
+            if (alarm.AlarmType == TimerAlarmType.OnStart)
+                _PlayDialogue(DialogueType.START);
+        }
+
+        /// <summary>
+        /// The dialogue box raises InGameDialogueEndObjectEvent when its lines end, even with none.
+        /// </summary>
+        private void _PlayDialogue(DialogueType dialogueType)
+        {
+            _dialogueBoxController.SetDialogue(dialogueType);
+            StartCoroutine(_dialogueBoxController.StartDialogue());
         }
 
         private void _OnTeamDefeated(TeamDefeatedObjectEvent teamDefeatedEvent)
@@ -176,6 +191,7 @@ namespace Telreto.ProjectD.Content.Controllers
             {
                 IsPaused = true;
                 _onGameEnd = true;
+                _PlayDialogue(DialogueType.WIN);
             }
         }
 
@@ -452,6 +468,8 @@ namespace Telreto.ProjectD.Content.Controllers
                 data =>
                 {
                     SoundManager.Instance.PlaySound(AppConfig.Instance.CampaignWinSoundID);
+                    if (UIRootWindowManager.TryOpenWindow("UI/Popups/ParallelExpeditionResultPopup", out ParallelExpeditionResultPopupController resultPopup))
+                        resultPopup.Presentation(isClear);
                 },
                 (errorCode, message, response) =>
                 {
@@ -488,6 +506,27 @@ namespace Telreto.ProjectD.Content.Controllers
 
         private void _PlayInGameClearPopupShow(Dictionary<string, OutGameCharModel> beforeCharIDModelDict, int clearRank, int rewardAdvntExp, int rewardCharExp)
         {
+            // The popup reads the party, rank and exps when it starts, so they are set before it opens.
+            if (UIRootWindowManager.TryLoadWindow("UI/Popups/InGameClearPopup", out InGameClearPopupController clearPopup) == false)
+                return;
+
+            clearPopup.SetPartyCharIDModelsDict(beforeCharIDModelDict);
+            clearPopup.SetClearRank(clearRank);
+            clearPopup.SetRewardExps(rewardAdvntExp, rewardCharExp);
+            _LoadTotalDealGraphPopup();
+            UIRootWindowManager.TryOpenWindow("UI/Popups/InGameClearPopup", out clearPopup);
+        }
+
+        /// <summary>
+        /// The result popups' deal graph button opens this one, bound here to the battle's damage.
+        /// </summary>
+        private void _LoadTotalDealGraphPopup()
+        {
+            if (UIRootWindowManager.TryLoadWindow("UI/Popups/TotalDealGraphPopup", out TotalDealGraphPopupController graphPopup) == false)
+                return;
+
+            graphPopup.BindCharacterManager(_worldStageController.CharacterManager);
+            graphPopup.BindLastWaveModel(_worldStageController.WaveController.CurrentWaveModel);
         }
 
         #endregion
@@ -508,12 +547,16 @@ namespace Telreto.ProjectD.Content.Controllers
 
         private void _PlayInGameFailedPopupShow()
         {
+            _LoadTotalDealGraphPopup();
+            UIRootWindowManager.TryOpenWindow("UI/Popups/InGameFailedPopup", out InGameFailedPopupController failedPopup);
         }
         #endregion
 
         #region
         private void _ShowNetworldErrorAlert()
         {
+            if (UIRootWindowManager.TryOpenWindow("UI/Popups/AlertPopup", out AlertPopupController alertPopup))
+                alertPopup.SetAlertWithOkButton(StringHelper.GetText("AlertPopup.NetworkError.Title"), StringHelper.GetText("AlertPopup.NetworkError"));
         }
 
         #endregion
@@ -580,6 +623,11 @@ namespace Telreto.ProjectD.Content.Controllers
                     }
                 }
 
+                // The party's focused member is known once the characters are made.
+                _inGameHUDController.BindInGameDataModel(stageModel);
+                if (bossModel != null)
+                    _inGameBossHUDController.SetBossModel(bossModel);
+
                 StartCoroutine(_AsyncUpdateStageTime());
             }
         }
@@ -589,12 +637,30 @@ namespace Telreto.ProjectD.Content.Controllers
             Application.targetFrameRate = appConfig.InGameFPS;
         }
 
+        /// <summary>
+        /// The result popups are loaded hidden; the battle's end opens one of them.
+        /// </summary>
         private void _LoadInGamePopups(AppConfig appConfig)
         {
+            UIRootWindowManager.TryLoadWindow("UI/Popups/InGameClearPopup", out InGameClearPopupController clearPopup);
+            UIRootWindowManager.TryLoadWindow("UI/Popups/InGameFailedPopup", out InGameFailedPopupController failedPopup);
         }
 
+        /// <summary>
+        /// The turn bar opens before the stage is made: it collects the actors as they are added and
+        /// charges their action points. The boss HUD and the dialogue box wait hidden.
+        /// </summary>
         private void _LoadInGameHUDs(AppConfig appConfig)
         {
+            if (UIRootWindowManager.TryOpenWindow("UI/HUDs/InGameHUD", out _inGameHUDController))
+                _inGameHUDController.BindCharacterManager(_worldStageController.CharacterManager);
+
+            UIRootWindowManager.TryOpenWindow("UI/HUDs/InGameTurnBar", out InGameTurnBarController turnBarController);
+            UIRootWindowManager.TryOpenWindow("UI/HUDs/InGameInfoHUD", out _inGameInfoHUDController);
+            UIRootWindowManager.TryLoadWindow("UI/HUDs/InGameBossHUD", out _inGameBossHUDController);
+
+            if (UIRootWindowManager.TryLoadWindow("UI/HUDs/InGameDialogueBox", out _dialogueBoxController))
+                _dialogueBoxController.BindWorldSpotTextProto(ModelManager.Instance.AppModel.CurBattleID);
         }
 
         private void _LoadTutorialPopup()
@@ -680,6 +746,7 @@ namespace Telreto.ProjectD.Content.Controllers
                 if (IsPaused == false)
                 {
                     _remainStageTime -= timeSpan;
+                    _inGameInfoHUDController.SyncStageTime(_remainStageTime);
                 }
             }
             // This is reached only when the time runs out. _OnTeamDefeated ignores it if

@@ -137,7 +137,7 @@ namespace Telreto.ProjectD.Content.Controllers
 
         void _OnClickTotalDealGraph()
         {
-
+            WindowManager.TryOpenWindow("UI/Popups/TotalDealGraphPopup", out TotalDealGraphPopupController graphPopup);
         }
 
         void _OnClickedGoNextStage()

@@ -91,6 +91,7 @@ namespace Telreto.ProjectD.Content.Controllers
 		
 		private void _OnClickTotalDealGraph()
 		{
+			WindowManager.TryOpenWindow("UI/Popups/TotalDealGraphPopup", out TotalDealGraphPopupController graphPopup);
 		}
 
 		/// <summary>

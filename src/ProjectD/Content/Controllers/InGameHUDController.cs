@@ -229,10 +229,12 @@ namespace Telreto.ProjectD.Content.Controllers
 
 		private void _LoadOtherPopups()
 		{
+			WindowManager.TryLoadWindow("UI/Popups/InGamePausePopup", out InGamePausePopupController pausePopup);
 		}
         
 		private void _Pause()
 		{
+			WindowManager.TryOpenWindow("UI/Popups/InGamePausePopup", out InGamePausePopupController pausePopup);
 		}
 
 		private void _OnTeamDefeated(TeamDefeatedWindowEvent teamDefeatedEvent)

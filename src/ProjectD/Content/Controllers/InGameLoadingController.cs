@@ -64,6 +64,7 @@ namespace Telreto.ProjectD.Content.Controllers
 		{
 			string loadingTextKey = "Loading.InGameLoading";
 			_loadingModel = new LoadingModel (1, 1.0f, loadingTextKey);
+			BindDocument ("_LoadingModel", _loadingModel);
 
 			AsyncOperation async = Application.LoadLevelAdditiveAsync ("InGame");
 

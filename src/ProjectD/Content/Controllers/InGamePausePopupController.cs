@@ -98,7 +98,7 @@ namespace Telreto.ProjectD.Content.Controllers
         /// </summary>
         private bool _TryBindPopups()
         {
-            return true;
+            return WindowManager.TryLoadWindow("UI/Popups/AlertPopup", out _alertPopupController);
         }
 
         /// <summary>

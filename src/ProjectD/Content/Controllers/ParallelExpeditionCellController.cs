@@ -54,6 +54,13 @@ namespace Telreto.ProjectD.Content.Controllers
 
         private void _OnClickedPursuitButton()
         {
+            ParallelBattleProto battleProto;
+            if (!TableManager.Instance.BattleTable.TryGetParallelExpeditionProto(_parallelExpeditionInfo.Index, out battleProto))
+                return;
+
+            BattleInfoPopupController battleInfoPopup;
+            if (WindowManager.TryOpenWindow("UI/Popups/BattleInfoPopup", out battleInfoPopup))
+                battleInfoPopup.BindBattleProto(battleProto);
         }
 
         private void _OnClickedGetRewardButton()
@@ -66,9 +73,12 @@ namespace Telreto.ProjectD.Content.Controllers
             var requestParameter = new Dictionary<string, object>();
             requestParameter.Add("parallel_expedition_idx", _parallelExpeditionInfo.Index);
             var apiManager = ApiManager.Instance;
-            // Both callbacks are empty: on success the screen updates through the session change
-            // handler of the list popup, and a failed claim can be sent again on a later visit.
+            // On success the reward popup shows what was received (the list popup updates through
+            // its session change handler); a failed claim can be sent again on a later visit.
             apiManager.CallApi("parallel_expedition.receive_money", requestParameter, (Dictionary<string, object> data) => {
+                ParallelExpeditionRewardPopupController rewardPopup;
+                if (WindowManager.TryOpenWindow("UI/Popups/ParallelExpeditionRewardPopup", out rewardPopup))
+                    rewardPopup.Represent(_parallelExpeditionInfo);
             }, (int e, string m, Dictionary<string, object> p) => {
                 // 일단은 실패해도 상관없다. 다음에 접근하면 다시 보냄.
             });

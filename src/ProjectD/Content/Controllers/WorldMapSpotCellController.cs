@@ -71,6 +71,17 @@ namespace Telreto.ProjectD.Content.Controllers
 
         private void _OnClickedSpotButton()
         {
+            BattleProto battleProto;
+            if (!BehaviourSingleton<TableManager>.Instance.BattleTable.TryGetProto(_battleType, _worldMapIndex, _curSpot.SpotIndex, out battleProto))
+            {
+                return;
+            }
+
+            BattleInfoPopupController battleInfoPopup;
+            if (WindowManager.TryOpenWindow("UI/Popups/BattleInfoPopup", out battleInfoPopup))
+            {
+                battleInfoPopup.BindBattleProto(battleProto);
+            }
         }
 
         private void _SyncSpotView()

@@ -43,13 +43,35 @@ namespace Telreto.ProjectD.Framework.Controllers
         private string _buttonStateID = ButtonState.WAITING;
 
         /// <summary>
-        /// Only reads the resource manager instance and declares a local path; it sets no fields.
+        /// Loads the six skill-area markers named in AppConfig under the stage space, hidden, on the
+        /// highlight layer.
         /// </summary>
         protected override void _OnStartSucceeded()
         {
             ResourceManager temp = ResourceManager.Instance;
 
             var highLightPath = "CharacterHighlight";
+            var config = AppConfig.Instance;
+            _mainSkillAreaTranform = _LoadSkillArea(temp, config.ActionSkillCircleArea, highLightPath);
+            _mainSkillSelectedTransform = _LoadSkillArea(temp, config.ActionSkillCircleSelected, highLightPath);
+            _subSkillAreaTranform = _LoadSkillArea(temp, config.ActionSkillCircleAreaSplash, highLightPath);
+            _cancelSkillAreaTransform = _LoadSkillArea(temp, config.ActionSkillCancelArea, highLightPath);
+            _aoeSkillAreaTransform = _LoadSkillArea(temp, config.AOESkillCircleArea, highLightPath);
+            _aoeSkillSelectedTransform = _LoadSkillArea(temp, config.AOESkillCircleSelected, highLightPath);
+        }
+
+        private Transform _LoadSkillArea(ResourceManager resourceManager, string path, string layerName)
+        {
+            GameObject areaPrefab;
+            if (!resourceManager.TryLoadPrefab(path, out areaPrefab))
+            {
+                return null;
+            }
+
+            Transform area = CloningHelper.Clone(_stageSpaceTransform, areaPrefab.transform);
+            _SetRecursiveLayer(area, layerName);
+            area.gameObject.SetActive(false);
+            return area;
         }
 
         /// <summary>

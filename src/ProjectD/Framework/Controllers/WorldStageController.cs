@@ -298,14 +298,14 @@ namespace Telreto.ProjectD.Framework.Controllers
                     // GetComponent is used without a null check, so any "Ground" or "Landscape"
                     // child must carry its slider component.
                     GroundSlider groundSlider = groundTransform.GetComponent<GroundSlider>();
-                    groundSlider.BindCamera(worldCamera);
+                    groundSlider.BindCamera(worldCamera, worldCamera.transform.localPosition);
                 }
             
             Transform landscapeTransform;
             if(_FindChildTransform(mapChildTransform, "Landscape", out landscapeTransform))
                 {
                     LandscapeSlider landscapeSlider = landscapeTransform.GetComponent<LandscapeSlider>();
-                    landscapeSlider.BindCamera(worldCamera);
+                    landscapeSlider.BindCamera(worldCamera, worldCamera.transform.localPosition);
                 }
 
             worldCameraController.SetTargetMovableRange(StaticSingleton<AppConfig>.Instance.DefaultCameraTargetRange);
