@@ -1,9 +1,10 @@
 // The InGame scene as its scene file holds it: the InGameAppController with its font and NGUI root (the
 // UI camera on the NGUI layer, no widget under it), and under it (so that both go when the controller
 // destroys its object on the way back to OutGame) the world stage: the WorldStageController with
-// its serialized spaces and the ground (a collider that takes taps) and selection controllers. The map
-// space is empty, so the stage loads the battle's map into it.
+// its serialized spaces and the ground (a collider that takes taps) and selection controllers, and the
+// hex grid's config. The map space is empty, so the stage loads the battle's map into it.
 using Telreto.ProjectD.Content.Controllers;
+using Telreto.ProjectD.Framework;
 using Telreto.ProjectD.Framework.Controllers;
 using UnityEngine;
 
@@ -23,6 +24,9 @@ namespace ProjectD.Host.Scenes
 			SceneParts.SetField(stageController, "_worldSpaceTransform", AddChild(stage, "WorldSpace").transform);
 			SceneParts.SetField(stageController, "_physicsSpaceTransform", AddChild(stage, "PhysicsSpace").transform);
 			SceneParts.SetField(stageController, "_mapSpaceTransform", AddChild(stage, "MapSpace").transform);
+
+			// The hex grid's cell size, as the scene's HexConfigController holds it.
+			AddChild(root, "HexConfigController").AddComponent<HexConfigController>().ReplaceUnit(new Vector2(2f, 1f));
 
 			var app = root.AddComponent<InGameAppController>();
 			app.UIRootWindowManager = SceneParts.MakeUIRoot(root.transform);

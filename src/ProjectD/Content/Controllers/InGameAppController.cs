@@ -648,7 +648,8 @@ namespace Telreto.ProjectD.Content.Controllers
 
         /// <summary>
         /// The turn bar opens before the stage is made: it collects the actors as they are added and
-        /// charges their action points. The boss HUD and the dialogue box wait hidden.
+        /// charges their action points. The boss HUD shows once the boss wave comes; the dialogue box
+        /// waits hidden.
         /// </summary>
         private void _LoadInGameHUDs(AppConfig appConfig)
         {
@@ -657,7 +658,7 @@ namespace Telreto.ProjectD.Content.Controllers
 
             UIRootWindowManager.TryOpenWindow("UI/HUDs/InGameTurnBar", out InGameTurnBarController turnBarController);
             UIRootWindowManager.TryOpenWindow("UI/HUDs/InGameInfoHUD", out _inGameInfoHUDController);
-            UIRootWindowManager.TryLoadWindow("UI/HUDs/InGameBossHUD", out _inGameBossHUDController);
+            UIRootWindowManager.TryOpenWindow("UI/HUDs/InGameBossHUD", out _inGameBossHUDController);
 
             if (UIRootWindowManager.TryLoadWindow("UI/HUDs/InGameDialogueBox", out _dialogueBoxController))
                 _dialogueBoxController.BindWorldSpotTextProto(ModelManager.Instance.AppModel.CurBattleID);
