@@ -30,6 +30,7 @@ namespace ProjectD.Host
 		/// </summary>
 		public static readonly Dictionary<string, Action> Scenes = new Dictionary<string, Action>
 		{
+			{ "OutGame", ProjectD.Host.Scenes.OutGame.Build },
 			{ "InGameLoading", InGameLoading.Build },
 			{ "InGame", InGame.Build },
 			{ "OutGameBridge", OutGameBridge.Build },
@@ -68,6 +69,8 @@ namespace ProjectD.Host
 			if (dataFolder != null)
 				Engine.PersistentDataPath = dataFolder;
 			Engine.SceneBuilder = BuildScene;
+			if (Array.IndexOf(ProjectD.Host.Scenes.OutGame.ServerScenes, scene) >= 0)
+				ProjectD.Host.Scenes.OutGame.StartServer();
 			Engine.LoadSceneNow(scene);
 			RunUntilIdle();
 
