@@ -59,6 +59,9 @@ namespace Telreto.ProjectD.Content.Controllers
             _RegisterEvents();
 
             ModelManager.CreateInstance();
+            // The windows bind their "Text" document from it, as in the lobby.
+            StaticSingleton<RunGameTableManager>.CreateInstance();
+            StaticSingleton<RunGameTableManager>.Instance.LoadTables();
             // Glyphs are pre-rendered into the font texture at size 500, so they don't have to be
             // generated on first display.
             _usedFont.RequestCharactersInTexture("A", 500);
