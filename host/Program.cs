@@ -2,9 +2,10 @@
 //   dotnet run --project host -- SCENE [--data DIR]
 // It builds the named scene's objects in code (the scene builders below), runs frames until the game
 // is idle, then reads commands from standard input, one a line, each followed by frames until idle:
-//   click NAME [X Y Z] taps the active object of that name (the one opened last if several), as NGUI's
-//                    UICamera does: OnPress(true), OnPress(false), OnClick(); X Y Z is the world point
-//                    the tap meets (on the battle ground), else the object's position
+//   click NAME       taps the active object of that name (the one opened last if several), as NGUI's
+//                    UICamera does: OnPress(true), OnPress(false), OnClick()
+//   click NAME N     taps the Nth active object of that name, in the order they were made (a list's Nth cell)
+//   click NAME X Y Z taps it where the tap meets it: X Y Z is that world point (on the battle ground)
 //   type NAME TEXT   fills the input NAME with TEXT
 //   show             prints the open windows, top first, and the text of their active labels
 //   key KEYCODE      presses a key (a UnityEngine.KeyCode name) for one frame
@@ -163,25 +164,46 @@ namespace ProjectD.Host
 		}
 
 		/// <summary>
-		/// A tap as NGUI's UICamera delivers it to the object under the finger; `click NAME X Y Z` gives
-		/// the world point where the tap meets the object (a spot on the battle ground), else its position.
+		/// A tap as NGUI's UICamera delivers it to the object under the finger (`click NAME N`: the Nth of
+		/// that name); `click NAME X Y Z` gives the world point where the tap meets the object (a spot on
+		/// the battle ground), else its position.
 		/// </summary>
 		private static void Click(string rest)
 		{
 			string name = rest;
 			Vector3? point = null;
-			string[] parts = rest.Split(new[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries);
+			string[] parts = rest.Split(new[] { ' ', '	' }, StringSplitOptions.RemoveEmptyEntries);
 			float x, y, z;
+			int nth;
+			GameObject target;
 			if (parts.Length == 4 && float.TryParse(parts[1], NumberStyles.Float, CultureInfo.InvariantCulture, out x)
 				&& float.TryParse(parts[2], NumberStyles.Float, CultureInfo.InvariantCulture, out y)
 				&& float.TryParse(parts[3], NumberStyles.Float, CultureInfo.InvariantCulture, out z))
 			{
 				name = parts[0];
 				point = new Vector3(x, y, z);
+				target = Engine.FindActiveForInput(name);
 			}
-			GameObject target = Engine.FindActiveForInput(name);
+			else
+			{
+				int space = name.LastIndexOf(' ');
+				target = space > 0 && int.TryParse(name.Substring(space + 1), out nth)
+					? NthActive(name = name.Substring(0, space), nth) : Engine.FindActiveForInput(name);
+			}
 			if (target == null || !NGUIHostInput.Tap(target, point))
 				Console.Out.WriteLine("error: no active object named '" + name + "' takes a tap");
+		}
+
+		/// <summary>The Nth (from 1) active object of that name, in the order they were made; null if there are fewer.</summary>
+		public static GameObject NthActive(string name, int nth)
+		{
+			var found = new List<GameObject>();
+			foreach (Transform each in UnityEngine.Object.FindObjectsOfType<Transform>())
+			{
+				if (each.name == name)
+					found.Add(each.gameObject);
+			}
+			return nth >= 1 && nth <= found.Count ? found[nth - 1] : null;
 		}
 
 		/// <summary>Fills the UIInput named NAME and submits it, as NGUI does on Enter.</summary>
