@@ -5,6 +5,7 @@
 //   click NAME       taps the active object of that name (the one opened last if several), as NGUI's
 //                    UICamera does: OnPress(true), OnPress(false), OnClick()
 //   click NAME N     taps the Nth active object of that name, in the order they were made (a list's Nth cell)
+//   click NAME X Y Z taps it where the tap meets it: X Y Z is that world point (on the battle ground)
 //   type NAME TEXT   fills the input NAME with TEXT
 //   show             prints the open windows, top first, and the text of their active labels
 //                    and the values of their number sprites
@@ -21,6 +22,7 @@ using System.Globalization;
 using UnityEngine;
 using UnityEngine.StandIn;
 using Telreto.ProjectD.Framework.Controllers;
+using ProjectD.Host.Scenes;
 
 namespace ProjectD.Host
 {
@@ -39,6 +41,9 @@ namespace ProjectD.Host
 			{ "RunGameInfinite", ProjectD.Host.Scenes.RunGameInfinite.Build },
 			{ "SkillTest", ProjectD.Host.Scenes.SkillTest.Build },
 			{ "OutGame", ProjectD.Host.Scenes.OutGame.Build },
+			{ "InGameLoading", InGameLoading.Build },
+			{ "InGame", InGame.Build },
+			{ "OutGameBridge", OutGameBridge.Build },
 		};
 
 		/// <summary>Idle: at least this many frames after a command, then no scene load or HTTP request in flight...</summary>
@@ -174,14 +179,34 @@ namespace ProjectD.Host
 			}
 		}
 
-		/// <summary>A tap as NGUI's UICamera delivers it to the object under the finger.</summary>
-		private static void Click(string name)
+		/// <summary>
+		/// A tap as NGUI's UICamera delivers it to the object under the finger (`click NAME N`: the Nth of
+		/// that name); `click NAME X Y Z` gives the world point where the tap meets the object (a spot on
+		/// the battle ground), else its position.
+		/// </summary>
+		private static void Click(string rest)
 		{
+			string name = rest;
+			Vector3? point = null;
+			string[] parts = rest.Split(new[] { ' ', '	' }, StringSplitOptions.RemoveEmptyEntries);
+			float x, y, z;
 			int nth;
-			int space = name.LastIndexOf(' ');
-			GameObject target = space > 0 && int.TryParse(name.Substring(space + 1), out nth)
-				? NthActive(name = name.Substring(0, space), nth) : Engine.FindActiveForInput(name);
-			if (target == null || !NGUIHostInput.Tap(target))
+			GameObject target;
+			if (parts.Length == 4 && float.TryParse(parts[1], NumberStyles.Float, CultureInfo.InvariantCulture, out x)
+				&& float.TryParse(parts[2], NumberStyles.Float, CultureInfo.InvariantCulture, out y)
+				&& float.TryParse(parts[3], NumberStyles.Float, CultureInfo.InvariantCulture, out z))
+			{
+				name = parts[0];
+				point = new Vector3(x, y, z);
+				target = Engine.FindActiveForInput(name);
+			}
+			else
+			{
+				int space = name.LastIndexOf(' ');
+				target = space > 0 && int.TryParse(name.Substring(space + 1), out nth)
+					? NthActive(name = name.Substring(0, space), nth) : Engine.FindActiveForInput(name);
+			}
+			if (target == null || !NGUIHostInput.Tap(target, point))
 				Console.Out.WriteLine("error: no active object named '" + name + "' takes a tap");
 		}
 
