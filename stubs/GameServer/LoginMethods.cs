@@ -84,7 +84,7 @@ namespace ProjectD.GameServer
 				},
 				["possession"] = NewPossession(),
 				["characters"] = new JsonObject { [DefaultLeaderId] = NewCharacter(DefaultLeaderId) },
-				["inventory"] = new JsonObject(),
+				["inventory"] = NewInventory(),
 				["normal_campaign"] = NewCampaign(),
 				["hard_campaign"] = NewCampaign(),
 				["store"] = NewStore(),
@@ -93,6 +93,23 @@ namespace ProjectD.GameServer
 				["exchange_log"] = new JsonArray(),
 			};
 			return player;
+		}
+
+		/// <summary>A starter pack: some of each item of item_table (memories of the characters not owned yet).</summary>
+		private JsonObject NewInventory()
+		{
+			var inventory = new JsonObject();
+			JsonArray items = Table("item_table.json")?["items"] as JsonArray;
+			if (items == null)
+				return inventory;
+			foreach (JsonNode item in items)
+			{
+				string type = (string)item["type"] ?? "MEMORY";
+				if (type == "MEMORY" && (string)item["target_char"] == DefaultLeaderId)
+					continue;
+				inventory[(string)item["item_id"]] = new JsonObject { ["count"] = type == "MEMORY" ? 10 : 3, ["type"] = type };
+			}
+			return inventory;
 		}
 
 		/// <summary>The exp an adventurer of that level needs for the next one.</summary>

@@ -154,6 +154,12 @@ namespace Telreto.ProjectD.Content.Controllers
 		#region [ Advanturer Info ]
 		private void _OnClickedChangeLeader()
 		{
+			SelectOwnCharPopupController selectOwnCharPopup;
+			if( WindowManager.TryOpenWindow("UI/Popups/SelectOwnCharPopup", out selectOwnCharPopup ))
+			{
+				var advModel = BehaviourSingleton<Telreto.ProjectD.Content.Managers.ModelManager>.Instance.UserModel.AdventurerModel;
+				selectOwnCharPopup.BindCharCellSelected( this, "_OnClickedEachCharCell", advModel.LeaderID );
+			}
 		}
 
 
@@ -167,14 +173,20 @@ namespace Telreto.ProjectD.Content.Controllers
 
 		private void _OnClickedChangeNickname()
 		{
+			ChangeNicknamePopupController changeNicknamePopup;
+			WindowManager.TryOpenWindow("UI/Popups/ChangeNicknamePopup", out changeNicknamePopup);
 		}
 
 		private void _OnClickedUseCoupon()
 		{
+			UseCouponPopupController useCouponPopup;
+			WindowManager.TryOpenWindow("UI/Popups/UseCouponPopup", out useCouponPopup);
 		}
 		
 		private void _OnClickedGameSetting()
 		{
+			GameSettingPopupController gameSettingPopup;
+			WindowManager.TryOpenWindow("UI/Popups/GameSettingPopup", out gameSettingPopup);
 		}
 
 		private void _OnClickedSignup()

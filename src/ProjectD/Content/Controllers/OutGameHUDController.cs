@@ -297,6 +297,8 @@ namespace Telreto.ProjectD.Content.Controllers
         /// </summary>
         private void _OnClickedCashButton()
         {
+            CashStorePopupController cashStorePopup;
+            WindowManager.TryOpenWindow("UI/Popups/CashStorePopup", out cashStorePopup);
         }
 
         /// <summary>
@@ -304,7 +306,8 @@ namespace Telreto.ProjectD.Content.Controllers
         /// </summary>
         private void _OnClickedActivePoint()
         {
-
+            ApChargePopupController apChargePopup;
+            WindowManager.TryOpenWindow("UI/Popups/ApChargePopup", out apChargePopup);
         }
 
         /// <summary>
@@ -352,7 +355,8 @@ namespace Telreto.ProjectD.Content.Controllers
         /// </summary>
         private void _OnClickedAdventureButton()
         {
-
+            AdventurerInfoPopupController adventurerInfoPopup;
+            WindowManager.TryOpenWindow("UI/Popups/AdventurerInfoPopup", out adventurerInfoPopup);
         }
 
         private void _OnClickedCloseButton()
