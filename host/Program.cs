@@ -217,10 +217,31 @@ namespace ProjectD.Host
 			float delta;
 			if (nameAndDelta.Length != 2 || !float.TryParse(nameAndDelta[1], NumberStyles.Float, CultureInfo.InvariantCulture, out delta))
 				Console.Out.WriteLine("error: drag NAME DX");
-			else if (!NGUIHostInput.Drag(Engine.FindActiveForInput(nameAndDelta[0]), delta))
-				Console.Out.WriteLine("error: no active object named '" + nameAndDelta[0] + "' in a scroll view");
+			else if (!NGUIHostInput.Drag(Engine.FindActiveForInput(nameAndDelta[0]), delta) && !FingerDrag(Engine.FindActiveForInput(nameAndDelta[0]), delta))
+				Console.Out.WriteLine("error: no active object named '" + nameAndDelta[0] + "' in a scroll view or with a camera");
 			else
 				Engine.Run(0.5f);
+		}
+
+		/// <summary>
+		/// When NAME is a camera (one that follows the finger on the screen): a finger held down mid-screen,
+		/// moved DX pixels over ten frames and lifted; then the camera's position is printed.
+		/// </summary>
+		private static bool FingerDrag(GameObject go, float delta)
+		{
+			Camera camera = go == null ? null : go.GetComponent<Camera>();
+			if (camera == null)
+				return false;
+			var start = new Vector3(Screen.width / 2f, Screen.height / 2f, 0f);
+			for (int i = 0; i <= 10; i++)
+			{
+				Engine.SetMouse(start + new Vector3(delta * i / 10f, 0f, 0f), true);
+				Engine.Step();
+			}
+			Engine.SetMouse(start + new Vector3(delta, 0f, 0f), false);
+			Engine.Run(1f);
+			Console.Out.WriteLine(go.name + " x: " + camera.transform.localPosition.x.ToString("0.##", CultureInfo.InvariantCulture));
+			return true;
 		}
 
 		/// <summary>The Nth (from 1) active object of that name, in the order they were made; null if there are fewer.</summary>
