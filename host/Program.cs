@@ -15,7 +15,7 @@
 //   pause, resume    send OnApplicationPause(true), OnApplicationPause(false)
 //   quit             (or the end of input) sends OnApplicationQuit and ends
 // --data DIR is Application.persistentDataPath (PlayerPrefs, saves); without it, a folder under the
-// temp folder. Log lines go to the console as they come.
+// temp folder. The tactics scenes get the game server stand-in (OutGame.StartServer) unless --no-server. Log lines go to the console as they come.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -58,10 +58,13 @@ namespace ProjectD.Host
 		{
 			string scene = null;
 			string dataFolder = null;
+			bool noServer = false;
 			for (int i = 0; i < args.Length; i++)
 			{
 				if (args[i] == "--data" && i + 1 < args.Length)
 					dataFolder = args[++i];
+				else if (args[i] == "--no-server")
+					noServer = true;
 				else if (scene == null && !args[i].StartsWith("--", StringComparison.Ordinal))
 					scene = args[i];
 				else
@@ -79,7 +82,7 @@ namespace ProjectD.Host
 			if (dataFolder != null)
 				Engine.PersistentDataPath = dataFolder;
 			Engine.SceneBuilder = BuildScene;
-			if (Array.IndexOf(ProjectD.Host.Scenes.OutGame.ServerScenes, scene) >= 0)
+			if (!noServer && Array.IndexOf(ProjectD.Host.Scenes.OutGame.ServerScenes, scene) >= 0)
 				ProjectD.Host.Scenes.OutGame.StartServer();
 			Engine.LoadSceneNow(scene);
 			RunUntilIdle();
@@ -98,7 +101,7 @@ namespace ProjectD.Host
 		private static int Usage(string problem)
 		{
 			Console.Error.WriteLine("error: " + problem);
-			Console.Error.WriteLine("usage: dotnet run --project host -- SCENE [--data DIR]");
+			Console.Error.WriteLine("usage: dotnet run --project host -- SCENE [--data DIR] [--no-server]");
 			return 2;
 		}
 

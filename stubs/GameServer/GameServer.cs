@@ -318,7 +318,7 @@ namespace ProjectD.GameServer
 		}
 
 		/// <summary>The player a signin_token names, or null.</summary>
-		protected JsonObject PlayerBySigninToken(string signinToken)
+		public JsonObject PlayerBySigninToken(string signinToken)
 		{
 			return signinToken == null ? null : Players[signinToken] as JsonObject;
 		}
