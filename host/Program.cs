@@ -172,7 +172,7 @@ namespace ProjectD.Host
 		{
 			string name = rest;
 			Vector3? point = null;
-			string[] parts = rest.Split(new[] { ' ', '	' }, StringSplitOptions.RemoveEmptyEntries);
+			string[] parts = rest.Split(new[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries);
 			float x, y, z;
 			int nth;
 			GameObject target;
