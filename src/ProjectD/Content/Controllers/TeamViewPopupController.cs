@@ -333,11 +333,7 @@ namespace Telreto.ProjectD.Content.Controllers
 			_isStarted = true;
 			ChangeButtonEnable("_StartButton", false, false);
 
-			var leaderboardScore = "YOUR_NORMAL_MODE_LEADERBOARD_ID";
-			if( _curGameMode == RunGameMode.INFINITE )
-			{
-				leaderboardScore = "YOUR_INFINITE_MODE_LEADERBOARD_ID";
-			}
+			var leaderboardScore = RunConfig.GetLeaderboardID(_curGameMode);
 			GameServiceSupervisor.Instance.LoadUserScore(leaderboardScore, (loaded) => {
 				InGameStatistics.Instance.SetLeaderboardScore((int)loaded);
 			});
@@ -678,9 +674,7 @@ namespace Telreto.ProjectD.Content.Controllers
 				controller.SetLabel("_Title", StringHelper.GetText(title));
 				controller.AddOnPurchaseSucceed(() => {
 					var outGameInfo = RunnerOutGameInfo.Instance;
-					// This sets the money label from GameCash, while the other updates use
-					// GameMoney.
-					SetLabel("_MoneyLabel", outGameInfo.GameCash.ToString());
+					SetLabel("_MoneyLabel", outGameInfo.GameMoney.ToString());
 					controller.CloseWindow();
 				});
 			}
