@@ -33,6 +33,7 @@ namespace ProjectD.Tests
 			typeof(BaseBehaviour).GetField("_startedPrerequisiteCount", flags).SetValue(null, 0);
 			StaticSingleton<AppConfig>.DestroyInstance();
 			StaticSingleton<RunGameTableManager>.DestroyInstance();
+			StaticSingleton<Telreto.ProjectD.Content.Tables.DefaultAttackTable>.DestroyInstance();
 			Engine.PersistentDataPath = Path.Combine(_root, "files");
 		}
 
