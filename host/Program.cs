@@ -15,7 +15,7 @@
 //   pause, resume    send OnApplicationPause(true), OnApplicationPause(false)
 //   quit             (or the end of input) sends OnApplicationQuit and ends
 // --data DIR is Application.persistentDataPath (PlayerPrefs, saves); without it, a folder under the
-// temp folder. Log lines go to the console as they come.
+// temp folder. The tactics scenes get the game server stand-in (OutGame.StartServer) unless --no-server. Log lines go to the console as they come.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -58,10 +58,13 @@ namespace ProjectD.Host
 		{
 			string scene = null;
 			string dataFolder = null;
+			bool noServer = false;
 			for (int i = 0; i < args.Length; i++)
 			{
 				if (args[i] == "--data" && i + 1 < args.Length)
 					dataFolder = args[++i];
+				else if (args[i] == "--no-server")
+					noServer = true;
 				else if (scene == null && !args[i].StartsWith("--", StringComparison.Ordinal))
 					scene = args[i];
 				else
@@ -79,7 +82,7 @@ namespace ProjectD.Host
 			if (dataFolder != null)
 				Engine.PersistentDataPath = dataFolder;
 			Engine.SceneBuilder = BuildScene;
-			if (Array.IndexOf(ProjectD.Host.Scenes.OutGame.ServerScenes, scene) >= 0)
+			if (!noServer && Array.IndexOf(ProjectD.Host.Scenes.OutGame.ServerScenes, scene) >= 0)
 				ProjectD.Host.Scenes.OutGame.StartServer();
 			Engine.LoadSceneNow(scene);
 			RunUntilIdle();
@@ -98,7 +101,7 @@ namespace ProjectD.Host
 		private static int Usage(string problem)
 		{
 			Console.Error.WriteLine("error: " + problem);
-			Console.Error.WriteLine("usage: dotnet run --project host -- SCENE [--data DIR]");
+			Console.Error.WriteLine("usage: dotnet run --project host -- SCENE [--data DIR] [--no-server]");
 			return 2;
 		}
 
@@ -217,10 +220,31 @@ namespace ProjectD.Host
 			float delta;
 			if (nameAndDelta.Length != 2 || !float.TryParse(nameAndDelta[1], NumberStyles.Float, CultureInfo.InvariantCulture, out delta))
 				Console.Out.WriteLine("error: drag NAME DX");
-			else if (!NGUIHostInput.Drag(Engine.FindActiveForInput(nameAndDelta[0]), delta))
-				Console.Out.WriteLine("error: no active object named '" + nameAndDelta[0] + "' in a scroll view");
+			else if (!NGUIHostInput.Drag(Engine.FindActiveForInput(nameAndDelta[0]), delta) && !FingerDrag(Engine.FindActiveForInput(nameAndDelta[0]), delta))
+				Console.Out.WriteLine("error: no active object named '" + nameAndDelta[0] + "' in a scroll view or with a camera");
 			else
 				Engine.Run(0.5f);
+		}
+
+		/// <summary>
+		/// When NAME is a camera (one that follows the finger on the screen): a finger held down mid-screen,
+		/// moved DX pixels over ten frames and lifted; then the camera's position is printed.
+		/// </summary>
+		private static bool FingerDrag(GameObject go, float delta)
+		{
+			Camera camera = go == null ? null : go.GetComponent<Camera>();
+			if (camera == null)
+				return false;
+			var start = new Vector3(Screen.width / 2f, Screen.height / 2f, 0f);
+			for (int i = 0; i <= 10; i++)
+			{
+				Engine.SetMouse(start + new Vector3(delta * i / 10f, 0f, 0f), true);
+				Engine.Step();
+			}
+			Engine.SetMouse(start + new Vector3(delta, 0f, 0f), false);
+			Engine.Run(1f);
+			Console.Out.WriteLine(go.name + " x: " + camera.transform.localPosition.x.ToString("0.##", CultureInfo.InvariantCulture));
+			return true;
 		}
 
 		/// <summary>The Nth (from 1) active object of that name, in the order they were made; null if there are fewer.</summary>

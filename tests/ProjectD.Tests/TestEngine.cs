@@ -34,6 +34,7 @@ namespace ProjectD.Tests
 			StaticSingleton<AppConfig>.DestroyInstance();
 			StaticSingleton<RunGameTableManager>.DestroyInstance();
 			StaticSingleton<Telreto.ProjectD.Content.Tables.DefaultAttackTable>.DestroyInstance();
+			StaticSingleton<Telreto.ProjectD.Content.Tables.ConditionTable>.DestroyInstance();
 			Engine.PersistentDataPath = Path.Combine(_root, "files");
 		}
 
