@@ -89,6 +89,15 @@ namespace ProjectD.GameServer
 			return call.Player["characters"]?[charId] as JsonObject ?? throw new RpcError(ErrorInvalidParams, "no character " + charId);
 		}
 
+		/// <summary>A new player's starter pack: ten of each item of item_table.</summary>
+		private JsonObject StarterInventory()
+		{
+			var inventory = new JsonObject();
+			foreach (JsonNode item in (Table("item_table.json")?["items"] as JsonArray) ?? new JsonArray())
+				inventory[(string)item["item_id"]] = new JsonObject { ["count"] = 10, ["type"] = (string)item["type"] };
+			return inventory;
+		}
+
 		/// <summary>Raises each stat by the ratio and recomputes the battle point as a new character's is.</summary>
 		private static void RaiseStats(JsonObject character, double ratio)
 		{
@@ -138,28 +147,31 @@ namespace ProjectD.GameServer
 		}
 
 		/// <summary>
-		/// A character's action skills, one a slot in character_table's order: enabled from the rank
-		/// action_skill_unlock names, level capped by action_skill_levelup for the character's level.
+		/// A character's action skills: the entries of action_skill_table.json named after it ("CHARID_..."),
+		/// slots from 1 in the table's order, each at level 1, its type the entry's action type.
 		/// </summary>
-		private JsonObject NewSkills(string charId)
+		private void NewSkills(JsonObject character, string charId)
 		{
 			var skills = new JsonObject();
-			JsonArray ids = CharacterProto(charId)?["action_skill_ids"] as JsonArray ?? new JsonArray();
-			for (int slot = 0; slot < ids.Count; slot++)
+			foreach (var pair in (Table("action_skill_table.json") as JsonObject) ?? new JsonObject())
 			{
-				skills[(string)ids[slot]] = new JsonObject
+				if (pair.Key.StartsWith(charId + "_", StringComparison.Ordinal))
 				{
-					["price"] = 100,
-					["enabled"] = false,
-					["lv"] = 1,
-					["max_lv"] = 1,
-					["limit_lv"] = 1,
-					["slot_num"] = slot,
-					["type"] = "CONTINUOUS_CUT",
-					["stat"] = new JsonObject(),
-				};
+					skills[pair.Key] = new JsonObject
+					{
+						["price"] = 100,
+						["enabled"] = false,
+						["lv"] = 1,
+						["max_lv"] = 1,
+						["limit_lv"] = 1,
+						["slot_num"] = skills.Count + 1,
+						["type"] = (string)pair.Value["action_type_id"],
+						["stat"] = new JsonObject(),
+					};
+				}
 			}
-			return skills;
+			character["action_skills"] = skills;
+			RefreshSkills(character);
 		}
 
 		/// <summary>Sets the skills' unlock and level caps for the character's rank and level.</summary>

@@ -84,7 +84,7 @@ namespace ProjectD.GameServer
 				},
 				["possession"] = NewPossession(),
 				["characters"] = new JsonObject { [DefaultLeaderId] = NewCharacter(DefaultLeaderId) },
-				["inventory"] = new JsonObject(),
+				["inventory"] = StarterInventory(),
 				["normal_campaign"] = NewCampaign(),
 				["hard_campaign"] = NewCampaign(),
 				["store"] = NewStore(),
@@ -106,7 +106,7 @@ namespace ProjectD.GameServer
 		{
 			JsonObject proto = CharacterProto(charId);
 			double hp = Number(proto, "health_point", 100), attack = Number(proto, "attack_point", 10), defence = Number(proto, "defence_point", 5);
-			return new JsonObject
+			var character = new JsonObject
 			{
 				["lv"] = 1,
 				["exp"] = 0,
@@ -126,9 +126,10 @@ namespace ProjectD.GameServer
 					["dodge_prob"] = 0.05,
 					["mind_point"] = 0,
 				},
-				["gears"] = new JsonObject(),
-				["action_skills"] = new JsonObject(),
+				["gears"] = NewGears(),
 			};
+			NewSkills(character, charId);
+			return character;
 		}
 
 		/// <summary>The character_table entry of that character, or null.</summary>

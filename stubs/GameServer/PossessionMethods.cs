@@ -33,7 +33,7 @@ namespace ProjectD.GameServer
 				["money_exchange_need_cash"] = 10,
 				["money_exchange_min_amount"] = 1000,
 				["sp"] = 10,
-				["max_sp"] = -1,
+				["max_sp"] = 10,
 				["sp_charge_count"] = 0,
 				["sp_charging_timer"] = null,
 				["_ap_since"] = Clock(),
