@@ -218,7 +218,7 @@ namespace ProjectD.GameServer
 			};
 		}
 
-		/// <summary>One quest a quest_table entry: the daily ones count battles, the continuing ones adventurer levels.</summary>
+		/// <summary>One quest a quest_table entry, its type the id after the kind ("daily_search": search).</summary>
 		private JsonObject NewQuests()
 		{
 			var quests = new JsonObject();
@@ -232,7 +232,7 @@ namespace ProjectD.GameServer
 				quests[id] = new JsonObject
 				{
 					["kind"] = daily ? "daily" : "continue",
-					["type"] = daily ? "campaign_clear" : "adventurer_level",
+					["type"] = id.Substring(id.IndexOf('_') + 1),
 					["progress"] = daily ? 0 : 1,
 					["max_progress"] = daily ? 3 : 5,
 					["reward_money"] = 500,
