@@ -89,15 +89,6 @@ namespace ProjectD.GameServer
 			return call.Player["characters"]?[charId] as JsonObject ?? throw new RpcError(ErrorInvalidParams, "no character " + charId);
 		}
 
-		/// <summary>A new player's starter pack: ten of each item of item_table.</summary>
-		private JsonObject StarterInventory()
-		{
-			var inventory = new JsonObject();
-			foreach (JsonNode item in (Table("item_table.json")?["items"] as JsonArray) ?? new JsonArray())
-				inventory[(string)item["item_id"]] = new JsonObject { ["count"] = 10, ["type"] = (string)item["type"] };
-			return inventory;
-		}
-
 		/// <summary>Raises each stat by the ratio and recomputes the battle point as a new character's is.</summary>
 		private static void RaiseStats(JsonObject character, double ratio)
 		{
