@@ -400,7 +400,7 @@ namespace ProjectD.GameServer
 		#endregion
 
 		#region Money exchange
-		/// <summary>One exchange: cash for money by money_exchange_table's tier of the exchanges made so far and the VIP level.</summary>
+		/// <summary>One exchange of the possession's exchange cash for its exchange money (SetExchangePrice sets them).</summary>
 		private JsonObject ExchangeMoney(JsonObject player)
 		{
 			JsonObject possession = (JsonObject)player["possession"];
@@ -411,7 +411,6 @@ namespace ProjectD.GameServer
 			Pay(player, "cash", cash);
 			AddPossession(player, "money", money);
 			possession["money_exchange_count"] = made + 1;
-			SetExchangePrice(player);
 			return new JsonObject { ["use_cash"] = cash, ["get_money"] = money, ["bonus"] = 1 };
 		}
 
@@ -435,10 +434,14 @@ namespace ProjectD.GameServer
 		{
 			SetExchangePrice(call.Player);
 			call.Player["exchange_log"] = new JsonArray(ExchangeMoney(call.Player));
+			SetExchangePrice(call.Player);
 			return call.Session("possession", "exchange_log");
 		}
 
-		/// <summary>The tier's rapid count of exchanges at once (fewer when fewer are left); the log holds each.</summary>
+		/// <summary>
+		/// The tier's rapid count of exchanges at once (fewer when fewer are left), each at the price of
+		/// the tier they start from, as the client's alert counts them; the log holds each.
+		/// </summary>
 		[Rpc("possession.rapid_exchange_money")]
 		private JsonNode PossessionRapidExchangeMoney(RpcCall call)
 		{
@@ -456,6 +459,7 @@ namespace ProjectD.GameServer
 			for (long i = 0; i < times; i++)
 				log.Add(ExchangeMoney(call.Player));
 			call.Player["exchange_log"] = log;
+			SetExchangePrice(call.Player);
 			return call.Session("possession", "exchange_log");
 		}
 		#endregion
