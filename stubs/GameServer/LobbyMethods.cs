@@ -138,28 +138,31 @@ namespace ProjectD.GameServer
 		}
 
 		/// <summary>
-		/// A character's action skills, one a slot in character_table's order: enabled from the rank
-		/// action_skill_unlock names, level capped by action_skill_levelup for the character's level.
+		/// A character's action skills: the entries of action_skill_table.json named after it ("CHARID_..."),
+		/// slots from 1 in the table's order, each at level 1, its type the entry's action type.
 		/// </summary>
-		private JsonObject NewSkills(string charId)
+		private void NewSkills(JsonObject character, string charId)
 		{
 			var skills = new JsonObject();
-			JsonArray ids = CharacterProto(charId)?["action_skill_ids"] as JsonArray ?? new JsonArray();
-			for (int slot = 0; slot < ids.Count; slot++)
+			foreach (var pair in (Table("action_skill_table.json") as JsonObject) ?? new JsonObject())
 			{
-				skills[(string)ids[slot]] = new JsonObject
+				if (pair.Key.StartsWith(charId + "_", StringComparison.Ordinal))
 				{
-					["price"] = 100,
-					["enabled"] = false,
-					["lv"] = 1,
-					["max_lv"] = 1,
-					["limit_lv"] = 1,
-					["slot_num"] = slot,
-					["type"] = "CONTINUOUS_CUT",
-					["stat"] = new JsonObject(),
-				};
+					skills[pair.Key] = new JsonObject
+					{
+						["price"] = 100,
+						["enabled"] = false,
+						["lv"] = 1,
+						["max_lv"] = 1,
+						["limit_lv"] = 1,
+						["slot_num"] = skills.Count + 1,
+						["type"] = (string)pair.Value["action_type_id"],
+						["stat"] = new JsonObject(),
+					};
+				}
 			}
-			return skills;
+			character["action_skills"] = skills;
+			RefreshSkills(character);
 		}
 
 		/// <summary>Sets the skills' unlock and level caps for the character's rank and level.</summary>
@@ -397,7 +400,7 @@ namespace ProjectD.GameServer
 		#endregion
 
 		#region Money exchange
-		/// <summary>One exchange: cash for money by money_exchange_table's tier of the exchanges made so far and the VIP level.</summary>
+		/// <summary>One exchange of the possession's exchange cash for its exchange money (SetExchangePrice sets them).</summary>
 		private JsonObject ExchangeMoney(JsonObject player)
 		{
 			JsonObject possession = (JsonObject)player["possession"];
@@ -408,7 +411,6 @@ namespace ProjectD.GameServer
 			Pay(player, "cash", cash);
 			AddPossession(player, "money", money);
 			possession["money_exchange_count"] = made + 1;
-			SetExchangePrice(player);
 			return new JsonObject { ["use_cash"] = cash, ["get_money"] = money, ["bonus"] = 1 };
 		}
 
@@ -432,10 +434,14 @@ namespace ProjectD.GameServer
 		{
 			SetExchangePrice(call.Player);
 			call.Player["exchange_log"] = new JsonArray(ExchangeMoney(call.Player));
+			SetExchangePrice(call.Player);
 			return call.Session("possession", "exchange_log");
 		}
 
-		/// <summary>The tier's rapid count of exchanges at once (fewer when fewer are left); the log holds each.</summary>
+		/// <summary>
+		/// The tier's rapid count of exchanges at once (fewer when fewer are left), each at the price of
+		/// the tier they start from, as the client's alert counts them; the log holds each.
+		/// </summary>
 		[Rpc("possession.rapid_exchange_money")]
 		private JsonNode PossessionRapidExchangeMoney(RpcCall call)
 		{
@@ -453,6 +459,7 @@ namespace ProjectD.GameServer
 			for (long i = 0; i < times; i++)
 				log.Add(ExchangeMoney(call.Player));
 			call.Player["exchange_log"] = log;
+			SetExchangePrice(call.Player);
 			return call.Session("possession", "exchange_log");
 		}
 		#endregion
