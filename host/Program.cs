@@ -4,6 +4,8 @@
 // is idle, then reads commands from standard input, one a line, each followed by frames until idle:
 //   click NAME       taps the active object of that name (the one opened last if several), as NGUI's
 //                    UICamera does: OnPress(true), OnPress(false), OnClick()
+//   click NAME N     taps the Nth active object of that name, in the order they were made (a list's Nth cell)
+//   click NAME X Y Z taps it where the tap meets it: X Y Z is that world point (on the battle ground)
 //   type NAME TEXT   fills the input NAME with TEXT
 //   show             prints the open windows, top first, and the text of their active labels
 //                    and the values of their number sprites
@@ -13,13 +15,14 @@
 //   pause, resume    send OnApplicationPause(true), OnApplicationPause(false)
 //   quit             (or the end of input) sends OnApplicationQuit and ends
 // --data DIR is Application.persistentDataPath (PlayerPrefs, saves); without it, a folder under the
-// temp folder. Log lines go to the console as they come.
+// temp folder. The tactics scenes get the game server stand-in (OutGame.StartServer) unless --no-server. Log lines go to the console as they come.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
 using UnityEngine;
 using UnityEngine.StandIn;
 using Telreto.ProjectD.Framework.Controllers;
+using ProjectD.Host.Scenes;
 
 namespace ProjectD.Host
 {
@@ -37,6 +40,10 @@ namespace ProjectD.Host
 			{ "RunGame", ProjectD.Host.Scenes.RunGame.Build },
 			{ "RunGameInfinite", ProjectD.Host.Scenes.RunGameInfinite.Build },
 			{ "SkillTest", ProjectD.Host.Scenes.SkillTest.Build },
+			{ "OutGame", ProjectD.Host.Scenes.OutGame.Build },
+			{ "InGameLoading", InGameLoading.Build },
+			{ "InGame", InGame.Build },
+			{ "OutGameBridge", OutGameBridge.Build },
 		};
 
 		/// <summary>Idle: at least this many frames after a command, then no scene load or HTTP request in flight...</summary>
@@ -51,10 +58,13 @@ namespace ProjectD.Host
 		{
 			string scene = null;
 			string dataFolder = null;
+			bool noServer = false;
 			for (int i = 0; i < args.Length; i++)
 			{
 				if (args[i] == "--data" && i + 1 < args.Length)
 					dataFolder = args[++i];
+				else if (args[i] == "--no-server")
+					noServer = true;
 				else if (scene == null && !args[i].StartsWith("--", StringComparison.Ordinal))
 					scene = args[i];
 				else
@@ -72,6 +82,8 @@ namespace ProjectD.Host
 			if (dataFolder != null)
 				Engine.PersistentDataPath = dataFolder;
 			Engine.SceneBuilder = BuildScene;
+			if (!noServer && Array.IndexOf(ProjectD.Host.Scenes.OutGame.ServerScenes, scene) >= 0)
+				ProjectD.Host.Scenes.OutGame.StartServer();
 			Engine.LoadSceneNow(scene);
 			RunUntilIdle();
 
@@ -89,7 +101,7 @@ namespace ProjectD.Host
 		private static int Usage(string problem)
 		{
 			Console.Error.WriteLine("error: " + problem);
-			Console.Error.WriteLine("usage: dotnet run --project host -- SCENE [--data DIR]");
+			Console.Error.WriteLine("usage: dotnet run --project host -- SCENE [--data DIR] [--no-server]");
 			return 2;
 		}
 
@@ -170,11 +182,34 @@ namespace ProjectD.Host
 			}
 		}
 
-		/// <summary>A tap as NGUI's UICamera delivers it to the object under the finger.</summary>
-		private static void Click(string name)
+		/// <summary>
+		/// A tap as NGUI's UICamera delivers it to the object under the finger (`click NAME N`: the Nth of
+		/// that name); `click NAME X Y Z` gives the world point where the tap meets the object (a spot on
+		/// the battle ground), else its position.
+		/// </summary>
+		private static void Click(string rest)
 		{
-			GameObject target = Engine.FindActiveForInput(name);
-			if (target == null || !NGUIHostInput.Tap(target))
+			string name = rest;
+			Vector3? point = null;
+			string[] parts = rest.Split(new[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries);
+			float x, y, z;
+			int nth;
+			GameObject target;
+			if (parts.Length == 4 && float.TryParse(parts[1], NumberStyles.Float, CultureInfo.InvariantCulture, out x)
+				&& float.TryParse(parts[2], NumberStyles.Float, CultureInfo.InvariantCulture, out y)
+				&& float.TryParse(parts[3], NumberStyles.Float, CultureInfo.InvariantCulture, out z))
+			{
+				name = parts[0];
+				point = new Vector3(x, y, z);
+				target = Engine.FindActiveForInput(name);
+			}
+			else
+			{
+				int space = name.LastIndexOf(' ');
+				target = space > 0 && int.TryParse(name.Substring(space + 1), out nth)
+					? NthActive(name = name.Substring(0, space), nth) : Engine.FindActiveForInput(name);
+			}
+			if (target == null || !NGUIHostInput.Tap(target, point))
 				Console.Out.WriteLine("error: no active object named '" + name + "' takes a tap");
 		}
 
@@ -185,10 +220,43 @@ namespace ProjectD.Host
 			float delta;
 			if (nameAndDelta.Length != 2 || !float.TryParse(nameAndDelta[1], NumberStyles.Float, CultureInfo.InvariantCulture, out delta))
 				Console.Out.WriteLine("error: drag NAME DX");
-			else if (!NGUIHostInput.Drag(Engine.FindActiveForInput(nameAndDelta[0]), delta))
-				Console.Out.WriteLine("error: no active object named '" + nameAndDelta[0] + "' in a scroll view");
+			else if (!NGUIHostInput.Drag(Engine.FindActiveForInput(nameAndDelta[0]), delta) && !FingerDrag(Engine.FindActiveForInput(nameAndDelta[0]), delta))
+				Console.Out.WriteLine("error: no active object named '" + nameAndDelta[0] + "' in a scroll view or with a camera");
 			else
 				Engine.Run(0.5f);
+		}
+
+		/// <summary>
+		/// When NAME is a camera (one that follows the finger on the screen): a finger held down mid-screen,
+		/// moved DX pixels over ten frames and lifted; then the camera's position is printed.
+		/// </summary>
+		private static bool FingerDrag(GameObject go, float delta)
+		{
+			Camera camera = go == null ? null : go.GetComponent<Camera>();
+			if (camera == null)
+				return false;
+			var start = new Vector3(Screen.width / 2f, Screen.height / 2f, 0f);
+			for (int i = 0; i <= 10; i++)
+			{
+				Engine.SetMouse(start + new Vector3(delta * i / 10f, 0f, 0f), true);
+				Engine.Step();
+			}
+			Engine.SetMouse(start + new Vector3(delta, 0f, 0f), false);
+			Engine.Run(1f);
+			Console.Out.WriteLine(go.name + " x: " + camera.transform.localPosition.x.ToString("0.##", CultureInfo.InvariantCulture));
+			return true;
+		}
+
+		/// <summary>The Nth (from 1) active object of that name, in the order they were made; null if there are fewer.</summary>
+		public static GameObject NthActive(string name, int nth)
+		{
+			var found = new List<GameObject>();
+			foreach (Transform each in UnityEngine.Object.FindObjectsOfType<Transform>())
+			{
+				if (each.name == name)
+					found.Add(each.gameObject);
+			}
+			return nth >= 1 && nth <= found.Count ? found[nth - 1] : null;
 		}
 
 		/// <summary>Fills the UIInput named NAME and submits it, as NGUI does on Enter.</summary>

@@ -36,6 +36,8 @@ namespace ProjectD.Tests
 			// The game service's binding and the Play Games platform (signed in) are static too.
 			typeof(Telreto.ProjectD.Content.Supervisor.GameServiceSupervisor).GetField("_binding", flags).SetValue(null, null);
 			typeof(GooglePlayGames.PlayGamesPlatform).GetField("_instance", flags).SetValue(null, null);
+			StaticSingleton<Telreto.ProjectD.Content.Tables.DefaultAttackTable>.DestroyInstance();
+			StaticSingleton<Telreto.ProjectD.Content.Tables.ConditionTable>.DestroyInstance();
 			Engine.PersistentDataPath = Path.Combine(_root, "files");
 		}
 

@@ -4,6 +4,7 @@ using System.Linq;
 using UnityEngine;
 using Telreto.ProjectD.Content.Controllers;
 using Telreto.ProjectD.Content.Events;
+using Telreto.ProjectD.Content.Managers;
 using Telreto.ProjectD.Content.Types;
 using Telreto.ProjectD.Framework.Api;
 using Telreto.ProjectD.Framework.Controllers;
@@ -40,8 +41,47 @@ namespace Telreto.ProjectD.Framework.Managers {
         protected override void _UnregisterEvents() { }
 
 
+        /// <summary>
+        /// Opens the content's popup as its window meta describes it; content types with no popup
+        /// do nothing.
+        /// </summary>
         public void OpenWindowByContentType(ContentsType contentType) {
-            return;
+            switch (contentType) {
+                case ContentsType.Character:
+                    _OpenWindowByMetaModel(new WindowMetaModel { Type = typeof(CharactersPopupController) });
+                    break;
+                case ContentsType.Inventory:
+                    _OpenWindowByMetaModel(new WindowMetaModel { Type = typeof(ItemInvenPopupController) });
+                    break;
+                case ContentsType.Store:
+                    if (TryOpenWindow("UI/Popups/StorePopup", out StorePopupController store)) {
+                        store.SetStoreInfo(StoreType.normal);
+                    }
+                    break;
+                case ContentsType.Search:
+                    _OpenWindowByMetaModel(new WindowMetaModel { Type = typeof(SearchPopupController) });
+                    break;
+                case ContentsType.Quest:
+                    _OpenWindowByMetaModel(new WindowMetaModel { Type = typeof(OutGameQuestPopupController) });
+                    break;
+                case ContentsType.Campaign:
+                    _OpenWindowByMetaModel(new WorldWindowMetaModel {
+                        Type = typeof(WorldMapPopupController),
+                        BattleType = BattleType.NORMAL,
+                        WorldMapIndex = BehaviourSingleton<ModelManager>.Instance.UserModel.NormalCampaignModel.WorldMapProgress
+                    });
+                    break;
+                case ContentsType.RuinsAssault:
+                case ContentsType.ColonyAssault:
+                    _OpenWindowByMetaModel(new AssaultWindowMetaModel {
+                        Type = typeof(AssaultPopupController),
+                        BattleType = contentType == ContentsType.RuinsAssault ? BattleType.RUINS : BattleType.COLONY
+                    });
+                    break;
+                case ContentsType.ParallelExpedition:
+                    _OpenWindowByMetaModel(new WindowMetaModel { Type = typeof(ParallelExpeditionPopupController), ApiName = "parallel_expedition.load" });
+                    break;
+            }
         }
 
         public bool TryLoadWindow<T>(string windowPrefabPath, out T outWindowController)
@@ -376,6 +416,10 @@ namespace Telreto.ProjectD.Framework.Managers {
             if (OnChangeWindowDepth != null) {
                 OnChangeWindowDepth();
             }
+            // The HUD shows its close button while a full-size window is open.
+            if (_cachedHud != null) {
+                _cachedHud.RefreshHUD();
+            }
         }
 
         /// <summary>
@@ -393,9 +437,9 @@ namespace Telreto.ProjectD.Framework.Managers {
         }
 
         private void _OnClickedBackButton() {
-            // The bottom window is never closed by the back key; with one or no stacked window,
-            // the exit popup opens instead.
-            if (_ctrlStack.Count > 1) {
+            // The bottom window is closed by the back key only when it is full-size (a lobby
+            // popup); with no such window to close, the exit popup opens instead.
+            if (_ctrlStack.Count > 1 || (_ctrlStack.Count == 1 && _ctrlStack[0].IsWindowType(WindowType.FULLSIZE))) {
                 _ctrlStack[_ctrlStack.Count - 1].CloseWindow();
                 RefreshStackWindowDepth();
                 if (_cachedHud != null) {
