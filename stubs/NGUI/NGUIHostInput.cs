@@ -3,8 +3,8 @@
 //   NGUIHostInput.Tap(GameObject go, Vector3? point): a tap on go, as UICamera delivers one: OnPress(true),
 //     OnPress(false), then OnClick() sent to go's components (each only while go is still active),
 //     with UICamera.currentTouch (current and pressed = go) and hoveredObject set; UICamera.lastHit.point
-//     is the world point given (where the ray met go's collider, e.g. a spot on the battle ground),
-//     else go's position.
+//     is the world point given (where the ray met go's collider, e.g. a spot on the battle ground;
+//     that finger stays down one frame before it lifts), else go's position.
 //     An object that is inactive, or whose colliders are all disabled, cannot be touched: false.
 //   NGUIHostInput.Drag(GameObject go, float delta): a finger dragging the UIScrollView on go or above it
 //     by delta along its axis, then lifted (UIScrollView's onDragStarted, the move over the next frames,
@@ -32,6 +32,10 @@ public static class NGUIHostInput
 		try
 		{
 			_Notify(go, "OnPress", true);
+			// A finger on the world (the point form) stays down a frame, as a touch does, so what
+			// follows the press in Update (aiming) sees it before the release.
+			if (point.HasValue)
+				UnityEngine.StandIn.Engine.Step();
 			_Notify(go, "OnPress", false);
 			_Notify(go, "OnClick", null);
 		}

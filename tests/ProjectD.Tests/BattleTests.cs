@@ -78,6 +78,31 @@ namespace ProjectD.Tests
 			Assert.False(Team(false).IsTeamDefeated());
 		}
 
+		/// <summary>
+		/// The turn bar charges Lena's action points to full; then the player focuses her (key 2), taps
+		/// her heal and a spot on the ground by Kael: the skill plays and spends the charge.
+		/// </summary>
+		[Fact]
+		public void TheTurnBarChargesActionPointsAndAnAimedSkillSpendsThem()
+		{
+			StartInGame();
+			var lena = Stage.InGameDataModel.PartyMemberChars["1"];
+			var kael = Stage.InGameDataModel.PartyMemberChars["0"];
+			var heal = lena.ActionSkillModels.Single();
+			float before = lena.CurActionPoint;
+			Engine.Run(0.5f);
+			Assert.True(lena.CurActionPoint > before);
+
+			Engine.PressKey(KeyCode.Alpha2);
+			Assert.True(Engine.RunUntil(() => heal.IsUsable, 30 * 10));
+			_engine.Click("BUTTON:_UseSkill");
+			Assert.True(heal.IsSelected);
+			Assert.True(NGUIHostInput.Tap(GameObject.Find("WorldGround"), new Vector3(kael.CurrentPosition.x, 0f, kael.CurrentPosition.y)));
+
+			Assert.True(Engine.RunUntil(() => !lena.IsActionPointCharged, 30 * 3));
+			Assert.False(heal.IsSelected);
+		}
+
 		/// <summary>Pause stops the stage time, resume lets it run; the lobby button leaves through OutGameBridge.</summary>
 		[Fact]
 		public void PauseStopsTheBattleAndTheLobbyButtonLeavesIt()

@@ -107,6 +107,8 @@ namespace Telreto.ProjectD.Content.Managers
 
         private bool _TryInitActionSkillTable()
         {
+            // The characters make their action skills from the table through this factory.
+            ActionSkillModelFactory.CreateInstance();
             var activeSkillTable = ActionSkillTable.CreateInstance();
             if (activeSkillTable.TryLoadFile(AppConfig.Instance.ActionSkillTablePath) == false)
             {
