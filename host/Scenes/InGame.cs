@@ -4,7 +4,6 @@
 // its serialized spaces and the ground (a collider that takes taps) and selection controllers, and the
 // hex grid's config. The map space is empty, so the stage loads the battle's map into it.
 using Telreto.ProjectD.Content.Controllers;
-using Telreto.ProjectD.Framework;
 using Telreto.ProjectD.Framework.Controllers;
 using UnityEngine;
 
@@ -25,8 +24,7 @@ namespace ProjectD.Host.Scenes
 			SceneParts.SetField(stageController, "_physicsSpaceTransform", AddChild(stage, "PhysicsSpace").transform);
 			SceneParts.SetField(stageController, "_mapSpaceTransform", AddChild(stage, "MapSpace").transform);
 
-			// The hex grid's cell size, as the scene's HexConfigController holds it.
-			AddChild(root, "HexConfigController").AddComponent<HexConfigController>().ReplaceUnit(new Vector2(2f, 1f));
+			SceneParts.MakeHexConfig(root.transform);
 
 			var app = root.AddComponent<InGameAppController>();
 			app.UIRootWindowManager = SceneParts.MakeUIRoot(root.transform);

@@ -19,6 +19,7 @@ namespace ProjectD.Host.Scenes
 		public static void Build()
 		{
 			SceneParts.MakeCamera();
+			SceneParts.MakeHexConfig();
 			var appController = new GameObject("OutGameAppController").AddComponent<OutGameAppController>();
 			appController.UIRootWindowManager = SceneParts.MakeUIRoot();
 			var menuPanel = new GameObject("MenuTemplatePanel");

@@ -36,6 +36,18 @@ namespace ProjectD.Host.Scenes
 			return root.AddComponent<WindowManager>();
 		}
 
+		/// <summary>
+		/// The hex grid's config as the tactics scenes hold it (a HexConfigController with its cell
+		/// size): the battle's stage and positions are laid out on it.
+		/// </summary>
+		public static void MakeHexConfig(Transform parent = null)
+		{
+			var go = new GameObject("HexConfigController");
+			if (parent != null)
+				go.transform.parent = parent;
+			go.AddComponent<Telreto.ProjectD.Framework.HexConfigController>().ReplaceUnit(new Vector2(2f, 1f));
+		}
+
 		/// <summary>Sets a serialized field by name, private ones too, as the scene file's values would.</summary>
 		public static void SetField(object target, string field, object value)
 		{

@@ -84,6 +84,7 @@ namespace ProjectD.GameServer
 				JsonObject character = (JsonObject)player["characters"][party[i]];
 				JsonObject model = CharacterModel(party[i], (long)Number(character, "lv", 1), (long)Number(character, "star", 1), character["stat"]);
 				model["rank"] = (long)Number(character, "rank", 1);
+				model["action_skills"] = ActionSkills(party[i], character["action_skills"] as JsonObject);
 				JsonNode remainHp = player["parallel_expedition"]?["characters"]?[party[i]]?["remain_hp"];
 				if (remainHp != null && battle["parallel_expedition_index"] != null)
 					model["hp"] = remainHp.GetValue<double>();
@@ -122,6 +123,26 @@ namespace ProjectD.GameServer
 			if (bossWave.Count > 0)
 				waves.Add(new JsonObject { ["wave_name"] = "wave_boss", ["trigger_pos"] = 8, ["enemy_assign_list"] = bossWave });
 			return new JsonObject { ["waves_list"] = waves, ["party_characters"] = partyModels, ["enemies"] = enemies };
+		}
+
+		/// <summary>
+		/// The character's action skills for the battle, one its table proto names: the stat the action
+		/// skill table gives it, enabled unless the player's character has it locked.
+		/// </summary>
+		private JsonObject ActionSkills(string charId, JsonObject owned)
+		{
+			var skills = new JsonObject();
+			foreach (JsonNode id in (CharacterProto(charId)?["action_skill_ids"] as JsonArray) ?? new JsonArray())
+			{
+				string skillId = (string)id;
+				JsonNode enabled = owned?[skillId]?["enabled"];
+				skills[skillId] = new JsonObject
+				{
+					["stat"] = Table("action_skill_table.json")?[skillId]?["stat"]?.DeepClone() ?? new JsonObject(),
+					["enabled"] = enabled == null || (bool)enabled,
+				};
+			}
+			return skills;
 		}
 
 		/// <summary>A character model of the stage: id, lv, star and the stats (a player's stat, or a table proto's raised 10% a level).</summary>
@@ -231,7 +252,7 @@ namespace ProjectD.GameServer
 			return StartBattle(call, battle, "campaign_id");
 		}
 
-		/// <summary>A spot is open once cleared, or when it is the progress spot.</summary>
+		/// <summary>A spot is open once listed (cleared, or the progress spot), or when it is the progress spot.</summary>
 		private static bool IsSpotOpen(JsonObject campaign, long map, long spot)
 		{
 			JsonNode progress = campaign["progress"];
@@ -255,7 +276,7 @@ namespace ProjectD.GameServer
 			string map = Number(battle, "world_map_idx", 0).ToString(), spot = Number(battle, "spot_idx", 0).ToString();
 			JsonObject maps = (JsonObject)campaign["campaigns"];
 			JsonObject spots = maps[map] as JsonObject ?? (JsonObject)(maps[map] = new JsonObject());
-			JsonObject clear = spots[spot] as JsonObject ?? (JsonObject)(spots[spot] = new JsonObject { ["rank"] = 0, ["clear_count"] = 0, ["max_clear_count"] = 3 });
+			JsonObject clear = spots[spot] as JsonObject ?? (JsonObject)(spots[spot] = NewSpot());
 			clear["rank"] = Math.Max(Number(clear, "rank", 0), (long)data["clear_rank"]);
 			clear["clear_count"] = (long)Number(clear, "clear_count", 0) + 1;
 			NextProgress(campaign, (long)Number(battle, "world_map_idx", 0), (long)Number(battle, "spot_idx", 0));
@@ -283,6 +304,17 @@ namespace ProjectD.GameServer
 				progress["world_map_idx"] = map + 1;
 				progress["spot_idx"] = 0;
 			}
+			JsonObject maps = (JsonObject)campaign["campaigns"];
+			string nextMap = Number(progress, "world_map_idx", 0).ToString(), nextSpot = Number(progress, "spot_idx", 0).ToString();
+			JsonObject next = maps[nextMap] as JsonObject ?? (JsonObject)(maps[nextMap] = new JsonObject());
+			if (next[nextSpot] == null)
+				next[nextSpot] = NewSpot();
+		}
+
+		/// <summary>A spot's clear info before its first clear.</summary>
+		private static JsonObject NewSpot()
+		{
+			return new JsonObject { ["rank"] = 0, ["clear_count"] = 0, ["max_clear_count"] = 3 };
 		}
 		#endregion
 

@@ -175,7 +175,8 @@ namespace ProjectD.GameServer
 			return new JsonObject
 			{
 				["progress"] = new JsonObject { ["world_map_idx"] = 0, ["spot_idx"] = 0 },
-				["campaigns"] = new JsonObject(),
+				// The client shows a spot playable once it is listed: the progress spot is, uncleared.
+				["campaigns"] = new JsonObject { ["0"] = new JsonObject { ["0"] = NewSpot() } },
 			};
 		}
 
