@@ -59,9 +59,6 @@ namespace Telreto.ProjectD.Content.Controllers
             _RegisterEvents();
 
             ModelManager.CreateInstance();
-            // The windows bind their "Text" document from it, as in the lobby.
-            StaticSingleton<RunGameTableManager>.CreateInstance();
-            StaticSingleton<RunGameTableManager>.Instance.LoadTables();
             // Glyphs are pre-rendered into the font texture at size 500, so they don't have to be
             // generated on first display.
             _usedFont.RequestCharactersInTexture("A", 500);
@@ -73,6 +70,10 @@ namespace Telreto.ProjectD.Content.Controllers
             // earlier, for example when this scene is started directly.
             if (ModelManager.Instance.AppModel.StageProtoPrepared == false)
             {
+                // The windows bind their "Text" document from it, as the lobby makes it.
+                StaticSingleton<RunGameTableManager>.CreateInstance();
+                StaticSingleton<RunGameTableManager>.Instance.LoadTables();
+
                 yield return StartCoroutine(TableManager.Instance.AsyncLoadAllTables(
                     status =>
                     {

@@ -48,8 +48,13 @@ namespace Telreto.ProjectD.Content.Controllers
 			BehaviourSingleton<TimeManager>.Instance.ClearInGameTimeScale();
 			BehaviourSingleton<TimeManager>.Instance.DebugTimeScale = StaticSingleton<AppConfig>.Instance.DefaultDebugTimeScale;
 
-			StaticSingleton<RunGameTableManager>.CreateInstance();
-			StaticSingleton<RunGameTableManager>.Instance.LoadTables();
+			// Made once: back from a battle, loading it again would make the runner's texts the
+			// ones looked up, over the tactics tables that are not loaded again.
+			if (StaticSingleton<RunGameTableManager>.Instance == null)
+			{
+				StaticSingleton<RunGameTableManager>.CreateInstance();
+				StaticSingleton<RunGameTableManager>.Instance.LoadTables();
+			}
 
 			Screen.sleepTimeout = SleepTimeout.NeverSleep;
 		}
