@@ -13,17 +13,103 @@ using Xunit;
 namespace ProjectD.Tests
 {
 	/// <summary>
-	/// The hex battle as the InGame scene plays it from the host: started alone, it loads the tables and
-	/// the offline stage and plays to its end; the rules it rests on (a defeated team ends it for the
-	/// right side, the time limit, damage and death, action points charged by the turn bar); pause.
+	/// The hex battle as the host starts it: InGame alone loads the tables and the offline stage and
+	/// plays to its end; from the lobby (against the game server stand-in at config.json's port) a
+	/// campaign spot's info, the party select, InGameLoading, the battle, its result popup and the
+	/// way back through OutGameBridge. Then the rules the battle rests on (a defeated team ends it for
+	/// the right side, the time limit, damage and death, action points charged, a skill used) and pause.
 	/// </summary>
 	public class BattleTests : IDisposable
 	{
 		private readonly TestEngine _engine = new TestEngine();
+		private ProjectD.GameServer.GameServer _server;
 
 		public void Dispose()
 		{
+			if (_server != null)
+				_server.Dispose();
 			_engine.Dispose();
+		}
+
+		/// <summary>The lobby signed in, the campaign tile tapped, the progress spot's info open and its Play tapped.</summary>
+		private void OpenCampaignPartySelect()
+		{
+			_server = ProjectD.Host.Scenes.OutGame.StartServer();
+			_engine.StartScene("OutGame");
+			Engine.Run(10f);
+			Engine.RunUntilIdle();
+			Tap(GameObject.Find("MenuTemplate:Campaign").transform.Find("GROUP:_EnableMenuGroup/BUTTON:_EnableMenuButton").gameObject);
+			Assert.Single(UnityEngine.Object.FindObjectsOfType<WorldMapPopupController>());
+			Tap(ProjectD.Host.Program.NthActive("BUTTON:_SpotButton", 1));
+			Assert.Equal("Meadow", Label<BattleInfoPopupController>("LABEL:_Title"));
+			_engine.Click("BUTTON:_Play");
+			Assert.Single(UnityEngine.Object.FindObjectsOfType<TeamSelectPopupController>());
+		}
+
+		/// <summary>Game time in half seconds, each let finish its server calls, until the condition holds (a minute at most).</summary>
+		private static bool RunWithCallsUntil(Func<bool> condition)
+		{
+			for (int i = 0; i < 120 && !condition(); i++)
+			{
+				Engine.Run(0.5f);
+				Engine.RunUntilIdle();
+			}
+			return condition();
+		}
+
+		private static void Tap(GameObject target)
+		{
+			Assert.True(target != null && NGUIHostInput.Tap(target));
+			Engine.RunUntilIdle();
+		}
+
+		private static string Label<T>(string name) where T : Component
+		{
+			return UnityEngine.Object.FindObjectsOfType<T>().Single().GetComponentsInChildren<UILabel>().First(label => label.name == name).text;
+		}
+
+		/// <summary>Kael alone goes in: campaign.start takes the spot's AP, InGameLoading makes the stage, InGame plays it.</summary>
+		private void StartCampaignBattle()
+		{
+			Tap(ProjectD.Host.Program.NthActive("BUTTON:_Select", 1));
+			_engine.Click("BUTTON:_BattleStart");
+			Assert.True(RunWithCallsUntil(() => UnityEngine.Object.FindObjectsOfType<WorldStageController>().Length == 1 && !Stage.IsStageMaking
+				&& UnityEngine.Object.FindObjectsOfType<LoadingAppController>().Length == 0));
+			Assert.Equal("Meadow", Label<InGameInfoHUDController>("LABEL:_BattleTitle"));
+		}
+
+		/// <summary>B13, B16-B18: the campaign spot played and won, the clear popup's rewards, the lobby again without a new sign-in.</summary>
+		[Fact]
+		public void ACampaignSpotIsPlayedFromTheLobbyWonAndLeftBackToTheLobby()
+		{
+			OpenCampaignPartySelect();
+			StartCampaignBattle();
+
+			Assert.True(RunWithCallsUntil(() => UnityEngine.Object.FindObjectsOfType<InGameClearPopupController>().Length == 1));
+			Engine.Run(10f);
+			Assert.Equal("+100", Label<InGameClearPopupController>("LABEL:_RewardMoney"));
+			_engine.Click("BUTTON:_ComeBackLobby");
+			Assert.True(RunWithCallsUntil(() => UnityEngine.Object.FindObjectsOfType<InGameAppController>().Length == 0));
+			Engine.Run(1f);
+
+			Assert.Equal("1100", Label<OutGameHUDController>("LABEL:_Possesion.Money"));
+			Assert.Equal("25/30", Label<OutGameHUDController>("LABEL:_Possesion.ActivePoint"));
+			Assert.Empty(UnityEngine.Object.FindObjectsOfType<WorldStageController>());
+		}
+
+		/// <summary>B17-B18 lost: the stage time runs out, campaign.end says so, the failed popup's give-up leads back.</summary>
+		[Fact]
+		public void ACampaignBattleLostOnTimeOpensTheFailedPopup()
+		{
+			OpenCampaignPartySelect();
+			StartCampaignBattle();
+			var app = UnityEngine.Object.FindObjectsOfType<InGameAppController>().Single();
+			typeof(InGameAppController).GetField("_remainStageTime", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(app, 1f);
+
+			Assert.True(RunWithCallsUntil(() => UnityEngine.Object.FindObjectsOfType<InGameFailedPopupController>().Length == 1));
+			Assert.Empty(UnityEngine.Object.FindObjectsOfType<InGameClearPopupController>());
+			_engine.Click("BUTTON:_GiveUp");
+			Assert.True(RunWithCallsUntil(() => UnityEngine.Object.FindObjectsOfType<InGameAppController>().Length == 0));
 		}
 
 		private static WorldStageController Stage
