@@ -327,11 +327,49 @@ namespace ProjectD.GameServer
 			return StartBattle(call, phase == null ? null : BattleEntry((string)phase["battle_id"]), "assault_id");
 		}
 
+		/// <summary>On a clear, one of the assault's clears of the day used and the phase's best rank.</summary>
 		[Rpc("assault.end")]
 		private JsonNode AssaultEnd(RpcCall call)
 		{
 			JsonObject started = StartedBattle(call, "assault_id");
-			return EndBattle(call, started, BattleEntry((string)started["battle_id"]), false);
+			JsonObject data = EndBattle(call, started, BattleEntry((string)started["battle_id"]), false, "ruins_assaults", "colony_assaults");
+			if (data["clear_rank"] == null)
+				return data;
+			foreach (string key in new[] { "ruins_assaults", "colony_assaults" })
+			{
+				foreach (var assault in (call.Player[key] as JsonObject) ?? new JsonObject())
+				{
+					foreach (JsonNode phase in (JsonArray)assault.Value["assaults"])
+					{
+						if ((string)phase["id"] != call.Str("phase_id"))
+							continue;
+						phase["rank"] = Math.Max(Number(phase, "rank", 0), (long)data["clear_rank"]);
+						assault.Value["clear_count"] = (long)Number(assault.Value, "clear_count", 0) + 1;
+					}
+				}
+				data[key] = call.Player[key]?.DeepClone();
+			}
+			return data;
+		}
+
+		/// <summary>
+		/// A new player's assaults of an assault table list (ruins_assault or colony_assault), by type:
+		/// open every day of the table, three clears a day, each phase playable from its account level.
+		/// </summary>
+		private JsonObject NewAssaults(string list, string kind)
+		{
+			var assaults = new JsonObject();
+			foreach (JsonNode assault in (Table("assault_table.json")?[list] as JsonArray) ?? new JsonArray())
+			{
+				var phases = new JsonArray();
+				foreach (JsonNode phase in (assault["phases"] as JsonArray) ?? new JsonArray())
+					phases.Add(new JsonObject { ["id"] = (string)phase["assault_id"], ["is_can_play"] = Number(phase, "account_level", 1) <= 1, ["difficult"] = (long)Number(phase, "phase", 1), ["rank"] = 0 });
+				assaults[(string)assault["assault_type"]] = new JsonObject
+				{
+					["is_open_today"] = true, ["clear_count"] = 0, ["max_clear_count"] = 3, ["kind"] = kind, ["type"] = (string)assault["assault_type"], ["assaults"] = phases,
+				};
+			}
+			return assaults;
 		}
 
 		/// <summary>The phase of the assault table (ruins_assault and colony_assault lists) whose assault_id is id, or null.</summary>
@@ -341,7 +379,7 @@ namespace ProjectD.GameServer
 			{
 				foreach (JsonNode assault in (Table("assault_table.json")?[list] as JsonArray) ?? new JsonArray())
 				{
-					foreach (JsonNode phase in (assault?["assault_phases"] as JsonArray) ?? new JsonArray())
+					foreach (JsonNode phase in (assault?["phases"] as JsonArray) ?? new JsonArray())
 					{
 						if (phase != null && (string)phase["assault_id"] == id)
 							return (JsonObject)phase;

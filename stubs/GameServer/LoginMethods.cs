@@ -87,6 +87,8 @@ namespace ProjectD.GameServer
 				["inventory"] = NewInventory(),
 				["normal_campaign"] = NewCampaign(),
 				["hard_campaign"] = NewCampaign(),
+				["ruins_assaults"] = NewAssaults("ruins_assault", "RUINS"),
+				["colony_assaults"] = NewAssaults("colony_assault", "COLONY"),
 				["store"] = NewStore(),
 				["search"] = NewSearch(),
 				["quests"] = NewQuests(),

@@ -466,9 +466,18 @@ namespace Telreto.ProjectD.Framework.Protos
                 var expedition = BehaviourSingleton<ModelManager>.Instance.UserModel.ParallelExpeditionModel;
                 if (expedition.TryGetOwnCharacterInfo(charModel.CharacterID, out characterInfo))
                 {
+                    _BindCharacterProto(charModel);
                     charModel.TryPrepare(characterInfo.RemainHp);
                 }
             }
+        }
+
+        /// <summary>A character prepares from its table proto, so it is bound before an expedition's TryPrepare.</summary>
+        private static void _BindCharacterProto(CharacterModel charModel)
+        {
+            CharacterProto charProto;
+            if (BehaviourSingleton<TableManager>.Instance.CharacterTable.TryGetCharacterProto(charModel.CharacterID, out charProto))
+                charModel.BindCharacterProto(charProto);
         }
 
         private bool _TryPrepareEnemyCharacter(BattleProto battleProto, string enemySlot, ref CharacterModel charModel)
@@ -486,6 +495,7 @@ namespace Telreto.ProjectD.Framework.Protos
                 if (expedition.TryGetParallelExpeditionInfo(expeditionIndex, out expeditionInfo) &&
                     expeditionInfo.ParallelEnemyDict.TryGetValue(enemySlot, out parallelInfo))
                 {
+                    _BindCharacterProto(charModel);
                     charModel.TryPrepare(parallelInfo.RemainHP);
                     return parallelInfo.RemainHP > 0f;
                 }
