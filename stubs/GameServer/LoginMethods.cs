@@ -125,7 +125,7 @@ namespace ProjectD.GameServer
 		{
 			JsonObject proto = CharacterProto(charId);
 			double hp = Number(proto, "health_point", 100), attack = Number(proto, "attack_point", 10), defence = Number(proto, "defence_point", 5);
-			return new JsonObject
+			var character = new JsonObject
 			{
 				["lv"] = 1,
 				["exp"] = 0,
@@ -145,9 +145,10 @@ namespace ProjectD.GameServer
 					["dodge_prob"] = 0.05,
 					["mind_point"] = 0,
 				},
-				["gears"] = new JsonObject(),
-				["action_skills"] = new JsonObject(),
+				["gears"] = NewGears(),
 			};
+			NewSkills(character, charId);
+			return character;
 		}
 
 		/// <summary>The character_table entry of that character, or null.</summary>
@@ -237,7 +238,7 @@ namespace ProjectD.GameServer
 			};
 		}
 
-		/// <summary>One quest a quest_table entry: the daily ones count battles, the continuing ones adventurer levels.</summary>
+		/// <summary>One quest a quest_table entry, its type the id after the kind ("daily_search": search).</summary>
 		private JsonObject NewQuests()
 		{
 			var quests = new JsonObject();
@@ -251,7 +252,7 @@ namespace ProjectD.GameServer
 				quests[id] = new JsonObject
 				{
 					["kind"] = daily ? "daily" : "continue",
-					["type"] = daily ? "campaign_clear" : "adventurer_level",
+					["type"] = id.Substring(id.IndexOf('_') + 1),
 					["progress"] = daily ? 0 : 1,
 					["max_progress"] = daily ? 3 : 5,
 					["reward_money"] = 500,
