@@ -28,7 +28,7 @@ namespace ProjectD.Tests
 		private readonly string _resources;
 		private readonly List<string> _calls = new List<string>();
 		private readonly int _port;
-		private ProjectD.GameServer.GameServer _server;
+		internal ProjectD.GameServer.GameServer _server;
 
 		public OutGameTests()
 		{
@@ -71,7 +71,7 @@ namespace ProjectD.Tests
 				File.CreateSymbolicLink(link, target);
 		}
 
-		private void _StartServer()
+		internal void _StartServer()
 		{
 			_server = new ProjectD.GameServer.GameServer(Path.Combine(_root, "server"), _resources);
 			_server.Log = line => { lock (_calls) _calls.Add(line); };
@@ -85,7 +85,7 @@ namespace ProjectD.Tests
 		}
 
 		/// <summary>A start of the program: a fresh engine on the same persistent data, the scene, then the login's polls.</summary>
-		private TestEngine _Start()
+		internal TestEngine _Start()
 		{
 			var engine = new TestEngine();
 			_engines.Add(engine);
@@ -98,20 +98,20 @@ namespace ProjectD.Tests
 		}
 
 		/// <summary>The component of that type on an active object, or null.</summary>
-		private static T _Find<T>() where T : Component
+		internal static T _Find<T>() where T : Component
 		{
 			T[] found = UnityEngine.Object.FindObjectsOfType<T>();
 			return found.Length > 0 ? found[0] : null;
 		}
 
-		private static T _Open<T>() where T : Component
+		internal static T _Open<T>() where T : Component
 		{
 			T found = _Find<T>();
 			Assert.True(found != null, typeof(T).Name + " is not open");
 			return found;
 		}
 
-		private static UILabel _Label(Component window, string name)
+		internal static UILabel _Label(Component window, string name)
 		{
 			foreach (UILabel label in window.GetComponentsInChildren<UILabel>())
 			{
@@ -126,13 +126,13 @@ namespace ProjectD.Tests
 			return GameObject.Find(parent).transform.Find(path).gameObject;
 		}
 
-		private static void _Tap(GameObject go)
+		internal static void _Tap(GameObject go)
 		{
 			Assert.True(NGUIHostInput.Tap(go), go.name + " takes no tap");
 			Engine.RunUntilIdle();
 		}
 
-		private List<string> _Calls()
+		internal List<string> _Calls()
 		{
 			lock (_calls)
 				return new List<string>(_calls);
