@@ -138,28 +138,35 @@ namespace ProjectD.GameServer
 		}
 
 		/// <summary>
-		/// A character's action skills: the entries of action_skill_table.json named after it ("CHARID_..."),
-		/// slots from 1 in the table's order, each at level 1, its type the entry's action type.
+		/// A character's action skills, slots from 1: those character_table names (its action_skill_ids),
+		/// then the lobby-only ones of action_skill_table.json named after it ("CHARID_..."); each at
+		/// level 1, with its entry's action type and stat.
 		/// </summary>
 		private void NewSkills(JsonObject character, string charId)
 		{
-			var skills = new JsonObject();
-			foreach (var pair in (Table("action_skill_table.json") as JsonObject) ?? new JsonObject())
+			JsonObject table = (Table("action_skill_table.json") as JsonObject) ?? new JsonObject();
+			var ids = new List<string>();
+			foreach (JsonNode id in (CharacterProto(charId)?["action_skill_ids"] as JsonArray) ?? new JsonArray())
+				ids.Add((string)id);
+			foreach (var pair in table)
 			{
 				if (pair.Key.StartsWith(charId + "_", StringComparison.Ordinal))
+					ids.Add(pair.Key);
+			}
+			var skills = new JsonObject();
+			foreach (string id in ids)
+			{
+				skills[id] = new JsonObject
 				{
-					skills[pair.Key] = new JsonObject
-					{
-						["price"] = 100,
-						["enabled"] = false,
-						["lv"] = 1,
-						["max_lv"] = 1,
-						["limit_lv"] = 1,
-						["slot_num"] = skills.Count + 1,
-						["type"] = (string)pair.Value["action_type_id"],
-						["stat"] = new JsonObject(),
-					};
-				}
+					["price"] = 100,
+					["enabled"] = false,
+					["lv"] = 1,
+					["max_lv"] = 1,
+					["limit_lv"] = 1,
+					["slot_num"] = skills.Count + 1,
+					["type"] = (string)table[id]?["action_type_id"],
+					["stat"] = table[id]?["stat"]?.DeepClone() ?? new JsonObject(),
+				};
 			}
 			character["action_skills"] = skills;
 			RefreshSkills(character);
