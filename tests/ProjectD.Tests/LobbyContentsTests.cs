@@ -324,6 +324,29 @@ namespace ProjectD.Tests
 			windows.OpenWindowByContentType(ContentsType.Store);
 			Engine.RunUntilIdle();
 			Assert.Equal(5, _Texts(OutGameTests._Open<StorePopupController>(), "LABEL:_ItemModel.Price").Count);
+			windows.OpenWindowByContentType(ContentsType.Campaign);
+			Engine.Run(1f);
+			Assert.Equal("Green Plains", OutGameTests._Label(OutGameTests._Open<WorldMapPopupController>(), "LABEL:_WorldMap.Title").text);
+			windows.OpenWindowByContentType(ContentsType.ParallelExpedition);
+			Engine.Run(1f);
+			Assert.Equal(1, _Calls("parallel_expedition.load"));
+			OutGameTests._Open<ParallelExpeditionPopupController>();
+		}
+
+		[Fact]
+		public void AssaultPopup_RebuildsOnTheAssaultKeysTheUserModelReads()
+		{
+			WindowManager windows = OutGameTests._Open<OutGameHUDController>().WindowManager;
+			windows.OpenWindowByContentType(ContentsType.ColonyAssault);
+			Engine.Run(1f);
+			UILabel title = OutGameTests._Label(OutGameTests._Open<AssaultPopupController>(), "LABEL:_AssaultTitle");
+			Assert.Equal("Colony assault", title.text);
+
+			title.text = string.Empty;
+			_Player["colony_assaults"] = new JsonObject();
+			BehaviourSingleton<ApiManager>.Instance.CallApi("user.load", null, null, null);
+			Engine.RunUntilIdle();
+			Assert.Equal("Colony assault", title.text);
 		}
 
 		[Fact]
