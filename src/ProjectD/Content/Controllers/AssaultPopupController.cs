@@ -71,7 +71,7 @@ namespace Telreto.ProjectD.Content.Controllers
 
 		protected override void _OnEnable()
 		{
-			// Any change to either expedition key triggers a full rebuild of the list.
+			// Any change to either assault key triggers a full rebuild of the list.
 			ApiManager.RegisterToSession(SessionType.OutGame, _OnChangedAssault, "ruins_assaults", "colony_assaults");
 		}
 
