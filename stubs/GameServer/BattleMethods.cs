@@ -204,7 +204,17 @@ namespace ProjectD.GameServer
 			}
 
 			JsonObject adventurer = (JsonObject)call.Player["adventurer"];
+			long lvBefore = (long)Number(adventurer, "lv", 1);
 			GainExp(adventurer, exp, (long)Number(adventurer, "max_lv", 30), lv => AdventurerMaxExp(lv));
+			// The contents the new levels unlock (embargo table), which the level-up popup lists.
+			var unlocked = new JsonArray();
+			foreach (var content in (Table("embargo_table.json")?["embargo_table"] as JsonObject) ?? new JsonObject())
+			{
+				double unlockLv = Number(content.Value, "unlock_lv", 0);
+				if (unlockLv > lvBefore && unlockLv <= Number(adventurer, "lv", 1))
+					unlocked.Add(content.Key);
+			}
+			adventurer["unlock_contents"] = unlocked;
 			foreach (JsonNode charId in party)
 			{
 				JsonObject character = (JsonObject)call.Player["characters"][(string)charId];

@@ -236,13 +236,14 @@ namespace Telreto.ProjectD.Framework.Controllers
         // Window Close
         public virtual void CloseWindow()
         {
+            // The window is hidden before it leaves the manager's stack, so what the stack change
+            // refreshes (the lobby's menu tiles) no longer counts it open. A window that was never
+            // bound to a manager is only hidden.
+            gameObject.SetActive(false);
             if (WindowManager != null)
             {
-                // The window leaves the manager's stack before it is deactivated. A window that
-                // was never bound to a manager is only hidden.
                 WindowManager.RemoveWindow(this);
             }
-            gameObject.SetActive(false);
         }
 
         public void SetImageLabel(string widgetName, int number, bool withTween = false)
