@@ -31,13 +31,19 @@ namespace ProjectD.Tests
 			_engine.Dispose();
 		}
 
-		/// <summary>The lobby signed in, the campaign tile tapped, the progress spot's info open and its Play tapped.</summary>
-		private void OpenCampaignPartySelect()
+		/// <summary>The host's start of OutGame with the game server stand-in: a new player signs in.</summary>
+		private void StartLobby()
 		{
 			_server = ProjectD.Host.Scenes.OutGame.StartServer();
 			_engine.StartScene("OutGame");
 			Engine.Run(10f);
 			Engine.RunUntilIdle();
+		}
+
+		/// <summary>The lobby signed in, the campaign tile tapped, the progress spot's info open and its Play tapped.</summary>
+		private void OpenCampaignPartySelect()
+		{
+			StartLobby();
 			Tap(GameObject.Find("MenuTemplate:Campaign").transform.Find("GROUP:_EnableMenuGroup/BUTTON:_EnableMenuButton").gameObject);
 			Assert.Single(UnityEngine.Object.FindObjectsOfType<WorldMapPopupController>());
 			Tap(ProjectD.Host.Program.NthActive("BUTTON:_SpotButton", 1));
@@ -54,6 +60,8 @@ namespace ProjectD.Tests
 				Engine.Run(0.5f);
 				Engine.RunUntilIdle();
 			}
+			// A window just opened starts (binds its buttons) on the frames that follow.
+			Engine.RunUntilIdle();
 			return condition();
 		}
 
@@ -95,6 +103,77 @@ namespace ProjectD.Tests
 			Assert.Equal("1100", Label<OutGameHUDController>("LABEL:_Possesion.Money"));
 			Assert.Equal("25/30", Label<OutGameHUDController>("LABEL:_Possesion.ActivePoint"));
 			Assert.Empty(UnityEngine.Object.FindObjectsOfType<WorldStageController>());
+		}
+
+		/// <summary>A lobby tile tapped, then frames for its popup and its call.</summary>
+		private static void TapTile(string content)
+		{
+			Tap(GameObject.Find("MenuTemplate:" + content).transform.Find("GROUP:_EnableMenuGroup/BUTTON:_EnableMenuButton").gameObject);
+			Engine.Run(1f);
+			Engine.RunUntilIdle();
+		}
+
+		/// <summary>The lobby's spot won and left (the level-up popup closed): the party stays picked for the next campaign battles.</summary>
+		private void WinCampaignSpot(bool pickKael)
+		{
+			TapTile("Campaign");
+			Tap(ProjectD.Host.Program.NthActive("BUTTON:_SpotButton", 1));
+			_engine.Click("BUTTON:_Play");
+			if (pickKael)
+				Tap(ProjectD.Host.Program.NthActive("BUTTON:_Select", 1));
+			_engine.Click("BUTTON:_BattleStart");
+			Assert.True(RunWithCallsUntil(() => UnityEngine.Object.FindObjectsOfType<InGameClearPopupController>().Length == 1));
+			Engine.Run(10f);
+			_engine.Click("BUTTON:_ComeBackLobby");
+			Assert.True(RunWithCallsUntil(() => UnityEngine.Object.FindObjectsOfType<OutGameHUDController>().Length == 1));
+			Engine.Run(1f);
+			if (UnityEngine.Object.FindObjectsOfType<AdventurerLevelUpPopupController>().Length == 1)
+				_engine.Click("BUTTON:_CloseButton");
+		}
+
+		/// <summary>B15: the expedition tile (open at level 3), an expedition pursued, won, its result, its money received.</summary>
+		[Fact]
+		public void AParallelExpeditionIsPursuedWonAndItsMoneyReceived()
+		{
+			StartLobby();
+			WinCampaignSpot(true);
+
+			TapTile("ParallelExpedition");
+			Tap(ProjectD.Host.Program.NthActive("BUTTON:_PursuitButton", 1));
+			_engine.Click("BUTTON:_Play");
+			Tap(ProjectD.Host.Program.NthActive("BUTTON:_Select", 1));
+			_engine.Click("BUTTON:_BattleStart");
+			Assert.True(RunWithCallsUntil(() => UnityEngine.Object.FindObjectsOfType<ParallelExpeditionResultPopupController>().Length == 1));
+			_engine.Click("BUTTON:_NextButton");
+			Assert.True(RunWithCallsUntil(() => UnityEngine.Object.FindObjectsOfType<ParallelExpeditionPopupController>().Length == 1));
+			Tap(ProjectD.Host.Program.NthActive("BUTTON:_GetRewardButton", 1));
+
+			Assert.Equal("150", Label<ParallelExpeditionRewardPopupController>("LABEL:_ReceiveMoney"));
+			Assert.Equal("1250", Label<OutGameHUDController>("LABEL:_Possesion.Money"));
+		}
+
+		/// <summary>B14: four campaign clears reach level 5, the ruins assault tile opens, its phase's info, the battle, the lobby again.</summary>
+		[Fact]
+		public void ARuinsAssaultPhaseIsPlayedOnceItsLevelIsReached()
+		{
+			StartLobby();
+			WinCampaignSpot(true);
+			for (int i = 0; i < 3; i++)
+				WinCampaignSpot(false);
+			Assert.Equal("Lv.5", Label<OutGameHUDController>("LABEL:_AdventurerModel.AdvntLevel"));
+
+			TapTile("RuinsAssault");
+			Tap(ProjectD.Host.Program.NthActive("BUTTON:_SelectButton", 1));
+			Assert.Single(UnityEngine.Object.FindObjectsOfType<AssaultInfoPopupController>());
+			_engine.Click("BUTTON:_Play");
+			Tap(ProjectD.Host.Program.NthActive("BUTTON:_Select", 1));
+			_engine.Click("BUTTON:_BattleStart");
+			Assert.True(RunWithCallsUntil(() => UnityEngine.Object.FindObjectsOfType<InGameClearPopupController>().Length == 1));
+			Assert.Equal("Ruins of the Guide", Label<InGameInfoHUDController>("LABEL:_BattleTitle"));
+			Engine.Run(10f);
+			_engine.Click("BUTTON:_ComeBackLobby");
+			Assert.True(RunWithCallsUntil(() => UnityEngine.Object.FindObjectsOfType<OutGameHUDController>().Length == 1));
+			Assert.Equal("4/30", Label<OutGameHUDController>("LABEL:_Possesion.ActivePoint"));
 		}
 
 		/// <summary>B17-B18 lost: the stage time runs out, campaign.end says so, the failed popup's give-up leads back.</summary>

@@ -16,7 +16,7 @@ namespace ProjectD.Tests
 	/// A test's fresh start: Engine.Reset, and the static state that outlives it. BaseBehaviour's
 	/// prerequisite list would keep the destroyed prerequisites of earlier tests, and one of them
 	/// left starting holds back every later behaviour; AppConfig and RunGameTableManager would keep
-	/// what earlier tests loaded into them. Persistent data and written Resources go to a temp folder
+	/// what earlier tests loaded into them, AppModel its static windows to reopen. Persistent data and written Resources go to a temp folder
 	/// of the test's own; Dispose puts the engine's paths back and deletes the folder.
 	/// </summary>
 	internal sealed class TestEngine : IDisposable
@@ -34,6 +34,7 @@ namespace ProjectD.Tests
 			StaticSingleton<AppConfig>.DestroyInstance();
 			StaticSingleton<RunGameTableManager>.DestroyInstance();
 			StaticSingleton<Telreto.ProjectD.Content.Tables.DefaultAttackTable>.DestroyInstance();
+			new Telreto.ProjectD.Content.Models.AppModel().ResetCachedWindows();
 			StaticSingleton<Telreto.ProjectD.Content.Tables.ConditionTable>.DestroyInstance();
 			Engine.PersistentDataPath = Path.Combine(_root, "files");
 		}
