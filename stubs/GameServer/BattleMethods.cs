@@ -294,22 +294,17 @@ namespace ProjectD.GameServer
 			return data;
 		}
 
-		/// <summary>Moves the progress past the cleared spot when it was the progress spot: the next spot, or the next map's first.</summary>
+		/// <summary>Moves the progress past the cleared spot when it was the progress spot: the next spot, or the next map's first (if the table has that map).</summary>
 		private void NextProgress(JsonObject campaign, long map, long spot)
 		{
 			JsonObject progress = (JsonObject)campaign["progress"];
 			if (Number(progress, "world_map_idx", 0) != map || Number(progress, "spot_idx", 0) != spot)
 				return;
-			JsonObject worldMap = null;
-			foreach (JsonNode each in (Table("world_map_table.json")?["world_maps"] as JsonArray) ?? new JsonArray())
-			{
-				if (Number(each, "world_map_idx", -1) == map)
-					worldMap = (JsonObject)each;
-			}
+			JsonObject worldMap = TableEntryAt("world_map_table.json", "world_maps", "world_map_idx", map);
 			int spots = (worldMap?["spots"] as JsonArray)?.Count ?? 0;
 			if (spot + 1 < spots)
 				progress["spot_idx"] = spot + 1;
-			else
+			else if (TableEntryAt("world_map_table.json", "world_maps", "world_map_idx", map + 1) != null)
 			{
 				progress["world_map_idx"] = map + 1;
 				progress["spot_idx"] = 0;
@@ -319,6 +314,17 @@ namespace ProjectD.GameServer
 			JsonObject next = maps[nextMap] as JsonObject ?? (JsonObject)(maps[nextMap] = new JsonObject());
 			if (next[nextSpot] == null)
 				next[nextSpot] = NewSpot();
+		}
+
+		/// <summary>The entry of a table's list whose number key is value, or null.</summary>
+		private JsonObject TableEntryAt(string file, string listKey, string key, long value)
+		{
+			foreach (JsonNode each in (Table(file)?[listKey] as JsonArray) ?? new JsonArray())
+			{
+				if (Number(each, key, -1) == value)
+					return (JsonObject)each;
+			}
+			return null;
 		}
 
 		/// <summary>A spot's clear info before its first clear.</summary>
