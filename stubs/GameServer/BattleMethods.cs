@@ -84,6 +84,7 @@ namespace ProjectD.GameServer
 				JsonObject character = (JsonObject)player["characters"][party[i]];
 				JsonObject model = CharacterModel(party[i], (long)Number(character, "lv", 1), (long)Number(character, "star", 1), character["stat"]);
 				model["rank"] = (long)Number(character, "rank", 1);
+				model["action_skills"] = ActionSkills(party[i], character["action_skills"] as JsonObject);
 				JsonNode remainHp = player["parallel_expedition"]?["characters"]?[party[i]]?["remain_hp"];
 				if (remainHp != null && battle["parallel_expedition_index"] != null)
 					model["hp"] = remainHp.GetValue<double>();
@@ -122,6 +123,26 @@ namespace ProjectD.GameServer
 			if (bossWave.Count > 0)
 				waves.Add(new JsonObject { ["wave_name"] = "wave_boss", ["trigger_pos"] = 8, ["enemy_assign_list"] = bossWave });
 			return new JsonObject { ["waves_list"] = waves, ["party_characters"] = partyModels, ["enemies"] = enemies };
+		}
+
+		/// <summary>
+		/// The character's action skills for the battle, one its table proto names: the stat the action
+		/// skill table gives it, enabled unless the player's character has it locked.
+		/// </summary>
+		private JsonObject ActionSkills(string charId, JsonObject owned)
+		{
+			var skills = new JsonObject();
+			foreach (JsonNode id in (CharacterProto(charId)?["action_skill_ids"] as JsonArray) ?? new JsonArray())
+			{
+				string skillId = (string)id;
+				JsonNode enabled = owned?[skillId]?["enabled"];
+				skills[skillId] = new JsonObject
+				{
+					["stat"] = Table("action_skill_table.json")?[skillId]?["stat"]?.DeepClone() ?? new JsonObject(),
+					["enabled"] = enabled == null || (bool)enabled,
+				};
+			}
+			return skills;
 		}
 
 		/// <summary>A character model of the stage: id, lv, star and the stats (a player's stat, or a table proto's raised 10% a level).</summary>
@@ -183,7 +204,17 @@ namespace ProjectD.GameServer
 			}
 
 			JsonObject adventurer = (JsonObject)call.Player["adventurer"];
+			long lvBefore = (long)Number(adventurer, "lv", 1);
 			GainExp(adventurer, exp, (long)Number(adventurer, "max_lv", 30), lv => AdventurerMaxExp(lv));
+			// The contents the new levels unlock (embargo table), which the level-up popup lists.
+			var unlocked = new JsonArray();
+			foreach (var content in (Table("embargo_table.json")?["embargo_table"] as JsonObject) ?? new JsonObject())
+			{
+				double unlockLv = Number(content.Value, "unlock_lv", 0);
+				if (unlockLv > lvBefore && unlockLv <= Number(adventurer, "lv", 1))
+					unlocked.Add(content.Key);
+			}
+			adventurer["unlock_contents"] = unlocked;
 			foreach (JsonNode charId in party)
 			{
 				JsonObject character = (JsonObject)call.Player["characters"][(string)charId];
@@ -231,7 +262,7 @@ namespace ProjectD.GameServer
 			return StartBattle(call, battle, "campaign_id");
 		}
 
-		/// <summary>A spot is open once cleared, or when it is the progress spot.</summary>
+		/// <summary>A spot is open once listed (cleared, or the progress spot), or when it is the progress spot.</summary>
 		private static bool IsSpotOpen(JsonObject campaign, long map, long spot)
 		{
 			JsonNode progress = campaign["progress"];
@@ -255,7 +286,7 @@ namespace ProjectD.GameServer
 			string map = Number(battle, "world_map_idx", 0).ToString(), spot = Number(battle, "spot_idx", 0).ToString();
 			JsonObject maps = (JsonObject)campaign["campaigns"];
 			JsonObject spots = maps[map] as JsonObject ?? (JsonObject)(maps[map] = new JsonObject());
-			JsonObject clear = spots[spot] as JsonObject ?? (JsonObject)(spots[spot] = new JsonObject { ["rank"] = 0, ["clear_count"] = 0, ["max_clear_count"] = 3 });
+			JsonObject clear = spots[spot] as JsonObject ?? (JsonObject)(spots[spot] = NewSpot());
 			clear["rank"] = Math.Max(Number(clear, "rank", 0), (long)data["clear_rank"]);
 			clear["clear_count"] = (long)Number(clear, "clear_count", 0) + 1;
 			NextProgress(campaign, (long)Number(battle, "world_map_idx", 0), (long)Number(battle, "spot_idx", 0));
@@ -263,26 +294,43 @@ namespace ProjectD.GameServer
 			return data;
 		}
 
-		/// <summary>Moves the progress past the cleared spot when it was the progress spot: the next spot, or the next map's first.</summary>
+		/// <summary>Moves the progress past the cleared spot when it was the progress spot: the next spot, or the next map's first (if the table has that map).</summary>
 		private void NextProgress(JsonObject campaign, long map, long spot)
 		{
 			JsonObject progress = (JsonObject)campaign["progress"];
 			if (Number(progress, "world_map_idx", 0) != map || Number(progress, "spot_idx", 0) != spot)
 				return;
-			JsonObject worldMap = null;
-			foreach (JsonNode each in (Table("world_map_table.json")?["world_maps"] as JsonArray) ?? new JsonArray())
-			{
-				if (Number(each, "world_map_idx", -1) == map)
-					worldMap = (JsonObject)each;
-			}
+			JsonObject worldMap = TableEntryAt("world_map_table.json", "world_maps", "world_map_idx", map);
 			int spots = (worldMap?["spots"] as JsonArray)?.Count ?? 0;
 			if (spot + 1 < spots)
 				progress["spot_idx"] = spot + 1;
-			else
+			else if (TableEntryAt("world_map_table.json", "world_maps", "world_map_idx", map + 1) != null)
 			{
 				progress["world_map_idx"] = map + 1;
 				progress["spot_idx"] = 0;
 			}
+			JsonObject maps = (JsonObject)campaign["campaigns"];
+			string nextMap = Number(progress, "world_map_idx", 0).ToString(), nextSpot = Number(progress, "spot_idx", 0).ToString();
+			JsonObject next = maps[nextMap] as JsonObject ?? (JsonObject)(maps[nextMap] = new JsonObject());
+			if (next[nextSpot] == null)
+				next[nextSpot] = NewSpot();
+		}
+
+		/// <summary>The entry of a table's list whose number key is value, or null.</summary>
+		private JsonObject TableEntryAt(string file, string listKey, string key, long value)
+		{
+			foreach (JsonNode each in (Table(file)?[listKey] as JsonArray) ?? new JsonArray())
+			{
+				if (Number(each, key, -1) == value)
+					return (JsonObject)each;
+			}
+			return null;
+		}
+
+		/// <summary>A spot's clear info before its first clear.</summary>
+		private static JsonObject NewSpot()
+		{
+			return new JsonObject { ["rank"] = 0, ["clear_count"] = 0, ["max_clear_count"] = 3 };
 		}
 		#endregion
 
@@ -295,11 +343,49 @@ namespace ProjectD.GameServer
 			return StartBattle(call, phase == null ? null : BattleEntry((string)phase["battle_id"]), "assault_id");
 		}
 
+		/// <summary>On a clear, one of the assault's clears of the day used and the phase's best rank.</summary>
 		[Rpc("assault.end")]
 		private JsonNode AssaultEnd(RpcCall call)
 		{
 			JsonObject started = StartedBattle(call, "assault_id");
-			return EndBattle(call, started, BattleEntry((string)started["battle_id"]), false);
+			JsonObject data = EndBattle(call, started, BattleEntry((string)started["battle_id"]), false, "ruins_assaults", "colony_assaults");
+			if (data["clear_rank"] == null)
+				return data;
+			foreach (string key in new[] { "ruins_assaults", "colony_assaults" })
+			{
+				foreach (var assault in (call.Player[key] as JsonObject) ?? new JsonObject())
+				{
+					foreach (JsonNode phase in (JsonArray)assault.Value["assaults"])
+					{
+						if ((string)phase["id"] != call.Str("phase_id"))
+							continue;
+						phase["rank"] = Math.Max(Number(phase, "rank", 0), (long)data["clear_rank"]);
+						assault.Value["clear_count"] = (long)Number(assault.Value, "clear_count", 0) + 1;
+					}
+				}
+				data[key] = call.Player[key]?.DeepClone();
+			}
+			return data;
+		}
+
+		/// <summary>
+		/// A new player's assaults of an assault table list (ruins_assault or colony_assault), by type:
+		/// open every day of the table, three clears a day, each phase playable from its account level.
+		/// </summary>
+		private JsonObject NewAssaults(string list, string kind)
+		{
+			var assaults = new JsonObject();
+			foreach (JsonNode assault in (Table("assault_table.json")?[list] as JsonArray) ?? new JsonArray())
+			{
+				var phases = new JsonArray();
+				foreach (JsonNode phase in (assault["phases"] as JsonArray) ?? new JsonArray())
+					phases.Add(new JsonObject { ["id"] = (string)phase["assault_id"], ["is_can_play"] = Number(phase, "account_level", 1) <= 1, ["difficult"] = (long)Number(phase, "phase", 1), ["rank"] = 0 });
+				assaults[(string)assault["assault_type"]] = new JsonObject
+				{
+					["is_open_today"] = true, ["clear_count"] = 0, ["max_clear_count"] = 3, ["kind"] = kind, ["type"] = (string)assault["assault_type"], ["assaults"] = phases,
+				};
+			}
+			return assaults;
 		}
 
 		/// <summary>The phase of the assault table (ruins_assault and colony_assault lists) whose assault_id is id, or null.</summary>
@@ -309,7 +395,7 @@ namespace ProjectD.GameServer
 			{
 				foreach (JsonNode assault in (Table("assault_table.json")?[list] as JsonArray) ?? new JsonArray())
 				{
-					foreach (JsonNode phase in (assault?["assault_phases"] as JsonArray) ?? new JsonArray())
+					foreach (JsonNode phase in (assault?["phases"] as JsonArray) ?? new JsonArray())
 					{
 						if (phase != null && (string)phase["assault_id"] == id)
 							return (JsonObject)phase;

@@ -87,6 +87,8 @@ namespace ProjectD.GameServer
 				["inventory"] = NewInventory(),
 				["normal_campaign"] = NewCampaign(),
 				["hard_campaign"] = NewCampaign(),
+				["ruins_assaults"] = NewAssaults("ruins_assault", "RUINS"),
+				["colony_assaults"] = NewAssaults("colony_assault", "COLONY"),
 				["store"] = NewStore(),
 				["search"] = NewSearch(),
 				["quests"] = NewQuests(),
@@ -176,7 +178,8 @@ namespace ProjectD.GameServer
 			return new JsonObject
 			{
 				["progress"] = new JsonObject { ["world_map_idx"] = 0, ["spot_idx"] = 0 },
-				["campaigns"] = new JsonObject(),
+				// The client shows a spot playable once it is listed: the progress spot is, uncleared.
+				["campaigns"] = new JsonObject { ["0"] = new JsonObject { ["0"] = NewSpot() } },
 			};
 		}
 
