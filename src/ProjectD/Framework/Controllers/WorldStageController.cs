@@ -298,14 +298,14 @@ namespace Telreto.ProjectD.Framework.Controllers
                     // GetComponent is used without a null check, so any "Ground" or "Landscape"
                     // child must carry its slider component.
                     GroundSlider groundSlider = groundTransform.GetComponent<GroundSlider>();
-                    groundSlider.BindCamera(worldCamera, worldCamera.transform.localPosition);
+                    groundSlider.BindCamera(worldCamera);
                 }
             
             Transform landscapeTransform;
             if(_FindChildTransform(mapChildTransform, "Landscape", out landscapeTransform))
                 {
                     LandscapeSlider landscapeSlider = landscapeTransform.GetComponent<LandscapeSlider>();
-                    landscapeSlider.BindCamera(worldCamera, worldCamera.transform.localPosition);
+                    landscapeSlider.BindCamera(worldCamera);
                 }
 
             worldCameraController.SetTargetMovableRange(StaticSingleton<AppConfig>.Instance.DefaultCameraTargetRange);
