@@ -96,7 +96,7 @@ namespace ProjectD.GameServer
 		public const int ErrorRestart = -32099;
 		/// <summary>The client's proto_ver is not the archive served: the client downloads it.</summary>
 		public const int ErrorProtoVersion = -32063;
-		/// <summary>Not enough of something (money, cash, AP, items): the client's alert.</summary>
+		/// <summary>Over a count the player has left (the client's code for the AP charges left, shown as an alert).</summary>
 		public const int ErrorAlert = -32071;
 
 		private delegate JsonNode Handler(RpcCall call);

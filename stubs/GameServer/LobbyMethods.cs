@@ -11,7 +11,7 @@ namespace ProjectD.GameServer
 {
 	public partial class GameServer
 	{
-		/// <summary>Too little money or cash: the client's shop reaction.</summary>
+		/// <summary>Too little money or cash: the client's codes for them (ApiErrorType.STATUS_NOT_ENOUGH_MONEY, _CASH).</summary>
 		public const int ErrorNotEnoughMoney = -32083;
 		public const int ErrorNotEnoughCash = -32079;
 

@@ -64,14 +64,17 @@ namespace ProjectD.GameServer
 			possession["ap_full_timer"] = ap >= maxAp ? null : (double?)(toNext + (maxAp - ap - 1) * ApChargingDuration);
 		}
 
-		/// <summary>Spends AP (ErrorAlert when there is not enough); the refill counts from now if it was full.</summary>
+		/// <summary>Too little AP: the client's code for it (ApiErrorType.STATUS_NOT_ENOUGH_AP).</summary>
+		public const int ErrorNotEnoughAp = -32092;
+
+		/// <summary>Spends AP (ErrorNotEnoughAp when there is not enough); the refill counts from now if it was full.</summary>
 		public void SpendAp(JsonObject player, long amount)
 		{
 			RefreshPossession(player);
 			JsonObject possession = (JsonObject)player["possession"];
 			long ap = (long)Number(possession, "ap", 0);
 			if (ap < amount)
-				throw new RpcError(ErrorAlert, "not enough ap");
+				throw new RpcError(ErrorNotEnoughAp, "not enough ap");
 			possession["ap"] = ap - amount;
 			RefreshPossession(player);
 		}

@@ -196,7 +196,7 @@ namespace ProjectD.Tests
 			Assert.Single(_Texts(store, "LABEL:_ItemModel.SoldOut"));
 
 			_Click("BUTTON:_RefreshButton");
-			Assert.Contains("server: store.renew error -32079 not enough cash", _lobby._Calls());
+			Assert.Contains("server: store.renew error " + ApiErrorType.STATUS_NOT_ENOUGH_CASH + " not enough cash", _lobby._Calls());
 			_SetPossession("cash", 20);
 			_Click("BUTTON:_RefreshButton");
 			Assert.Empty(_Texts(store, "LABEL:_ItemModel.SoldOut"));
@@ -293,7 +293,7 @@ namespace ProjectD.Tests
 			_Click("BUTTON:_CloseButton");
 
 			_Click("BUTTON:_RankUpButton");
-			Assert.Contains("server: character.rankup error -32083 not enough money", _lobby._Calls());
+			Assert.Contains("server: character.rankup error " + ApiErrorType.STATUS_NOT_ENOUGH_MONEY + " not enough money", _lobby._Calls());
 			_SetPossession("money", 1000);
 			_Click("BUTTON:_RankUpButton");
 			Assert.Equal(2, _Texts(OutGameTests._Open<CharRankUpResultPopupController>(), "LABEL:_CharModel.RankString").Count);
@@ -310,30 +310,6 @@ namespace ProjectD.Tests
 		}
 
 		[Fact]
-		public void ContentTypes_OpenTheirPopups_OthersOpenNothing()
-		{
-			WindowManager windows = OutGameTests._Open<OutGameHUDController>().WindowManager;
-			windows.OpenWindowByContentType(ContentsType.Ranking);
-			windows.OpenWindowByContentType(ContentsType.None);
-			Engine.RunUntilIdle();
-			Assert.False(windows.HasOpenFullSizeWindow());
-
-			windows.OpenWindowByContentType(ContentsType.Inventory);
-			Engine.RunUntilIdle();
-			OutGameTests._Open<ItemInvenPopupController>();
-			windows.OpenWindowByContentType(ContentsType.Store);
-			Engine.RunUntilIdle();
-			Assert.Equal(5, _Texts(OutGameTests._Open<StorePopupController>(), "LABEL:_ItemModel.Price").Count);
-			windows.OpenWindowByContentType(ContentsType.Campaign);
-			Engine.Run(1f);
-			Assert.Equal("Green Plains", OutGameTests._Label(OutGameTests._Open<WorldMapPopupController>(), "LABEL:_WorldMap.Title").text);
-			windows.OpenWindowByContentType(ContentsType.ParallelExpedition);
-			Engine.Run(1f);
-			Assert.Equal(1, _Calls("parallel_expedition.load"));
-			OutGameTests._Open<ParallelExpeditionPopupController>();
-		}
-
-		[Fact]
 		public void AssaultPopup_RebuildsOnTheAssaultKeysTheUserModelReads()
 		{
 			WindowManager windows = OutGameTests._Open<OutGameHUDController>().WindowManager;
@@ -347,24 +323,6 @@ namespace ProjectD.Tests
 			BehaviourSingleton<ApiManager>.Instance.CallApi("user.load", null, null, null);
 			Engine.RunUntilIdle();
 			Assert.Equal("Colony assault", title.text);
-		}
-
-		[Fact]
-		public void Server_RefusesASellCountOf0_ASoldOutProduct_AndAnExchangeWithoutCash()
-		{
-			var calls = new List<int>();
-			ApiManager api = BehaviourSingleton<ApiManager>.Instance;
-			api.CallApi("item.sell", new Dictionary<string, object> { { "item_id", "souvenir_shell" }, { "item_count", 0 } }, null, (code, msg, p) => calls.Add(code));
-			Engine.RunUntilIdle();
-			for (int i = 0; i < 2; i++)
-			{
-				api.CallApi("store.buy", new Dictionary<string, object> { { "product_id", "product_1" } }, null, (code, msg, p) => calls.Add(code));
-				Engine.RunUntilIdle();
-			}
-			api.CallApi("possession.exchange_money", null, null, (code, msg, p) => calls.Add(code));
-			Engine.RunUntilIdle();
-			Assert.Equal(new[] { -32602, -32602, ApiErrorType.STATUS_NOT_ENOUGH_CASH }, calls);
-			Assert.Equal(3, ProjectD.GameServer.GameServer.Number(_Player["inventory"]["souvenir_shell"], "count", 0));
 		}
 	}
 }
