@@ -140,6 +140,9 @@ namespace ProjectD.Tests
 
 			var endScore = UnityEngine.Object.FindObjectsOfType<UILabel>().First(l => l.name == "LABEL:_EndModel.Score");
 			Assert.Equal(statistics.CalculateFinalScore().ToString(), endScore.text);
+			// The best score reported, the board read back: the player's own entry, its only one.
+			var rank = UnityEngine.Object.FindObjectsOfType<UILabel>().First(l => l.name == "LABEL:_EndModel.Rank");
+			Assert.Equal("1", rank.text);
 			var reward = mission.MissionModel.IsCompelte ? mission.MissionModel.RewardGameMoney : 0;
 			Assert.Equal(money + statistics.Money + reward, RunnerOutGameInfo.Instance.GameMoney);
 			Assert.True(_Exists<SpecificResultPopupController>());
@@ -229,25 +232,28 @@ namespace ProjectD.Tests
 		}
 
 		[Fact]
-		public void HitsWearAnOrcDownAndItsKillGivesTheComboScoreAndCoinsThatTheTeamCollects()
+		public void HitsOnAnOrcAddToItsComboAndItsKillGivesTheComboScoreAndCoinsThatTheTeamCollects()
 		{
 			_StartSkillTest(_engine);
 			var statistics = InGameStatistics.Instance;
-			int score = statistics.Score, money = statistics.Money;
+			int money = statistics.Money;
+			var runner = UnityEngine.Object.FindObjectsOfType<RunnerController>().Single();
 			var orc = _AddOrc(KeyCode.Alpha2);
-			// Hits of one damage take the orc's three HP: no one-kill bonus; the kill adds its score.
-			int before = score;
+			// Attacks once the orc is within the staff's reach (10), as a player would: taps from its
+			// spawn overheat the staff (four attacks), and the orc then dies on the runner's body.
+			int before = statistics.Score;
 			_RunUntil(() =>
 			{
 				if (orc.EnemyModel.IsEmptyHp && statistics.Score > before)
 					return true;
 				before = statistics.Score;
-				_Attack();
+				if (orc.transform.position.x - runner.transform.position.x < 10f)
+					_Attack();
 				return false;
 			}, 20f);
-			Assert.False(orc.EnemyModel.IsOneKill);
-			Assert.Equal(before + orc.Score, statistics.Score);
-			Assert.True(orc.Score >= orc.EnemyModel.DefaultScore);
+			// Three hits of one damage on its three HP, each adding to the combo: the kill scores 3 x 20.
+			Assert.Equal(3, orc.EnemyModel.Combo);
+			Assert.Equal(before + 3 * orc.EnemyModel.DefaultScore, statistics.Score);
 			Assert.Equal(money, statistics.Money);
 			_RunUntil(() => statistics.Money > money && !_Exists<DropController>(), 10f);
 			// One coin per unit of the orc's drop money, each worth 5.

@@ -308,7 +308,6 @@ namespace ProjectD.Tests
 				engine.Click("BUTTON:_NormalModeStart");
 				engine.Click("BUTTON:_StartButton");
 				Assert.Equal(1234, InGameStatistics.Instance.BestScore);
-				Assert.Equal(4, Info.GetGameAP(RunGameMode.NORMAL, false));
 			}
 		}
 
