@@ -174,7 +174,8 @@ namespace ProjectD.GameServer
 		/// <summary>
 		/// A battle's end: on a clear, the rank (1, a star more for the whole party alive, one more for
 		/// a rapid clear), the battle's money and items (the "rewards" key), its exp to the adventurer and
-		/// to each character of the party. The answer's data: clear_rank, char_exp and the session keys.
+		/// to each character of the party (hard mode opens at the adventurer's hard_open_lv). The answer's
+		/// data: clear_rank, char_exp and the session keys.
 		/// </summary>
 		private JsonObject EndBattle(RpcCall call, JsonObject started, JsonObject battle, bool rapid, params string[] keys)
 		{
@@ -215,6 +216,7 @@ namespace ProjectD.GameServer
 					unlocked.Add(content.Key);
 			}
 			adventurer["unlock_contents"] = unlocked;
+			adventurer["hard_open"] = Number(adventurer, "lv", 1) >= Number(adventurer, "hard_open_lv", 11);
 			foreach (JsonNode charId in party)
 			{
 				JsonObject character = (JsonObject)call.Player["characters"][(string)charId];

@@ -80,6 +80,7 @@ namespace ProjectD.GameServer
 					["vip_lv"] = 0,
 					["vip_exp"] = 0,
 					["hard_open"] = false,
+					["hard_open_lv"] = 4,
 					["unlock_contents"] = new JsonArray(),
 				},
 				["possession"] = NewPossession(),
