@@ -176,6 +176,21 @@ namespace ProjectD.Tests
 			Assert.Equal("4/30", Label<OutGameHUDController>("LABEL:_Possesion.ActivePoint"));
 		}
 
+		/// <summary>B13 map paging: the first map's three spots cleared open the second, where the world map opens; Prev pages back.</summary>
+		[Fact]
+		public void ClearingAMapsSpotsOpensTheNextMapToPageTo()
+		{
+			StartLobby();
+			WinCampaignSpot(true);
+			WinCampaignSpot(false);
+			WinCampaignSpot(false);
+
+			TapTile("Campaign");
+			Assert.Equal("Stone Hills", Label<WorldMapPopupController>("LABEL:_WorldMap.Title"));
+			_engine.Click("BUTTON:_PrevMap");
+			Assert.Equal("Green Plains", Label<WorldMapPopupController>("LABEL:_WorldMap.Title"));
+		}
+
 		/// <summary>B17-B18 lost: the stage time runs out, campaign.end says so, the failed popup's give-up leads back.</summary>
 		[Fact]
 		public void ACampaignBattleLostOnTimeOpensTheFailedPopup()
