@@ -7,7 +7,7 @@
 //   click NAME N     taps the Nth active object of that name, in the order they were made (a list's Nth cell)
 //   click NAME X Y Z taps it where the tap meets it: X Y Z is that world point (on the battle ground)
 //   type NAME TEXT   fills the input NAME with TEXT
-//   show             prints the open windows, top first, and the text of their active labels
+//   show             prints the open windows, top first, the text of their active labels, their bars' fill
 //                    and the values of their number sprites
 //   drag NAME DX     drags the scroll view NAME (or the one it is in) by DX as a finger would
 //   key KEYCODE      presses a key (a UnityEngine.KeyCode name) for one frame
@@ -286,6 +286,9 @@ namespace ProjectD.Host
 					if (label.enabled && !string.IsNullOrEmpty(label.text))
 						Console.Out.WriteLine("  " + label.name + ": " + label.text.Replace("\n", " / "));
 				}
+				// Bars (a board's HP) show their fill.
+				foreach (var bar in window.GetComponentsInChildren<UIProgressBar>())
+					Console.Out.WriteLine("  " + bar.name + ": " + bar.value.ToString("0.00", CultureInfo.InvariantCulture));
 				// Number sprites (score, coins, distance) show their value while a digit is shown.
 				foreach (var number in window.GetComponentsInChildren<SpriteNumLabel>())
 				{

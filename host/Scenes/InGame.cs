@@ -1,10 +1,12 @@
 // The InGame scene as its scene file holds it: the InGameAppController with its font and NGUI root (the
 // UI camera on the NGUI layer, no widget under it), and under it (so that both go when the controller
 // destroys its object on the way back to OutGame) the world stage: the WorldStageController with
-// its serialized spaces and the ground (a collider that takes taps) and selection controllers, and the
-// hex grid's config. The map space is empty, so the stage loads the battle's map into it.
+// its serialized spaces and the ground (a collider that takes taps) and selection controllers, the
+// board and balloon managers beside them, and the hex grid's config. The map space is empty, so the
+// stage loads the battle's map into it.
 using Telreto.ProjectD.Content.Controllers;
 using Telreto.ProjectD.Framework.Controllers;
+using Telreto.ProjectD.Framework.Managers;
 using UnityEngine;
 
 namespace ProjectD.Host.Scenes
@@ -23,6 +25,14 @@ namespace ProjectD.Host.Scenes
 			SceneParts.SetField(stageController, "_worldSpaceTransform", AddChild(stage, "WorldSpace").transform);
 			SceneParts.SetField(stageController, "_physicsSpaceTransform", AddChild(stage, "PhysicsSpace").transform);
 			SceneParts.SetField(stageController, "_mapSpaceTransform", AddChild(stage, "MapSpace").transform);
+
+			// The boards and balloons over the characters: each manager's WorldStageController, and the
+			// board manager's BalloonManager, which takes the balloons' anchors from the boards.
+			var balloonManager = AddChild(stage, "BalloonManager").AddComponent<BalloonManager>();
+			balloonManager.WorldStageController = stageController;
+			var boardManager = AddChild(stage, "BoardManager").AddComponent<BoardManager>();
+			boardManager.WorldStageController = stageController;
+			SceneParts.SetField(boardManager, "BalloonManager", balloonManager);
 
 			SceneParts.MakeHexConfig(root.transform);
 

@@ -239,6 +239,33 @@ namespace ProjectD.Tests
 			Assert.Contains(Stage.InGameDataModel.PartyMemberChars.Values, member => member.HealthPoint < member.MaxHealthPoint);
 		}
 
+		private static float Bar(CharacterModel fighter, string name)
+		{
+			return UnityEngine.Object.FindObjectsOfType<BoardController>().Single(board => board.name == "BOARD." + fighter.ObjectID)
+				.GetComponentsInChildren<UIProgressBar>().Single(bar => bar.name == name).value;
+		}
+
+		/// <summary>
+		/// Each fighter has a board over it: Kael's bars follow his HP as he takes hits, which raise
+		/// balloons over him, and the slime's board goes once the slime has fallen and is removed.
+		/// </summary>
+		[Fact]
+		public void EachFightersBoardFollowsItsHPAndGoesWithIt()
+		{
+			StartInGame();
+			var kael = Stage.InGameDataModel.PartyMemberChars["0"];
+			var slime = Stage.InGameDataModel.EnemyChars.Values.Single(enemy => !enemy.IsBoss);
+			Assert.Equal(1f, Bar(kael, "PROGRESS:Actor.RealHPGauge"));
+
+			Assert.True(Engine.RunUntil(() => kael.HealthPoint < kael.MaxHealthPoint, 30 * 20));
+			Assert.Equal(kael.HealthPoint / kael.MaxHealthPoint, Bar(kael, "PROGRESS:Actor.RealHPGauge"));
+			Assert.True(Engine.RunUntil(() => Bar(kael, "PROGRESS:Tween.HPGauge") < 1f, 30 * 2));
+			Assert.True(Engine.RunUntil(() => UnityEngine.Object.FindObjectsOfType<BalloonController>().Any(balloon => balloon.BalloonModel.TargetObjID == kael.ObjectID), 30 * 2));
+
+			Assert.True(Engine.RunUntil(() => !UnityEngine.Object.FindObjectsOfType<BoardController>().Any(board => board.name == "BOARD." + slime.ObjectID), 30 * 20));
+			Assert.True(slime.HealthPoint <= 0f);
+		}
+
 		/// <summary>
 		/// The stage time running out defeats the party, whoever is still standing: the countdown is
 		/// cut to 2 s, well before the fight (some 13 s) can end.
