@@ -26,8 +26,8 @@ namespace ProjectD.Host.Scenes
 			menuPanel.transform.parent = appController.UIRootWindowManager.transform;
 			menuPanel.AddComponent<UIPanel>();
 			var lobbyMapSpace = new GameObject("LobbyMapSpace");
-			Set(appController, "_MenuTemplatePanel", menuPanel.transform);
-			Set(appController, "_lobbyMapSpaceTransform", lobbyMapSpace.transform);
+			SceneParts.SetField(appController, "_MenuTemplatePanel", menuPanel.transform);
+			SceneParts.SetField(appController, "_lobbyMapSpaceTransform", lobbyMapSpace.transform);
 		}
 
 		/// <summary>Starts the game server stand-in at the port of config.json's api_url.</summary>
@@ -40,12 +40,6 @@ namespace ProjectD.Host.Scenes
 			server.Start(url.Port);
 			Console.Out.WriteLine("game server stand-in on " + server.BaseUrl);
 			return server;
-		}
-
-		/// <summary>A serialized field, as the scene file sets it.</summary>
-		private static void Set(object target, string field, object value)
-		{
-			target.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(target, value);
 		}
 	}
 }

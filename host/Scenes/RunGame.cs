@@ -2,8 +2,6 @@
 // with its spaces and managers (map space and managers at the same origin, no rotation, as the run
 // camera and the coin drops need), the stage fade, the HUD root and the NGUI root. RunGameInfinite
 // and SkillTest hold the same objects with another controller (Build<T> below).
-using System;
-using System.Reflection;
 using Telreto.ProjectD.Content.Controllers;
 using Telreto.ProjectD.Content.Managers;
 using Telreto.ProjectD.Framework.Controllers;
@@ -38,20 +36,20 @@ namespace ProjectD.Host.Scenes
 			var controller = new GameObject(typeof(T).Name).AddComponent<T>();
 			controller.UIRootWindowManager = SceneParts.MakeUIRoot();
 			Transform hudRoot = MakeHudRoot();
-			Set(runners, "_HUDRootTransform", hudRoot);
-			Set(enemies, "_hudRootTransform", hudRoot);
-			Set(controller, "_mapSpaceTransform", map.transform);
-			Set(controller, "_worldSpaceTransform", world.transform);
-			Set(controller, "_stageSpaceTransform", stage.transform);
-			Set(controller, "_runnerManager", runners);
-			Set(controller, "_enemyManager", enemies);
-			Set(controller, "_stageFadeTweener", fade);
+			SceneParts.SetField(runners, "_HUDRootTransform", hudRoot);
+			SceneParts.SetField(enemies, "_hudRootTransform", hudRoot);
+			SceneParts.SetField(controller, "_mapSpaceTransform", map.transform);
+			SceneParts.SetField(controller, "_worldSpaceTransform", world.transform);
+			SceneParts.SetField(controller, "_stageSpaceTransform", stage.transform);
+			SceneParts.SetField(controller, "_runnerManager", runners);
+			SceneParts.SetField(controller, "_enemyManager", enemies);
+			SceneParts.SetField(controller, "_stageFadeTweener", fade);
 			if (withRunManagers)
 			{
-				Set(controller, "_dropManager", Manager<DropManager>(stage.transform));
-				Set(controller, "_hurdleManager", Manager<HurdleManager>(stage.transform));
-				Set(controller, "_missionManager", Manager<MissionManager>(stage.transform));
-				Set(controller, "_usedFont", new Font());
+				SceneParts.SetField(controller, "_dropManager", Manager<DropManager>(stage.transform));
+				SceneParts.SetField(controller, "_hurdleManager", Manager<HurdleManager>(stage.transform));
+				SceneParts.SetField(controller, "_missionManager", Manager<MissionManager>(stage.transform));
+				SceneParts.SetField(controller, "_usedFont", new Font());
 			}
 			return controller;
 		}
@@ -69,28 +67,6 @@ namespace ProjectD.Host.Scenes
 			var hud = new GameObject("HUDRoot");
 			hud.AddComponent<UIPanel>();
 			return hud.transform;
-		}
-
-		/// <summary>Sets a serialized field, as the scene file does, on the type or a base type.</summary>
-		internal static void Set(object target, string field, object value)
-		{
-			Field(target, field).SetValue(target, value);
-		}
-
-		internal static object Get(object target, string field)
-		{
-			return Field(target, field).GetValue(target);
-		}
-
-		private static FieldInfo Field(object target, string field)
-		{
-			for (Type type = target.GetType(); type != null; type = type.BaseType)
-			{
-				FieldInfo info = type.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-				if (info != null)
-					return info;
-			}
-			throw new MissingFieldException(target.GetType().Name, field);
 		}
 	}
 }

@@ -1,6 +1,8 @@
 // The SkillTest scene (a developer scene): RunGame's objects with SkillTestAppController and, on the
 // same object, its OnGUI companion SkillTest.
 using Telreto.ProjectD.Content.Controllers;
+using Telreto.ProjectD.Content.Managers;
+using UnityEngine;
 
 namespace ProjectD.Host.Scenes
 {
@@ -10,7 +12,7 @@ namespace ProjectD.Host.Scenes
 		{
 			var controller = RunGame.Build<SkillTestAppController>();
 			var test = controller.gameObject.AddComponent<Telreto.ProjectD.Content.Managers.SkillTest>();
-			RunGame.Set(test, "_runnerManager", RunGame.Get(controller, "_runnerManager"));
+			SceneParts.SetField(test, "_runnerManager", Object.FindObjectsOfType<RunnerManager>()[0]);
 		}
 	}
 }
