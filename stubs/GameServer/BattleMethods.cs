@@ -28,17 +28,6 @@ namespace ProjectD.GameServer
 			return null;
 		}
 
-		/// <summary>The first entry of a battle list that matches (e.g. the spot of a world map), or null.</summary>
-		private JsonObject BattleEntry(string list, Func<JsonNode, bool> match)
-		{
-			foreach (JsonNode entry in (Table("battle_table.json")?[list] as JsonArray) ?? new JsonArray())
-			{
-				if (entry != null && match(entry))
-					return (JsonObject)entry;
-			}
-			return null;
-		}
-
 		/// <summary>
 		/// Takes the battle's AP and keeps the started battle on the player: {id, battle_id, party}. The
 		/// answer: the possession, the id under idKey and the stage_model.
@@ -255,7 +244,7 @@ namespace ProjectD.GameServer
 		{
 			string type = call.Str("campaign_type") == "hard" ? "hard" : "normal";
 			long map = call.Long("world_map_idx"), spot = call.Long("spot_idx");
-			JsonObject battle = BattleEntry(type + "_battles", e => Number(e, "world_map_idx", 0) == map && Number(e, "spot_idx", 0) == spot);
+			JsonObject battle = TableEntry("battle_table.json", type + "_battles", e => Number(e, "world_map_idx", 0) == map && Number(e, "spot_idx", 0) == spot);
 			if (battle != null && !IsSpotOpen((JsonObject)call.Player[type + "_campaign"], map, spot))
 				throw new RpcError(ErrorInvalidParams, "the spot is locked");
 			JsonNode clear = call.Player[type + "_campaign"]?["campaigns"]?[map.ToString()]?[spot.ToString()];
@@ -302,11 +291,11 @@ namespace ProjectD.GameServer
 			JsonObject progress = (JsonObject)campaign["progress"];
 			if (Number(progress, "world_map_idx", 0) != map || Number(progress, "spot_idx", 0) != spot)
 				return;
-			JsonObject worldMap = TableEntryAt("world_map_table.json", "world_maps", "world_map_idx", map);
+			JsonObject worldMap = TableEntry("world_map_table.json", "world_maps", e => Number(e, "world_map_idx", -1) == map);
 			int spots = (worldMap?["spots"] as JsonArray)?.Count ?? 0;
 			if (spot + 1 < spots)
 				progress["spot_idx"] = spot + 1;
-			else if (TableEntryAt("world_map_table.json", "world_maps", "world_map_idx", map + 1) != null)
+			else if (TableEntry("world_map_table.json", "world_maps", e => Number(e, "world_map_idx", -1) == map + 1) != null)
 			{
 				progress["world_map_idx"] = map + 1;
 				progress["spot_idx"] = 0;
@@ -316,17 +305,6 @@ namespace ProjectD.GameServer
 			JsonObject next = maps[nextMap] as JsonObject ?? (JsonObject)(maps[nextMap] = new JsonObject());
 			if (next[nextSpot] == null)
 				next[nextSpot] = NewSpot();
-		}
-
-		/// <summary>The entry of a table's list whose number key is value, or null.</summary>
-		private JsonObject TableEntryAt(string file, string listKey, string key, long value)
-		{
-			foreach (JsonNode each in (Table(file)?[listKey] as JsonArray) ?? new JsonArray())
-			{
-				if (Number(each, key, -1) == value)
-					return (JsonObject)each;
-			}
-			return null;
 		}
 
 		/// <summary>A spot's clear info before its first clear.</summary>
@@ -490,7 +468,7 @@ namespace ProjectD.GameServer
 				if (Number(call.Player["parallel_expedition"]["characters"][(string)id], "remain_hp", 1) <= 0)
 					throw new RpcError(ErrorInvalidParams, (string)id + " is out of this expedition");
 			}
-			JsonObject battle = BattleEntry("parallel_expedition_battles", e => Number(e, "parallel_expedition_index", -1) == index);
+			JsonObject battle = TableEntry("battle_table.json", "parallel_expedition_battles", e => Number(e, "parallel_expedition_index", -1) == index);
 			JsonObject data = StartBattle(call, battle, "parallel_expedition_id");
 			data["parallel_expedition"] = call.Player["parallel_expedition"].DeepClone();
 			return data;

@@ -53,7 +53,6 @@ namespace ProjectD.GameServer
 	public class RpcCall
 	{
 		public GameServer Server;
-		public string Method;
 		public JsonObject Params;
 		public JsonObject Player;
 
@@ -251,7 +250,6 @@ namespace ProjectD.GameServer
 			var call = new RpcCall
 			{
 				Server = this,
-				Method = method,
 				Params = request["params"] as JsonObject ?? new JsonObject(),
 			};
 			try

@@ -16,19 +16,21 @@ namespace ProjectD.GameServer
 		public const int ErrorNotEnoughCash = -32079;
 
 		#region Tables
+		/// <summary>The first entry of a table's list that matches (e.g. the spot of a world map), or null.</summary>
+		private JsonObject TableEntry(string file, string listKey, Func<JsonNode, bool> match)
+		{
+			foreach (JsonNode entry in (Table(file)?[listKey] as JsonArray) ?? new JsonArray())
+			{
+				if (entry != null && match(entry))
+					return (JsonObject)entry;
+			}
+			return null;
+		}
+
 		/// <summary>The entry of a table's list whose idKey is id, or null.</summary>
 		private JsonObject TableEntry(string file, string listKey, string idKey, string id)
 		{
-			JsonArray list = Table(file)?[listKey] as JsonArray;
-			if (list != null)
-			{
-				foreach (JsonNode entry in list)
-				{
-					if (entry != null && (string)entry[idKey] == id)
-						return (JsonObject)entry;
-				}
-			}
-			return null;
+			return TableEntry(file, listKey, entry => (string)entry[idKey] == id);
 		}
 
 		private JsonObject ItemProto(string itemId)
@@ -44,12 +46,7 @@ namespace ProjectD.GameServer
 		/// <summary>The gear of the same category one rank up, as the client's gear table finds it, or null.</summary>
 		private JsonObject NextGearProto(JsonObject gear)
 		{
-			foreach (JsonNode each in (Table("gear_table.json")?["gear_table"] as JsonArray) ?? new JsonArray())
-			{
-				if ((string)each["gear_category"] == (string)gear["gear_category"] && Number(each, "rank", 0) == Number(gear, "rank", 0) + 1)
-					return (JsonObject)each;
-			}
-			return null;
+			return TableEntry("gear_table.json", "gear_table", each => (string)each["gear_category"] == (string)gear["gear_category"] && Number(each, "rank", 0) == Number(gear, "rank", 0) + 1);
 		}
 
 		/// <summary>Entry i of a table's list (e.g. the memory requirements by star), or null.</summary>
@@ -256,18 +253,7 @@ namespace ProjectD.GameServer
 				JsonObject character = call.Player["characters"]?[pair.Key] as JsonObject ?? throw new RpcError(ErrorInvalidParams, "no character " + pair.Key);
 				long count = (long)Number(pair.Value, "count", 0);
 				AddItem(call.Player, itemId, -count);
-				double charExp = Number(character, "exp", 0) + exp * count;
-				long lv = (long)Number(character, "lv", 1);
-				double maxExp = ExpForNextLevel(lv);
-				while (maxExp > 0 && charExp >= maxExp && lv < maxLv)
-				{
-					charExp -= maxExp;
-					lv++;
-					maxExp = ExpForNextLevel(lv);
-				}
-				character["lv"] = lv;
-				character["exp"] = charExp;
-				character["max_exp"] = maxExp;
+				GainExp(character, exp * count, maxLv, ExpForNextLevel);
 				RefreshSkills(character);
 			}
 			return call.Session("characters", "inventory");

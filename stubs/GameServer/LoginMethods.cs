@@ -155,16 +155,7 @@ namespace ProjectD.GameServer
 		/// <summary>The character_table entry of that character, or null.</summary>
 		public JsonObject CharacterProto(string charId)
 		{
-			JsonArray protos = Table("character_table.json")?["characters"] as JsonArray;
-			if (protos != null)
-			{
-				foreach (JsonNode proto in protos)
-				{
-					if (proto != null && (string)proto["char_id"] == charId)
-						return (JsonObject)proto;
-				}
-			}
-			return null;
+			return TableEntry("character_table.json", "characters", "char_id", charId);
 		}
 
 		/// <summary>A number field of a table entry, or the default.</summary>

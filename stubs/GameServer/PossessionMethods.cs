@@ -10,8 +10,11 @@ namespace ProjectD.GameServer
 		/// <summary>Seconds for one AP to come back.</summary>
 		public const int ApChargingDuration = 300;
 
-		/// <summary>Now, in seconds since 1970; a test may set it.</summary>
-		public Func<long> Clock = () => DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+		/// <summary>Now, in seconds since 1970.</summary>
+		private static long Clock()
+		{
+			return DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+		}
 
 		private JsonObject NewPossession()
 		{
