@@ -38,8 +38,7 @@ namespace Telreto.ProjectD.Content.Controllers
                 return;
             }
 
-            // LoadPopup is matched as an exact string; unlisted values, and the empty branches,
-            // open nothing.
+            // LoadPopup is matched as an exact string; unlisted values open nothing.
             if (_questModel.LoadPopup == "world_map_normal")
             {
                 WindowManager.OpenWindowByContentType(ContentsType.Campaign);
