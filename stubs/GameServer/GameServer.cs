@@ -136,16 +136,9 @@ namespace ProjectD.GameServer
 			_archive = BuildArchive();
 		}
 
-		/// <summary>Starts listening on http://127.0.0.1:PORT/ (0: a free port).</summary>
+		/// <summary>Starts listening on http://127.0.0.1:PORT/.</summary>
 		public void Start(int port)
 		{
-			if (port == 0)
-			{
-				var probe = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
-				probe.Start();
-				port = ((IPEndPoint)probe.LocalEndpoint).Port;
-				probe.Stop();
-			}
 			Port = port;
 			_listener = new HttpListener();
 			_listener.Prefixes.Add(BaseUrl);
