@@ -125,12 +125,7 @@ public class UIScrollView : MonoBehaviour
 					onStoppedMoving();
 				return;
 			}
-			Vector3 moved = transform.localPosition;
-			if (movement == Movement.Horizontal)
-				moved.x += _dragStep;
-			else if (movement == Movement.Vertical)
-				moved.y += _dragStep;
-			_MoveTo(moved);
+			Scroll(_dragStep);
 			return;
 		}
 		if (!_springing)
