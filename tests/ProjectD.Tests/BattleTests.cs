@@ -14,7 +14,7 @@ namespace ProjectD.Tests
 {
 	/// <summary>
 	/// The hex battle as the host starts it: InGame alone loads the tables and the offline stage and
-	/// plays to its end; from the lobby (against the game server stand-in at config.json's port) a
+	/// plays to its end; from the lobby (against the game server stand-in on a free port) a
 	/// campaign spot's info, the party select, InGameLoading, the battle, its result popup and the
 	/// way back through OutGameBridge. Then the rules the battle rests on (a defeated team ends it for
 	/// the right side, the time limit, damage and death, action points charged, a skill used) and pause.
@@ -22,22 +22,21 @@ namespace ProjectD.Tests
 	public class BattleTests : IDisposable
 	{
 		private readonly TestEngine _engine = new TestEngine();
-		private ProjectD.GameServer.GameServer _server;
+		private OutGameTests _lobby;
 
 		public void Dispose()
 		{
-			if (_server != null)
-				_server.Dispose();
+			if (_lobby != null)
+				_lobby.Dispose();
 			_engine.Dispose();
 		}
 
-		/// <summary>The host's start of OutGame with the game server stand-in: a new player signs in.</summary>
+		/// <summary>OutGame's start against the game server stand-in on a free port (OutGameTests' start): a new player signs in.</summary>
 		private void StartLobby()
 		{
-			_server = ProjectD.Host.Scenes.OutGame.StartServer();
-			_engine.StartScene("OutGame");
-			Engine.Run(10f);
-			Engine.RunUntilIdle();
+			_lobby = new OutGameTests();
+			_lobby._StartServer();
+			_lobby._Start();
 		}
 
 		/// <summary>The lobby signed in, the campaign tile tapped, the progress spot's info open and its Play tapped.</summary>
