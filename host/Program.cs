@@ -3,14 +3,17 @@
 // It builds the named scene's objects in code (the scene builders below), runs frames until the game
 // is idle, then reads commands from standard input, one a line, each followed by frames until idle:
 //   click NAME       taps the active object of that name (the one opened last if several), as NGUI's
-//                    UICamera does: OnPress(true), OnPress(false), OnClick()
+//                    UICamera does: OnPress(true), OnPress(false), OnClick(); a uGUI Button runs its onClick
 //   click NAME N     taps the Nth active object of that name, in the order they were made (a list's Nth cell)
 //   click NAME X Y Z taps it where the tap meets it: X Y Z is that world point (on the battle ground)
 //   type NAME TEXT   fills the input NAME with TEXT
 //   show             prints the open windows, top first, the text of their active labels, their bars' fill
-//                    and the values of their number sprites
+//                    and the values of their number sprites; then the labels and texts outside any window
 //   drag NAME DX     drags the scroll view NAME (or the one it is in) by DX as a finger would
 //   key KEYCODE      presses a key (a UnityEngine.KeyCode name) for one frame
+//   hold KEYCODE SECONDS  holds a key down for that many seconds
+//   gui              lists the OnGUI controls drawn in the last frame (buttons, toggles, boxes), with their text
+//   press TEXT [N]   presses the Nth (default first) OnGUI button or toggle of that text
 //   wait SECONDS     runs frames for that many seconds of game time (unscaled while paused)
 //   pause, resume    send OnApplicationPause(true), OnApplicationPause(false)
 //   quit             (or the end of input) sends OnApplicationQuit and ends
@@ -170,6 +173,31 @@ namespace ProjectD.Host
 						Console.Out.WriteLine("error: wait SECONDS");
 					return false;
 				}
+				case "hold":
+				{
+					string[] keyAndSeconds = rest.Split(new[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries);
+					KeyCode key;
+					float seconds;
+					if (keyAndSeconds.Length == 2 && !char.IsDigit(keyAndSeconds[0][0]) && Enum.TryParse(keyAndSeconds[0], true, out key)
+						&& float.TryParse(keyAndSeconds[1], NumberStyles.Float, CultureInfo.InvariantCulture, out seconds) && seconds > 0f)
+					{
+						int frames = (int)Math.Ceiling(seconds / Engine.FrameTime);
+						Engine.HoldKey(key, frames);
+						Engine.RunFrames(frames + 1);
+					}
+					else
+						Console.Out.WriteLine("error: hold KEYCODE SECONDS");
+					return false;
+				}
+				case "gui":
+					foreach (string control in GUI.Controls)
+						Console.Out.WriteLine("  " + control);
+					if (GUI.Controls.Count == 0)
+						Console.Out.WriteLine("(no OnGUI control drawn)");
+					return false;
+				case "press":
+					Press(rest);
+					return false;
 				case "pause":
 				case "resume":
 					Engine.SendApplicationPause(command == "pause");
@@ -177,7 +205,7 @@ namespace ProjectD.Host
 				case "quit":
 					return true;
 				default:
-					Console.Out.WriteLine("error: unknown command '" + command + "' (click, type, show, drag, key, wait, pause, resume, quit)");
+					Console.Out.WriteLine("error: unknown command '" + command + "' (click, type, show, drag, key, hold, gui, press, wait, pause, resume, quit)");
 					return false;
 			}
 		}
@@ -209,8 +237,45 @@ namespace ProjectD.Host
 				target = space > 0 && int.TryParse(name.Substring(space + 1), out nth)
 					? NthActive(name = name.Substring(0, space), nth) : Engine.FindActiveForInput(name);
 			}
-			if (target == null || !NGUIHostInput.Tap(target, point))
+			UnityEngine.UI.Button uguiButton = target == null ? null : target.GetComponent<UnityEngine.UI.Button>();
+			if (uguiButton != null && uguiButton.isActiveAndEnabled)
+				uguiButton.onClick.Invoke();
+			else if (target == null || !NGUIHostInput.Tap(target, point))
 				Console.Out.WriteLine("error: no active object named '" + name + "' takes a tap");
+		}
+
+		/// <summary>
+		/// Presses the OnGUI control of that text in the next frame; `press TEXT N` the Nth of that text, unless
+		/// the whole of TEXT is a control's text (as "Add Score : 100" is).
+		/// </summary>
+		private static void Press(string rest)
+		{
+			string text = rest;
+			int nth = 1;
+			int space = rest.LastIndexOf(' ');
+			int n;
+			if (space > 0 && int.TryParse(rest.Substring(space + 1), out n) && !IsDrawn(rest))
+			{
+				text = rest.Substring(0, space).TrimEnd();
+				nth = n;
+			}
+			GUI.Press(text, nth);
+			Engine.Step();
+			if (GUI.PressPending)
+			{
+				GUI.Press(null, 0);
+				Console.Out.WriteLine("error: no OnGUI button or toggle '" + rest + "' is drawn");
+			}
+		}
+
+		private static bool IsDrawn(string text)
+		{
+			foreach (string control in GUI.Controls)
+			{
+				if (control.EndsWith(": " + text, StringComparison.Ordinal))
+					return true;
+			}
+			return false;
 		}
 
 		/// <summary>A finger dragging the scroll view NAME (or the one it is in) by DX, then the frames the move takes.</summary>
@@ -296,6 +361,27 @@ namespace ProjectD.Host
 						Console.Out.WriteLine("  " + number.name + ": " + number.Value);
 				}
 			}
+			// A test scene's own labels and texts, outside any window.
+			var loose = new List<string>();
+			foreach (var label in UnityEngine.Object.FindObjectsOfType<UILabel>())
+			{
+				if (label.enabled && !string.IsNullOrEmpty(label.text) && label.GetComponentInParent<WindowController>() == null)
+					loose.Add("  " + label.name + ": " + label.text.Replace("\n", " / "));
+			}
+			foreach (var number in UnityEngine.Object.FindObjectsOfType<SpriteNumLabel>())
+			{
+				if (number.GetComponentInParent<WindowController>() == null)
+					loose.Add("  " + number.name + ": " + number.Value);
+			}
+			foreach (var text in UnityEngine.Object.FindObjectsOfType<UnityEngine.UI.Text>())
+			{
+				if (text.enabled && !string.IsNullOrEmpty(text.text))
+					loose.Add("  " + text.name + ": " + text.text.Replace("\n", " / "));
+			}
+			if (loose.Count > 0)
+				Console.Out.WriteLine("[scene]");
+			foreach (string each in loose)
+				Console.Out.WriteLine(each);
 		}
 	}
 }

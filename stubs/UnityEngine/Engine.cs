@@ -8,9 +8,10 @@
 //   LoadSceneNow(name[, additive])        load a scene at once (the host's first scene); the game's own loads
 //                                         (SceneManager/Application) happen at the end of the frame
 //   Step()                                one frame of FrameTime (1/30 s) x Time.timeScale: posted work, Start,
-//                                         triggers, Update, Invoke, coroutines, LateUpdate, then destroys and loads
+//                                         triggers, Update, Invoke, coroutines, LateUpdate, OnGUI, then destroys and loads
 //   RunFrames(n), Run(seconds of game time), RunUntil(condition, maxFrames), RunUntilIdle(minFrames, maxFrames)
-//   PressKey(KeyCode), SetTouches(params Touch[]), SetMouse(Vector3, bool)
+//   PressKey(KeyCode), HoldKey(KeyCode, frames), SetTouches(params Touch[]), SetMouse(Vector3, bool)
+//   GUI.Controls, GUI.Press(text, nth)     the OnGUI controls drawn last frame; a press for the next one
 //   SendApplicationPause(bool), SendApplicationQuit(), QuitRequested (set by Application.Quit)
 //   Post(Action), TrackRequest(Task, Action)   for stand-ins that do work off the frame loop (HTTP)
 //   PersistentDataPath, ResourcesPath   settings that Reset keeps
@@ -198,6 +199,7 @@ namespace UnityEngine.StandIn
 			s_LoadedLevelName = "";
 
 			s_KeysHeld.Clear();
+			GUI.ResetControls();
 			s_KeysHeldBefore.Clear();
 			s_MouseHeld = s_MouseHeldBefore = false;
 			s_MousePosition = Vector3.zero;
@@ -249,6 +251,8 @@ namespace UnityEngine.StandIn
 				RunInvokes();
 				RunCoroutines();
 				RunUpdates(set => set.LateUpdate);
+				GUI.BeginPass();
+				RunUpdates(set => set.OnGUI);
 				EndOfFrame();
 			}
 			finally
@@ -1046,6 +1050,13 @@ namespace UnityEngine.StandIn
 		{
 			InputFrame(0).Add(() => s_KeysHeld.Add(key));
 			InputFrame(1).Add(() => s_KeysHeld.Remove(key));
+		}
+
+		/// <summary>The key is held (GetKey) from the next frame on, for that many frames.</summary>
+		public static void HoldKey(KeyCode key, int frames)
+		{
+			InputFrame(0).Add(() => s_KeysHeld.Add(key));
+			InputFrame(Math.Max(1, frames)).Add(() => s_KeysHeld.Remove(key));
 		}
 
 		/// <summary>The touches Input reports from the next frame on, until changed.</summary>

@@ -161,7 +161,7 @@ namespace UnityEngine.StandIn
 	{
 		internal sealed class MessageSet
 		{
-			public MethodInfo Awake, OnEnable, Start, Update, LateUpdate, OnDisable, OnDestroy;
+			public MethodInfo Awake, OnEnable, Start, Update, LateUpdate, OnGUI, OnDisable, OnDestroy;
 			public MethodInfo OnTriggerEnter, OnTriggerExit, OnApplicationPause, OnApplicationQuit;
 		}
 
@@ -180,6 +180,7 @@ namespace UnityEngine.StandIn
 				Start = Find(type, "Start", null, false),
 				Update = Find(type, "Update", null, false),
 				LateUpdate = Find(type, "LateUpdate", null, false),
+				OnGUI = Find(type, "OnGUI", null, false),
 				OnDisable = Find(type, "OnDisable", null, false),
 				OnDestroy = Find(type, "OnDestroy", null, false),
 				OnTriggerEnter = FindWithParameter(type, "OnTriggerEnter", typeof(Collider)),

@@ -390,16 +390,64 @@ namespace UnityEngine
 		}
 	}
 
-	/// <summary>Immediate-mode GUI draws nothing here (OnGUI is never called): controls report no interaction.</summary>
+	/// <summary>
+	/// Immediate-mode GUI draws nothing here. The engine runs one OnGUI pass a frame; the controls drawn in it
+	/// are remembered (Controls, the host's `gui`), and a press given by Press(text, nth) is answered by the
+	/// nth button or toggle of that text drawn in a later pass (the host's `press`).
+	/// </summary>
 	public static class GUI
 	{
 		private static readonly GUISkin s_Skin = new GUISkin();
+		private static List<string> s_Drawn = new List<string>();
+		private static List<string> s_LastPass = new List<string>();
+		private static string s_PressText;
+		private static int s_PressNth;
+		private static int s_Seen;
 
 		public static Color color { get; set; } = Color.white;
 		public static GUISkin skin { get { return s_Skin; } }
 
-		public static bool Button(Rect position, string text) { return false; }
-		public static string TextArea(Rect position, string text) { return text; }
+		/// <summary>The controls of the last OnGUI pass, as "button: TEXT", "toggle: TEXT (on)", "box: TEXT"...</summary>
+		public static IList<string> Controls { get { return s_Drawn.Count > 0 ? s_Drawn : s_LastPass; } }
+
+		/// <summary>True while a press waits for its control.</summary>
+		public static bool PressPending { get { return s_PressText != null; } }
+
+		/// <summary>The nth (from 1) button or toggle of that text drawn in a later pass answers as pressed.</summary>
+		public static void Press(string text, int nth)
+		{
+			s_PressText = text;
+			s_PressNth = nth;
+			s_Seen = 0;
+		}
+
+		internal static void BeginPass()
+		{
+			if (s_Drawn.Count > 0)
+				s_LastPass = s_Drawn;
+			s_Drawn = new List<string>();
+			s_Seen = 0;
+		}
+
+		internal static void ResetControls()
+		{
+			s_Drawn = new List<string>();
+			s_LastPass = new List<string>();
+			s_PressText = null;
+		}
+
+		/// <summary>Records the control; true when it is the one a press waits for (the press is then taken).</summary>
+		internal static bool Record(string kind, string text)
+		{
+			s_Drawn.Add(kind + ": " + text);
+			if (s_PressText == null || (kind != "button" && !kind.StartsWith("toggle", StringComparison.Ordinal)) || text != s_PressText || ++s_Seen != s_PressNth)
+				return false;
+			s_PressText = null;
+			return true;
+		}
+
+		public static bool Button(Rect position, string text) { return Record("button", text); }
+		public static string TextArea(Rect position, string text) { Record("text", text); return text; }
 		public static Vector2 BeginScrollView(Rect position, Vector2 scrollPosition, Rect viewRect) { return scrollPosition; }
 		public static void EndScrollView() { }
 	}
@@ -408,10 +456,10 @@ namespace UnityEngine
 	{
 		public static GUILayoutOption Width(float width) { return new GUILayoutOption(); }
 		public static GUILayoutOption Height(float height) { return new GUILayoutOption(); }
-		public static bool Button(string text, params GUILayoutOption[] options) { return false; }
-		public static bool Toggle(bool value, string text, params GUILayoutOption[] options) { return value; }
-		public static float HorizontalSlider(float value, float leftValue, float rightValue, params GUILayoutOption[] options) { return value; }
-		public static void Box(string text, params GUILayoutOption[] options) { }
+		public static bool Button(string text, params GUILayoutOption[] options) { return GUI.Record("button", text); }
+		public static bool Toggle(bool value, string text, params GUILayoutOption[] options) { return GUI.Record(value ? "toggle (on)" : "toggle (off)", text) ? !value : value; }
+		public static float HorizontalSlider(float value, float leftValue, float rightValue, params GUILayoutOption[] options) { GUI.Record("slider", value.ToString("0.##", System.Globalization.CultureInfo.InvariantCulture)); return value; }
+		public static void Box(string text, params GUILayoutOption[] options) { GUI.Record("box", text); }
 		public static void BeginHorizontal(params GUILayoutOption[] options) { }
 		public static void EndHorizontal() { }
 		public static void BeginVertical(params GUILayoutOption[] options) { }
