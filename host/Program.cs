@@ -47,6 +47,9 @@ namespace ProjectD.Host
 			{ "InGameLoading", InGameLoading.Build },
 			{ "InGame", InGame.Build },
 			{ "OutGameBridge", OutGameBridge.Build },
+			{ "ScoreTestScene", ProjectD.Host.Scenes.ScoreTestScene.Build },
+			{ "AndroidLocalNotificationSample", ProjectD.Host.Scenes.AndroidLocalNotificationSample.Build },
+			{ "GestureInputTest", ProjectD.Host.Scenes.GestureInputTest.Build },
 		};
 
 		/// <summary>Idle: at least this many frames after a command, then no scene load or HTTP request in flight...</summary>
