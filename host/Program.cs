@@ -50,6 +50,7 @@ namespace ProjectD.Host
 			{ "ScoreTestScene", ProjectD.Host.Scenes.ScoreTestScene.Build },
 			{ "AndroidLocalNotificationSample", ProjectD.Host.Scenes.AndroidLocalNotificationSample.Build },
 			{ "GestureInputTest", ProjectD.Host.Scenes.GestureInputTest.Build },
+			{ "ApiTest", ProjectD.Host.Scenes.ApiTest.Build },
 		};
 
 		/// <summary>Idle: at least this many frames after a command, then no scene load or HTTP request in flight...</summary>

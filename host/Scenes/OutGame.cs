@@ -14,7 +14,7 @@ namespace ProjectD.Host.Scenes
 	public static class OutGame
 	{
 		/// <summary>The scenes that call the game server.</summary>
-		public static readonly string[] ServerScenes = { "OutGame", "InGameLoading", "InGame", "OutGameBridge" };
+		public static readonly string[] ServerScenes = { "OutGame", "InGameLoading", "InGame", "OutGameBridge", "ApiTest" };
 
 		public static void Build()
 		{
@@ -30,11 +30,17 @@ namespace ProjectD.Host.Scenes
 			SceneParts.SetField(appController, "_lobbyMapSpaceTransform", lobbyMapSpace.transform);
 		}
 
+		/// <summary>config.json's api_url: where the game server is.</summary>
+		public static string ApiUrl()
+		{
+			string config = File.ReadAllText(Path.Combine(Engine.ResourcesPath, "Text", "Configs", "config.json"));
+			return (string)JsonNode.Parse(config)["api_url"];
+		}
+
 		/// <summary>Starts the game server stand-in at the port of config.json's api_url.</summary>
 		public static ProjectD.GameServer.GameServer StartServer()
 		{
-			string config = File.ReadAllText(Path.Combine(Engine.ResourcesPath, "Text", "Configs", "config.json"));
-			var url = new Uri((string)JsonNode.Parse(config)["api_url"]);
+			var url = new Uri(ApiUrl());
 			var server = new ProjectD.GameServer.GameServer(Engine.PersistentDataPath, Engine.ResourcesPath);
 			server.Log = Console.Out.WriteLine;
 			server.Start(url.Port);

@@ -1,5 +1,6 @@
 // Stand-in for the tactics game's server (see GameServer.cs), part: the login methods (server.gateway,
-// user.signup, user.signin, server.proto, user.load), a new player's state and the table archive.
+// user.signup, user.signin, server.proto, user.load), the API test's dummy.dummy, a new player's state
+// and the table archive.
 using System;
 using System.IO;
 using System.Text.Json.Nodes;
@@ -19,6 +20,13 @@ namespace ProjectD.GameServer
 		private JsonNode Gateway(RpcCall call)
 		{
 			return new JsonObject();
+		}
+
+		/// <summary>The API test's call: the session key "dummy" holds what was sent, "server" the server that answered.</summary>
+		[Rpc("dummy.dummy", NeedsAuth = false)]
+		private JsonNode Dummy(RpcCall call)
+		{
+			return new JsonObject { ["dummy"] = call.Params.DeepClone(), ["server"] = BaseUrl };
 		}
 
 		[Rpc("user.signup", NeedsAuth = false)]
