@@ -51,6 +51,7 @@ namespace ProjectD.Host
 			{ "AndroidLocalNotificationSample", ProjectD.Host.Scenes.AndroidLocalNotificationSample.Build },
 			{ "GestureInputTest", ProjectD.Host.Scenes.GestureInputTest.Build },
 			{ "ApiTest", ProjectD.Host.Scenes.ApiTest.Build },
+			{ "GPGSTest", ProjectD.Host.Scenes.GPGSTest.Build },
 		};
 
 		/// <summary>Idle: at least this many frames after a command, then no scene load or HTTP request in flight...</summary>
