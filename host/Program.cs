@@ -6,7 +6,7 @@
 //                    UICamera does: OnPress(true), OnPress(false), OnClick(); a uGUI Button runs its onClick
 //   click NAME N     taps the Nth active object of that name, in the order they were made (a list's Nth cell)
 //   click NAME X Y Z taps it where the tap meets it: X Y Z is that world point (on the battle ground)
-//   type NAME TEXT   fills the input NAME with TEXT
+//   type NAME TEXT   fills the input NAME (an NGUI UIInput or a uGUI InputField) with TEXT
 //   show             prints the open windows, top first, the text of their active labels, their bars' fill
 //                    and the values of their number sprites; then the labels and texts outside any window
 //   drag NAME DX     drags the scroll view NAME (or the one it is in) by DX as a finger would
@@ -52,6 +52,7 @@ namespace ProjectD.Host
 			{ "GestureInputTest", ProjectD.Host.Scenes.GestureInputTest.Build },
 			{ "ApiTest", ProjectD.Host.Scenes.ApiTest.Build },
 			{ "GPGSTest", ProjectD.Host.Scenes.GPGSTest.Build },
+			{ "GoogleIABTest", ProjectD.Host.Scenes.GoogleIABTest.Build },
 		};
 
 		/// <summary>Idle: at least this many frames after a command, then no scene load or HTTP request in flight...</summary>
@@ -329,11 +330,14 @@ namespace ProjectD.Host
 			return nth >= 1 && nth <= found.Count ? found[nth - 1] : null;
 		}
 
-		/// <summary>Fills the UIInput named NAME and submits it, as NGUI does on Enter.</summary>
+		/// <summary>Fills the UIInput named NAME and submits it, as NGUI does on Enter (a uGUI InputField is only filled).</summary>
 		private static void Type(string name, string text)
 		{
 			GameObject target = Engine.FindActiveForInput(name);
-			if (target == null || !NGUIHostInput.Type(target, text))
+			UnityEngine.UI.InputField field = target == null ? null : target.GetComponent<UnityEngine.UI.InputField>();
+			if (field != null)
+				field.text = text;
+			else if (target == null || !NGUIHostInput.Type(target, text))
 				Console.Out.WriteLine("error: no active input named '" + name + "'");
 		}
 

@@ -80,6 +80,7 @@ namespace Prime31
 			GooglePurchase purchase;
 			if (_ownedPurchases.TryGetValue(sku, out purchase) == false)
 			{
+				Debug.Log("GoogleIAB consumeProduct " + sku + ": not owned");
 				GoogleIABManager.RaiseConsumePurchaseFailed("Item not owned: " + sku);
 				return;
 			}
