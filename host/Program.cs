@@ -53,6 +53,7 @@ namespace ProjectD.Host
 			{ "ApiTest", ProjectD.Host.Scenes.ApiTest.Build },
 			{ "GPGSTest", ProjectD.Host.Scenes.GPGSTest.Build },
 			{ "GoogleIABTest", ProjectD.Host.Scenes.GoogleIABTest.Build },
+			{ "Logo", ProjectD.Host.Scenes.Logo.Build },
 		};
 
 		/// <summary>Idle: at least this many frames after a command, then no scene load or HTTP request in flight...</summary>

@@ -14,6 +14,9 @@ namespace Telreto.ProjectD.Content.Controllers {
 			// the logo scene begins fresh.
 			BehaviourSingleton<ApiManager>.Instance.Reset();
 			BehaviourSingleton<ModelManager>.Instance.Reset();
+			// The logo popup, as every window, binds the text table when it starts.
+			StaticSingleton<RunGameTableManager>.CreateInstance();
+			StaticSingleton<RunGameTableManager>.Instance.LoadTables();
 
 			yield return StartCoroutine(base._OnStart(onResult));
 		}
@@ -24,6 +27,10 @@ namespace Telreto.ProjectD.Content.Controllers {
 		}
 
 		private void _PlayLogo() {
+			LogoPopupController logoPopup;
+			if (UIRootWindowManager.TryOpenWindow("UI/Popups/LogoPopup", out logoPopup)) {
+				logoPopup.Play(null);
+			}
 		}
 	}
 
