@@ -1,0 +1,78 @@
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using Telreto.ProjectD.Content.Singletons;
+using UnityEngine;
+using UnityEngine.StandIn;
+using Xunit;
+
+namespace ProjectD.Tests
+{
+	/// <summary>Developer scenes pressed through their OnGUI controls, as the host's `press` does.</summary>
+	public class DevSceneTests : System.IDisposable
+	{
+		private readonly TestEngine _engine = new TestEngine();
+
+		public void Dispose()
+		{
+			_engine.Dispose();
+		}
+
+		private static void Press(string text)
+		{
+			GUI.Press(text, 1);
+			Engine.Step();
+			Assert.False(GUI.PressPending, "no OnGUI control '" + text + "' drawn");
+			Engine.RunUntilIdle();
+		}
+
+		[Fact]
+		public void GestureInputTest_ControlTypeChangeSwitchesThePadToGestures_AnAttackShowsInABox()
+		{
+			_engine.StartScene("GestureInputTest");
+			Press("ControlTypeChange");
+			Assert.True(Engine.FindActiveForInput("BUTTON:_InvisibleUpButton") != null);
+			Press("ControlTypeChange");
+			Assert.True(Engine.FindActiveForInput("BUTTON:_InvisibleUpButton") == null);
+
+			_engine.Click("BUTTON:_AttackButton");
+			Assert.Contains("box: DEFAULT", GUI.Controls);
+		}
+
+		[Fact]
+		public void ScoreTestScene_PressesAddToTheScore_TheLabelTweensToIt()
+		{
+			_engine.StartScene("ScoreTestScene");
+			Press("Add Score : 100");
+			Press("Add Score : 500");
+			Engine.Run(1.5f);
+
+			Assert.Equal(600, InGameStatistics.Instance.Score);
+			Assert.Equal(600, Object.FindObjectsOfType<SpriteNumLabel>()[0].Value);
+			Assert.Empty(Engine.Errors);
+		}
+
+		[Fact]
+		public void ApiTest_CallApi_IsAnsweredByTheGameServerStandIn()
+		{
+			var probe = new TcpListener(IPAddress.Loopback, 0);
+			probe.Start();
+			int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+			probe.Stop();
+			string url = "http://127.0.0.1:" + port + "/";
+			string main = Engine.ResourcesPath;
+			_engine.WriteResource(Path.Combine("Text", "Configs", "config.json"), "{\"api_url\": \"" + url + "rpc\"}");
+			using (var server = new ProjectD.GameServer.GameServer(Engine.PersistentDataPath, main))
+			{
+				server.Start(port);
+				_engine.StartScene("ApiTest");
+				Press("call api");
+				Engine.RunUntilIdle();
+
+				Assert.Contains("text: " + url, GUI.Controls);
+				Press("Reset");
+				Assert.Contains("button: call api", GUI.Controls);
+			}
+		}
+	}
+}
