@@ -18,7 +18,7 @@
 //   pause, resume    send OnApplicationPause(true), OnApplicationPause(false)
 //   quit             (or the end of input) sends OnApplicationQuit and ends
 // --data DIR is Application.persistentDataPath (PlayerPrefs, saves); without it, a folder under the
-// temp folder. The tactics scenes get the game server stand-in (OutGame.StartServer) unless --no-server. Log lines go to the console as they come.
+// temp folder. The tactics scenes and ApiTest get the game server stand-in (OutGame.StartServer) unless --no-server. Log lines go to the console as they come.
 using System;
 using System.Collections.Generic;
 using System.Globalization;

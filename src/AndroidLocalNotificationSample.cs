@@ -79,17 +79,17 @@ public class AndroidLocalNotificationSample : MonoBehaviour
 
         if( GUILayout.Button("Cancel + 30s" ) )
         {
-            AndroidLocalNotification.CancelNotification( 2 );
+            AndroidLocalNotification.CancelNotification( 2 + 5000 );
         }
 
         if( GUILayout.Button("Cancel + 1 min" ) )
         {
-            AndroidLocalNotification.CancelNotification( 3 );
+            AndroidLocalNotification.CancelNotification( 3 + 5000 );
         }
 
         if( GUILayout.Button("Cancel + 1 hour" ) )
         {
-            AndroidLocalNotification.CancelNotification( 4 );
+            AndroidLocalNotification.CancelNotification( 4 + 5000 );
         }
 
 
