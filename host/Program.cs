@@ -47,6 +47,8 @@ namespace ProjectD.Host
 			{ "InGameLoading", InGameLoading.Build },
 			{ "InGame", InGame.Build },
 			{ "OutGameBridge", OutGameBridge.Build },
+			{ "EnemyTest", ProjectD.Host.Scenes.EnemyTest.Build },
+			{ "FadeOutTest", ProjectD.Host.Scenes.FadeOutTest.Build },
 		};
 
 		/// <summary>Idle: at least this many frames after a command, then no scene load or HTTP request in flight...</summary>
