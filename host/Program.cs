@@ -49,6 +49,9 @@ namespace ProjectD.Host
 			{ "OutGameBridge", OutGameBridge.Build },
 			{ "EnemyTest", ProjectD.Host.Scenes.EnemyTest.Build },
 			{ "FadeOutTest", ProjectD.Host.Scenes.FadeOutTest.Build },
+			{ "MapPerformanceTest", ProjectD.Host.Scenes.MapPerformanceTest.Build },
+			{ "MapTool", MapTool.Build },
+			{ "ManualPosition", ManualPosition.Build },
 		};
 
 		/// <summary>Idle: at least this many frames after a command, then no scene load or HTTP request in flight...</summary>
