@@ -54,6 +54,11 @@ namespace ProjectD.Host
 			{ "GPGSTest", ProjectD.Host.Scenes.GPGSTest.Build },
 			{ "GoogleIABTest", ProjectD.Host.Scenes.GoogleIABTest.Build },
 			{ "Logo", ProjectD.Host.Scenes.Logo.Build },
+			{ "EnemyTest", ProjectD.Host.Scenes.EnemyTest.Build },
+			{ "FadeOutTest", ProjectD.Host.Scenes.FadeOutTest.Build },
+			{ "MapPerformanceTest", ProjectD.Host.Scenes.MapPerformanceTest.Build },
+			{ "MapTool", MapTool.Build },
+			{ "ManualPosition", ManualPosition.Build },
 		};
 
 		/// <summary>Idle: at least this many frames after a command, then no scene load or HTTP request in flight...</summary>
