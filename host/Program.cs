@@ -47,6 +47,9 @@ namespace ProjectD.Host
 			{ "InGameLoading", InGameLoading.Build },
 			{ "InGame", InGame.Build },
 			{ "OutGameBridge", OutGameBridge.Build },
+			{ "SpineExample", ProjectD.Host.Scenes.SpineExample.Build },
+			{ "AnimationSequenceTester", ProjectD.Host.Scenes.AnimationSequenceTester.Build },
+			{ "SpineViewer", ProjectD.Host.Scenes.SpineViewer.Build },
 		};
 
 		/// <summary>Idle: at least this many frames after a command, then no scene load or HTTP request in flight...</summary>

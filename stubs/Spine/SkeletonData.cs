@@ -1,5 +1,6 @@
 // Stand-in for spine-csharp's Spine.SkeletonData (Spine runtime 2.x-3.0), as a placeholder: the
-// skeleton art is missing, so the data is not read from a skeleton JSON and knows no real animation.
+// skeleton art is missing, so the data is not read from a skeleton JSON: it knows the animations that
+// its asset keys events on, and makes any other one asked for.
 using System.Collections.Generic;
 
 namespace Spine
@@ -14,10 +15,15 @@ namespace Spine
 		public SkeletonData(List<SkeletonDataAsset.EventKey> eventKeys)
 		{
 			_eventKeys = eventKeys;
+			// The animations that the asset keys events on are the skeleton's own from the start.
+			foreach (var key in eventKeys)
+			{
+				FindAnimation(key.animation);
+			}
 		}
 
 		/// <summary>
-		/// The animations asked for so far (see FindAnimation); empty for fresh data.
+		/// The animations that the asset's events name, then those asked for (see FindAnimation).
 		/// </summary>
 		public ExposedList<Animation> Animations { get { return _animations; } }
 
