@@ -50,6 +50,8 @@ namespace ProjectD.Host
 			{ "SpineExample", ProjectD.Host.Scenes.SpineExample.Build },
 			{ "AnimationSequenceTester", ProjectD.Host.Scenes.AnimationSequenceTester.Build },
 			{ "SpineViewer", ProjectD.Host.Scenes.SpineViewer.Build },
+			{ "FaceExample", ProjectD.Host.Scenes.FaceExample.Build },
+			{ "ParticleExample", ProjectD.Host.Scenes.ParticleExample.Build },
 		};
 
 		/// <summary>Idle: at least this many frames after a command, then no scene load or HTTP request in flight...</summary>
