@@ -52,6 +52,8 @@ namespace ProjectD.Host
 			{ "SpineViewer", ProjectD.Host.Scenes.SpineViewer.Build },
 			{ "FaceExample", ProjectD.Host.Scenes.FaceExample.Build },
 			{ "ParticleExample", ProjectD.Host.Scenes.ParticleExample.Build },
+			{ "HitReactionExample", ProjectD.Host.Scenes.HitReactionExample.Build },
+			{ "SwordTrailExample", ProjectD.Host.Scenes.SwordTrailExample.Build },
 		};
 
 		/// <summary>Idle: at least this many frames after a command, then no scene load or HTTP request in flight...</summary>
