@@ -14,6 +14,7 @@
 //   hold KEYCODE SECONDS  holds a key down for that many seconds
 //   gui              lists the OnGUI controls drawn in the last frame (buttons, toggles, boxes), with their text
 //   press TEXT [N]   presses the Nth (default first) OnGUI button or toggle of that text
+//   mouse X Y down|up  moves the mouse to screen point X Y (pixels from the bottom left) and holds or lets go button 0
 //   wait SECONDS     runs frames for that many seconds of game time (unscaled while paused)
 //   pause, resume    send OnApplicationPause(true), OnApplicationPause(false)
 //   quit             (or the end of input) sends OnApplicationQuit and ends
@@ -54,6 +55,7 @@ namespace ProjectD.Host
 			{ "ParticleExample", ProjectD.Host.Scenes.ParticleExample.Build },
 			{ "HitReactionExample", ProjectD.Host.Scenes.HitReactionExample.Build },
 			{ "SwordTrailExample", ProjectD.Host.Scenes.SwordTrailExample.Build },
+			{ "HexPositioningExample", ProjectD.Host.Scenes.HexPositioningExample.Build },
 		};
 
 		/// <summary>Idle: at least this many frames after a command, then no scene load or HTTP request in flight...</summary>
@@ -205,6 +207,17 @@ namespace ProjectD.Host
 				case "press":
 					Press(rest);
 					return false;
+				case "mouse":
+				{
+					string[] xyButton = rest.Split(new[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries);
+					float x, y;
+					if (xyButton.Length == 3 && (xyButton[2] == "down" || xyButton[2] == "up") && float.TryParse(xyButton[0], NumberStyles.Float, CultureInfo.InvariantCulture, out x)
+						&& float.TryParse(xyButton[1], NumberStyles.Float, CultureInfo.InvariantCulture, out y))
+						Engine.SetMouse(new Vector3(x, y, 0f), xyButton[2] == "down");
+					else
+						Console.Out.WriteLine("error: mouse X Y down|up");
+					return false;
+				}
 				case "pause":
 				case "resume":
 					Engine.SendApplicationPause(command == "pause");
@@ -212,7 +225,7 @@ namespace ProjectD.Host
 				case "quit":
 					return true;
 				default:
-					Console.Out.WriteLine("error: unknown command '" + command + "' (click, type, show, drag, key, hold, gui, press, wait, pause, resume, quit)");
+					Console.Out.WriteLine("error: unknown command '" + command + "' (click, type, show, drag, key, hold, gui, press, mouse, wait, pause, resume, quit)");
 					return false;
 			}
 		}
