@@ -8,7 +8,7 @@
 //   click NAME X Y Z taps it where the tap meets it: X Y Z is that world point (on the battle ground)
 //   type NAME TEXT   fills the input NAME with TEXT
 //   show             prints the open windows, top first, the text of their active labels, their bars' fill
-//                    and the values of their number sprites; then the labels and texts outside any window
+//                    and the values of their number sprites; then the labels, texts and text meshes outside any window
 //   drag NAME DX     drags the scroll view NAME (or the one it is in) by DX as a finger would
 //   key KEYCODE      presses a key (a UnityEngine.KeyCode name) for one frame
 //   hold KEYCODE SECONDS  holds a key down for that many seconds
@@ -56,6 +56,7 @@ namespace ProjectD.Host
 			{ "HitReactionExample", ProjectD.Host.Scenes.HitReactionExample.Build },
 			{ "SwordTrailExample", ProjectD.Host.Scenes.SwordTrailExample.Build },
 			{ "HexPositioningExample", ProjectD.Host.Scenes.HexPositioningExample.Build },
+			{ "HexSectorExample", ProjectD.Host.Scenes.HexSectorExample.Build },
 		};
 
 		/// <summary>Idle: at least this many frames after a command, then no scene load or HTTP request in flight...</summary>
@@ -381,7 +382,7 @@ namespace ProjectD.Host
 						Console.Out.WriteLine("  " + number.name + ": " + number.Value);
 				}
 			}
-			// A test scene's own labels and texts, outside any window.
+			// A test scene's own labels, texts and text meshes, outside any window.
 			var loose = new List<string>();
 			foreach (var label in UnityEngine.Object.FindObjectsOfType<UILabel>())
 			{
@@ -397,6 +398,11 @@ namespace ProjectD.Host
 			{
 				if (text.enabled && !string.IsNullOrEmpty(text.text))
 					loose.Add("  " + text.name + ": " + text.text.Replace("\n", " / "));
+			}
+			foreach (var mesh in UnityEngine.Object.FindObjectsOfType<TextMesh>())
+			{
+				if (!string.IsNullOrEmpty(mesh.text))
+					loose.Add("  " + mesh.name + ": " + mesh.text.Replace("\n", " / "));
 			}
 			if (loose.Count > 0)
 				Console.Out.WriteLine("[scene]");
