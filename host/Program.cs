@@ -8,12 +8,13 @@
 //   click NAME X Y Z taps it where the tap meets it: X Y Z is that world point (on the battle ground)
 //   type NAME TEXT   fills the input NAME (an NGUI UIInput or a uGUI InputField) with TEXT
 //   show             prints the open windows, top first, the text of their active labels, their bars' fill
-//                    and the values of their number sprites; then the labels and texts outside any window
+//                    and the values of their number sprites; then the labels, texts and text meshes outside any window
 //   drag NAME DX     drags the scroll view NAME (or the one it is in) by DX as a finger would
 //   key KEYCODE      presses a key (a UnityEngine.KeyCode name) for one frame
 //   hold KEYCODE SECONDS  holds a key down for that many seconds
 //   gui              lists the OnGUI controls drawn in the last frame (buttons, toggles, boxes), with their text
 //   press TEXT [N]   presses the Nth (default first) OnGUI button or toggle of that text
+//   mouse X Y down|up  moves the mouse to screen point X Y (pixels from the bottom left) and holds or lets go button 0
 //   wait SECONDS     runs frames for that many seconds of game time (unscaled while paused)
 //   pause, resume    send OnApplicationPause(true), OnApplicationPause(false)
 //   quit             (or the end of input) sends OnApplicationQuit and ends
@@ -59,6 +60,15 @@ namespace ProjectD.Host
 			{ "MapPerformanceTest", ProjectD.Host.Scenes.MapPerformanceTest.Build },
 			{ "MapTool", MapTool.Build },
 			{ "ManualPosition", ManualPosition.Build },
+			{ "SpineExample", ProjectD.Host.Scenes.SpineExample.Build },
+			{ "AnimationSequenceTester", ProjectD.Host.Scenes.AnimationSequenceTester.Build },
+			{ "SpineViewer", ProjectD.Host.Scenes.SpineViewer.Build },
+			{ "FaceExample", ProjectD.Host.Scenes.FaceExample.Build },
+			{ "ParticleExample", ProjectD.Host.Scenes.ParticleExample.Build },
+			{ "HitReactionExample", ProjectD.Host.Scenes.HitReactionExample.Build },
+			{ "SwordTrailExample", ProjectD.Host.Scenes.SwordTrailExample.Build },
+			{ "HexPositioningExample", ProjectD.Host.Scenes.HexPositioningExample.Build },
+			{ "HexSectorExample", ProjectD.Host.Scenes.HexSectorExample.Build },
 		};
 
 		/// <summary>Idle: at least this many frames after a command, then no scene load or HTTP request in flight...</summary>
@@ -210,6 +220,17 @@ namespace ProjectD.Host
 				case "press":
 					Press(rest);
 					return false;
+				case "mouse":
+				{
+					string[] xyButton = rest.Split(new[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries);
+					float x, y;
+					if (xyButton.Length == 3 && (xyButton[2] == "down" || xyButton[2] == "up") && float.TryParse(xyButton[0], NumberStyles.Float, CultureInfo.InvariantCulture, out x)
+						&& float.TryParse(xyButton[1], NumberStyles.Float, CultureInfo.InvariantCulture, out y))
+						Engine.SetMouse(new Vector3(x, y, 0f), xyButton[2] == "down");
+					else
+						Console.Out.WriteLine("error: mouse X Y down|up");
+					return false;
+				}
 				case "pause":
 				case "resume":
 					Engine.SendApplicationPause(command == "pause");
@@ -217,7 +238,7 @@ namespace ProjectD.Host
 				case "quit":
 					return true;
 				default:
-					Console.Out.WriteLine("error: unknown command '" + command + "' (click, type, show, drag, key, hold, gui, press, wait, pause, resume, quit)");
+					Console.Out.WriteLine("error: unknown command '" + command + "' (click, type, show, drag, key, hold, gui, press, mouse, wait, pause, resume, quit)");
 					return false;
 			}
 		}
@@ -376,7 +397,7 @@ namespace ProjectD.Host
 						Console.Out.WriteLine("  " + number.name + ": " + number.Value);
 				}
 			}
-			// A test scene's own labels and texts, outside any window.
+			// A test scene's own labels, texts and text meshes, outside any window.
 			var loose = new List<string>();
 			foreach (var label in UnityEngine.Object.FindObjectsOfType<UILabel>())
 			{
@@ -392,6 +413,11 @@ namespace ProjectD.Host
 			{
 				if (text.enabled && !string.IsNullOrEmpty(text.text))
 					loose.Add("  " + text.name + ": " + text.text.Replace("\n", " / "));
+			}
+			foreach (var mesh in UnityEngine.Object.FindObjectsOfType<TextMesh>())
+			{
+				if (!string.IsNullOrEmpty(mesh.text))
+					loose.Add("  " + mesh.name + ": " + mesh.text.Replace("\n", " / "));
 			}
 			if (loose.Count > 0)
 				Console.Out.WriteLine("[scene]");
