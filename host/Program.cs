@@ -8,7 +8,8 @@
 //   click NAME X Y Z taps it where the tap meets it: X Y Z is that world point (on the battle ground)
 //   type NAME TEXT   fills the input NAME (an NGUI UIInput or a uGUI InputField) with TEXT
 //   show             prints the open windows, top first, the text of their active labels, their bars' fill
-//                    and the values of their number sprites; then the labels, texts and text meshes outside any window
+//                    and the values of their number sprites; then the labels, texts and text meshes outside any window,
+//                    and the animation each skeleton plays
 //   drag NAME DX     drags the scroll view NAME (or the one it is in) by DX as a finger would
 //   key KEYCODE      presses a key (a UnityEngine.KeyCode name) for one frame
 //   hold KEYCODE SECONDS  holds a key down for that many seconds
@@ -418,6 +419,13 @@ namespace ProjectD.Host
 			{
 				if (!string.IsNullOrEmpty(mesh.text))
 					loose.Add("  " + mesh.name + ": " + mesh.text.Replace("\n", " / "));
+			}
+			// A skeleton's art is not drawn: its current animation is what the screen would show of it.
+			foreach (var skeleton in UnityEngine.Object.FindObjectsOfType<SkeletonAnimation>())
+			{
+				Spine.TrackEntry track = skeleton.enabled && skeleton.state != null ? skeleton.state.GetCurrent(0) : null;
+				if (track != null && track.Animation != null && skeleton.GetComponentInParent<WindowController>() == null)
+					loose.Add("  " + skeleton.name + ": playing " + track.Animation.Name + (track.Loop ? " (loop)" : ""));
 			}
 			if (loose.Count > 0)
 				Console.Out.WriteLine("[scene]");
