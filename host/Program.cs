@@ -12,6 +12,7 @@
 //   drag NAME DX     drags the scroll view NAME (or the one it is in) by DX as a finger would
 //   key KEYCODE      presses a key (a UnityEngine.KeyCode name) for one frame
 //   hold KEYCODE SECONDS  holds a key down for that many seconds
+//   find NAME        prints the active objects of that name (world objects: coins, hurdles) and where they are
 //   gui              lists the OnGUI controls drawn in the last frame (buttons, toggles, boxes), with their text
 //   press TEXT [N]   presses the Nth (default first) OnGUI button or toggle of that text
 //   wait SECONDS     runs frames for that many seconds of game time (unscaled while paused)
@@ -47,6 +48,11 @@ namespace ProjectD.Host
 			{ "InGameLoading", InGameLoading.Build },
 			{ "InGame", InGame.Build },
 			{ "OutGameBridge", OutGameBridge.Build },
+			{ "DropTestScene", ProjectD.Host.Scenes.DropTestScene.Build },
+			{ "DropTestCharacter", ProjectD.Host.Scenes.DropTestCharacter.Build },
+			{ "HurdleTest", ProjectD.Host.Scenes.HurdleTest.Build },
+			{ "LevelUpTest", ProjectD.Host.Scenes.LevelUpTest.Build },
+			{ "RunGameUITest", ProjectD.Host.Scenes.RunGameUITest.Build },
 		};
 
 		/// <summary>Idle: at least this many frames after a command, then no scene load or HTTP request in flight...</summary>
@@ -189,6 +195,9 @@ namespace ProjectD.Host
 						Console.Out.WriteLine("error: hold KEYCODE SECONDS");
 					return false;
 				}
+				case "find":
+					Find(rest);
+					return false;
 				case "gui":
 					foreach (string control in GUI.Controls)
 						Console.Out.WriteLine("  " + control);
@@ -205,7 +214,7 @@ namespace ProjectD.Host
 				case "quit":
 					return true;
 				default:
-					Console.Out.WriteLine("error: unknown command '" + command + "' (click, type, show, drag, key, hold, gui, press, wait, pause, resume, quit)");
+					Console.Out.WriteLine("error: unknown command '" + command + "' (click, type, show, find, drag, key, hold, gui, press, wait, pause, resume, quit)");
 					return false;
 			}
 		}
@@ -310,6 +319,21 @@ namespace ProjectD.Host
 			Engine.Run(1f);
 			Console.Out.WriteLine(go.name + " x: " + camera.transform.localPosition.x.ToString("0.##", CultureInfo.InvariantCulture));
 			return true;
+		}
+
+		/// <summary>`find NAME`: how many active objects have that name, and their world positions.</summary>
+		private static void Find(string name)
+		{
+			var found = new List<string>();
+			foreach (Transform each in UnityEngine.Object.FindObjectsOfType<Transform>())
+			{
+				Vector3 p = each.position;
+				if (each.name == name)
+					found.Add(string.Format(CultureInfo.InvariantCulture, "  ({0:0.#}, {1:0.#}, {2:0.#})", p.x, p.y, p.z));
+			}
+			Console.Out.WriteLine(name + ": " + found.Count + " active");
+			foreach (string each in found)
+				Console.Out.WriteLine(each);
 		}
 
 		/// <summary>The Nth (from 1) active object of that name, in the order they were made; null if there are fewer.</summary>

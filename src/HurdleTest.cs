@@ -30,6 +30,9 @@ public class HurdleTest : MonoBehaviour
 		StaticSingleton<RunGameTableManager>.CreateInstance();
 		StaticSingleton<RunGameTableManager>.Instance.LoadTables();
 
+		// A hurdle that hits the leading runner counts an achievement step.
+		StaticSingleton<Telreto.ProjectD.Content.Supervisor.GameServiceSupervisor>.CreateInstance();
+
 		// The camera follows the team, and the hurdle manager needs both the camera and the team.
 		RunCameraController cameraController = _camera.gameObject.AddComponent<RunCameraController>();
 		cameraController.BindTrackingTarget(_runnerManager.TeamTransform);

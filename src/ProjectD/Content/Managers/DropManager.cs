@@ -5,6 +5,7 @@ using UnityEngine;
 using Telreto.ProjectD.Framework.Managers;
 using Telreto.ProjectD.Framework.Pools;
 using Telreto.ProjectD.Content.Controllers;
+using Telreto.ProjectD.Content.Events;
 using Telreto.ProjectD.Content.Singletons;
 
 namespace Telreto.ProjectD.Content.Managers
@@ -27,6 +28,22 @@ namespace Telreto.ProjectD.Content.Managers
                 yield break;
             }
             onResult(StartState.SUCCEEDED);
+        }
+
+        protected override void _RegisterEvents()
+        {
+            ObjectEventManager.RegisterEvent<EnemyDiedObjectEvent>(_OnEnemyDied);
+        }
+
+        protected override void _UnregisterEvents()
+        {
+            ObjectEventManager.UnregisterEvent<EnemyDiedObjectEvent>(_OnEnemyDied);
+        }
+
+        /// <summary>One coin where the enemy died, thrown ahead at the team's speed.</summary>
+        private void _OnEnemyDied(EnemyDiedObjectEvent e)
+        {
+            MakeDropMoney(1, e.Position, StaticSingleton<InGameStatistics>.Instance.RunnerTeamSpeed);
         }
 
         public void SetSortingLayerName(string sortingLayerName)
