@@ -18,21 +18,13 @@ namespace ProjectD.Tests
 			_engine.Dispose();
 		}
 
-		private static void Press(string text)
-		{
-			GUI.Press(text, 1);
-			Engine.Step();
-			Assert.False(GUI.PressPending, "no OnGUI control '" + text + "' drawn");
-			Engine.RunUntilIdle();
-		}
-
 		[Fact]
 		public void GestureInputTest_ControlTypeChangeSwitchesThePadToGestures_AnAttackShowsInABox()
 		{
 			_engine.StartScene("GestureInputTest");
-			Press("ControlTypeChange");
+			_engine.Press("ControlTypeChange");
 			Assert.True(Engine.FindActiveForInput("BUTTON:_InvisibleUpButton") != null);
-			Press("ControlTypeChange");
+			_engine.Press("ControlTypeChange");
 			Assert.True(Engine.FindActiveForInput("BUTTON:_InvisibleUpButton") == null);
 
 			_engine.Click("BUTTON:_AttackButton");
@@ -43,8 +35,8 @@ namespace ProjectD.Tests
 		public void ScoreTestScene_PressesAddToTheScore_TheLabelTweensToIt()
 		{
 			_engine.StartScene("ScoreTestScene");
-			Press("Add Score : 100");
-			Press("Add Score : 500");
+			_engine.Press("Add Score : 100");
+			_engine.Press("Add Score : 500");
 			Engine.Run(1.5f);
 
 			Assert.Equal(600, InGameStatistics.Instance.Score);
@@ -66,11 +58,11 @@ namespace ProjectD.Tests
 			{
 				server.Start(port);
 				_engine.StartScene("ApiTest");
-				Press("call api");
+				_engine.Press("call api");
 				Engine.RunUntilIdle();
 
 				Assert.Contains("text: " + url, GUI.Controls);
-				Press("Reset");
+				_engine.Press("Reset");
 				Assert.Contains("button: call api", GUI.Controls);
 			}
 		}

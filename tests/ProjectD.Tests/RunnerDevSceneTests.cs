@@ -21,13 +21,6 @@ namespace ProjectD.Tests
 			get { return UnityEngine.Object.FindObjectsOfType<HurdleController>().Length; }
 		}
 
-		private static void _Press(string text)
-		{
-			GUI.Press(text, 1);
-			Engine.Step();
-			Assert.False(GUI.PressPending, "no OnGUI button '" + text + "' drawn");
-		}
-
 		/// <summary>
 		/// HurdleTest: "StartRegen" makes a hurdle come every 3 to 5 s (each lives 6 s, so one is
 		/// always out); "StopRegen" ends it, and the last one is gone 6 s later.
@@ -39,11 +32,11 @@ namespace ProjectD.Tests
 			Engine.Run(8f);
 			Assert.Equal(0, _ActiveHurdles);
 
-			_Press("StartRegen");
+			_engine.Press("StartRegen");
 			Engine.Run(8f);
 			Assert.True(_ActiveHurdles > 0);
 
-			_Press("StopRegen");
+			_engine.Press("StopRegen");
 			Engine.Run(7f);
 			Assert.Equal(0, _ActiveHurdles);
 		}

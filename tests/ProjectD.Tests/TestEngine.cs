@@ -71,6 +71,15 @@ namespace ProjectD.Tests
 			Engine.RunUntilIdle();
 		}
 
+		/// <summary>The host's `press TEXT`: presses the first OnGUI button or toggle of that text, then runs frames until idle.</summary>
+		public void Press(string text)
+		{
+			GUI.Press(text, 1);
+			Engine.Step();
+			Assert.False(GUI.PressPending, "no OnGUI control '" + text + "' drawn");
+			Engine.RunUntilIdle();
+		}
+
 		/// <summary>The host's `drag NAME DX`: drags the scroll view the object is in, then runs the frames the move takes.</summary>
 		public void Drag(string name, float delta)
 		{
