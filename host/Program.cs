@@ -358,20 +358,24 @@ namespace ProjectD.Host
 		/// <summary>`find NAME`: how many active objects have that name, and their world positions.</summary>
 		private static void Find(string name)
 		{
-			var found = new List<string>();
-			foreach (Transform each in UnityEngine.Object.FindObjectsOfType<Transform>())
-			{
-				Vector3 p = each.position;
-				if (each.name == name)
-					found.Add(string.Format(CultureInfo.InvariantCulture, "  ({0:0.#}, {1:0.#}, {2:0.#})", p.x, p.y, p.z));
-			}
+			List<GameObject> found = ActiveNamed(name);
 			Console.Out.WriteLine(name + ": " + found.Count + " active");
-			foreach (string each in found)
-				Console.Out.WriteLine(each);
+			foreach (GameObject each in found)
+			{
+				Vector3 p = each.transform.position;
+				Console.Out.WriteLine(string.Format(CultureInfo.InvariantCulture, "  ({0:0.#}, {1:0.#}, {2:0.#})", p.x, p.y, p.z));
+			}
 		}
 
 		/// <summary>The Nth (from 1) active object of that name, in the order they were made; null if there are fewer.</summary>
 		public static GameObject NthActive(string name, int nth)
+		{
+			List<GameObject> found = ActiveNamed(name);
+			return nth >= 1 && nth <= found.Count ? found[nth - 1] : null;
+		}
+
+		/// <summary>The active objects of that name, in the order they were made.</summary>
+		private static List<GameObject> ActiveNamed(string name)
 		{
 			var found = new List<GameObject>();
 			foreach (Transform each in UnityEngine.Object.FindObjectsOfType<Transform>())
@@ -379,7 +383,7 @@ namespace ProjectD.Host
 				if (each.name == name)
 					found.Add(each.gameObject);
 			}
-			return nth >= 1 && nth <= found.Count ? found[nth - 1] : null;
+			return found;
 		}
 
 		/// <summary>Fills the UIInput named NAME and submits it, as NGUI does on Enter (a uGUI InputField is only filled).</summary>

@@ -14,7 +14,7 @@ namespace ProjectD.Host.Scenes
 	{
 		public static void Build()
 		{
-			new GameObject("AppController").AddComponent<AppController>().UIRootWindowManager = SceneParts.MakeUIRoot();
+			DropTestScene.MakeAppController();
 			new GameObject("RunnerTest").AddComponent<RunnerTest>();
 			var world = new GameObject("World");
 			var map = new GameObject("MapSpace");

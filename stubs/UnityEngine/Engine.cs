@@ -1048,8 +1048,7 @@ namespace UnityEngine.StandIn
 		/// <summary>The key is held (GetKeyDown, GetKey) in the next frame and let go in the one after.</summary>
 		public static void PressKey(KeyCode key)
 		{
-			InputFrame(0).Add(() => s_KeysHeld.Add(key));
-			InputFrame(1).Add(() => s_KeysHeld.Remove(key));
+			HoldKey(key, 1);
 		}
 
 		/// <summary>The key is held (GetKey) from the next frame on, for that many frames.</summary>

@@ -399,7 +399,6 @@ namespace UnityEngine
 	{
 		private static readonly GUISkin s_Skin = new GUISkin();
 		private static List<string> s_Drawn = new List<string>();
-		private static List<string> s_LastPass = new List<string>();
 		private static string s_PressText;
 		private static int s_PressNth;
 		private static int s_Seen;
@@ -408,7 +407,7 @@ namespace UnityEngine
 		public static GUISkin skin { get { return s_Skin; } }
 
 		/// <summary>The controls of the last OnGUI pass, as "button: TEXT", "toggle: TEXT (on)", "box: TEXT"...</summary>
-		public static IList<string> Controls { get { return s_Drawn.Count > 0 ? s_Drawn : s_LastPass; } }
+		public static IList<string> Controls { get { return s_Drawn; } }
 
 		/// <summary>True while a press waits for its control.</summary>
 		public static bool PressPending { get { return s_PressText != null; } }
@@ -423,16 +422,13 @@ namespace UnityEngine
 
 		internal static void BeginPass()
 		{
-			if (s_Drawn.Count > 0)
-				s_LastPass = s_Drawn;
 			s_Drawn = new List<string>();
 			s_Seen = 0;
 		}
 
 		internal static void ResetControls()
 		{
-			s_Drawn = new List<string>();
-			s_LastPass = new List<string>();
+			BeginPass();
 			s_PressText = null;
 		}
 

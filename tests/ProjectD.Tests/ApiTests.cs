@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Net;
-using System.Net.Sockets;
 using System.Text;
 using System.Text.Json;
 using System.Threading.Tasks;
@@ -29,10 +28,7 @@ namespace ProjectD.Tests
 
 		public ApiTests()
 		{
-			var probe = new TcpListener(IPAddress.Loopback, 0);
-			probe.Start();
-			int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-			probe.Stop();
+			int port = TestEngine.FreePort();
 			_baseUrl = "http://127.0.0.1:" + port + "/";
 			_listener.Prefixes.Add(_baseUrl);
 			_listener.Start();

@@ -1,6 +1,4 @@
 using System.IO;
-using System.Net;
-using System.Net.Sockets;
 using Telreto.ProjectD.Content.Singletons;
 using UnityEngine;
 using UnityEngine.StandIn;
@@ -47,10 +45,7 @@ namespace ProjectD.Tests
 		[Fact]
 		public void ApiTest_CallApi_IsAnsweredByTheGameServerStandIn()
 		{
-			var probe = new TcpListener(IPAddress.Loopback, 0);
-			probe.Start();
-			int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-			probe.Stop();
+			int port = TestEngine.FreePort();
 			string url = "http://127.0.0.1:" + port + "/";
 			string main = Engine.ResourcesPath;
 			_engine.WriteResource(Path.Combine("Text", "Configs", "config.json"), "{\"api_url\": \"" + url + "rpc\"}");
@@ -59,7 +54,6 @@ namespace ProjectD.Tests
 				server.Start(port);
 				_engine.StartScene("ApiTest");
 				_engine.Press("call api");
-				Engine.RunUntilIdle();
 
 				Assert.Contains("text: " + url, GUI.Controls);
 				_engine.Press("Reset");

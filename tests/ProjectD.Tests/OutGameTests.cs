@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Net;
-using System.Net.Sockets;
 using Telreto;
 using Telreto.ProjectD;
 using Telreto.ProjectD.Content.Controllers;
@@ -32,10 +30,7 @@ namespace ProjectD.Tests
 
 		public OutGameTests()
 		{
-			var probe = new TcpListener(IPAddress.Loopback, 0);
-			probe.Start();
-			_port = ((IPEndPoint)probe.LocalEndpoint).Port;
-			probe.Stop();
+			_port = TestEngine.FreePort();
 
 			string main = Engine.ResourcesPath;
 			_resources = Path.Combine(_root, "Resources");

@@ -71,6 +71,16 @@ namespace ProjectD.Tests
 			Engine.RunUntilIdle();
 		}
 
+		/// <summary>A loopback port that is free now (for a test's own server).</summary>
+		public static int FreePort()
+		{
+			var probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+			probe.Start();
+			int port = ((System.Net.IPEndPoint)probe.LocalEndpoint).Port;
+			probe.Stop();
+			return port;
+		}
+
 		/// <summary>The host's `press TEXT`: presses the first OnGUI button or toggle of that text, then runs frames until idle.</summary>
 		public void Press(string text)
 		{
