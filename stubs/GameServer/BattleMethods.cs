@@ -169,7 +169,7 @@ namespace ProjectD.GameServer
 		private JsonObject EndBattle(RpcCall call, JsonObject started, JsonObject battle, bool rapid, params string[] keys)
 		{
 			bool isClear = call.Params["is_clear"] != null && (bool)call.Params["is_clear"];
-			var sessionKeys = new List<string>(keys) { "adventurer", "possession", "characters", "inventory" };
+			var sessionKeys = new List<string>(keys) { "adventurer", "possession", "characters", "inventory", "quests" };
 			JsonObject data;
 			if (!isClear)
 			{
@@ -206,6 +206,7 @@ namespace ProjectD.GameServer
 			}
 			adventurer["unlock_contents"] = unlocked;
 			adventurer["hard_open"] = Number(adventurer, "lv", 1) >= Number(adventurer, "hard_open_lv", 11);
+			Progress(call.Player, "continue_adventurer_level", progress => (long)Number(adventurer, "lv", 1));
 			foreach (JsonNode charId in party)
 			{
 				JsonObject character = (JsonObject)call.Player["characters"][(string)charId];
@@ -272,6 +273,8 @@ namespace ProjectD.GameServer
 			JsonObject data = EndBattle(call, started, battle, rapid, type + "_campaign");
 			if (data["clear_rank"] == null)
 				return data;
+			Progress(call.Player, "daily_campaign_clear", progress => progress + 1);
+			data["quests"] = call.Player["quests"].DeepClone();
 
 			JsonObject campaign = (JsonObject)call.Player[type + "_campaign"];
 			string map = Number(battle, "world_map_idx", 0).ToString(), spot = Number(battle, "spot_idx", 0).ToString();
@@ -315,11 +318,14 @@ namespace ProjectD.GameServer
 		#endregion
 
 		#region Assault
-		/// <summary>The assault phase {phase_id}: the assault table's phase whose assault_id it is, its battle and the ruins or colony key.</summary>
+		/// <summary>The assault phase {phase_id}, while its assault has clears left today: the assault table's phase whose assault_id it is, its battle and the ruins or colony key.</summary>
 		[Rpc("assault.start")]
 		private JsonNode AssaultStart(RpcCall call)
 		{
 			JsonObject phase = AssaultPhase(call.Str("phase_id"));
+			JsonNode assault = AssaultOfPhase(call.Player, call.Str("phase_id"));
+			if (assault != null && Number(assault, "clear_count", 0) >= Number(assault, "max_clear_count", 3))
+				throw new RpcError(ErrorInvalidParams, "no clears left on the assault today");
 			return StartBattle(call, phase == null ? null : BattleEntry((string)phase["battle_id"]), "assault_id");
 		}
 
@@ -366,6 +372,23 @@ namespace ProjectD.GameServer
 				};
 			}
 			return assaults;
+		}
+
+		/// <summary>The player's assault (of ruins_assaults or colony_assaults) that holds the phase of that id, or null.</summary>
+		private static JsonNode AssaultOfPhase(JsonObject player, string phaseId)
+		{
+			foreach (string key in new[] { "ruins_assaults", "colony_assaults" })
+			{
+				foreach (var assault in (player[key] as JsonObject) ?? new JsonObject())
+				{
+					foreach (JsonNode phase in (JsonArray)assault.Value["assaults"])
+					{
+						if ((string)phase["id"] == phaseId)
+							return assault.Value;
+					}
+				}
+			}
+			return null;
 		}
 
 		/// <summary>The phase of the assault table (ruins_assault and colony_assault lists) whose assault_id is id, or null.</summary>

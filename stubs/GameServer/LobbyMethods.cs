@@ -284,8 +284,12 @@ namespace ProjectD.GameServer
 			JsonNode require = ListEntry("memory_require_table.json", "starup_requires", star - 1);
 			if (require == null || MaxMemory(star) == -1)
 				throw new RpcError(ErrorInvalidParams, "the star can't rise");
-			AddItem(call.Player, (string)CharacterProto(call.Str("character_id"))["memory_id"], -(long)Number(require, "memory", 0));
+			string memoryId = (string)CharacterProto(call.Str("character_id"))["memory_id"];
+			long memory = (long)Number(require, "memory", 0);
+			if (Number(call.Player["inventory"][memoryId], "count", 0) < memory)
+				throw new RpcError(ErrorInvalidParams, "not enough " + memoryId);
 			Pay(call.Player, "money", (long)Number(require, "price", 0));
+			AddItem(call.Player, memoryId, -memory);
 			character["star"] = star + 1;
 			character["max_memory"] = MaxMemory(star + 1);
 			RaiseStats(character, 1.2);
@@ -336,7 +340,7 @@ namespace ProjectD.GameServer
 
 		#region Search
 		/// <summary>
-		/// Draws the search's count of rewards (free while a free search is left, else for its price):
+		/// Draws the search's count of rewards (free when its free search has come back, else for its price):
 		/// memories, ingredients and guidebooks of item_table, and for the premium searches also the
 		/// characters of character_table not yet owned. A drawn character joins; one owned already
 		/// gives its memories instead. The draws follow the player's search count, so they repeat.
@@ -346,10 +350,11 @@ namespace ProjectD.GameServer
 		{
 			string searchId = call.Str("search_id") ?? "";
 			JsonObject search = call.Player["search"]?[searchId] as JsonObject ?? throw new RpcError(ErrorInvalidParams, "no search " + searchId);
+			RefreshSearch(call.Player);
 			if (search["free_cool_time"] != null && Number(search, "free_cool_time", 0) <= 0 && Number(search, "free_count", 0) > 0)
 			{
-				search["free_count"] = (long)Number(search, "free_count", 0) - 1;
-				search["free_cool_time"] = null;
+				search["_free_at"] = Clock() + FreeSearchCoolTime;
+				search["free_cool_time"] = FreeSearchCoolTime;
 			}
 			else
 			{
@@ -386,9 +391,23 @@ namespace ProjectD.GameServer
 					AddItem(call.Player, (string)reward["item_id"], (long)Number(reward, "amount", 1));
 				rewards.Add(reward);
 			}
-			JsonObject data = call.Session("search", "characters", "inventory", "possession");
+			Progress(call.Player, "daily_search", progress => progress + 1);
+			JsonObject data = call.Session("search", "characters", "inventory", "possession", "quests");
 			data["search_rewards"] = new JsonObject { ["rewards"] = rewards };
 			return data;
+		}
+
+		/// <summary>Seconds until a used free search comes back.</summary>
+		public const int FreeSearchCoolTime = 600;
+
+		/// <summary>Sets each used free search's free_cool_time to the seconds left until it comes back (0 once it has).</summary>
+		private static void RefreshSearch(JsonObject player)
+		{
+			foreach (var pair in (JsonObject)player["search"])
+			{
+				if (pair.Value["_free_at"] != null)
+					pair.Value["free_cool_time"] = Math.Max(0, (long)Number(pair.Value, "_free_at", 0) - Clock());
+			}
 		}
 		#endregion
 

@@ -60,6 +60,7 @@ namespace ProjectD.GameServer
 		private JsonNode UserLoad(RpcCall call)
 		{
 			RefreshPossession(call.Player);
+			RefreshSearch(call.Player);
 			var data = new JsonObject();
 			foreach (var pair in call.Player)
 			{
@@ -260,6 +261,13 @@ namespace ProjectD.GameServer
 				};
 			}
 			return quests;
+		}
+
+		/// <summary>Moves a quest's progress to what progress makes of it, up to its max_progress (the actions count in the methods that do them).</summary>
+		private static void Progress(JsonObject player, string questId, Func<long, long> progress)
+		{
+			if (player["quests"]?[questId] is JsonObject quest)
+				quest["progress"] = Math.Min(progress((long)Number(quest, "progress", 0)), (long)Number(quest, "max_progress", 0));
 		}
 
 		/// <summary>The archive the client downloads: the tables and version.json, zipped with fixed times.</summary>

@@ -102,6 +102,12 @@ namespace ProjectD.Tests
 			Assert.Equal("1100", Label<OutGameHUDController>("LABEL:_Possesion.Money"));
 			Assert.Equal("25/30", Label<OutGameHUDController>("LABEL:_Possesion.ActivePoint"));
 			Assert.Empty(UnityEngine.Object.FindObjectsOfType<WorldStageController>());
+
+			_engine.Click("BUTTON:_CloseButton");
+			_engine.Click("BUTTON:_Quest");
+			Assert.Equal("1 / 3", Label<OutGameQuestPopupController>("LABEL:_QuestModel.ProgressText"));
+			_engine.Click("BUTTON:_ContinueQuestTab");
+			Assert.Equal("3 / 5", Label<OutGameQuestPopupController>("LABEL:_QuestModel.ProgressText"));
 		}
 
 		/// <summary>A lobby tile tapped, then frames for its popup and its call.</summary>
@@ -173,6 +179,19 @@ namespace ProjectD.Tests
 			_engine.Click("BUTTON:_ComeBackLobby");
 			Assert.True(RunWithCallsUntil(() => UnityEngine.Object.FindObjectsOfType<OutGameHUDController>().Length == 1));
 			Assert.Equal("4/30", Label<OutGameHUDController>("LABEL:_Possesion.ActivePoint"));
+
+			// The assault's clears of the day used up elsewhere: the client still counts some left, the server refuses.
+			SignInTokenHelper.TryGetToken(out string token);
+			System.Text.Json.Nodes.JsonNode player = _lobby._server.PlayerBySigninToken(token);
+			player["possession"]["ap"] = 30;
+			player["ruins_assaults"]["GUIDE"]["clear_count"] = 3;
+			BehaviourSingleton<Telreto.ProjectD.Framework.Api.ApiManager>.Instance.CallApi("possession.load", null, null, null);
+			TapTile("RuinsAssault");
+			Tap(ProjectD.Host.Program.NthActive("BUTTON:_SelectButton", 1));
+			_engine.Click("BUTTON:_Play");
+			_engine.Click("BUTTON:_BattleStart");
+			Assert.Contains("server: assault.start error -32602 no clears left on the assault today", _lobby._Calls());
+			Assert.Equal(30, ProjectD.GameServer.GameServer.Number(player["possession"], "ap", 0));
 		}
 
 		/// <summary>B13 map paging: the first map's three spots cleared open the second, where the world map opens; Prev pages back.</summary>

@@ -215,6 +215,12 @@ namespace ProjectD.Tests
 			Assert.StartsWith("Found ", OutGameTests._Label(single, "LABEL:_SearchResultLabel").text);
 			Assert.Equal("1000", _Money);
 			_Click("BUTTON:_CloseButton");
+			Assert.Equal("00:09:59", OutGameTests._Label(OutGameTests._Open<SearchPopupController>(), "LABEL:_Search.FreeTimer").text);
+			_Player["search"]["search_normal_single"]["_free_at"] = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+			_Click("BUTTON:_SearchBuyButton", 1);
+			Engine.Run(6f);
+			Assert.Equal("1000", _Money);
+			_Click("BUTTON:_CloseButton");
 
 			_SetPossession("money", 5000);
 			_Click("BUTTON:_SearchBuyButton", 2);
@@ -257,6 +263,9 @@ namespace ProjectD.Tests
 			_Click("BUTTON:_DailyQuestTab");
 			_Click("BUTTON:QuestMoveButton", 2);
 			Assert.True(OutGameTests._Open<SearchPopupController>().gameObject.activeInHierarchy);
+			_Click("BUTTON:_SearchBuyButton", 1);
+			Engine.Run(6f);
+			Assert.Equal(new[] { "0 / 3", "1 / 3" }, _Texts(quests, "LABEL:_QuestModel.ProgressText"));
 		}
 
 		[Fact]
@@ -302,6 +311,10 @@ namespace ProjectD.Tests
 
 			_Player["inventory"]["memory_hero_001_kael"] = new JsonObject { ["count"] = 10, ["type"] = "MEMORY" };
 			BehaviourSingleton<ApiManager>.Instance.CallApi("user.load", null, null, null);
+			_SetPossession("money", 900);
+			_Click("BUTTON:_StarUpButton");
+			Assert.Contains("server: character.starup error " + ApiErrorType.STATUS_NOT_ENOUGH_MONEY + " not enough money", _lobby._Calls());
+			Assert.Equal(10, ProjectD.GameServer.GameServer.Number(_Player["inventory"]["memory_hero_001_kael"], "count", 0));
 			_SetPossession("money", 1000);
 			_Click("BUTTON:_StarUpButton");
 			var star = OutGameTests._Open<CharStarUpResultPopupController>();
