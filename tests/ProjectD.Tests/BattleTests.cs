@@ -47,8 +47,9 @@ namespace ProjectD.Tests
 			Assert.Single(UnityEngine.Object.FindObjectsOfType<WorldMapPopupController>());
 			Tap(ProjectD.Host.Program.NthActive("BUTTON:_SpotButton", 1));
 			Assert.Equal("Meadow", Label<BattleInfoPopupController>("LABEL:_Title"));
+			Assert.Equal("Needs 5 AP", Label<BattleInfoPopupController>("LABEL:_EntranceAP"));
 			_engine.Click("BUTTON:_Play");
-			Assert.Single(UnityEngine.Object.FindObjectsOfType<TeamSelectPopupController>());
+			Assert.Equal("No level required", Label<TeamSelectPopupController>("LABEL:_BattleRequireLevel"));
 		}
 
 		/// <summary>Game time in half seconds, each let finish its server calls, until the condition holds (a minute at most).</summary>
@@ -95,6 +96,7 @@ namespace ProjectD.Tests
 			Assert.True(RunWithCallsUntil(() => UnityEngine.Object.FindObjectsOfType<InGameClearPopupController>().Length == 1));
 			Engine.Run(10f);
 			Assert.Equal("+100", Label<InGameClearPopupController>("LABEL:_RewardMoney"));
+			Assert.Equal("+300 EXP", Label<InGameClearPopupController>("LABEL:_HeroRewardExp"));
 			_engine.Click("BUTTON:_ComeBackLobby");
 			Assert.True(RunWithCallsUntil(() => UnityEngine.Object.FindObjectsOfType<InGameAppController>().Length == 0));
 			Engine.Run(1f);
@@ -138,6 +140,7 @@ namespace ProjectD.Tests
 			WinCampaignSpot(true);
 
 			TapTile("ParallelExpedition");
+			Assert.Equal("Orc Camp", Label<ParallelExpeditionPopupController>("LABEL:_BattleName"));
 			Tap(ProjectD.Host.Program.NthActive("BUTTON:_PursuitButton", 1));
 			_engine.Click("BUTTON:_Play");
 			Tap(ProjectD.Host.Program.NthActive("BUTTON:_Select", 1));
@@ -162,8 +165,9 @@ namespace ProjectD.Tests
 			Assert.Equal("Lv.5", Label<OutGameHUDController>("LABEL:_AdventurerModel.AdvntLevel"));
 
 			TapTile("RuinsAssault");
+			Assert.Equal("Phase 1", Label<AssaultPopupController>("LABEL:_PhaseText"));
 			Tap(ProjectD.Host.Program.NthActive("BUTTON:_SelectButton", 1));
-			Assert.Single(UnityEngine.Object.FindObjectsOfType<AssaultInfoPopupController>());
+			Assert.Equal("3/3 plays left", Label<AssaultInfoPopupController>("LABEL:_RemainBattleCount"));
 			_engine.Click("BUTTON:_Play");
 			Tap(ProjectD.Host.Program.NthActive("BUTTON:_Select", 1));
 			_engine.Click("BUTTON:_BattleStart");
@@ -326,6 +330,7 @@ namespace ProjectD.Tests
 
 			_engine.Click("BUTTON:_PauseInGame");
 			_engine.Click("BUTTON:_ToLobby");
+			Assert.Equal("Yes", Label<AlertPopupController>("LABEL:_YesButtonLabel"));
 			_engine.Click("BUTTON:_YesButton");
 			Assert.True(Engine.RunUntil(() => UnityEngine.Object.FindObjectsOfType<InGameAppController>().Length == 0, 30 * 10));
 		}

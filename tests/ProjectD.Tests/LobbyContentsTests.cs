@@ -127,6 +127,7 @@ namespace ProjectD.Tests
 			_Click("BUTTON:_GearUpgradePopup");
 			var gear = OutGameTests._Open<GearUpgradePopupConrtroller>();
 			Assert.Equal(new[] { "Bronze Sword", "Iron Sword" }, _Texts(gear, "LABEL:_GearModel.Name"));
+			Assert.Equal(new[] { "Attack", "HP" }, _Texts(gear, "LABEL:_StatName"));
 
 			_Click("BUTTON:_UpgradeButton");
 			var result = OutGameTests._Open<GearUpgradeResultPopupController>();
@@ -158,9 +159,13 @@ namespace ProjectD.Tests
 		}
 
 		[Fact]
-		public void B7_SellsSeveralThenOne_TheCountStaysWithinOneAndTheCountHeld()
+		public void B7_IronsDetailListsItsGears_SellsSeveralThenOne_TheCountStaysWithinOneAndTheCountHeld()
 		{
 			_Click("BUTTON:_Inventory");
+			_Click("BUTTON:_ItemCellButton", 2);
+			_Click("BUTTON:_DetailView");
+			Assert.Equal(new[] { "Iron Sword", "Steel Sword" }, _Texts(OutGameTests._Open<ItemDetailViewPopupController>(), "LABEL:_GearName"));
+			_Click("BUTTON:_Close");
 			_Click("BUTTON:_ItemCellButton", 3);
 			_Click("BUTTON:_ItemSell");
 			var multi = OutGameTests._Open<ItemMultiSellPopupController>();

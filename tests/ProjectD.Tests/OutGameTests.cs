@@ -270,6 +270,8 @@ namespace ProjectD.Tests
 			Assert.Equal("Mira", _Label(_Open<OutGameHUDController>(), "LABEL:_AdventurerModel.Nickname").text);
 
 			engine.Click("BUTTON:_UseCoupon");
+			engine.Click("BUTTON:_UseCoupon");
+			Assert.True(Engine.FindActiveForInput("LABEL:_InvalidCodeNotice") != null);
 			NGUIHostInput.Type(Engine.FindActiveForInput("INPUT:_Input"), "AB12-CD34");
 			engine.Click("BUTTON:_UseCoupon");
 			Assert.True(Engine.FindActiveForInput("LABEL:_InvalidCodeNotice") != null);
