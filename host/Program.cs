@@ -2,7 +2,7 @@
 //   dotnet run --project host -- SCENE [--data DIR]
 // It builds the named scene's objects in code (the scene builders below), runs frames until the game
 // is idle, then reads commands from standard input, one a line, each followed by frames until idle:
-//   click NAME       taps the active object of that name (the one opened last if several), as NGUI's
+//   click NAME       taps the active object of that name (the one in the topmost window if several), as NGUI's
 //                    UICamera does: OnPress(true), OnPress(false), OnClick(); a uGUI Button runs its onClick
 //   click NAME N     taps the Nth active object of that name, in the order they were made (a list's Nth cell)
 //   click NAME X Y Z taps it where the tap meets it: X Y Z is that world point (on the battle ground)
@@ -278,7 +278,7 @@ namespace ProjectD.Host
 			{
 				int space = name.LastIndexOf(' ');
 				target = space > 0 && int.TryParse(name.Substring(space + 1), out nth)
-					? NthActive(name = name.Substring(0, space), nth) : Engine.FindActiveForInput(name);
+					? NthActive(name = name.Substring(0, space), nth) : TopActive(name);
 			}
 			UnityEngine.UI.Button uguiButton = target == null ? null : target.GetComponent<UnityEngine.UI.Button>();
 			if (uguiButton != null && uguiButton.isActiveAndEnabled)
@@ -372,6 +372,27 @@ namespace ProjectD.Host
 		{
 			List<GameObject> found = ActiveNamed(name);
 			return nth >= 1 && nth <= found.Count ? found[nth - 1] : null;
+		}
+
+		/// <summary>
+		/// `click NAME`: the active object of that name that a tap meets first, the one in the topmost window
+		/// (the highest depth of the panel it is in); of those, the one opened last.
+		/// </summary>
+		public static GameObject TopActive(string name)
+		{
+			GameObject top = Engine.FindActiveForInput(name);
+			foreach (GameObject each in ActiveNamed(name))
+			{
+				if (PanelDepth(each) > PanelDepth(top))
+					top = each;
+			}
+			return top;
+		}
+
+		private static int PanelDepth(GameObject go)
+		{
+			UIPanel panel = go.GetComponentInParent<UIPanel>();
+			return panel == null ? int.MinValue : panel.depth;
 		}
 
 		/// <summary>The active objects of that name, in the order they were made.</summary>

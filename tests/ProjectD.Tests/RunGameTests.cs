@@ -147,6 +147,16 @@ namespace ProjectD.Tests
 			Assert.Equal(money + statistics.Money + reward, RunnerOutGameInfo.Instance.GameMoney);
 			Assert.True(_Exists<SpecificResultPopupController>());
 
+			// The tap meets the mission popup over the result first; the retry runs against the
+			// board's best, as the team view's start does.
+			_engine.Click("BUTTON:_CloseButton");
+			int best = statistics.CalculateFinalScore();
+			_engine.Click("BUTTON:_RetryButton");
+			Assert.Equal(best, statistics.BestScore);
+			_RunUntil(() => _Exists<SpecificResultPopupController>(), 180f);
+			result = UnityEngine.Object.FindObjectsOfType<RunGameResultPopupController>().First();
+			_RunUntil(() => result.IsWidgetActive("_CloseButton"), 10f);
+			_engine.Click("BUTTON:_CloseButton");
 			_engine.Click("BUTTON:_CloseButton");
 			_RunUntil(() => _Exists<RunOutGameController>(), 10f);
 		}

@@ -63,10 +63,10 @@ namespace ProjectD.Tests
 			Engine.RunUntilIdle();
 		}
 
-		/// <summary>The host's `click NAME`: taps the active object of that name, then runs frames until idle.</summary>
+		/// <summary>The host's `click NAME`: taps the active object of that name (the one in the topmost window), then runs frames until idle.</summary>
 		public void Click(string name)
 		{
-			GameObject target = Engine.FindActiveForInput(name);
+			GameObject target = ProjectD.Host.Program.TopActive(name);
 			Assert.True(target != null && NGUIHostInput.Tap(target), "no active object named '" + name + "' takes a tap");
 			Engine.RunUntilIdle();
 		}

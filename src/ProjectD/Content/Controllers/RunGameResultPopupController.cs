@@ -360,6 +360,9 @@ namespace Telreto.ProjectD.Content.Controllers
 					return;
 				}
 			}
+			StaticSingleton<GameServiceSupervisor>.Instance.LoadUserScore(RunConfig.GetLeaderboardID(_curGameMode), (loaded) => {
+				StaticSingleton<InGameStatistics>.Instance.SetLeaderboardScore((int)loaded);
+			});
 			AsyncSceneLoader.LoadLevel(RunConfig.GetSceneName(_curGameMode));
 		}
 
