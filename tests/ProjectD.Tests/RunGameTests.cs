@@ -231,7 +231,7 @@ namespace ProjectD.Tests
 		}
 
 		[Fact]
-		public void SkillTestRunsOneInvincibleRunnerAndItsKeysAddOrcs()
+		public void SkillTestRunsOneInvincibleRunnerItsKeysAddOrcsAndItsButtonsSwitchTheRunner()
 		{
 			_StartSkillTest(_engine);
 			var runner = UnityEngine.Object.FindObjectsOfType<RunnerController>().Single();
@@ -239,6 +239,12 @@ namespace ProjectD.Tests
 			var orc = _AddOrc(KeyCode.Alpha3);
 			Assert.Equal("orc", orc.EnemyCategory);
 			Assert.Equal(12.1f, orc.transform.localPosition.y, 3);
+
+			// Kael swings on the weapon-effect pools that Piona's projectiles filled first.
+			_engine.Press("runner_001_kael");
+			_Attack();
+			Engine.Run(1f);
+			Assert.Empty(Engine.Exceptions);
 		}
 
 		[Fact]
