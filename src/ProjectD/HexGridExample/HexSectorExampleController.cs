@@ -93,7 +93,7 @@ namespace Telreto.ProjectD.HexGridExample
             // 90.
             _sectorAngle = (int)GUILayout.HorizontalSlider(_sectorAngle, 0.0f, 90.0f);
 
-            GUILayout.Box(string.Format("Minimum Grid Range : {0}", _sectorAngle));
+            GUILayout.Box(string.Format("Sector Angle : {0}", _sectorAngle));
             GUILayout.BeginHorizontal();
             GUILayout.Box(string.Format("Minimum Grid Range : {0}", _minGridRange));
             if (GUILayout.Button("-"))
