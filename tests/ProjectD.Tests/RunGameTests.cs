@@ -147,6 +147,16 @@ namespace ProjectD.Tests
 			Assert.Equal(money + statistics.Money + reward, RunnerOutGameInfo.Instance.GameMoney);
 			Assert.True(_Exists<SpecificResultPopupController>());
 
+			// The tap meets the mission popup over the result first; the retry runs against the
+			// board's best, as the team view's start does.
+			_engine.Click("BUTTON:_CloseButton");
+			int best = statistics.CalculateFinalScore();
+			_engine.Click("BUTTON:_RetryButton");
+			Assert.Equal(best, statistics.BestScore);
+			_RunUntil(() => _Exists<SpecificResultPopupController>(), 180f);
+			result = UnityEngine.Object.FindObjectsOfType<RunGameResultPopupController>().First();
+			_RunUntil(() => result.IsWidgetActive("_CloseButton"), 10f);
+			_engine.Click("BUTTON:_CloseButton");
 			_engine.Click("BUTTON:_CloseButton");
 			_RunUntil(() => _Exists<RunOutGameController>(), 10f);
 		}
@@ -221,7 +231,7 @@ namespace ProjectD.Tests
 		}
 
 		[Fact]
-		public void SkillTestRunsOneInvincibleRunnerAndItsKeysAddOrcs()
+		public void SkillTestRunsOneInvincibleRunnerItsKeysAddOrcsAndItsButtonsSwitchTheRunner()
 		{
 			_StartSkillTest(_engine);
 			var runner = UnityEngine.Object.FindObjectsOfType<RunnerController>().Single();
@@ -229,6 +239,12 @@ namespace ProjectD.Tests
 			var orc = _AddOrc(KeyCode.Alpha3);
 			Assert.Equal("orc", orc.EnemyCategory);
 			Assert.Equal(12.1f, orc.transform.localPosition.y, 3);
+
+			// Kael swings on the weapon-effect pools that Piona's projectiles filled first.
+			_engine.Press("runner_001_kael");
+			_Attack();
+			Engine.Run(1f);
+			Assert.Empty(Engine.Exceptions);
 		}
 
 		[Fact]
