@@ -323,7 +323,7 @@ namespace ProjectD.GameServer
 		private JsonNode AssaultStart(RpcCall call)
 		{
 			JsonObject phase = AssaultPhase(call.Str("phase_id"));
-			JsonNode assault = AssaultOfPhase(call.Player, call.Str("phase_id"));
+			JsonNode assault = PlayerAssaultPhase(call.Player, call.Str("phase_id"))?.Parent?.Parent;
 			if (assault != null && Number(assault, "clear_count", 0) >= Number(assault, "max_clear_count", 3))
 				throw new RpcError(ErrorInvalidParams, "no clears left on the assault today");
 			return StartBattle(call, phase == null ? null : BattleEntry((string)phase["battle_id"]), "assault_id");
@@ -337,20 +337,15 @@ namespace ProjectD.GameServer
 			JsonObject data = EndBattle(call, started, BattleEntry((string)started["battle_id"]), false, "ruins_assaults", "colony_assaults");
 			if (data["clear_rank"] == null)
 				return data;
-			foreach (string key in new[] { "ruins_assaults", "colony_assaults" })
+			JsonNode phase = PlayerAssaultPhase(call.Player, call.Str("phase_id"));
+			if (phase != null)
 			{
-				foreach (var assault in (call.Player[key] as JsonObject) ?? new JsonObject())
-				{
-					foreach (JsonNode phase in (JsonArray)assault.Value["assaults"])
-					{
-						if ((string)phase["id"] != call.Str("phase_id"))
-							continue;
-						phase["rank"] = Math.Max(Number(phase, "rank", 0), (long)data["clear_rank"]);
-						assault.Value["clear_count"] = (long)Number(assault.Value, "clear_count", 0) + 1;
-					}
-				}
-				data[key] = call.Player[key]?.DeepClone();
+				JsonNode assault = phase.Parent.Parent;
+				phase["rank"] = Math.Max(Number(phase, "rank", 0), (long)data["clear_rank"]);
+				assault["clear_count"] = (long)Number(assault, "clear_count", 0) + 1;
 			}
+			foreach (string key in new[] { "ruins_assaults", "colony_assaults" })
+				data[key] = call.Player[key]?.DeepClone();
 			return data;
 		}
 
@@ -374,8 +369,8 @@ namespace ProjectD.GameServer
 			return assaults;
 		}
 
-		/// <summary>The player's assault (of ruins_assaults or colony_assaults) that holds the phase of that id, or null.</summary>
-		private static JsonNode AssaultOfPhase(JsonObject player, string phaseId)
+		/// <summary>The player's phase of that id in ruins_assaults or colony_assaults (its assault is the parent of its list), or null.</summary>
+		private static JsonNode PlayerAssaultPhase(JsonObject player, string phaseId)
 		{
 			foreach (string key in new[] { "ruins_assaults", "colony_assaults" })
 			{
@@ -384,7 +379,7 @@ namespace ProjectD.GameServer
 					foreach (JsonNode phase in (JsonArray)assault.Value["assaults"])
 					{
 						if ((string)phase["id"] == phaseId)
-							return assault.Value;
+							return phase;
 					}
 				}
 			}

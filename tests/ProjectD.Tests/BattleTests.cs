@@ -185,17 +185,14 @@ namespace ProjectD.Tests
 			Assert.Equal("4/30", Label<OutGameHUDController>("LABEL:_Possesion.ActivePoint"));
 
 			// The assault's clears of the day used up elsewhere: the client still counts some left, the server refuses.
-			SignInTokenHelper.TryGetToken(out string token);
-			System.Text.Json.Nodes.JsonNode player = _lobby._server.PlayerBySigninToken(token);
-			player["possession"]["ap"] = 30;
-			player["ruins_assaults"]["GUIDE"]["clear_count"] = 3;
-			BehaviourSingleton<Telreto.ProjectD.Framework.Api.ApiManager>.Instance.CallApi("possession.load", null, null, null);
+			_lobby._Player["ruins_assaults"]["GUIDE"]["clear_count"] = 3;
+			_lobby._SetPossession("ap", 30);
 			TapTile("RuinsAssault");
 			Tap(ProjectD.Host.Program.NthActive("BUTTON:_SelectButton", 1));
 			_engine.Click("BUTTON:_Play");
 			_engine.Click("BUTTON:_BattleStart");
 			Assert.Contains("server: assault.start error -32602 no clears left on the assault today", _lobby._Calls());
-			Assert.Equal(30, ProjectD.GameServer.GameServer.Number(player["possession"], "ap", 0));
+			Assert.Equal(30, ProjectD.GameServer.GameServer.Number(_lobby._Player["possession"], "ap", 0));
 		}
 
 		/// <summary>B13 map paging: the first map's three spots cleared open the second, where the world map opens; Prev pages back.</summary>

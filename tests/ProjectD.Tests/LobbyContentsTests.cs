@@ -40,19 +40,12 @@ namespace ProjectD.Tests
 		/// <summary>The player's state on the server.</summary>
 		private JsonObject _Player
 		{
-			get
-			{
-				SignInTokenHelper.TryGetToken(out string token);
-				return _lobby._server.PlayerBySigninToken(token);
-			}
+			get { return _lobby._Player; }
 		}
 
-		/// <summary>Sets a possession of the player on the server and loads it into the client.</summary>
 		private void _SetPossession(string key, long value)
 		{
-			_Player["possession"][key] = value;
-			BehaviourSingleton<ApiManager>.Instance.CallApi("possession.load", null, null, null);
-			Engine.RunUntilIdle();
+			_lobby._SetPossession(key, value);
 		}
 
 		/// <summary>The host's `click NAME N`, then the frames a popup opened by an answer needs to start.</summary>

@@ -127,6 +127,24 @@ namespace ProjectD.Tests
 			Engine.RunUntilIdle();
 		}
 
+		/// <summary>The signed-in player's state on the server.</summary>
+		internal System.Text.Json.Nodes.JsonObject _Player
+		{
+			get
+			{
+				SignInTokenHelper.TryGetToken(out string token);
+				return _server.PlayerBySigninToken(token);
+			}
+		}
+
+		/// <summary>Sets a possession of the player on the server and loads it into the client.</summary>
+		internal void _SetPossession(string key, long value)
+		{
+			_Player["possession"][key] = value;
+			BehaviourSingleton<ApiManager>.Instance.CallApi("possession.load", null, null, null);
+			Engine.RunUntilIdle();
+		}
+
 		internal List<string> _Calls()
 		{
 			lock (_calls)
@@ -226,8 +244,7 @@ namespace ProjectD.Tests
 		{
 			_StartServer();
 			TestEngine engine = _Start();
-			SignInTokenHelper.TryGetToken(out string token);
-			_server.SpendAp(_server.PlayerBySigninToken(token), 2);
+			_server.SpendAp(_Player, 2);
 
 			engine.Click("BUTTON:_Cash");
 			engine.Click("BUTTON:_BuyButton2");
