@@ -133,11 +133,11 @@ namespace Telreto
             }
             else
             {
-                // Negative indexes count back from the tail, -1 being the last item; they are not
+                // Negative indexes count back from the tail, -1 being the last item; they are
                 // checked against Count.
                 var sum = _capacity + _tail + index;
 
-                if (sum < 0)
+                if (sum < 0 || -index > Count)
                 {
                     outItem = default(T);
                     return false;
