@@ -72,7 +72,7 @@ namespace Telreto
                 // Negative indexes count back from the tail, -1 being the last enqueued item.
                 var sum = _capacity + _tail + index;
 
-                if (sum < 0)
+                if (index < -Count)
                 {
                     outItem = default(T);
                     return false;
