@@ -140,6 +140,12 @@ namespace Telreto
             var copiedData = new Dictionary<string, object>(_currentData);
             _ApplyData(ref copiedData, data);
 
+            foreach (var key in _currentData.Keys.Where(k => !copiedData.ContainsKey(k)).ToList())
+            {
+                _previousData[key] = _currentData[key];
+                _currentData.Remove(key);
+            }
+
             // cache에 적용
             foreach (var key in copiedData.Keys)
             {
