@@ -119,7 +119,8 @@ namespace Telreto.ParallaxLayerSlider
 
         private void Update()
         {
-            _UpdateAutoMovement();
+            if (Application.isPlaying)
+                _UpdateAutoMovement();
         }
 
         // 자동으로 움직이는 레이아웃 업데이트.
