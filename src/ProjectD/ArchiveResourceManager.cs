@@ -114,7 +114,8 @@ namespace Telreto.ProjectD
             foreach( object obj in archive )
             {
                 ZipEntry entry = obj as ZipEntry;
-                if (entry.IsFile)
+                Pair<ZipFile, ZipEntry> owner;
+                if (entry.IsFile && _resTable.TryGetValue(entry.Name, out owner) && owner.First == archive)
                 {
                     _resTable.Remove(entry.Name);
                 }
@@ -160,9 +161,8 @@ namespace Telreto.ProjectD
                 return false;
             }
             long rowProtoVer;
-            // If version.json is not in any open archive, TryLoadText falls back to the built-in
-            // copy.
-            if (!TryGetRowProtoVersion(out rowProtoVer))  // 아카이브 리소스의 버전
+            // version.json is read from this archive only.
+            if (!_TryGetRowProtoVersion(_archiveTable[resType], out rowProtoVer))  // 아카이브 리소스의 버전
             {
                 return false;
             }
@@ -172,6 +172,31 @@ namespace Telreto.ProjectD
             verCode = (crc << 8) + (rowProtoVer & 0x00FF);
 
             return true;
+        }
+
+        private bool _TryGetRowProtoVersion(ZipFile archive, out long protoVer)
+        {
+            protoVer = -1;
+            ZipEntry entry = archive.GetEntry("version.json");
+            if (entry == null)
+            {
+                return false;
+            }
+
+            try
+            {
+                using (Stream stream = archive.GetInputStream(entry))
+                {
+                    string jsonText = new StreamReader(stream).ReadToEnd();
+                    Dictionary<string, object> verDic = fastJSON.JSON.Parse(jsonText) as Dictionary<string, object>;
+                    protoVer = (long)verDic["version"];
+                    return true;
+                }
+            }
+            catch (System.Exception)
+            {
+                return false;
+            }
         }
 
         // 아카이브의 Json 버전 가져오기
