@@ -187,6 +187,7 @@ namespace Telreto.ProjectD
 			lock (_lock)
 			{
 				_prerequisiteBehaviours.Add(this);
+				_startedPrerequisiteCount = -1;
 	
 				_isPrerequisiteBehaviour = true;
 			}
