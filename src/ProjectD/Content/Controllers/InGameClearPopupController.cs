@@ -536,10 +536,9 @@ namespace Telreto.ProjectD.Content.Controllers
 
             if (levelUpCount > 0)
             {
-                // Bounces the label once per level from +1 up to levelUpCount - 1. For example,
-                // going from level 3 to 6 shows 4 and then 5. The final level is written only on
-                // skip.
-                while (tweenCount < levelUpCount)
+                // Bounces the label once per level from +1 up to levelUpCount. For example,
+                // going from level 3 to 6 shows 4, 5 and then 6.
+                while (tweenCount <= levelUpCount)
                 {
                     _advntLevel.text = StringHelper.GetText("Format.Level", prevAdvnt.Level + tweenCount);
 
