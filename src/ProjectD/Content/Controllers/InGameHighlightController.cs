@@ -48,6 +48,7 @@ namespace Telreto.ProjectD.Content.Controllers
             var highlightCameraObj = new GameObject("HighlightCamera");
             highlightCameraObj.transform.parent = worldCameraTransform;
             highlightCameraObj.transform.localPosition = Vector3.zero;
+            highlightCameraObj.transform.localRotation = Quaternion.identity;
             highlightCameraObj.transform.localScale = Vector3.one;
 
             var highlightCamera = highlightCameraObj.AddComponent<Camera>();
