@@ -135,6 +135,7 @@ namespace Telreto.ProjectD.Content.Controllers
 		
 		public void SetItemModel(Telreto.ProjectD.Content.Models.StoreItemModel itemModel)
 		{
+			this._storeItemModel = itemModel;
 			this._productID = itemModel.ProductID;
 			this._itemType = itemModel.ItemType;
 			this._itemID = itemModel.ItemID;
