@@ -182,9 +182,9 @@ namespace Telreto.ProjectD.Content.Controllers
                 _posTweener.duration = tweenDuration;
                 _posTweener.PlayForward();
 
-                // Next is locked until the new line's tween finishes; the first line is not
-                // locked, so Next may already be usable.
-                if (i != 0) _canRequestNext = false;
+                // Next is locked until the new line's tween finishes.
+                _canRequestNext = false;
+                _requestNext = false;
 
                 // After the last line only its tween is awaited, then the dialogue ends.
                 if (isLastDialogue)
@@ -249,6 +249,7 @@ namespace Telreto.ProjectD.Content.Controllers
 
         private void _OnClickedSkipButton()
         {
+            _alphaTweener.onFinished.Clear();
             _posTweener.enabled = false;
             // Jumps straight to the end offset: the total height minus how far the table has
             // already scrolled from its start.
