@@ -87,6 +87,11 @@ namespace Telreto.ProjectD.Content.Controllers
 
         void _OnUserDataChanged(Dictionary<string, object> prevData, Dictionary<string, object> changedData)
         {
+            // Before Start binds the indicators there is nothing to update; Start runs the check itself.
+            if (_toggleIndicator == null || _charIndicator == null || _questIndicator == null)
+            {
+                return;
+            }
             _CheckNewWork();
         }
 
