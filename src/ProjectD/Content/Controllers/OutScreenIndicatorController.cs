@@ -92,9 +92,11 @@ namespace Telreto.ProjectD.Content.Controllers {
                     _indicatorGroupTweener = MRTweenerHelper.FindTweener(_indicatorGroup);
                     // This is added only on the first lookup, so the release callback is
                     // registered once for each marker.
-                    EventDelegate.Add(_indicatorGroupTweener.onFinished, delegate () {
-                        this.Release();
-                    });
+                    if (_indicatorGroupTweener != null) {
+                        EventDelegate.Add(_indicatorGroupTweener.onFinished, delegate () {
+                            this.Release();
+                        });
+                    }
                 }
             } else {
                 _indicatorGroup.gameObject.SetActive(show);
