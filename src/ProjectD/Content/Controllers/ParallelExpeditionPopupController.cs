@@ -136,6 +136,7 @@ namespace Telreto.ProjectD.Content.Controllers
                 if (i < _expeditionCellList.Count)
                 {
                     cellController = _expeditionCellList[i];
+                    cellController.gameObject.SetActive(true);
                 }
                 else
                 {
