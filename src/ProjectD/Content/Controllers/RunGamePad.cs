@@ -280,19 +280,20 @@ namespace Telreto.ProjectD.Content.Controllers
                 _curFingerID = -1;
                 return;
             }
-            // If the tracked finger is absent, curTouch stays a default Touch, whose position
-            // feeds the calculations below.
+            // If the tracked finger is absent, it is dropped the same way as a cancelled touch.
+            bool found = false;
             for (int i = 0; i < Input.touches.Length; i++)
             {
                 if (Input.touches[i].fingerId == _curFingerID)
                 {
                     curTouch = Input.touches[i];
+                    found = true;
                     break;
                 }
             }
 
             //캔슬이면 입력 중지
-            if (curTouch.phase == TouchPhase.Canceled)
+            if (!found || curTouch.phase == TouchPhase.Canceled)
             {
                 UIView view;
                 if (TryFindFirstUIView("_StickGroup", out view))
