@@ -266,15 +266,21 @@ namespace Telreto.ProjectD.Content.Controllers
 								_cachedEndModel.SetUserName(gpgs.LocalUser.userName);
 								if (prevScore != null)
 								{
-									// Profile lookup expects every neighbour id among the returned
-									// profiles; a missing one gives null here.
+									// A neighbour id missing from the returned profiles gives null
+									// here and leaves that name unset.
 									var prevUserProfile = profileList.Find(p=>p.id.Equals(prevScore.userID));
-									_cachedEndModel.SetPrevRankerName(prevUserProfile.userName);
+									if (prevUserProfile != null)
+									{
+										_cachedEndModel.SetPrevRankerName(prevUserProfile.userName);
+									}
 								}
 								if (nextScore != null)
 								{
 									var nextUserProfile = profileList.Find(p=>p.id.Equals(nextScore.userID));
-									_cachedEndModel.SetNextRankerName(nextUserProfile.userName);
+									if (nextUserProfile != null)
+									{
+										_cachedEndModel.SetNextRankerName(nextUserProfile.userName);
+									}
 								}
 
 								BindDocument ("_EndModel", _cachedEndModel);
