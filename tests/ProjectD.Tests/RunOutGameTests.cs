@@ -107,6 +107,13 @@ namespace ProjectD.Tests
 				Assert.Equal("hero_025_markers", Info.FrontRunnerID);
 				Assert.Equal("runner_001_kael", Info.TailRunnerID);
 
+				// Dragged far past the last runner and back, the carousel still follows.
+				engine.Drag("SCROLL:_RunnerView", -2500f);
+				Engine.Run(1f);
+				engine.Drag("SCROLL:_RunnerView", 2500f);
+				Engine.Run(1f);
+				Assert.Equal("Kael", SelectedRunner());
+
 				engine.Click("BUTTON:_AddCoinButton");
 				Assert.Equal(1000, Info.GameMoney);
 

@@ -541,9 +541,9 @@ namespace Telreto.ProjectD.Content.Controllers
 
 			if (_selectCellIndex != res)
 			{
-				// This checks the old index, not the new one. A res past the last cell is still
-				// stored, and later index reads guard against it.
-				if (_selectCellIndex >= _runnerCells.Count)
+				// This checks the new index, so a res outside the cells is never stored and the
+				// selection stays on the current cell.
+				if (res < 0 || res >= _runnerCells.Count)
 				{
 					return;
 				}
@@ -563,8 +563,7 @@ namespace Telreto.ProjectD.Content.Controllers
 		{
 			_isDraging = false;
 
-			// A drag can leave the index past the last cell. In that case the view is not snapped
-			// to a cell.
+			// If the index is past the last cell, the view is not snapped to a cell.
 			if (_selectCellIndex >= _runnerCells.Count)
 			{
 				return;
