@@ -81,9 +81,9 @@ namespace Telreto.ProjectD.Content.Controllers
             {
                 var beforeIsGoal = _teamModel.IsGoal;
                 _teamModel.UpdateDistance(amount);
-                // Fires only when the goal was already reached before this frame's update, so it
-                // fires again on every later frame after the first.
-                if (beforeIsGoal && _teamModel.IsGoal && _OnApprochGoal != null)
+                // Fires only on the frame the goal is first reached, so it fires once per
+                // transition.
+                if (!beforeIsGoal && _teamModel.IsGoal && _OnApprochGoal != null)
                 {
                     _OnApprochGoal (true);
                 }
