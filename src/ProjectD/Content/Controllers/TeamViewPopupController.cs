@@ -428,10 +428,14 @@ namespace Telreto.ProjectD.Content.Controllers
 				posBTweener = MRTweenerHelper.FindTweener(tmpWidget);
 			}
 
-			// If either tweener is missing, the coroutine exits without clearing
-			// _runnerSwapPlaying or re-enabling the buttons.
+			// If either tweener is missing, the coroutine skips the animation, refreshes the
+			// runners, clears _runnerSwapPlaying and re-enables the buttons.
 			if (posATweener == null || posBTweener == null)
 			{
+				_RefreshRunner();
+				_runnerSwapPlaying = false;
+				ChangeButtonEnable("_SwapFrontMid", true, false);
+				ChangeButtonEnable("_SwapMidTail", true, false);
 				yield break;
 			}
 
@@ -683,8 +687,8 @@ namespace Telreto.ProjectD.Content.Controllers
 		//---------------
 		void _RefreshStats()
 		{
-			// Only stats present in the last gacha result have their gauges resized. Others keep
-			// their current width.
+			// Stats with MaxStat in the last gacha result get the widened gauge. Others get the
+			// base width.
 			var statItemTypes = Enum.GetValues(typeof(RunnerStatType));
 			foreach( RunnerStatType statItemType in statItemTypes)
 			{
@@ -698,6 +702,10 @@ namespace Telreto.ProjectD.Content.Controllers
 					{
 						_SyncStatGaugeSize(statItemType, false);
 					}
+				}
+				else
+				{
+					_SyncStatGaugeSize(statItemType, false);
 				}
 			}
 
