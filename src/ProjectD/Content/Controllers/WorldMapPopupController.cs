@@ -193,7 +193,8 @@ namespace Telreto.ProjectD.Content.Controllers
         private void _OnChangeCampaigns(Dictionary<string, object> prev, Dictionary<string, object> changed)
         {
             _BindWorldMapModel();
-            _FocusWorldMapByIndex(maxWorldMapProgress, false);
+            _curWorldMapIndex = maxWorldMapProgress;
+            _FocusWorldMapByIndex(_curWorldMapIndex, false);
         }
 
         private void _InitViews()
