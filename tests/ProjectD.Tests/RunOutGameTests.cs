@@ -45,6 +45,25 @@ namespace ProjectD.Tests
 			Engine.Run(2f);
 		}
 
+		/// <summary>Moves the local time zone so that the local hour is the given one, until disposed.</summary>
+		private sealed class LocalHour : IDisposable
+		{
+			private readonly string _zone = Environment.GetEnvironmentVariable("TZ");
+
+			public LocalHour(int hour)
+			{
+				int offset = ((hour - DateTime.UtcNow.Hour) % 24 + 36) % 24 - 12;
+				Environment.SetEnvironmentVariable("TZ", "Etc/GMT" + (offset > 0 ? "-" : "+") + Math.Abs(offset));
+				TimeZoneInfo.ClearCachedData();
+			}
+
+			public void Dispose()
+			{
+				Environment.SetEnvironmentVariable("TZ", _zone);
+				TimeZoneInfo.ClearCachedData();
+			}
+		}
+
 		private static bool IsOpen(string window)
 		{
 			return Engine.FindActiveForInput(window + "(Clone)") != null;
@@ -184,10 +203,17 @@ namespace ProjectD.Tests
 				Engine.Run(20f);
 				Assert.Equal(5, Info.GetGameAP(RunGameMode.NORMAL, false));
 
-				// Last seen before today's 06:00: the infinite mode's AP is full again.
-				CryptoPlayerPrefs.SetLong("latest_access_time", DateTime.Today.AddHours(-1).ToBinary());
-				Engine.SendApplicationPause(false);
-				Assert.Equal(5, Info.GetGameAP(RunGameMode.INFINITE, false));
+				// At 03:00, last seen at 23:00 the day before: the 06:00 reset has not come yet. Last
+				// seen a day earlier still, before the last 06:00: the infinite mode's AP is full again.
+				using (new LocalHour(3))
+				{
+					CryptoPlayerPrefs.SetLong("latest_access_time", DateTime.Now.AddHours(-4).ToBinary());
+					Engine.SendApplicationPause(false);
+					Assert.Equal(4, Info.GetGameAP(RunGameMode.INFINITE, false));
+					CryptoPlayerPrefs.SetLong("latest_access_time", DateTime.Now.AddHours(-28).ToBinary());
+					Engine.SendApplicationPause(false);
+					Assert.Equal(5, Info.GetGameAP(RunGameMode.INFINITE, false));
+				}
 			}
 		}
 

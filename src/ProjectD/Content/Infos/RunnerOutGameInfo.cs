@@ -1043,10 +1043,12 @@ namespace Telreto.ProjectD.Content.Infos
 
             if (currentInfiniteAP < 5)
             {
-                // INFINITE AP refills to 5 when the last save was before 06:00 today. Example:
-                // saved yesterday 22:00, resumed today 08:00 gives a refill; saved today 07:00
-                // gives none.
+                // INFINITE AP refills to 5 when the last save was before the most recent 06:00.
+                // Example: saved yesterday 22:00, resumed today 08:00 gives a refill; saved today
+                // 07:00 gives none.
                 DateTime newDateTime = DateTime.Now.Date.AddHours(6);
+                if (newDateTime > DateTime.Now)
+                    newDateTime = newDateTime.AddDays(-1);
                 if (newDateTime.Subtract(accessTime).TotalMilliseconds > 0)
                 {
                     AddInfiniteAP(5, false);
