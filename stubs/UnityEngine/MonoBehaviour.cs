@@ -82,6 +82,11 @@ namespace UnityEngine
 			Engine.Internal_StopCoroutines(this, c => c.m_Routine == routine);
 		}
 
+		public void StopCoroutine(Coroutine routine)
+		{
+			Engine.Internal_StopCoroutines(this, c => c == routine);
+		}
+
 		/// <summary>Stops the coroutines of this behaviour that StartCoroutine(string) started with that name.</summary>
 		public void StopCoroutine(string methodName)
 		{

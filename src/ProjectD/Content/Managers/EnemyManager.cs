@@ -25,6 +25,7 @@ namespace Telreto.ProjectD.Content.Managers
         private List<EnemyRegenInfo> _enemyInfoList = new List<EnemyRegenInfo>();
         private float _regenPositionX = 30.0f;
         private bool _isRegenStart = false;
+        private Coroutine _regenCoroutine;
 
         // Prefabs
         private GameObject _enemyPrefab;
@@ -406,7 +407,11 @@ namespace Telreto.ProjectD.Content.Managers
             _enemyInfoList.Clear();
             _enemyInfoList.AddRange(regenInfo);
             _isRegenStart = true;
-            StartCoroutine(_StartStage());
+            if (_regenCoroutine != null)
+            {
+                StopCoroutine(_regenCoroutine);
+            }
+            _regenCoroutine = StartCoroutine(_StartStage());
         }
 
         public void StopRegen()
