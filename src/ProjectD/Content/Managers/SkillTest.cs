@@ -144,7 +144,7 @@ namespace Telreto.ProjectD.Content.Managers
             GUILayout.EndVertical();
             GUILayout.EndHorizontal();
 
-            GUI.color = Color.green;
+            GUI.color = defaultColor;
         }
         #endregion
 
