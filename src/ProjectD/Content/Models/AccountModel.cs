@@ -54,8 +54,8 @@ namespace Telreto.ProjectD.Content.Models
 
             _prevLevel = level;
 
-            // At max level _maxExp is 0, so this ratio divides by zero.
-            _prevRatio = _currentExp / _maxExp;
+            // At max level _maxExp is 0, so the ratio is taken as full.
+            _prevRatio = IsMaxLevel ? 1f : _currentExp / _maxExp;
 
             // Reads the user image at construction; the local is not used afterwards.
             Texture2D image = _localUser.image;
@@ -135,7 +135,7 @@ namespace Telreto.ProjectD.Content.Models
             // The previous values are saved before any change so GetLevelInfo can report the
             // starting point, even at max level.
             _prevLevel = _currentLevel;
-            _prevRatio = _currentExp / _maxExp;
+            _prevRatio = IsMaxLevel ? 1f : _currentExp / _maxExp;
 
             // 맥스레벨은 경험치 증가 영향 없음.
             if (IsMaxLevel)
@@ -170,7 +170,7 @@ namespace Telreto.ProjectD.Content.Models
             curLevel = _currentLevel;
             prevExp = _prevRatio;
             // Returns a ratio, not raw exp, to match prevExp.
-            curExp = _currentExp / _maxExp;
+            curExp = IsMaxLevel ? 1f : _currentExp / _maxExp;
         }
 
         #region UIView
