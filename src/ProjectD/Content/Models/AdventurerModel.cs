@@ -166,7 +166,7 @@ namespace Telreto.ProjectD.Content.Models
         public int ExpPercent
         {
             // Rounds the rate to the nearest integer percent; e.g. a rate of 0.256 gives 26.
-            get { return Convert.ToInt32(this.ExpRate * 100f); }
+            get { return _maxExp == 0 ? 0 : Convert.ToInt32(this.ExpRate * 100f); }
         }
 
         private bool _TryGetLeaderIconPath(out string outIconPath)

@@ -541,9 +541,9 @@ namespace Telreto.ProjectD.Framework.Models
         {
             get
             {
-                // Convert.ToInt32 rounds half to even, so 0.125 gives 12 and 0.135 gives 14. A NaN
-                // or infinite rate throws here.
-                return System.Convert.ToInt32(this.ExpRate * 100.0f);
+                // Convert.ToInt32 rounds half to even, so 0.125 gives 12 and 0.135 gives 14. A zero
+                // max exp gives 0.
+                return this._maxExpPoint == 0 ? 0 : System.Convert.ToInt32(this.ExpRate * 100.0f);
             }
         }
 
