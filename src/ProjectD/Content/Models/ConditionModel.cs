@@ -203,11 +203,14 @@ namespace Telreto.ProjectD.Content.Models
         }
 
         /// <summary>
-        /// Matches only when both the affect type and its trigger equal the arguments. It reads
-        /// ConditionAffect without a null check, unlike _HasCoditionActiveTrigger.
+        /// Matches only when both the affect type and its trigger equal the arguments. A proto
+        /// without an affect never matches, as in _HasCoditionActiveTrigger.
         /// </summary>
         public bool HasConditionAffectType(ConditionAffectType conditionType, ConditionActiveTrigger activeTrigger)
         {
+            if ( _conditionProto.ConditionAffect == null )
+                return false;
+
             if ( _conditionProto.ConditionAffect.ActiveTrigger == activeTrigger &&
                  _conditionProto.ConditionAffect.Type == conditionType )
                 return true;

@@ -624,7 +624,7 @@ namespace Telreto.ProjectD.Framework.Models
             {
                 var nowCondition = condition.ConditionAffect;
 
-                if( nowCondition.Type == ConditionAffectType.DAMAGE_REDUCE_SCALE )
+                if( nowCondition != null && nowCondition.Type == ConditionAffectType.DAMAGE_REDUCE_SCALE )
                     result = UnityEngine.Mathf.Max( result, condition.AffectRelativeValue );
             }
 
