@@ -70,11 +70,12 @@ namespace Telreto.ProjectD.Content.Models
                 this._nextRankerScore = (int)nextScore.value;
             }
 
-            // Only Rank, PrevScore and NextRank are re-synced here; PrevRank and NextScore keep
-            // their earlier text until they are synced some other way.
+            // Rank and the neighbour rank and score views are re-synced here.
             this.TrySyncAttrUIViews("Rank");
+            this.TrySyncAttrUIViews("PrevRank");
             this.TrySyncAttrUIViews("PrevScore");
             this.TrySyncAttrUIViews("NextRank");
+            this.TrySyncAttrUIViews("NextScore");
         }
 
         public void SetUserName(string name)
