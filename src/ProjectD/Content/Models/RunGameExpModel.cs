@@ -393,7 +393,7 @@ namespace Telreto.ProjectD.Content.Models
 
             if (this._nextExp > this._curExp)
             {
-                this._curExp += posLV;
+                this._curExp = Mathf.Min(this._curExp + posLV, this._nextExp);
                 // The overflow past the requirement carries into the next level, and _nextExp is
                 // shifted by the same amount so the gap stays the same. Only one level is crossed
                 // per call, so a large gain levels up over several frames.
