@@ -158,9 +158,9 @@ namespace Telreto.ProjectD.Content.Protos
             CharacterController targetHeroCtrl = null;
             if (charManager.TryGetCtrl(targetCharModel.ObjectID, out targetHeroCtrl))
                 targetHeroCtrl.DamageController.SetDamageModel(damageModel);
-            // Uses targetHeroCtrl even when TryGetCtrl returned false, in which case it is null
-            // here.
-            MakeTargetEffect(effectManager, targetHeroCtrl.CharacterView);
+            // Target effects need the controller's view, so they play only when it was found.
+            if (targetHeroCtrl != null)
+                MakeTargetEffect(effectManager, targetHeroCtrl.CharacterView);
             targetCharModel.Refresh();
             return InteractionResultType.HIT;
         }
