@@ -34,12 +34,12 @@ namespace Telreto.ProjectD.Content
 
         /// <summary>
         /// Removes the energy the current height already accounts for, so a mid-air call still
-        /// peaks at jumpForce²/(2·G): a force of 14 peaks at 3.5. If the height is above
-        /// jumpForce/2, the square root returns NaN.
+        /// peaks at jumpForce²/(2·G): a force of 14 peaks at 3.5. If the height is already above
+        /// that peak, the jump starts with no upward speed and falls from there.
         /// </summary>
         public void SetJumpForce(float jumpForce)
         {
-            _jumpForceY = Mathf.Sqrt(jumpForce * jumpForce - 2 * _curPosY * jumpForce);
+            _jumpForceY = Mathf.Sqrt(Mathf.Max(0f, jumpForce * jumpForce - 2 * _curPosY * G_FORCE));
         }
 
         /// <summary>
