@@ -561,6 +561,14 @@ namespace Telreto.ProjectD.Content.Supervisor
                 if (status == GooglePlayGames.BasicApi.SavedGame.SavedGameRequestStatus.Success)
                 {
                     savedGameClient.ReadBinaryData((loadedMetaData), (readDataStatus, byteData) => {
+                        if (readDataStatus != GooglePlayGames.BasicApi.SavedGame.SavedGameRequestStatus.Success)
+                        {
+                            if (onProtoLoaded != null)
+                            {
+                                onProtoLoaded.Invoke(false, null);
+                            }
+                            return;
+                        }
                         // An empty or missing slot counts as success with a fresh, default proto.
                         // This means first-time players load without error.
                         if (byteData == null || byteData.Length == 0)
