@@ -245,6 +245,8 @@ namespace ProjectD.Tests
 			_Attack();
 			Engine.Run(1f);
 			Assert.Empty(Engine.Exceptions);
+			// The switched runner's view keeps one dust cloud.
+			Assert.Single(UnityEngine.Object.FindObjectsOfType<Transform>(), t => t.name.Contains("dustcloud"));
 		}
 
 		[Fact]

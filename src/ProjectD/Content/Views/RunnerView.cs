@@ -384,31 +384,40 @@ namespace Telreto.ProjectD.Content.Views
         private bool _TryLoadCommonFx()
         {
             GameObject fxTemplateGo = null;
-            if (!BehaviourSingleton<ResourceManager>.Instance.TryLoadPrefab("fx_dustcloud", out fxTemplateGo))
+            if (_dustFx == null)
             {
-                return false;
+                if (!BehaviourSingleton<ResourceManager>.Instance.TryLoadPrefab("fx_dustcloud", out fxTemplateGo))
+                {
+                    return false;
+                }
+
+                var dustFX = CloningHelper.Clone(_footPivotTransform, fxTemplateGo.transform);
+                _dustFx = dustFX.gameObject;
             }
 
-            var dustFX = CloningHelper.Clone(_footPivotTransform, fxTemplateGo.transform);
-            _dustFx = dustFX.gameObject;
-
-            if (!BehaviourSingleton<ResourceManager>.Instance.TryLoadPrefab(LEVEL_UP_TEMP_PATH, out fxTemplateGo))
+            if (_levelUpPool == null)
             {
-                return false;
+                if (!BehaviourSingleton<ResourceManager>.Instance.TryLoadPrefab(LEVEL_UP_TEMP_PATH, out fxTemplateGo))
+                {
+                    return false;
+                }
+
+                _levelUpPool = _footPivotTransform.gameObject.AddComponent<ObjectPool>();
+                _levelUpPool.BindPrefab(fxTemplateGo);
+                _levelUpPool.PreloadObjects(fxTemplateGo.name, 1); // cacheObjectCount = 1
             }
 
-            _levelUpPool = _footPivotTransform.gameObject.AddComponent<ObjectPool>();
-            _levelUpPool.BindPrefab(fxTemplateGo);
-            _levelUpPool.PreloadObjects(fxTemplateGo.name, 1); // cacheObjectCount = 1
-
-            if (!BehaviourSingleton<ResourceManager>.Instance.TryLoadPrefab("fx_overheat", out fxTemplateGo))
+            if (_overheatPool == null)
             {
-                return false;
-            }
+                if (!BehaviourSingleton<ResourceManager>.Instance.TryLoadPrefab("fx_overheat", out fxTemplateGo))
+                {
+                    return false;
+                }
 
-            _overheatPool = _footPivotTransform.gameObject.AddComponent<ObjectPool>();
-            _overheatPool.BindPrefab(fxTemplateGo);
-            _overheatPool.PreloadObjects(fxTemplateGo.name, 1); // cacheObjectCount = 1
+                _overheatPool = _footPivotTransform.gameObject.AddComponent<ObjectPool>();
+                _overheatPool.BindPrefab(fxTemplateGo);
+                _overheatPool.PreloadObjects(fxTemplateGo.name, 1); // cacheObjectCount = 1
+            }
 
             return true;
         }
