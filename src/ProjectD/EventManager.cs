@@ -98,9 +98,10 @@ namespace Telreto.ProjectD
             {
                 // Listeners registered for a base type or interface also receive derived events.
                 // They are called in the table's key order.
-                if (key.IsAssignableFrom(eventType))
+                Delegate handlerDelegate;
+                if (key.IsAssignableFrom(eventType) && _totalEventDelegates.TryGetValue(key, out handlerDelegate))
                 {
-                    _totalEventDelegates[key].DynamicInvoke(new object[] { baseEvent });
+                    handlerDelegate.DynamicInvoke(new object[] { baseEvent });
                 }
             }
         }
