@@ -76,6 +76,7 @@ namespace Telreto.ProjectD.Examples
 
                 // test animation.
                 _boundSkeletonAnimation.skeletonDataAsset = TestSkeletonDataAsset;
+                _boundSkeletonAnimation.Reset();
 
                 if (string.IsNullOrEmpty(TestAnimationName) == false)
                 {
