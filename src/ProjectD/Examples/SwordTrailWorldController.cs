@@ -74,6 +74,7 @@ namespace Telreto.ProjectD.Examples
 
 
             skelAni.skeletonDataAsset = this.TestSkeletonDataAsset;
+            skelAni.Reset();
             // With no test animation name, nothing plays and no event handler is attached.
             if ( !string.IsNullOrEmpty( this.TestAnimationName ) ) {
                 skelAni.state.SetAnimation( 0, this.TestAnimationName, true );
