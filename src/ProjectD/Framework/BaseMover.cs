@@ -254,6 +254,12 @@ namespace Telreto.ProjectD.Framework
                 return false;
             }
 
+            // A speed that is not positive (or NaN) would never arrive, so the move is refused.
+            if (!(speed > 0F))
+            {
+                return false;
+            }
+
             _easingType = easingType;
             _movingSpeed = speed;
 
@@ -262,8 +268,7 @@ namespace Telreto.ProjectD.Framework
             _targetDelta = targetDelta;
             _targetDir = _targetDelta.normalized;
 
-            // For example, a distance of 5 at speed 2 gives a duration of 2.5 seconds. A speed of
-            // zero makes the duration infinite.
+            // For example, a distance of 5 at speed 2 gives a duration of 2.5 seconds.
             _movingDuration = targetDistance / _movingSpeed;
             _movingLocalTime = 0F;
 
