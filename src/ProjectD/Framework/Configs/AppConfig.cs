@@ -154,10 +154,10 @@ namespace Telreto.ProjectD.Framework.Configs
         public string EffectTemplatePath = "World/Templates/EffectTemplate";
 
         /// <summary>
-        /// This key is the same as the one used by DropTemplatePath. A "drop_template" value in the
-        /// config file would therefore map to both fields.
+        /// This key is separate from the one used by DropTemplatePath. A "drop_template" value in the
+        /// config file therefore maps only to DropTemplatePath.
         /// </summary>
-        [MappingField("drop_template", MappingFieldOption.Optional)]
+        [MappingField("area_of_effect_template", MappingFieldOption.Optional)]
         public string AreaOfEffectTemplatePath = "World/Templates/AreaOfEffectTemplate";
 
         public readonly string FamiliarTemplatePath = "World/Templates/FamiliarTemplate";
