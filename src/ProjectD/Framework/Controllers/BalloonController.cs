@@ -108,6 +108,8 @@ namespace Telreto.ProjectD.Framework.Controllers {
 			if (_balloonModel.IsBalloonTypes(new BalloonType[] { BalloonType.Emotion, BalloonType.CharChat, BalloonType.CharShout, BalloonType.CharTrait })) {
 				depth += 100;
 			}
+
+			AdjustWidgetsDepth(depth);
 		}
 
 		public void Update() {
