@@ -139,8 +139,8 @@ namespace Telreto.ProjectD.Framework.Controllers
                 return;
             }
 
-            // A triggered skill is skipped only while it is both playing and preparing.
-            if (triggerSkillModel.IsPlaying && triggerSkillModel.IsPreparing)
+            // A triggered skill is skipped while it is playing or preparing.
+            if (triggerSkillModel.IsPlaying || triggerSkillModel.IsPreparing)
             {
                 return;
             }
