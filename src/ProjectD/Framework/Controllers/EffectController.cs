@@ -90,11 +90,17 @@ namespace Telreto.ProjectD.Framework.Controllers
         {
             EffectView.PlayOpening();
             float openingRemainingTime = EffectProto.OpeningDuration;
+            bool isOpeningFinished = false;
             while (_TryUpdateThinking(EffectState.OPENING))
             {
-                if(openingRemainingTime <= 0f) break;
+                if(openingRemainingTime <= 0f)
+                {
+                    isOpeningFinished = true;
+                    break;
+                }
                 yield return TimeManager.Instance.WaitForCoolTime(ref openingRemainingTime);
             }
+            if(!isOpeningFinished) yield break;
             
             // Effects without a looping prefab go straight from opening to closing.
             if(EffectProto.HasLoopingPrefab)
