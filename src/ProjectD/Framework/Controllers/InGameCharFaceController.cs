@@ -175,7 +175,12 @@ public class InGameCharFaceController : BaseBehaviour
   private void _OnTeamDefeated(TeamDefeatedObjectEvent e)
   {
     // The team with the same IsHumanTeam flag as the defeated team shows "dead", and the other
-    // shows "win". There is no null check on _charView here.
+    // shows "win". Controllers without a bound view are skipped.
+    if (_charView == null)
+    {
+      return;
+    }
+
     if(_charModel.TeamModel.IsHumanTeam == e.TeamModel.IsHumanTeam)
     {
       _charView.PlayFace("dead", true);
