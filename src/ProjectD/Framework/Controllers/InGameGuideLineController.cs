@@ -137,6 +137,10 @@ namespace Telreto.ProjectD.Framework.Controllers
             if (null == targetModel ||
                 false == targetModel.IsAlive)
             {
+                if (null != _cachedLineTransform)
+                {
+                    _cachedLineTransform.gameObject.SetActive(false);
+                }
                 return;
             }
 
