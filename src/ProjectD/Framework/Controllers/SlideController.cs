@@ -47,9 +47,10 @@ namespace Telreto.ProjectD.Framework.Controllers
             CellManager scrollCellManager = GetOrAddComponent<CellManager>(scrollTable);
             scrollCellManager.BindSourceCell(scrollCell);
             scrollCellManager.BindContainer(scrollTable);
-            // Existing dots are removed so rebinding does not duplicate them, though the button
-            // list is not cleared.
+            // Existing dots are removed so rebinding does not duplicate them, and the button
+            // list is cleared with them.
             scrollCellManager.RemoveAllCells();
+            _totalSlideScrollButton.Clear();
             
             _scrollCellManager = scrollCellManager;
 
