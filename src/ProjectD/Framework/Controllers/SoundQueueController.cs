@@ -39,6 +39,8 @@ namespace Telreto.ProjectD.Framework.Controllers
                 var gameObject = new GameObject(sourceName);
                 var audioSource = gameObject.AddComponent<AudioSource>();
                 audioSource.playOnAwake = false;
+                audioSource.volume = _curVolume;
+                audioSource.mute = _isMute;
 
                 gameObject.transform.parent = transform;
                 _preparedSourceStack.Push(audioSource);
@@ -139,6 +141,7 @@ namespace Telreto.ProjectD.Framework.Controllers
                 return;
             }
 
+            _curVolume = targetVolume;
             foreach (var audioSource in _cachedAudioSourceList)
             {
                 audioSource.volume = targetVolume;
