@@ -995,9 +995,11 @@ namespace Telreto.ProjectD.Framework.Controllers
             // Parses
             WidgetNameParser     widgetNameParser       = new WidgetNameParser();
 
-            // Groups are built in Awake, before base.Awake runs. The prepared flag is set last, so
-            // a bind made during base.Awake rebuilds the groups.
-            _MakeGroupDict(widgetNameParser);       
+            // Groups are built in Awake, before base.Awake runs, unless an earlier bind already
+            // built them. The prepared flag is set right after, so groups are built only once.
+            if (!_prepared)
+                _MakeGroupDict(widgetNameParser);       
+            _prepared = true;
 
             base.Awake();
             _prepared = true;
@@ -1095,11 +1097,12 @@ namespace Telreto.ProjectD.Framework.Controllers
             if (!_prepared)
             {
                 // A bind that arrives before Awake, for example on an inactive prefab, builds the
-                // groups here. Awake will later build them again, and those bindings are appended
-                // to the existing lists as duplicates.
+                // groups here. The prepared flag then keeps later binds and Awake from building
+                // them again.
                 _CacheComponents();
                 WidgetNameParser widgetNameParser       = new WidgetNameParser();
                 _MakeGroupDict(widgetNameParser);
+                _prepared = true;
             }
 
             // 그룹에 접근합니다 
