@@ -30,6 +30,7 @@ namespace Telreto.ProjectD.Framework.Controllers {
 
         private float _shakeAmount = 0.2f;
         private Vector2 _shakeMovement = new Vector2(0f, 0f);
+        private Vector2 _appliedOffset = Vector2.zero;
 
         private CameraTarget _cameraTarget;
 
@@ -148,7 +149,7 @@ namespace Telreto.ProjectD.Framework.Controllers {
                 }
 
                 _left = Single.MaxValue;
-                _right = 0f;
+                _right = Single.MinValue;
                 _top = 0f;
                 _bottom = Single.MaxValue;
 
@@ -344,10 +345,13 @@ namespace Telreto.ProjectD.Framework.Controllers {
         }
 
         /// <summary>
-        /// Only the transform is cleared. The target state is left unchanged.
+        /// Clears the transform. A camera still in the tracking state falls back to the team center.
         /// </summary>
         public void Untracking() {
             _trackingTransform = null;
+            if (_cameraTarget == CameraTarget.Tracking) {
+                _cameraTarget = CameraTarget.TeamCenter;
+            }
         }
 
         public void Focus(Transform transform) {
@@ -461,7 +465,8 @@ namespace Telreto.ProjectD.Framework.Controllers {
         }
 
         /// <summary>
-        /// Only y is clamped. The stage-space result then keeps the camera's own y and z, so the
+        /// Only y is clamped. The stage-space result then keeps the camera's own y (less last
+        /// frame's offsets) and z, so the
         /// target drives x alone. Gyro and shake offsets are added after the transform, so they are
         /// world-space and never clamped.
         /// </summary>
@@ -471,11 +476,12 @@ namespace Telreto.ProjectD.Framework.Controllers {
             var cameraPos = _stageSpaceTransform.localToWorldMatrix.MultiplyPoint(targetWorldPos);
 
             cameraPos.z = _cachedCameraTransform.position.z;
-            cameraPos.y = _cachedCameraTransform.position.y;
+            cameraPos.y = _cachedCameraTransform.position.y - _appliedOffset.y;
 
             _cachedCameraTransform.position = cameraPos
                                             + (Vector3) _gyroMovement
                                             + (Vector3) _shakeMovement;
+            _appliedOffset = _gyroMovement + _shakeMovement;
 
             // 기존   worldspace = stagespace * cameraspace
             // 변경후 worldspace = stagespace
