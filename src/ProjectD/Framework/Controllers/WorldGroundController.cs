@@ -576,13 +576,14 @@ namespace Telreto.ProjectD.Framework.Controllers
         }
 
         /// <summary>
-        /// Only acts while a caster is set. The state machine makes repeated press or release calls
-        /// no-ops, so each press yields exactly one release.
+        /// Only raises events while a caster is set; without one it returns to waiting. The state
+        /// machine makes repeated press or release calls no-ops, so each press yields exactly one release.
         /// </summary>
         private void OnPress(bool isPressed)
         {
             if (_skillUseCtrl == null)
             {
+                _buttonStateID = ButtonState.WAITING;
                 return;
             }
 
