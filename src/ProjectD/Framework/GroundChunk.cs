@@ -50,7 +50,7 @@ namespace Telreto.ProjectD.Framework {
                     bounds.Encapsulate(rendererBounds);
                 }
             }
-            _fitCenter = bounds.center;
+            _fitCenter = isFirst ? Vector3.zero : bounds.center - base.transform.position;
             _fitSize = bounds.size;
         }
         public void Randomize() {
