@@ -307,7 +307,7 @@ namespace Telreto.ProjectD.Framework.Managers
                 
                 if(elementAnchorTransform != null && bodyAnchorTransform != null)
                 {
-                    BalloonManager.BindActorBalloonAnchors(characterModel.ObjectID, elementAnchorTransform, elementAnchorTransform);
+                    BalloonManager.BindActorBalloonAnchors(characterModel.ObjectID, elementAnchorTransform, bodyAnchorTransform);
                 }
 
                
