@@ -346,7 +346,8 @@ namespace Telreto.ProjectD.Framework.Models
                 
                 CharacterController casterCharCtrl = null;
                 // 사용하려는 스킬을 타겟에게 발동하려고 할 때에 캐스터가 같은 팀이면 추적이 의미가 없으므로 체크
-                if (playInfo.CharModel.IsTeamID(targetModel.TeamID) == false &&
+                if (targetModel != null &&
+                    playInfo.CharModel.IsTeamID(targetModel.TeamID) == false &&
                     playInfo.WorldStageControllable.CharacterManager.TryGetCtrl(playInfo.CharModel.ObjectID, out casterCharCtrl))
                 {
                     casterCharCtrl.SetTargetModel(targetModel);
@@ -379,6 +380,12 @@ namespace Telreto.ProjectD.Framework.Models
 
                 // 타겟이 자기 자신이면 건너뜀
                 if(playInfo.CharModel.IsObjectID(targetObjID) == true)
+                {
+                    yield break;
+                }
+
+                // A target whose controller is gone is not chased; the skill itself handles it.
+                if (targetModel == null)
                 {
                     yield break;
                 }
@@ -1070,9 +1077,12 @@ namespace Telreto.ProjectD.Framework.Models
             nearestModel = null;
             foreach (ActorController actorCtrl in charManager.TotalActorControllers)
             {
-                // Assumes every actor is a CharacterModel. A non-character actor gives null and is
-                // dereferenced below.
+                // Actors whose model is not a CharacterModel are skipped.
                 CharacterModel candidateModel = actorCtrl.ActorModel as CharacterModel;
+                if (candidateModel == null)
+                {
+                    continue;
+                }
 
                 if (findSpecificTeam == true)
                 {
