@@ -117,12 +117,17 @@ namespace Telreto.ProjectD.Framework.Models
 				int bDistance = casterCharModel.CurrentCoord.Distance(bCtrl.CharacterModel.CurrentCoord);
 				return aDistance.CompareTo(bDistance);
 			});
+			if (targetCtrls.Count <= 0)
+			{
+				playInfo.CharView.ShowBodyRenderer(true);
+				playInfo.CharView.SetSkelAniTimeScale(2f);
+				yield break;
+			}
 			int i = 0;
 			// Always four hits; with two targets in order A, B, the sequence is A, B, A, B.
 			while (i < 4)
 			{
-				// Throws if none of the target IDs resolved to a controller, since the count would
-				// be zero.
+				// At least one target resolved to a controller, so the count is never zero.
 				CharacterController targetCharCtrl = targetCtrls[i % targetCtrls.Count];
 				yield return casterCtrl.StartCoroutine(_WarpAttack(i, casterCtrl, targetCharCtrl));
 				yield return new WaitForSeconds(0.15f);
