@@ -152,7 +152,7 @@ namespace Telreto.ProjectD.Framework.Models
       var damageModel = new DamageModel(finalAttackPoint, this._casterModel, false);
       damageModel.SetDamageType(DamageType.AOEDamage);
       damageModel.SetElementalType(this.ElementalType);
-      damageModel.SetTotalAOETic(_ticCount);
+      damageModel.SetTotalAOETic(Math.Max(_ticCount, 1));
       damageModel.SetAttackScale(1.0f);
 
       foreach (var controller in _targetList)
@@ -170,11 +170,11 @@ namespace Telreto.ProjectD.Framework.Models
 
     private void _OnHealEffect()
     {
-      float finalRecoverPoint = _casterModel.AttackPoint;
+      float finalRecoverPoint = _casterModel == null ? 0.0f : _casterModel.AttackPoint;
       finalRecoverPoint += _affectValue;
       // The total of caster attack plus affect value is spread across ticks, then jittered by up
       // to 1% either way. Example: 100 + 20 over 3 ticks gives 40, between 39.6 and 40.4.
-      finalRecoverPoint /= _ticCount;
+      finalRecoverPoint /= Math.Max(_ticCount, 1);
 
       float failureRatio = UnityEngine.Random.Range(-0.01f, 0.01f);
       finalRecoverPoint += (finalRecoverPoint * failureRatio);
@@ -231,7 +231,7 @@ namespace Telreto.ProjectD.Framework.Models
             mgr.AddCondition(
                 _casterModel,
                 this.AreaOfEffectID, conditionID,
-                _affectValue, 0.0f,
+                duration, affectValue,
                 true);
 
             onConditionApply?.Invoke(objID);
