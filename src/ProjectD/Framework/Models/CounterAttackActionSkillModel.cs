@@ -131,9 +131,11 @@ namespace Telreto.ProjectD.Framework.Models
             //-----------------------------------------------------
             var areaEnemiesList = new List<CharacterController>();
             // Enemies are gathered once, when the guard ends, not when the counter strikes after
-            // the emphasis. A failed sector lookup leaves the list null and the loop below would
-            // throw.
-            this._TryGetTargetEnemies(charMgr, charModel, out areaEnemiesList);
+            // the emphasis. A failed sector lookup falls back to an empty list.
+            if (!this._TryGetTargetEnemies(charMgr, charModel, out areaEnemiesList))
+            {
+                areaEnemiesList = new List<CharacterController>();
+            }
             // One damage model is shared by every enemy in the counter, with the knockback pushed
             // out from the caster.
             var damageModel = new DamageModel(this._skillStat.SkillDamage, charModel);
