@@ -66,7 +66,8 @@ namespace Telreto.ProjectD.Framework.Models
             // The result is ignored; casterCtrl is used only inside the block below.
             charMgr.TryGetCtrl(playInfo.CharModel.ObjectID, out casterCtrl);
 
-            // Only the first target becomes the caster's target model.
+            // Only the first target becomes the caster's target model, and only when its controller
+            // is found.
             if (playInfo.TargetObjectIDs.Count > 0)
             {
                 var targetObjID = playInfo.TargetObjectIDs[0];
@@ -75,9 +76,8 @@ namespace Telreto.ProjectD.Framework.Models
                 if (charMgr.TryGetCtrl(targetObjID, out targetCtrl))
                 {
                     targetModel = targetCtrl.CharacterModel;
+                    casterCtrl.SetTargetModel(targetModel);
                 }
-
-                casterCtrl.SetTargetModel(targetCtrl.CharacterModel);
             }
 
             // Captured into a field before the animation starts, because the Spine event callback
