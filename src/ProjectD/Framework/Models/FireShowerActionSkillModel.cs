@@ -161,9 +161,9 @@ namespace Telreto.ProjectD.Framework.Models
             var charMgr = worldStageControllable.CharacterManager;
             var targetModels = new List<Controllers.CharacterController>();
             EllipseAreaChecker range = new EllipseAreaChecker(_skillStat.AreaSize, finalPosition.x, finalPosition.y, Vector3.zero);
-            // The search is centred on the selected position, not on this projectile's landing
-            // point; when nothing is found the result is MISS.
-            if (!charMgr.TryFindSkillAreaControllers(_CharModel.TeamID, false, true, SearchInfo.GetEllipseMainArea(_finalPos, _CharModel.CurrentPosition), out targetModels))
+            // The search is centred on this projectile's landing point; when nothing is found the
+            // result is MISS.
+            if (!charMgr.TryFindSkillAreaControllers(_CharModel.TeamID, false, true, range, out targetModels))
                 return InteractionResultType.MISS;
             foreach (var ctrl in targetModels)
             {
