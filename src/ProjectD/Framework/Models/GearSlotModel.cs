@@ -82,9 +82,9 @@ namespace Telreto.ProjectD.Framework.Models
                 IsInsufficiency = false;
             }
 
-            // The level check uses the next gear's LevelLimit, so _nextModel must be bound; a
-            // character below that level cannot move to the next rank.
-            if(charModel.CurLevel < _nextModel.LevelLimit)
+            // The level check uses the next gear's LevelLimit; a character below that level cannot
+            // move to the next rank. A top-rank slot has no next gear and no level limit.
+            if(_nextModel != null && charModel.CurLevel < _nextModel.LevelLimit)
             {
                 IsLevelLimit = true;
             }else
@@ -120,9 +120,9 @@ namespace Telreto.ProjectD.Framework.Models
             _curModel = new GearModel();
             if (!_curModel.TryPrepare(_gearID, _status)) return false;
 
-            // The next model is bound only when _gearID is non-empty; with an empty id _nextModel
-            // keeps its earlier value, and RefreshSlotState still dereferences it.
-            if (_gearID != string.Empty)
+            // The next model is bound only when _nextRankGearID is non-empty; with an empty id (a
+            // top-rank slot) _nextModel keeps its earlier value, null on a new slot.
+            if (!string.IsNullOrEmpty(_nextRankGearID))
             {
                 _nextModel = new GearModel();
                 if (!_nextModel.TryPrepare(_nextRankGearID, _nextStatus)) return false;
