@@ -95,8 +95,8 @@ namespace Telreto.ProjectD.Framework.Models
             
             charMgr.TryGetCtrl(playInfo.CharModel.ObjectID, out casterCtrl);
 
-            // The first target only sets the caster's target model. targetCtrl is used even when
-            // TryGetCtrl fails, and casterCtrl is used even if its lookup failed.
+            // The first target only sets the caster's target model, and only when its controller
+            // is found. casterCtrl is used even if its lookup failed.
             if (playInfo.TargetObjectIDs.Count > 0)
             {
                 string objID = playInfo.TargetObjectIDs[0];
@@ -106,9 +106,8 @@ namespace Telreto.ProjectD.Framework.Models
                 if (true == charMgr.TryGetCtrl(objID, out targetCtrl))
                 {
                     targetModel = targetCtrl.CharacterModel;
+                    casterCtrl.SetTargetModel(targetModel);
                 }
-
-                casterCtrl.SetTargetModel(targetCtrl.CharacterModel);
             }
 
             // The dash destination is stored on the instance because the Spine callback reads it
