@@ -169,9 +169,8 @@ namespace Telreto.ProjectD.Framework.Models
                 }
                 else if (value is Array || value is List<object>)
                 {
-                    // Only a List<object> gets through this cast; any other array gives null, and
-                    // the foreach below would throw.
-                    List<object> convertArray = value as List<object>;
+                    // Both arrays and List<object> are enumerable, so either gets through this cast.
+                    System.Collections.IEnumerable convertArray = value as System.Collections.IEnumerable;
                     foreach (object piece in convertArray)
                     {
                         float temp = 0;
