@@ -73,10 +73,10 @@ namespace Telreto.ProjectD.Framework.Models
         [MappingField("rewards", MappingFieldOption.Optional)]
         private Dictionary<string, ParallelReward> _rewards;
         /// <summary>
-        /// Builds a new list on each call. It throws if "rewards" was absent, because the optional
+        /// Builds a new list on each call; it is empty if "rewards" was absent, because the optional
         /// field has no default dictionary.
         /// </summary>
-        public List<string> RewardItemIDs => _rewards.Keys.ToList();
+        public List<string> RewardItemIDs => _rewards == null ? new List<string>() : _rewards.Keys.ToList();
     
         // 적 캐릭터들을 들고있는 딕셔너리
         [MappingField("enemies", MappingFieldOption.Optional)]
@@ -120,7 +120,8 @@ namespace Telreto.ProjectD.Framework.Models
             var battleTable = tableManager.BattleTable;
 
             // Copies each reward's key into its ItemID so a reward can be used without its
-            // dictionary. This loop throws when "rewards" was absent, since _rewards is then null.
+            // dictionary. The loop is skipped when "rewards" was absent, since _rewards is then null.
+            if (_rewards != null)
             foreach (var reward in _rewards)
             {
                 reward.Value.ItemID = reward.Key;
