@@ -83,8 +83,12 @@ namespace Telreto.ProjectD.Framework.Models
             var charModel = playInfo.CharModel;
             var charView = playInfo.CharView;
             // If the target lookup fails, the previous target actor is used; a non-character or
-            // missing target makes this null.
+            // missing target makes this null, and the skill then ends.
             var targetModel = charModel.TargetActorModel as CharacterModel;
+            if (targetModel == null)
+            {
+                yield break;
+            }
 
             //-----------------------------------------------------
             // 스킬 시작

@@ -79,8 +79,9 @@ namespace Telreto.ProjectD.Framework.Models
 			{
 				targetModel = targetCtrl.CharacterModel;
 			}
-			// targetCtrl is used here even when the lookup failed, so the target is expected to
-			// still exist.
+			else yield break;
+			// targetCtrl is used here only after the lookup succeeded, so the target still
+			// exists.
 			casterCharModel.BindTargetActorModel( targetCtrl.ActorModel, false );
 
 			casterCharView.PlaySkillAnimation( _attackAnimationName );
