@@ -80,6 +80,10 @@ namespace Telreto.ProjectD.Framework.Models
 			{
 				_targetModel = targetCtrl.CharacterModel;
 			}
+			else
+			{
+				_targetModel = null;
+			}
 
 			float						aniDuration = 3.0f;
 			// Falls back to 3 seconds when the animation length cannot be read.
@@ -92,8 +96,11 @@ namespace Telreto.ProjectD.Framework.Models
 			// The aiming mark lasts 80% of the animation, e.g. 2.4 s for a 3 s shot.
 			ObjectEventManager.RaiseEvent( new CreateActorEffectObjectEvent( _targetAimingEffectID, targetObjID, aniDuration * 0.8f ) );
 
-			casterCharModel.ChangeFrontDirectionForTargetPosition( _targetModel.CurrentPosition );
-			casterCharView.SyncFrontDirection();
+			if( _targetModel != null )
+			{
+				casterCharModel.ChangeFrontDirectionForTargetPosition( _targetModel.CurrentPosition );
+				casterCharView.SyncFrontDirection();
+			}
 
 			casterCharView.PlaySkillAnimation( _snipingAnimatinoName );
 			yield return _StartSkillEmphasis( playInfo, "main_happy" );
