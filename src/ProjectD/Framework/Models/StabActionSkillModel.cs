@@ -85,6 +85,7 @@ namespace Telreto.ProjectD.Framework.Models
 			{
 				targetModel = targetCtrl.CharacterModel;
 			}
+			if( targetModel == null ) yield break;
 			casterCharModel.BindTargetActorModel( targetCtrl.ActorModel, false );
 
 			casterCharView.PlaySkillAnimation( _stabAttackAnimationName );
