@@ -10,6 +10,7 @@ using Telreto.ProjectD.Framework.Tables;
 using Telreto.ProjectD.Framework.Types;
 using Telreto.ProjectD.Framework.Views;
 using Telreto.ProjectD.Framework.States;
+using CharacterController = Telreto.ProjectD.Framework.Controllers.CharacterController;
 namespace Telreto.ProjectD.Framework.Models
 {
     /// <summary>
