@@ -80,10 +80,6 @@ namespace Telreto.ProjectD.Framework.Models
                 ObjectEventManager.RaiseEvent(new ActorDodgedObjectEvent(targetModel));
             }
 
-            if (_HitEffectID == string.Empty) {
-                yield break;
-            }
-
             // Checks that the condition is actually live on the target, since AddCondition may not
             // have added it (dodge, immunity or refusal); expired or pending-removal entries do
             // not count.
@@ -102,7 +98,9 @@ namespace Telreto.ProjectD.Framework.Models
             if (isAddedCondition) {
                 // The hit effect lasts as long as the condition, and the target's own skill is
                 // cancelled only when the CC really landed.
-                ObjectEventManager.RaiseEvent(new CreateActorEffectObjectEvent(_HitEffectID, targetModel.ObjectID, _skillStat.ConditionDuration));
+                if (_HitEffectID != string.Empty) {
+                    ObjectEventManager.RaiseEvent(new CreateActorEffectObjectEvent(_HitEffectID, targetModel.ObjectID, _skillStat.ConditionDuration));
+                }
                 _CancelActionSkill(targetModel.ObjectID);
             }
         }
