@@ -85,7 +85,9 @@ namespace Telreto.ProjectD.Framework.Protos
 		/// </summary>
 		public string GetBossSkillDialogue(int index)
 		{
-			return _bossSkillTexts[index % _bossSkillTexts.Count].LocaleText;
+			if (_bossSkillTexts.Count == 0) return null;
+			int count = _bossSkillTexts.Count;
+			return _bossSkillTexts[((index % count) + count) % count].LocaleText;
 		}
 
 		public string BossDialogue
