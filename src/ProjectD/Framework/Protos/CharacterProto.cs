@@ -175,7 +175,7 @@ namespace Telreto.ProjectD.Framework.Protos
 
 		public Vector3 FootPosition => _footPos;
 
-		public Vector3 BodyScale => _exteriorProto.BodyScale;
+		public Vector3 BodyScale => _exteriorProto != null ? _exteriorProto.BodyScale : Vector3.one;
 
 		public string[] DefaultSkillIDs => _defaultSkillIDs;
 
