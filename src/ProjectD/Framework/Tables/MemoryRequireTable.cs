@@ -42,7 +42,7 @@ namespace Telreto.ProjectD.Framework.Tables
                 return false;
             }
 
-            if (rank < _joinMemoryRequires.Count)
+            if (rank <= _joinMemoryRequires.Count)
             {
                 requireImpression = _joinMemoryRequires[rank - 1].MemoryRequire;
                 return true;
