@@ -254,11 +254,17 @@ namespace Telreto.ProjectD.Framework.Tables
         }
         
         /// <summary>
-        /// Assault texts are optional in the data and this loop does not check for null, unlike the
+        /// Assault texts are optional in the data; returns false when they were absent, like the
         /// parallel expedition lookup.
         /// </summary>
         public bool TryGetAssaultTextProto(AssaultType assaultType, int phase, out WorldSpotTextProto outProto)
         {
+            if (_assaultTexts == null)
+            {
+                outProto = null;
+                return false;
+            }
+
             foreach (var t in _assaultTexts)
             {
                 if (t.EqualAssault(assaultType, phase))
