@@ -186,9 +186,9 @@ namespace Telreto.ProjectD.Framework.Views
          }
 
             // First undo the flip from the previous Sync by restoring the rotation and scale saved
-            // before it. Identity rotation and zero scale mean that nothing was saved.
+            // before it. A flag marks a saved rotation, and zero scale means that no scale was saved.
             Vector3 effectModelDirection = EffectModel.FrontDirection;
-            if (_cachedRotation != Quaternion.identity)
+            if (_hasCachedRotation)
                 _cachedTransform.localRotation = _cachedRotation;
 
             if (_cachedScale != Vector3.zero)
@@ -199,6 +199,7 @@ namespace Telreto.ProjectD.Framework.Views
             if (effectModelDirection.x < 0)
             {
                 _cachedRotation = _cachedTransform.localRotation;
+                _hasCachedRotation = true;
                 _cachedTransform.Rotate(0f, 180f, 0f);
 
                 _cachedScale = _cachedTransform.localScale;
@@ -211,6 +212,7 @@ namespace Telreto.ProjectD.Framework.Views
         }
         
         private Quaternion _cachedRotation = Quaternion.identity;
+        private bool _hasCachedRotation = false;
         private Vector3 _cachedScale = Vector3.zero;
 
         private void _PrepareEffect(Transform effectTransform)
