@@ -135,13 +135,15 @@ namespace Telreto.ProjectD.Functors
                     return;
                 }
 
-                // The callback runs before Stop, because Stop clears OnComplete.
-                if (OnComplete != null)
-                {
-                    OnComplete();
-                }
+                // The callback is taken before Stop, because Stop clears OnComplete.
+                var onComplete = OnComplete;
 
                 Stop();
+
+                if (onComplete != null)
+                {
+                    onComplete();
+                }
 
                 return;
             }
