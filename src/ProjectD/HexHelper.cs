@@ -278,14 +278,13 @@ namespace Telreto.ProjectD
 
                         //When drawing the previously drawn ring,
                         //select only the ones that were not drawn in the next ring.
-                        HexCoord2 findArea = area.Find(m => findHex.Equals(m));
-                        // Find returns the default value when nothing matches, read here as ZERO,
-                        // so a real neighbor equal to ZERO is never treated as found and can be
-                        // added again.
-                        if (findArea == HexCoord2.ZERO)
+                        bool findArea = area.Exists(m => findHex.Equals(m));
+                        // Exists reports whether any cell matches, so a neighbor equal to ZERO is
+                        // recognised like any other cell.
+                        if (findArea == false)
                         {
-                            findArea = temp.Find(m => findHex.Equals(m));
-                            if (findArea == HexCoord2.ZERO)
+                            findArea = temp.Exists(m => findHex.Equals(m));
+                            if (findArea == false)
                             {
                                 temp.Add(findHex);
                             }
