@@ -44,6 +44,7 @@ namespace Telreto.ProjectD.HttpUtil
 
 	    bool _isResponseHeaderProceed; //是否已经处理了httpResponse的头文件 如果没有处理需要检查文件是否过期 然后清理相关数据
 		bool _isResume; //是否是续传
+		bool _isRangeRejected; //服务器返回的部分内容无法续传
 		void RemoveTableCache()
 		{
 			_downloaderTable.Remove(_filePath);
@@ -121,6 +122,7 @@ namespace Telreto.ProjectD.HttpUtil
                 {
                     _WriteEtag(etag);
                 }
+                _isRangeRejected = httpRange != null && httpRange.FirstBytePos != 0;
             }
 	        _isResponseHeaderProceed = true;
 	    }
@@ -132,6 +134,7 @@ namespace Telreto.ProjectD.HttpUtil
             {
                 _ProcessHeader(resp);
             }
+            if (_isRangeRejected) return;
 
 			List<byte[]> fragments = resp.GetStreamedFragments();
             
@@ -178,7 +181,14 @@ namespace Telreto.ProjectD.HttpUtil
                         // been written.
                         if (resp.IsStreamingFinished)
                         {
-	                        _CompleteDownload();
+	                        if (_isRangeRejected)
+	                        {
+		                        _OnFailed("partial content does not match local data");
+	                        }
+	                        else
+	                        {
+		                        _CompleteDownload();
+	                        }
                         }
                     }
                     else
