@@ -135,10 +135,11 @@ namespace Telreto.ProjectD {
 			foreach(Type eventType in totalKeyList) {
 				// Dispatch is polymorphic: an event reaches handlers of its own type and of every
 				// registered base type, in dictionary key order.
-				if (eventType.IsAssignableFrom(basEventType)) {
+				Delegate eventDelegate;
+				if (eventType.IsAssignableFrom(basEventType) && _totalEventDelegates.TryGetValue(eventType, out eventDelegate)) {
 					// DynamicInvoke wraps handler exceptions in TargetInvocationException and
 					// stops dispatch to the remaining types.
-					_totalEventDelegates[eventType].DynamicInvoke(new object[]{baseEvent});
+					eventDelegate.DynamicInvoke(new object[]{baseEvent});
 				}
 			}
 		}
