@@ -56,10 +56,9 @@ namespace Telreto.ProjectD
             var list = new List<string>();
             var value = string.Empty;
 
-            if (TryGetString(key, out value))
+            if (TryGetString(key, out value) && value.Length != 0)
             {
-                // An empty stored string reads back as a list with one empty entry, not an empty
-                // list.
+                // An empty stored string reads back as an empty list.
                 list.AddRange(value.Split(LIST_SEPERATOR_CHAR));
             }
 
