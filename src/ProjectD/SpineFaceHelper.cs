@@ -13,6 +13,7 @@ namespace Telreto.ProjectD
         public SkeletonAnimation Animation;
 
         private bool _isPlaying = false;
+        private string _playingAttachmentName;
 
         public bool IsPlaying
         {
@@ -55,8 +56,23 @@ namespace Telreto.ProjectD
             if (_isPlaying == false)
             {
                 _isPlaying = true;
+                _playingAttachmentName = attachmentName;
 
                 StartCoroutine(_PlayFace(attachmentName, duration));
+            }
+        }
+
+        private void OnDisable()
+        {
+            // Unity stops coroutines on disable, so the playing face is ended here.
+            if (_isPlaying == true)
+            {
+                if (_GetCurrentAttachementName() == _playingAttachmentName)
+                {
+                    Animation.skeleton.SetAttachment(SlotName, DefaultAttachmentName);
+                }
+
+                _isPlaying = false;
             }
         }
 
