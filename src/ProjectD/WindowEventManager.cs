@@ -130,7 +130,10 @@ namespace Telreto.ProjectD {
 				if (eventType.IsAssignableFrom(basEventType)) {
 					// A throwing handler surfaces as TargetInvocationException and stops dispatch
 					// to the remaining types.
-					_totalEventDelegates[eventType].DynamicInvoke(new object[]{baseEvent});
+					Delegate eventDelegate;
+					if (_totalEventDelegates.TryGetValue(eventType, out eventDelegate)) {
+						eventDelegate.DynamicInvoke(new object[]{baseEvent});
+					}
 				}
 			}
 		}
