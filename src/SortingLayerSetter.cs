@@ -102,7 +102,7 @@ public class SortingLayerSetter : MonoBehaviour
         var rendererList = GetComponentsInChildren<Renderer>();
         foreach(var r in rendererList)
         {
-            var sortingLayerSetter = r.gameObject.GetComponent<SortingLayerSetter>();
+            var sortingLayerSetter = r.gameObject.GetComponentInParent<SortingLayerSetter>();
             // Renderers owned by another SortingLayerSetter are left to that one, so nested
             // setters keep their own values.
             if (sortingLayerSetter == this || sortingLayerSetter == null)
