@@ -27,6 +27,7 @@ public class SpriteNumLabel : UIView
 	public bool UseTable = true;
 
 	private int _curValue;
+	private bool _isShown;
 	private UITable _table;
 	private UIGrid _grid;
 	private MRTweener _cachedTweener;
@@ -89,7 +90,7 @@ public class SpriteNumLabel : UIView
 	public void SetNumber(int number)
 	{
 		// Setting the same value again does nothing. Use ForceSetNumber to redraw anyway.
-		if(_curValue.Equals(number)) {
+		if(_isShown && _curValue.Equals(number)) {
 			return;
 		}
 
@@ -103,6 +104,7 @@ public class SpriteNumLabel : UIView
 
 	public void SetEmpty()
 	{
+		_isShown = false;
 		for(int i = 0; i < _cachedNumSprites.Count; i++)
 		{
 			_cachedNumSprites[i].gameObject.SetActive(false);
@@ -147,6 +149,7 @@ public class SpriteNumLabel : UIView
 		if(!_TryPrepareSprites(requiredExpectedLength)) {
 			return;
 		}
+		_isShown = true;
 
 		for(int i = 0; i < _cachedNumSprites.Count; i++)
 		{
