@@ -31,7 +31,8 @@ namespace Telreto.UI
             {
                 mProgressBar = go.GetComponentInChildren<MRDoubleProgressBar>();
                 // When the bar is found in a child, its current value becomes the end value.
-                to = mProgressBar.value;
+                if (mProgressBar != null)
+                    to = mProgressBar.value;
             }
         }
 
