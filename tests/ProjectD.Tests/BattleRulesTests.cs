@@ -167,6 +167,23 @@ namespace ProjectD.Tests
 		}
 
 		[Fact]
+		public void AMoveAtNoSpeedIsRefusedRatherThanRunAtNaN()
+		{
+			// The hex grid's scale, as the stage's HexConfigController makes it.
+			DynamicSingleton<Telreto.HexConfig>.CreateInstance();
+			var mover = new GameObject("Dasher").AddComponent<HexMover>();
+			mover.InitCoord(HexCoord2.ZERO);
+			// A skill's dash over 0 cells asks for speed 0 / 0.3 = 0, from a spot off the cell's centre.
+			mover.transform.localPosition += new Vector3(0.5f, 0f, 0f);
+			mover.TryStartMoving(HexCoord2.ZERO, 0f, EasingType.CubicEaseIn);
+			Engine.Step();
+			Engine.Step();
+
+			Assert.False(float.IsNaN(mover.CurrentPosition.x));
+			Assert.False(mover.IsMoving);
+		}
+
+		[Fact]
 		public void GroundRecyclesFreedChunksAsTheCameraMoves()
 		{
 			var camera = new GameObject("Camera").AddComponent<Camera>();

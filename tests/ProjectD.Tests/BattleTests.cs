@@ -258,6 +258,97 @@ namespace ProjectD.Tests
 			Assert.Contains(Stage.InGameDataModel.PartyMemberChars.Values, member => member.HealthPoint < member.MaxHealthPoint);
 		}
 
+		/// <summary>
+		/// Plays a skill of a party member (as TryPrepare leaves it, with no elemental emphasis) at
+		/// targets that have gone from the stage (their controllers removed), for some seconds.
+		/// </summary>
+		private static CharacterController _PlayAtGoneTargets(ActionSkillModel skill, string member, float seconds, params string[] targets)
+		{
+			var fighter = Stage.InGameDataModel.PartyMemberChars[member];
+			Assert.True(Stage.CharacterManager.TryGetCtrl(fighter.ObjectID, out CharacterController ctrl));
+			skill.BindCharacterModel(fighter);
+			skill.IsEmphasisOn = false;
+			typeof(ActionSkillModel).GetField("_skillElementalProto", BindingFlags.Instance | BindingFlags.NonPublic)
+				.SetValue(skill, Telreto.ProjectD.Framework.Protos.SkillElementalProto.EmptySkillElemental);
+			ctrl.StartCoroutine(skill.PlayActionSkill(new ActionSkillModel.ActionSkillPlayInfo
+			{
+				CharModel = fighter,
+				CharView = ctrl.CharacterView,
+				Mover = ctrl.Mover as Telreto.ProjectD.Framework.HexMover,
+				WorldStageControllable = Stage,
+				SelectedPosition = fighter.CurrentPosition,
+				TargetObjectIDs = targets.ToList(),
+				SubTargetObjectIDs = new System.Collections.Generic.List<string>()
+			}));
+			Engine.Run(seconds);
+			Assert.Empty(Engine.Errors.Where(error => error.Contains("Exception")));
+			Assert.False(skill.IsPlaying || skill.IsPreparing);
+			return ctrl;
+		}
+
+		/// <summary>Skills aimed at fighters that have gone from the stage end without a hit and stop playing.</summary>
+		[Theory]
+		[InlineData(typeof(StabActionSkillModel))]
+		[InlineData(typeof(SlamBashActionSkillModel))]
+		[InlineData(typeof(SnipingActionSkillModel))]
+		[InlineData(typeof(TargetConditionActionSkill))]
+		[InlineData(typeof(ContinuousCutActionSkillModel))]
+		[InlineData(typeof(FinalBlowActionSkillModel))]
+		[InlineData(typeof(AlphaStrikeActionSkillModel))]
+		public void ASkillAtTargetsThatHaveGoneEndsCleanly(Type skillType)
+		{
+			StartInGame();
+			var skill = (ActionSkillModel)Activator.CreateInstance(skillType);
+			// As the single-target skills' TryPrepare sets it; the final blow's stat as its table gives it.
+			skill.SearchInfo.IsSingleTarget = skillType != typeof(AlphaStrikeActionSkillModel);
+			if (skill is FinalBlowActionSkillModel)
+				typeof(FinalBlowActionSkillModel).GetField("_skillStat", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(skill, new FinalBlowSkillStat());
+			var ctrl = _PlayAtGoneTargets(skill, "0", 6f, "GONE", "GONE_TOO");
+			// The alpha strike's fast swings are over: the spine plays at its default speed again.
+			Assert.Equal(2f, ctrl.CharacterView.SkeletonAnimation.timeScale);
+		}
+
+		/// <summary>A condition from the condition table, put on a fighter of the stage.</summary>
+		private static void _AddConditionProto(string json)
+		{
+			var proto = Telreto.ObjectMapper.JsonObjectMapper.Deserialize<Telreto.ProjectD.Content.Protos.ConditionProto>(json);
+			var protos = (System.Collections.Generic.Dictionary<string, Telreto.ProjectD.Content.Protos.ConditionProto>)typeof(Telreto.ProjectD.Content.Tables.ConditionTable)
+				.GetField("_conditionProtoDict", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(StaticSingleton<Telreto.ProjectD.Content.Tables.ConditionTable>.Instance);
+			protos[proto.ConditionID] = proto;
+		}
+
+		/// <summary>
+		/// A two-tick stun area stuns a fighter on its third tick for the 1 s it asks for, whatever the
+		/// area's own affect value; a condition with no affect (a plain ban) lets hits still land.
+		/// </summary>
+		[Fact]
+		public void AStunAreaStunsForItsTimeAndABannedFighterStillTakesHits()
+		{
+			StartInGame();
+			var kael = Stage.InGameDataModel.PartyMemberChars["0"];
+			var slime = Stage.InGameDataModel.EnemyChars.Values.Single(enemy => !enemy.IsBoss);
+			Assert.True(Stage.CharacterManager.TryGetCtrl(slime.ObjectID, out CharacterController slimeCtrl));
+
+			_AddConditionProto(@"{""condition_id"": ""condition_cc_001_stunned"", ""condition_affect"": {""affect_type"": ""ATK_UP""}}");
+			var aoe = new AoeModel("aoe_stun");
+			aoe.BindAreaOfEffectProto(Telreto.ObjectMapper.JsonObjectMapper.Deserialize<Telreto.ProjectD.Framework.Protos.AoeProto>(
+				@"{""aoe_id"": ""aoe_stun"", ""aoe_type"": ""STUN_2_TICK"", ""area_size"": 2, ""effect_gap"": 0.5, ""is_ignore_same_team"": false, ""is_ignore_enemy"": false}"));
+			aoe.SetCasterCharacterModel(kael);
+			aoe.SetAffectValue(7f);
+			aoe.TartgetList.Add(slimeCtrl);
+			for (int tick = 0; tick < 3; tick++)
+				aoe.ApplyDotEffectTargetList();
+			Assert.Equal(1f, slime.ConditionModels.Single(condition => condition.ConditionID == "condition_cc_001_stunned").ConditionDuration);
+
+			_AddConditionProto(@"{""condition_id"": ""condition_rooted"", ""ban_types"": [""MOVING_BAN""]}");
+			slimeCtrl.ConditionController.AddCondition(kael, string.Empty, "condition_rooted", 5f);
+			float before = slime.HealthPoint;
+			slimeCtrl.DamageController.SetDamageModel(new DamageModel(10f, kael));
+			Engine.Run(0.5f);
+			Assert.True(slime.HealthPoint < before);
+			Assert.Empty(Engine.Errors.Where(error => error.Contains("Exception")));
+		}
+
 		private static float Bar(CharacterModel fighter, string name)
 		{
 			return UnityEngine.Object.FindObjectsOfType<BoardController>().Single(board => board.name == "BOARD." + fighter.ObjectID)
