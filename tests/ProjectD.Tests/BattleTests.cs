@@ -97,6 +97,8 @@ namespace ProjectD.Tests
 			Engine.Run(10f);
 			Assert.Equal("+100", Label<InGameClearPopupController>("LABEL:_RewardMoney"));
 			Assert.Equal("+300 EXP", Label<InGameClearPopupController>("LABEL:_HeroRewardExp"));
+			// The adventurer's level counted up to the one it reached (1 to 3).
+			Assert.Equal("Lv.3", Label<InGameClearPopupController>("LABEL:_AdvntLevel"));
 			_engine.Click("BUTTON:_ComeBackLobby");
 			Assert.True(RunWithCallsUntil(() => UnityEngine.Object.FindObjectsOfType<InGameAppController>().Length == 0));
 			Engine.Run(1f);
@@ -258,6 +260,19 @@ namespace ProjectD.Tests
 			Assert.Contains(Stage.InGameDataModel.PartyMemberChars.Values, member => member.HealthPoint < member.MaxHealthPoint);
 		}
 
+		[Fact]
+		public void ASkillsCameraShakeLeavesTheCameraAtItsHeight()
+		{
+			StartInGame();
+			var camera = UnityEngine.Object.FindObjectsOfType<WorldCameraController>().Single();
+			var cameraTransform = camera.GetComponent<Camera>().transform;
+			Engine.Run(0.5f);
+			float height = cameraTransform.position.y;
+			camera.Shake(0.5f);
+			Engine.Run(1f);
+			Assert.Equal(height, cameraTransform.position.y, 3);
+		}
+
 		/// <summary>
 		/// Plays a skill of a party member (as TryPrepare leaves it, with no elemental emphasis) at
 		/// targets that have gone from the stage (their controllers removed), for some seconds.
@@ -281,7 +296,7 @@ namespace ProjectD.Tests
 				SubTargetObjectIDs = new System.Collections.Generic.List<string>()
 			}));
 			Engine.Run(seconds);
-			Assert.Empty(Engine.Errors.Where(error => error.Contains("Exception")));
+			Assert.DoesNotContain(Engine.Errors, error => error.Contains("Exception"));
 			Assert.False(skill.IsPlaying || skill.IsPreparing);
 			return ctrl;
 		}
@@ -346,7 +361,7 @@ namespace ProjectD.Tests
 			slimeCtrl.DamageController.SetDamageModel(new DamageModel(10f, kael));
 			Engine.Run(0.5f);
 			Assert.True(slime.HealthPoint < before);
-			Assert.Empty(Engine.Errors.Where(error => error.Contains("Exception")));
+			Assert.DoesNotContain(Engine.Errors, error => error.Contains("Exception"));
 		}
 
 		private static float Bar(CharacterModel fighter, string name)

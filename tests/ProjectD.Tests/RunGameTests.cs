@@ -250,6 +250,37 @@ namespace ProjectD.Tests
 		}
 
 		[Fact]
+		public void ARegenStartedAgainSpawnsItsNewListOnceAndAnEnemyHitAgainHighInTheAirFalls()
+		{
+			// As a map change restarts the regen: the old list's spawns stop, the new list's come once.
+			var enemies = _StartSkillTest(_engine);
+			int x = 12 + Telreto.ProjectD.Content.Helpers.GridHelper.ConvertPositionXToCoordX(UnityEngine.Object.FindObjectsOfType<RunnerManager>().Single().TeamTransform.localPosition.x);
+			Func<int, EnemyRegenInfo> orc = line => new EnemyRegenInfo("orc", x, line) { RunGameMode = RunGameMode.NORMAL };
+			enemies.StartRegen(new System.Collections.Generic.List<EnemyRegenInfo> { orc(0), orc(1) });
+			enemies.StopRegen();
+			enemies.StartRegen(new System.Collections.Generic.List<EnemyRegenInfo> { orc(0), orc(1) });
+			Engine.Run(0.3f);
+			Assert.Equal(3, enemies.EnemyCount);
+
+			// Knocked up (force 14, peak 3.5) and up again in the air, it still peaks at 3.5; hit with
+			// a force whose peak is below it, it falls from there.
+			var jumper = new GameObject("Knocked").AddComponent<Telreto.ProjectD.Content.RunnerJumper>();
+			jumper.SetJumpForce(14f);
+			Engine.Run(0.2f);
+			jumper.SetJumpForce(14f);
+			float peak = 0f;
+			for (int frame = 0; frame < 15; frame++)
+			{
+				Engine.Step();
+				peak = Math.Max(peak, jumper.CurJumpPosY);
+			}
+			Assert.InRange(peak, 3.3f, 3.5f);
+			jumper.SetJumpForce(10f);
+			Engine.Run(0.1f);
+			Assert.False(float.IsNaN(jumper.CurJumpPosY));
+		}
+
+		[Fact]
 		public void HitsOnAnOrcAddToItsComboAndItsKillGivesTheComboScoreAndCoinsThatTheTeamCollects()
 		{
 			_StartSkillTest(_engine);

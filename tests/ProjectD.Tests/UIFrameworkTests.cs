@@ -227,6 +227,27 @@ namespace ProjectD.Tests
 		}
 
 		[Fact]
+		public void AHandlerMayUnregisterAnotherTypesLastHandlerWhileItsEventIsDispatched()
+		{
+			var calls = new List<string>();
+			EventManager.EventDelegate<BaseEvent> onBase = e => calls.Add("Base");
+			ObjectEventManager.EventDelegate<ObjectEvent> onObject = e => calls.Add("Object");
+			WindowEventManager.EventDelegate<WindowEvent> onWindow = e => calls.Add("Window");
+			EventManager.RegisterEvent<ApiCallStartEvent>(e => { calls.Add("ApiStart"); EventManager.UnregisterEvent(onBase); });
+			EventManager.RegisterEvent(onBase);
+			ObjectEventManager.RegisterEvent<SoundPlayObjectEvent>(e => { calls.Add("Sound"); ObjectEventManager.UnregisterEvent(onObject); });
+			ObjectEventManager.RegisterEvent(onObject);
+			WindowEventManager.RegisterEvent<InGameLoadFadeOutWindowEvent>(e => { calls.Add("FadeOut"); WindowEventManager.UnregisterEvent(onWindow); });
+			WindowEventManager.RegisterEvent(onWindow);
+
+			EventManager.RaiseEvent(new ApiCallStartEvent("user.get"));
+			ObjectEventManager.RaiseEvent(new SoundPlayObjectEvent("click"));
+			WindowEventManager.RaiseEvent(new InGameLoadFadeOutWindowEvent());
+			Assert.Equal(new[] { "ApiStart", "Sound", "FadeOut" }, calls);
+			Assert.Empty(Engine.Exceptions);
+		}
+
+		[Fact]
 		public void GetTextFillsArgumentsAndAnswersAMissingIdWithTheId()
 		{
 			_engine.WriteResource("RunGameText/text_table.json", TEXT_TABLE);
