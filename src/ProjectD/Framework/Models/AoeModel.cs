@@ -72,7 +72,8 @@ namespace Telreto.ProjectD.Framework.Models
 
     /// <summary>
     /// A zero duration makes preparation fail. Tick count is duration divided by EffectGap,
-    /// truncated: 5 s with a 1.5 s gap gives 3 ticks.
+    /// truncated: 5 s with a 1.5 s gap gives 3 ticks. A duration shorter than the gap still counts
+    /// one tick, as the controller runs one.
     /// </summary>
     protected override bool _OnTryPrepare()
     {
@@ -81,7 +82,7 @@ namespace Telreto.ProjectD.Framework.Models
         return false;
       }
 
-      _ticCount = (int)(_duration / _proto.EffectGap);
+      _ticCount = Math.Max((int)(_duration / _proto.EffectGap), 1);
       // The ellipse is built from the grid-snapped position, since TryPrepare snaps before calling
       // this.
       _ellipseAreaChecker = new EllipseAreaChecker(_proto.AreaSize, this.CurrentPosition.x, this.CurrentPosition.y, Vector3.right);
@@ -152,7 +153,7 @@ namespace Telreto.ProjectD.Framework.Models
       var damageModel = new DamageModel(finalAttackPoint, this._casterModel, false);
       damageModel.SetDamageType(DamageType.AOEDamage);
       damageModel.SetElementalType(this.ElementalType);
-      damageModel.SetTotalAOETic(Math.Max(_ticCount, 1));
+      damageModel.SetTotalAOETic(_ticCount);
       damageModel.SetAttackScale(1.0f);
 
       foreach (var controller in _targetList)
@@ -174,7 +175,7 @@ namespace Telreto.ProjectD.Framework.Models
       finalRecoverPoint += _affectValue;
       // The total of caster attack plus affect value is spread across ticks, then jittered by up
       // to 1% either way. Example: 100 + 20 over 3 ticks gives 40, between 39.6 and 40.4.
-      finalRecoverPoint /= Math.Max(_ticCount, 1);
+      finalRecoverPoint /= _ticCount;
 
       float failureRatio = UnityEngine.Random.Range(-0.01f, 0.01f);
       finalRecoverPoint += (finalRecoverPoint * failureRatio);
