@@ -135,8 +135,8 @@ namespace Telreto
             _previousData.Clear();
             _changedData.Clear();
 
-            // Shallow copy: top-level replacements are staged here, but nested merges write into
-            // dictionaries shared with the live data.
+            // Shallow copy: top-level replacements are staged here, and nested merges copy each
+            // dictionary they write into.
             var copiedData = new Dictionary<string, object>(_currentData);
             _ApplyData(ref copiedData, data);
 
@@ -216,6 +216,13 @@ namespace Telreto
                         if (originChild == null)
                         {
                             originChild = new Dictionary<string, object>();
+                            targetData[kv.Key] = originChild;
+                        }
+                        else
+                        {
+                            // Merged into a copy: the dictionary in the cache is the one
+                            // subscribers get as the previous value.
+                            originChild = new Dictionary<string, object>(originChild);
                             targetData[kv.Key] = originChild;
                         }
 

@@ -70,10 +70,16 @@ namespace ProjectD.Tests
 
 			var calls = new List<string>();
 			Dictionary<string, object> seenPrevious = null;
-			cache.Register(2, (previous, changed) => calls.Add("late:" + string.Join(",", changed.Keys)), "bag", "gold");
+			var previousBag = new List<string>();
+			cache.Register(2, (previous, changed) => {
+				calls.Add("late:" + string.Join(",", changed.Keys));
+				if (previous["bag"] is Dictionary<string, object> bagBefore)
+					previousBag = new List<string>(new SortedSet<string>(bagBefore.Keys));
+			}, "bag", "gold");
 			cache.Register(1, (previous, changed) => { calls.Add("early"); seenPrevious = new Dictionary<string, object>(previous); }, "gold");
 
-			// A nested directive merges into the bag; "__del__" drops a key of it.
+			// A nested directive merges into the bag; "__del__" drops a key of it. The subscribers'
+			// previous bag is the bag as it was.
 			cache.Apply(new Dictionary<string, object> {
 				{ "bag", new Dictionary<string, object> {
 					{ "__update__", new Dictionary<string, object> { { "c", 3L } } },
@@ -83,6 +89,7 @@ namespace ProjectD.Tests
 			var bag = cache.GetData<Dictionary<string, object>>("bag");
 			Assert.Equal(new[] { "b", "c" }, new SortedSet<string>(bag.Keys));
 			Assert.Equal(new[] { "late:bag" }, calls);
+			Assert.Equal(new[] { "a", "b" }, previousBag);
 
 			// A top-level "__update__" replaces the value and marks the key changed.
 			calls.Clear();

@@ -151,6 +151,22 @@ namespace ProjectD.Tests
 			Assert.Null(_Player["inventory"]["guide_novice"]);
 		}
 
+		/// <summary>The books were spent elsewhere: the refused training opens the alert as the popup closes.</summary>
+		[Fact]
+		public void B6_ARefusedTrainingIsShownOnClose()
+		{
+			_Click("BUTTON:_Inventory");
+			_Click("BUTTON:_ItemCellButton", 4);
+			_Click("BUTTON:_UseItem");
+			_Player["inventory"]["guide_novice"]["count"] = 1;
+			for (int i = 0; i < 3; i++)
+				_Click("BUTTON:_UseGuide", 1);
+
+			_Click("BUTTON:_Close");
+			Assert.Equal("Network error", OutGameTests._Label(OutGameTests._Open<AlertPopupController>(), "LABEL:_Title").text);
+			Assert.Equal(1, ModelManager.Instance.UserModel.LeaderCharModel.CurLevel);
+		}
+
 		[Fact]
 		public void B7_IronsDetailListsItsGears_SellsSeveralThenOne_TheCountStaysWithinOneAndTheCountHeld()
 		{

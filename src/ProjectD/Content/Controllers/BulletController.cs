@@ -134,10 +134,9 @@ namespace Telreto.ProjectD.Content.Controllers {
 				locPos.x += moveSpeed.x;
 
 				if (_bulletSpeed.y != 0) {
-					// Mathf.Cos and Mathf.Sign take radians, so 60f here is radians, and Sign(60f)
-					// is always 1.
-					locPos.y += moveSpeed.y / Mathf.Cos (60f);
-					locPos.z -= moveSpeed.y * Mathf.Sign (60f);
+					// Mathf.Cos and Mathf.Sin take radians: the angle is 60 degrees.
+					locPos.y += moveSpeed.y / Mathf.Cos (60f * Mathf.Deg2Rad);
+					locPos.z -= moveSpeed.y * Mathf.Sin (60f * Mathf.Deg2Rad);
 				}
 
 				// Distance counts the whole per-frame vector, including y, and not just the x

@@ -52,9 +52,10 @@ namespace Telreto.ProjectD.Content.Controllers
             var tweenerList = transform.GetComponentsInChildren<MRTweener>();
             foreach (var tweener in tweenerList)
             {
-                // Tweeners are only rewound here; the popup is not closed by this handler.
                 tweener.ResetToBeginning();
             }
+
+            CloseWindow();
         }
     }
 }

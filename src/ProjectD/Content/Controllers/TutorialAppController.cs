@@ -899,9 +899,9 @@ namespace Telreto.ProjectD.Content.Controllers
             if (ctrl == null) { yield break; }
 
             bool isPlay = true;
-            // The slime is prompted again after each hit until it dies, which shows the combo
-            // across repeated attacks.
-            while (ctrl.IsAlive)
+            // The slime is prompted again after each hit until it dies or the runner has passed
+            // it, which shows the combo across repeated attacks.
+            while (ctrl.IsAlive && isPlay)
             {
                 while (!BehaviourSingleton<TimeManager>.Instance.IsPaused && isPlay)
                 {

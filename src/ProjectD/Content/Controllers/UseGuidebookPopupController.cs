@@ -243,7 +243,8 @@ namespace Telreto.ProjectD.Content.Controllers
 
         /// <summary>
         /// Reports the books used on each character to the server in one call, and only when at
-        /// least one character changed. The window closes whether or not the call succeeds.
+        /// least one character changed. The window closes whether or not the call succeeds; a
+        /// failed call opens an alert.
         /// </summary>
         public override void CloseWindow()
         {
@@ -279,7 +280,9 @@ namespace Telreto.ProjectD.Content.Controllers
                     },
                     (code, msg, param1) =>
                     {
-                        // Do nothing
+                        // The books were not used: the alert tells the player so.
+                        if (WindowManager.TryOpenWindow("UI/Popups/AlertPopup", out AlertPopupController alertPopup))
+                            alertPopup.SetAlertWithOkButton(StringHelper.GetText("AlertPopup.NetworkError.Title"), StringHelper.GetText("AlertPopup.NetworkError"));
                     }
                 );
             }

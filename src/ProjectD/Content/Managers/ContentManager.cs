@@ -32,8 +32,8 @@ namespace Telreto.ProjectD.Content.Managers
         }
 
         /// <summary>
-        /// Steps run in order and stop at the first table that fails to load. In that case onResult
-        /// is never called, so the start neither succeeds nor reports failure.
+        /// Steps run in order and stop at the first table that fails to load, which reports the
+        /// start FAILED.
         /// </summary>
         protected override IEnumerator _OnStart(Action<StartState> onResult)
         {
@@ -44,26 +44,31 @@ namespace Telreto.ProjectD.Content.Managers
             // action skill table. Keep this order when adding tables.
             if (_TryInitTriggerActionSkillStatTable() == false)
             {
+                onResult(StartState.FAILED);
                 yield break;
             }
 
             if (_TryInitDefaultAttackTable() == false)
             {
+                onResult(StartState.FAILED);
                 yield break;
             }
 
             if (_TryInitConditionTable() == false)
             {
+                onResult(StartState.FAILED);
                 yield break;
             }
 
             if (_TryInitActionSkillTable() == false)
             {
+                onResult(StartState.FAILED);
                 yield break;
             }
 
             if (_TryInitTriggerActionSkillTable() == false)
             {
+                onResult(StartState.FAILED);
                 yield break;
             }
 
@@ -71,6 +76,7 @@ namespace Telreto.ProjectD.Content.Managers
             SoundManager.CreateInstance();
             if (SoundManager.Instance.TryPrepare() == false)
             {
+                onResult(StartState.FAILED);
                 yield break;
             }
 

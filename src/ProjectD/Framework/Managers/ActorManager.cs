@@ -101,6 +101,16 @@ namespace Telreto.ProjectD.Framework.Managers
         }
 
         /// <summary>
+        /// Takes the ID off the loading list when its pool could not be made, so the requests
+        /// waiting on it stop waiting and try the load themselves.
+        /// </summary>
+        /// <param name="protoID">프로토 아이디</param>
+        protected void _CancelLoadingProtoPool(string protoID)
+        {
+            _loadingProtoIDs.Remove(protoID);
+        }
+
+        /// <summary>
         /// 현재 로딩되지 않은 프로토풀을 만듭니다 
         /// </summary>
         protected virtual bool _TryCreateProtoPool(string protoID, out ObjectPool outProtoPool)

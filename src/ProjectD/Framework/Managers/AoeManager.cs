@@ -65,6 +65,7 @@ namespace Telreto.ProjectD.Framework.Managers
             AoeProto aoeProto;
             if (aoeTable.TryGetAOEProto(aoeID, out aoeProto) == false)
             {
+                _CancelLoadingProtoPool(aoeID);
                 yield break;
             }
 
@@ -75,6 +76,7 @@ namespace Telreto.ProjectD.Framework.Managers
             // fx 객체 생성 
             if (_TryCreateProtoObject(aoeProto.EffectID, out newAOEPrefab) == false)
             {
+                _CancelLoadingProtoPool(aoeID);
                 yield break;
             }
 

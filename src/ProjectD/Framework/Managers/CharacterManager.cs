@@ -633,12 +633,14 @@ namespace Telreto.ProjectD.Framework.Managers
 			CharacterProto foundCharProto;
 			if (false == charTable.TryGetCharacterProto(charID: charID, outCharacterProto: out foundCharProto))
 			{
+				this._CancelLoadingProtoPool(protoID: charID);
 				yield break;
 			}
 
 			GameObject newCharPrefab;
 			if ( false == this._TryCreateProtoObject(name: foundCharProto.CharacterID, outProtoObject: out newCharPrefab) )
 			{
+				this._CancelLoadingProtoPool(protoID: charID);
 				yield break;
 			}
 

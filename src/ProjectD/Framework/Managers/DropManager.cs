@@ -223,6 +223,7 @@ namespace Telreto.ProjectD.Framework.Managers
             // appears for this request.
             if (!_TryCreateProtoObject(dropProto.DropID, out dropPrefab))
             {
+                _CancelLoadingProtoPool(dropID);
                 yield break;
             }
 

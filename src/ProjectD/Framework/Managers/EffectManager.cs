@@ -230,12 +230,14 @@ namespace Telreto.ProjectD.Framework.Managers
       // so the caller's callback never runs and no effect appears.
       if (!effectTable.TryGetEffectProto(effectID, out foundEffectProto))
       {
+        _CancelLoadingProtoPool(effectID);
         yield break;
       }
 
       GameObject newEffectPrefab;
       if (!_TryCreateProtoObject(foundEffectProto.EffectID, out newEffectPrefab))
       {
+        _CancelLoadingProtoPool(effectID);
         yield break;
       }
 

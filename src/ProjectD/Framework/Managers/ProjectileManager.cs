@@ -163,6 +163,7 @@ namespace Telreto.ProjectD.Framework.Managers
             GameObject newProjectilePrefab;
             if (!_TryCreateProtoObject(foundProjectileProto.ProjectileID, out newProjectilePrefab))
             {
+                _CancelLoadingProtoPool(projectileID);
                 yield break;
             }
 

@@ -100,12 +100,14 @@ namespace Telreto.ProjectD.Framework.Managers {
             // If the titan ID is not in the table, or the prototype object cannot be created, the
             // coroutine stops without calling onResult.
             if (!titanTable.TryGetTitanProto (titanID, out foundTitanProto)) {
+                _CancelLoadingProtoPool (titanID);
                 yield break;
             }
 
             GameObject newTitanPrefab;
 
 			if (!_TryCreateProtoObject (foundTitanProto.TitanID, out newTitanPrefab)) {
+                _CancelLoadingProtoPool (titanID);
                 yield break;
             }
 

@@ -104,7 +104,10 @@ namespace Telreto.ProjectD.Framework.Models
             charView.PlaySkillAnimation(_chargeShotAnimationName);
 
             //프로젝션
-            var targetModel = _CharModel.TargetActorModel as CharacterModel;
+            // The projectile homes on the first target chosen in play info, else on the caster's
+            // target.
+            CharacterController targetCtrl;
+            var targetModel = targetObjIDs.Count > 0 && charMgr.TryGetCtrl(targetObjIDs[0], out targetCtrl) ? targetCtrl.CharacterModel : _CharModel.TargetActorModel as CharacterModel;
             // The projectile rises from the caster by projectile_shoot_height and waits
             // projectile_shoot_delay before moving, so it flies while the coroutine below is still
             // waiting.

@@ -113,19 +113,17 @@ namespace Telreto.ProjectD.Framework.Models {
         private void _ApplyAffect(CharacterController targetCtrl) {
             CharacterModel targetModel = targetCtrl.CharacterModel;
 
-            // Stun, cancel and damage are all applied only when the stat marks the skill as
-            // cancelable; otherwise the target is untouched.
+            // Every target is stunned and damaged; its skill is cancelled only when the stat
+            // marks this skill as cancelling.
             if (_skillStat.IsSkillCancelable == true) {
-                if (_skillStat.IsSkillCancelable == true) {
-                    ObjectEventManager.RaiseEvent(new ActionSkillCancelObjectEvent(targetModel.ObjectID, string.Empty));
-                }
-
-                targetCtrl.ConditionController.AddCondition(_CharModel, base.ActionSkillID, _stunConditionID, _skillStat.StunDuration, 0f);
-
-                // The damage loop runs on the target's controller, so it keeps ticking after this
-                // skill's coroutine ends and stops if that controller stops.
-                targetCtrl.StartCoroutine(_AsyncApplyDamage(targetModel));
+                ObjectEventManager.RaiseEvent(new ActionSkillCancelObjectEvent(targetModel.ObjectID, string.Empty));
             }
+
+            targetCtrl.ConditionController.AddCondition(_CharModel, base.ActionSkillID, _stunConditionID, _skillStat.StunDuration, 0f);
+
+            // The damage loop runs on the target's controller, so it keeps ticking after this
+            // skill's coroutine ends and stops if that controller stops.
+            targetCtrl.StartCoroutine(_AsyncApplyDamage(targetModel));
         }
 
         /// <summary>

@@ -84,9 +84,12 @@ namespace Telreto.ProjectD.Framework.Models {
             CharacterModel charModel = playInfo.CharModel;
             CharacterView charView = playInfo.CharView;
             CharacterManager charManager = playInfo.WorldStageControllable.CharacterManager;
-            // Uses the caster's bound target actor rather than the ids in playInfo; the cast fails
-            // to null if that actor is not a CharacterModel.
-            CharacterModel targetModel = charModel.TargetActorModel as CharacterModel;
+            // The target is the first id in playInfo; with none, or one whose controller is gone,
+            // the skill ends with no animation or effect.
+            CharacterController targetCtrl;
+            if (playInfo.TargetObjectIDs.Count <= 0 || charManager.TryGetCtrl(playInfo.TargetObjectIDs[0], out targetCtrl) == false)
+                yield break;
+            CharacterModel targetModel = targetCtrl.CharacterModel;
 
             charView.PlaySkillAnimation(_castingAnimationName);
 
